@@ -1,0 +1,49 @@
+using System.Windows.Forms;
+
+namespace Calleno.MMICommon.Tools
+{
+    /// <summary>
+    /// Fires a handler when a fixed key sequence is typed in order; the keys array must hold at
+    /// least one key.
+    /// </summary>
+    public class CmdKeys
+    {
+        public delegate void Handler();
+        private Keys[] m_Keys;
+        private int m_nKeyState;
+        private Handler m_Cmd;
+
+        public CmdKeys(Handler cmd, Keys[] keys)
+        {
+            m_nKeyState = 0;
+            m_Cmd = cmd;
+            m_Keys = keys;
+        }
+
+        public void StateMachine(System.Windows.Forms.KeyEventArgs e)
+        {
+            // m_nKeyState is the index of the next expected key; after the last key the handler
+            // runs and matching starts over.
+            if (e.KeyCode == m_Keys[m_nKeyState])
+            {
+                if (m_nKeyState == m_Keys.Length - 1)
+                {
+                    m_Cmd();
+                    m_nKeyState = 0;
+                }
+                else
+                {
+                    m_nKeyState++;
+                }
+            }
+            else if (e.KeyCode == m_Keys[0])
+            {
+                m_nKeyState = 1;
+            }
+            else
+            {
+                m_nKeyState = 0;
+            }
+        }
+    }
+}
