@@ -616,7 +616,7 @@ namespace WindowsFormsApplication1
             if (openFileDialog.ShowDialog() != DialogResult.OK)
                 return;
             String install_path = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles).ToLower();
-            if (!openFileDialog.FileName.ToLower().Contains(install_path + @"\ralmerio\30gm\opencnc\ncfiles"))
+            if (!openFileDialog.FileName.ToLower().Replace('/', '\\').Contains(install_path + @"\ralmerio\30gm\opencnc\ncfiles"))
             {
                 MessageBox.Show(rm.GetString("select_wrong_folder"), rm.GetString("warning"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 openFileDialog.FileName = "";
@@ -1002,7 +1002,7 @@ namespace WindowsFormsApplication1
             {
                 ocSimView.ViewpointMode = OCSimuView.EViewpointMode.XYZ;
             }
-            ocMonView.Play();
+            ocSimView.Play();
         }
 
         private void radioButton6_CheckedChanged(object sender, EventArgs e)
@@ -1011,7 +1011,7 @@ namespace WindowsFormsApplication1
             {
                 ocSimView.ViewpointMode = OCSimuView.EViewpointMode.XY;
             }
-            ocMonView.Play();
+            ocSimView.Play();
         }
 
         private void radioButton5_CheckedChanged(object sender, EventArgs e)
@@ -1020,7 +1020,7 @@ namespace WindowsFormsApplication1
             {
                 ocSimView.ViewpointMode = OCSimuView.EViewpointMode.YZ;
             }
-            ocMonView.Play();
+            ocSimView.Play();
         }
 
         private void radioButton4_CheckedChanged(object sender, EventArgs e)
@@ -1029,7 +1029,7 @@ namespace WindowsFormsApplication1
             {
                 ocSimView.ViewpointMode = OCSimuView.EViewpointMode.XZ;
             }
-            ocMonView.Play();
+            ocSimView.Play();
         }
 
         private void radioButton3_CheckedChanged(object sender, EventArgs e)
@@ -1038,7 +1038,7 @@ namespace WindowsFormsApplication1
             {
                 ocSimView.ViewpointMode = OCSimuView.EViewpointMode.YX;
             }
-            ocMonView.Play();
+            ocSimView.Play();
         }
 
         private void radioButton2_CheckedChanged(object sender, EventArgs e)
@@ -1047,7 +1047,7 @@ namespace WindowsFormsApplication1
             {
                 ocSimView.ViewpointMode = OCSimuView.EViewpointMode.ZX;
             }
-            ocMonView.Play();
+            ocSimView.Play();
         }
 
         private void radioButton1_CheckedChanged(object sender, EventArgs e)
@@ -1056,7 +1056,7 @@ namespace WindowsFormsApplication1
             {
                 ocSimView.ViewpointMode = OCSimuView.EViewpointMode.ZY;
             }
-            ocMonView.Play();
+            ocSimView.Play();
         }
 
         
@@ -1635,7 +1635,7 @@ namespace WindowsFormsApplication1
                     MessageBox.Show(rm.GetString("cannot_open_file"));
                     return;
                 }
-                int pos = upload_file_addr.LastIndexOf('\\');
+                int pos = upload_file_addr.LastIndexOfAny(new char[] { '\\', '/' });
                 FtpWebRequest reqFTP = (FtpWebRequest)WebRequest.Create(get_ftpaddr() + upload_file_addr.Substring(pos + 1));
                 reqFTP.Credentials = new NetworkCredential(FTPID, FTPPWD);
                 if (reqFTP == null)
@@ -2105,7 +2105,7 @@ namespace WindowsFormsApplication1
                 {
                     fs.Read(buffer, 0, (int)fs.Length);
                 }
-                stream.Write(buffer, 0, (int)fs.Length);
+                stream.Write(buffer, 0, decrypt ? buffer.Length : (int)fs.Length);
                 MessageBox.Show(rm.GetString("please_restart_30gm_and_connect_again"), rm.GetString("information"), MessageBoxButtons.OK, MessageBoxIcon.Information);
                 if (online)
                 {
@@ -2217,6 +2217,7 @@ namespace WindowsFormsApplication1
                 buffer[index] = (byte)data;
                 index++;
             }
+            Array.Resize(ref buffer, index);
             return buffer;
         }
         #endregion

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 using CustomApi = Calleno.MMICommon.CustomApi;
-using Machine = Calleno.MMICommon.Machine;
 
 namespace Calleno.MMICommon
 {
@@ -303,7 +302,7 @@ namespace Calleno.MMICommon
                         }
 
                         // Protected parameters are read-only and shown in yellow instead of white.
-                        if (ParamInfo[colPosition - 1, rowPosition - 1].Property == ParamProperty.EnumProtected)
+                        if (ParamInfo[colPosition - 1, rowPosition - 1].Property == EParamProperty.ReadOnly)
                         {
                             inputable = "False";
                             foreColor = "255,255,0";

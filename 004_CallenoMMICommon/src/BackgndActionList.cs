@@ -4,7 +4,6 @@ using System.Xml;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 using Calleno.MMICommon;
-using Calleno.MMICommon.Param;
 using Calleno.MMICommon.Tools;
 
 namespace Calleno.MMICommon

@@ -6,7 +6,6 @@ using System.IO;
 using System.Xml;
 using Calleno.MMICommon.Tools;
 using Calleno.OpenCNC;
-using Utility = MI.OpenInstaller.Utility;
 
 namespace Calleno.MMICommon
 {

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.Status;
 
 namespace Calleno.MMICommon
 {

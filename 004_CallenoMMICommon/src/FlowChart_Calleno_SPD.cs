@@ -1,7 +1,6 @@
 using System;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using Calleno.OpenCNC.IO;
 namespace Calleno.MMICommon
 {
     /// <summary>

@@ -4,9 +4,7 @@ using System.Drawing;
 using System.Collections.Generic;
 
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.MMIObject;
 using Calleno.OpenCNC.Forms;
-using Calleno.OpenCNC.CncAPI;
 using MI.OpenInstaller.Utility;
 using Microsoft.WindowsCE.Forms;
 
@@ -773,7 +771,7 @@ namespace Calleno.MMICommon
         /// </summary>
         private void tmr_Time_Tick(object sender, EventArgs e)
         {
-            if (MMICommon.Machine.Status.isNotBusy)
+            if (Machine.Status.isNotBusy)
                 DeadLine_Check();
         }
 

@@ -1191,7 +1191,7 @@ namespace Calleno.MMICommon
             base.OnClosed(e);
         }
 
-        public void HelpNavigate(CncHelpEventArgs HelpPath)
+        public void HelpNavigate(ScreenBase.CncHelpEventArgs HelpPath)
         {
             string InnerHelpPath = "";
             string[] headersBeforeRes = Calleno.OpenCNC.ResMap.LocaleDirectory.Split(new char[] { '\\' });

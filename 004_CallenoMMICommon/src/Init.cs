@@ -2,9 +2,8 @@ using System;
 using Calleno.OpenCNC;
 using OpenNETCF.Win32;
 using Calleno.MMICommon.Tools;
-using Calleno.MMICommon.Tools.CE;
-using Calleno.MMICommon.Tools.Disk;
-using Calleno.MMICommon.Tools.VKeyBoard;
+using static Calleno.MMICommon.Tools.CE;
+using static Calleno.MMICommon.Tools.Disk;
 using System.Collections.Generic;
 using Calleno.MMICommon.Install_Backup;
 
@@ -202,7 +201,7 @@ namespace Calleno.MMICommon
             MMIConfig.FontStretch = Math.Min((Machine.Param.ScrResolutionWidth / 800.0f), (Machine.Param.ScrResolutionHeight / 600.0f));
 
             // On an 800x480 panel the physical screen size replaces the parameter values.
-            if (Platform.ScrResolution == PlatformEnum.ScrResolution.E800x480)
+            if (Platform.ScrResolution == Platform.EScrResolution.E800x480)
             {
                 MMIConfig.LayoutHStretch = Platform.nScrWidth / 800.0;
                 MMIConfig.LayoutVStretch = Platform.nScrHeight / 600.0;

@@ -4,6 +4,7 @@ using System.Xml;
 using System.Windows.Forms;
 using System.Drawing;
 using Calleno.MMICommon.OBControl;
+using Calleno.MMICommon.Tools;
 
 namespace Calleno.MMICommon
 {

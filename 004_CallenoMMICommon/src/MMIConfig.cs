@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.IO;
 using System.Xml;
-using MI.OpenInstaller.Utility.RegistryCE;
 using System.Drawing;
 using Calleno.MMICommon.Tools;
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.Protocol;
 
 namespace Calleno.MMICommon
 {

@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
-using CustomApi;
+using static Calleno.MMICommon.CustomApi;
 using Calleno.MMICommon.Tools;
 using Calleno.OpenCNC;
 

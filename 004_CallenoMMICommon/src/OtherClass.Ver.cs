@@ -1,6 +1,5 @@
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using Calleno.OpenCNC.Resources;
 using System;
 using System.Windows.Forms;
 

@@ -3,9 +3,6 @@ using System.MessagingCE;
 using System.Windows.Forms;
 using System.Text;
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.Communication;
-using Calleno.OpenCNC.Test;
-using Calleno.OpenCNC.CE;
 
 namespace Calleno.MMICommon
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Xml;
-using Calleno.MMICommon.Param;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 

@@ -16,6 +16,9 @@ namespace Calleno.MMICommon
     /// </summary>
     public class Platform
     {
+        public enum EScrResolution { E800x600, E1024x768, E800x480, Custom, }
+        public enum ECPUType { Win32 = 0, AM35x, AM335x, ATOM, LX, PCA6773, VX, Unknow, }
+        public enum EPlatformType { X86, ARM, }
         /// <summary>
         /// Platform Constructor
         /// </summary>
@@ -35,8 +38,8 @@ namespace Calleno.MMICommon
             // IOScan is never supported.
             if (Tools.WinOS.Ver == 5)
             {
-                m_CPUType = Calleno.MMICommon.PlatformEnum.CPUType.Unknow;
-                m_PlatformType = PlatformType.X86;
+                m_CPUType = ECPUType.Unknow;
+                m_PlatformType = EPlatformType.X86;
                 return;
             }
 
@@ -56,11 +59,11 @@ namespace Calleno.MMICommon
             switch (mainBoardName)
             {
                 case "AM35x":
-                    m_CPUType = Calleno.MMICommon.PlatformEnum.CPUType.AM35x;
+                    m_CPUType = ECPUType.AM35x;
                     ReadHardwareID();
                     return;
                 case "AM335x":
-                    m_CPUType = Calleno.MMICommon.PlatformEnum.CPUType.AM335x;
+                    m_CPUType = ECPUType.AM335x;
                     ReadHardwareID();
                     return;
             }
@@ -70,25 +73,25 @@ namespace Calleno.MMICommon
             {
                 case "IPC-N450-AD":
                 case "IPC-N450-AE":                
-                    m_CPUType = Calleno.MMICommon.PlatformEnum.CPUType.ATOM;
+                    m_CPUType = ECPUType.ATOM;
                     break;
                 case "IPC-LX600":
                 case "IPC-LX800":
                 case "IPC-LX900":
                 case "STLX800":
                 case "STLX900":
-                    m_CPUType = Calleno.MMICommon.PlatformEnum.CPUType.LX;
+                    m_CPUType = ECPUType.LX;
                     break;
                 case "STVX800":                
-                    m_CPUType = Calleno.MMICommon.PlatformEnum.CPUType.VX;
+                    m_CPUType = ECPUType.VX;
                     break;
                 case "PCA-6773":
-                    m_CPUType = Calleno.MMICommon.PlatformEnum.CPUType.PCA6773;
+                    m_CPUType = ECPUType.PCA6773;
                     break;
                 // Any board name not listed here makes the CPU Unknow. BackLightOn and
                 // BackLightOff then fall back to the PlatformAPI backlight calls.
                 default:
-                    m_CPUType = Calleno.MMICommon.PlatformEnum.CPUType.Unknow;
+                    m_CPUType = ECPUType.Unknow;
                     break;
             }
 
@@ -113,10 +116,10 @@ namespace Calleno.MMICommon
             switch (szPlatform)
             {
                 case "ARM":
-                    m_PlatformType = Calleno.MMICommon.PlatformEnum.PlatformType.ARM;
+                    m_PlatformType = EPlatformType.ARM;
                     break;
                 default:
-                    m_PlatformType = Calleno.MMICommon.PlatformEnum.PlatformType.X86;
+                    m_PlatformType = EPlatformType.X86;
                     break; ;
             }
         }
@@ -146,10 +149,10 @@ namespace Calleno.MMICommon
             // returning S_NOSUPPORT therefore leaves m_HW_ID unchanged.
             uint nHwID = uint.MaxValue;
             
-            PlatformApiEnum.PAPI_STATUS eStat = PlatformAPI.GetHW_ID(ref nHwID);
+            EAPI_STATUS eStat = PlatformAPI.GetHW_ID(ref nHwID);
             // Only S_NOSUPPORT is rejected here. Any other non-OK status still reaches the switch
             // with whatever nHwID holds.
-            if (eStat == PlatformApiEnum.PAPI_STATUS.S_NOSUPPORT)
+            if (eStat == EAPI_STATUS.S_NOSUPPORT)
                 return;
 
             // Unlisted IDs leave m_HW_ID as it was, which is Unknow unless set earlier. Only _HHB
@@ -202,19 +205,19 @@ namespace Calleno.MMICommon
 
             if (m_nScrWidth == 800 && m_nScrHeight == 600)
             {
-                m_ScrResolution = ScrResolution.E800x600;
+                m_ScrResolution = EScrResolution.E800x600;
             }
             else if (m_nScrWidth == 1024 && m_nScrHeight == 768)
             {
-                m_ScrResolution = ScrResolution.E1024x768;
+                m_ScrResolution = EScrResolution.E1024x768;
             }
             else if (m_nScrWidth == 800 && m_nScrHeight == 480)
             {
-                m_ScrResolution = ScrResolution.E800x480;
+                m_ScrResolution = EScrResolution.E800x480;
             }
             else
             {
-                m_ScrResolution = ScrResolution.Custom;
+                m_ScrResolution = EScrResolution.Custom;
             }
         }
 
@@ -238,18 +241,18 @@ namespace Calleno.MMICommon
         /// cached resolution is updated only on Success and the width and height fields are left as
         /// they were, so they may disagree with ScrResolution until the next start.
         /// </summary>
-        public static PlatformApiEnum.PAPI_LcdResResult SetLcdResolution(PlatformEnum.ScrResolution newResolution)
+        public static PlatformApiEnum.PAPI_LcdResResult SetLcdResolution(EScrResolution newResolution)
         {
             PlatformApiEnum.PAPI_LcdResResult eResult = PlatformApiEnum.PAPI_LcdResResult.NotSupport;
             switch (newResolution)
             {
-                case ScrResolution.E1024x768:
+                case EScrResolution.E1024x768:
                     eResult = PlatformAPI.SetLcdResolution(1024, 768);
                     break;
-                case ScrResolution.E800x600:
+                case EScrResolution.E800x600:
                     eResult = PlatformAPI.SetLcdResolution(800, 600);
                     break;
-                case ScrResolution.E800x480:
+                case EScrResolution.E800x480:
                     eResult = PlatformAPI.SetLcdResolution(800, 480);
                     break;
             }
@@ -260,7 +263,7 @@ namespace Calleno.MMICommon
             return eResult;
         }
 
-        public static CPUType CPU
+        public static ECPUType CPU
         {
             get
             {
@@ -274,12 +277,12 @@ namespace Calleno.MMICommon
             // and everything else, AM boards and Unknow included, uses the platform DLL.
             switch (CPU)
             {
-                case CPUType.ATOM:
-                case CPUType.LX:
-                case CPUType.VX:                
+                case ECPUType.ATOM:
+                case ECPUType.LX:
+                case ECPUType.VX:                
                     Cnc.Hardware.OnPanelBacklight();
                     break;
-                case CPUType.PCA6773:
+                case ECPUType.PCA6773:
                     break;
                 default:
                     PlatformAPI.BackLightOn();
@@ -297,12 +300,12 @@ namespace Calleno.MMICommon
             // light could be switched off by one path and not be restorable by the other.
             switch (CPU)
             {
-                case CPUType.ATOM:
-                case CPUType.LX:
-                case CPUType.VX:                
+                case ECPUType.ATOM:
+                case ECPUType.LX:
+                case ECPUType.VX:                
                     Cnc.Hardware.OffPanelBacklight();
                     break;
-                case CPUType.PCA6773:
+                case ECPUType.PCA6773:
                     break;
                 default:
                     PlatformAPI.BackLightOff();
@@ -332,9 +335,9 @@ namespace Calleno.MMICommon
         /// </summary>
         public static void SoftReboot()
         {
-            PlatformApiEnum.PAPI_STATUS eStatus = PlatformAPI.Reboot();
-            if (eStatus == PlatformApiEnum.PAPI_STATUS.S_NOSUPPORT ||
-                eStatus == PlatformApiEnum.PAPI_STATUS.S_FAIL)
+            EAPI_STATUS eStatus = PlatformAPI.Reboot();
+            if (eStatus == EAPI_STATUS.S_NOSUPPORT ||
+                eStatus == EAPI_STATUS.S_FAIL)
             {
                 WinApi.SetSystemPowerState(null, POWER_STATE_RESET, 0);
             }
@@ -344,7 +347,7 @@ namespace Calleno.MMICommon
         {
             get
             {
-                if (m_PlatformType == Calleno.MMICommon.PlatformEnum.PlatformType.ARM)
+                if (m_PlatformType == EPlatformType.ARM)
                     return true;
                 else
                     return false;
@@ -355,7 +358,7 @@ namespace Calleno.MMICommon
         {
             get
             {
-                if (m_PlatformType == Calleno.MMICommon.PlatformEnum.PlatformType.X86)
+                if (m_PlatformType == EPlatformType.X86)
                     return true;
                 else
                     return false;
@@ -366,7 +369,7 @@ namespace Calleno.MMICommon
         {
             get
             {
-                if (m_CPUType == Calleno.MMICommon.PlatformEnum.CPUType.ATOM)
+                if (m_CPUType == ECPUType.ATOM)
                     return true;
                 else
                     return false;
@@ -377,7 +380,7 @@ namespace Calleno.MMICommon
         {
             get
             {
-                if (m_CPUType == Calleno.MMICommon.PlatformEnum.CPUType.LX)
+                if (m_CPUType == ECPUType.LX)
                     return true;
                 else
                     return false;
@@ -388,7 +391,7 @@ namespace Calleno.MMICommon
         {
             get
             {
-                if (m_CPUType == Calleno.MMICommon.PlatformEnum.CPUType.PCA6773)
+                if (m_CPUType == ECPUType.PCA6773)
                     return true;
                 else
                     return false;
@@ -476,8 +479,8 @@ namespace Calleno.MMICommon
                 else
                 {
                     int nTempVal = 0;
-                    PlatformApiEnum.PAPI_STATUS ret = PlatformAPI.GetCpuTemperture(ref nTempVal);
-                    if (ret == PlatformApiEnum.PAPI_STATUS.S_OK)
+                    EAPI_STATUS ret = PlatformAPI.GetCpuTemperture(ref nTempVal);
+                    if (ret == EAPI_STATUS.S_OK)
                         return nTempVal;
                     else
                         return 0;
@@ -510,7 +513,7 @@ namespace Calleno.MMICommon
                 return m_szNKVer;
             }
         }
-        public static ScrResolution ScrResolution
+        public static EScrResolution ScrResolution
         {
             get
             {
@@ -519,9 +522,9 @@ namespace Calleno.MMICommon
         }
         static int m_nScrWidth;
         static int m_nScrHeight;
-        static ScrResolution m_ScrResolution;
-        static CPUType m_CPUType;
-        static PlatformType m_PlatformType;
+        static EScrResolution m_ScrResolution;
+        static ECPUType m_CPUType;
+        static EPlatformType m_PlatformType;
         public static int nScrWidth
         {
             get

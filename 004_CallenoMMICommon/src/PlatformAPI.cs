@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Text;
-using Microsoft.WindowsCE.Forms;
 using Calleno.MMICommon.PlatformApiEnum;
 using Calleno.MMICommon.PlatformApiStruct;
 
@@ -34,22 +33,22 @@ namespace Calleno.MMICommon
         #region Exported Function
         [DllImport("PlatformAPI.dll", EntryPoint = "#1", CallingConvention = CallingConvention.StdCall)]
         [return: MarshalAs(UnmanagedType.I4)]
-        private static extern PAPI_STATUS PlatformAPIInit();
+        private static extern EAPI_STATUS PlatformAPIInit();
 
         [DllImport("PlatformAPI.dll", EntryPoint = "#2", CallingConvention = CallingConvention.StdCall)]
         private static extern void PlatformAPIUninit();
 
         [DllImport("PlatformAPI.dll", EntryPoint = "#3", CallingConvention = CallingConvention.StdCall)]
         [return: MarshalAs(UnmanagedType.I4)]
-        private static extern PAPI_STATUS PlatformAPIShutdown();
+        private static extern EAPI_STATUS PlatformAPIShutdown();
 
         [DllImport("PlatformAPI.dll", EntryPoint = "#4", CallingConvention = CallingConvention.StdCall)]
         [return: MarshalAs(UnmanagedType.I4)]
-        private static extern PAPI_STATUS Platform_API(
+        private static extern EAPI_STATUS Platform_API(
             [In, MarshalAs(UnmanagedType.I4)] int dwCode, // I/O control code
-            ref In_PAP_IOBitArray pBufferIn, // input buffer
+            ref PAP_IOBitArrayParams_In pBufferIn, // input buffer
             [In, MarshalAs(UnmanagedType.I4)] int dwSizeIn, // size of input buffer
-            ref Out_PAP_IOBitArray pBufferOut, // Output buffer
+            ref PAP_IOBitArrayParams_Out pBufferOut, // Output buffer
             [In, MarshalAs(UnmanagedType.I4)] int dwSizeOut); // Size of output buffer
 
         /// <summary>
@@ -58,110 +57,110 @@ namespace Calleno.MMICommon
         /// </summary>
         [DllImport("PlatformAPI.dll", EntryPoint = "#4", CallingConvention = CallingConvention.StdCall)]
         [return: MarshalAs(UnmanagedType.I4)]
-        private static extern PAPI_STATUS Platform_API(
+        private static extern EAPI_STATUS Platform_API(
             [In, MarshalAs(UnmanagedType.I4)] int dwCode, // I/O control code
             ref int NULL, // input buffer
             [In, MarshalAs(UnmanagedType.I4)] int dwSizeIn, // size of input buffer
-            ref Out_PAP_GetLcdResolution pBufferOut, // Output buffer
+            ref TWMQ_GetLcdResolutionParams_Out pBufferOut, // Output buffer
             [In, MarshalAs(UnmanagedType.I4)] int dwSizeOut); // Size of output buffer
 
         [DllImport("PlatformAPI.dll", EntryPoint = "#4", CallingConvention = CallingConvention.StdCall)]
         [return: MarshalAs(UnmanagedType.I4)]
-        private static extern PAPI_STATUS Platform_API(
+        private static extern EAPI_STATUS Platform_API(
             [In, MarshalAs(UnmanagedType.I4)] int dwCode, // I/O control code
-            ref In_PAP_SetLcdResolution pBufferIn, // input buffer
+            ref TWMQ_SetLcdResolutionParams_In pBufferIn, // input buffer
             [In, MarshalAs(UnmanagedType.I4)] int dwSizeIn, // size of input buffer
-            ref Out_PAP_SetLcdResolution pBufferOut, // Output buffer
+            ref TWMQ_SetLcdResolutionParams_Out pBufferOut, // Output buffer
             [In, MarshalAs(UnmanagedType.I4)] int dwSizeOut); // Size of output buffer
 
         // General API
         [DllImport("PlatformAPI.dll", EntryPoint = "#11", CallingConvention=CallingConvention.StdCall)]
-        public static extern PAPI_STATUS PlatformVersion(ref int nVersion);
+        public static extern EAPI_STATUS PlatformVersion(ref int nVersion);
 
         [DllImport("PlatformAPI.dll", EntryPoint = "#12", CallingConvention=CallingConvention.StdCall)]
-        public static extern PAPI_STATUS PlatformApiVersion(ref int nApiVersion);
+        public static extern EAPI_STATUS PlatformApiVersion(ref int nApiVersion);
 
         [DllImport("PlatformAPI.dll", EntryPoint = "#13", CallingConvention=CallingConvention.StdCall, CharSet=CharSet.Unicode)]
-        public static extern PAPI_STATUS GetBaseBoardID(StringBuilder lpBuffer, int nBufferLength, ref int nLengthRead);
+        public static extern EAPI_STATUS GetBaseBoardID(StringBuilder lpBuffer, int nBufferLength, ref int nLengthRead);
 
         [DllImport("PlatformAPI.dll", EntryPoint = "#14", CallingConvention=CallingConvention.StdCall, CharSet=CharSet.Unicode)]
-        public static extern PAPI_STATUS GetExtentionBoardID(StringBuilder lpBuffer, int nBufferLength, ref int nLengthRead);
+        public static extern EAPI_STATUS GetExtentionBoardID(StringBuilder lpBuffer, int nBufferLength, ref int nLengthRead);
 
         [DllImport("PlatformAPI.dll", EntryPoint = "#15", CallingConvention=CallingConvention.StdCall)]
-        public static extern PAPI_STATUS SetExtentionBoardID(string Buffer, int nBufferLength, ref int nLengthWrite);
+        public static extern EAPI_STATUS SetExtentionBoardID(string Buffer, int nBufferLength, ref int nLengthWrite);
 
         [DllImport("PlatformAPI.dll", EntryPoint = "#16", CallingConvention = CallingConvention.StdCall)]
-        public static extern PAPI_STATUS GetHW_ID(ref uint nHW_ID);
+        public static extern EAPI_STATUS GetHW_ID(ref uint nHW_ID);
 
         [DllImport("PlatformAPI.dll", EntryPoint = "#17", CallingConvention=CallingConvention.StdCall)]
-        public static extern PAPI_STATUS DeviceBaseAddr(PAPI_Device nDeviceID, ref uint DeviceBaseAddr);
+        public static extern EAPI_STATUS DeviceBaseAddr(PAPI_Device nDeviceID, ref uint DeviceBaseAddr);
 
         [DllImport("PlatformAPI.dll", EntryPoint = "#18", CallingConvention=CallingConvention.StdCall)]
-        public static extern PAPI_STATUS GetBLVersion(ref int nVersion);
+        public static extern EAPI_STATUS GetBLVersion(ref int nVersion);
         #endregion
 
         #region Function: Back Light
         [DllImport("PlatformAPI.dll", EntryPoint = "#21", CallingConvention = CallingConvention.StdCall)]
-        public static extern PAPI_STATUS BackLightOn();
+        public static extern EAPI_STATUS BackLightOn();
 
         [DllImport("PlatformAPI.dll", EntryPoint = "#22", CallingConvention = CallingConvention.StdCall)]
-        public static extern PAPI_STATUS BackLightOff();
+        public static extern EAPI_STATUS BackLightOff();
         #endregion
 
         #region Function: CPU
         [DllImport("PlatformAPI.dll", EntryPoint = "#23", CallingConvention = CallingConvention.StdCall)]
-        public static extern PAPI_STATUS GetCpuTemperture(ref int lpnCpuTemperture);
+        public static extern EAPI_STATUS GetCpuTemperture(ref int lpnCpuTemperture);
         #endregion
 
         #region Function:FPU FPGA
 
         [DllImport("PlatformAPI.dll", EntryPoint = "#24", CallingConvention = CallingConvention.StdCall)]
-        public static extern PAPI_STATUS FPGADownload(string Buffer, int nBufferLength);
+        public static extern EAPI_STATUS FPGADownload(string Buffer, int nBufferLength);
         #endregion
 
         #region Function FRAM
 
         [DllImport("PlatformAPI.dll", EntryPoint = "#25", CallingConvention = CallingConvention.StdCall)]
-        public static extern PAPI_STATUS FramReadByte(int nAddr, ref byte nVal);
+        public static extern EAPI_STATUS FramReadByte(int nAddr, ref byte nVal);
 
         [DllImport("PlatformAPI.dll", EntryPoint = "#26", CallingConvention = CallingConvention.StdCall)]
-        public static extern PAPI_STATUS FramWriteByte(int nAddr, byte nVal);
+        public static extern EAPI_STATUS FramWriteByte(int nAddr, byte nVal);
 
         [DllImport("PlatformAPI.dll", EntryPoint = "#27", CallingConvention = CallingConvention.StdCall)]
-        public static extern PAPI_STATUS FramReadByteArray(int nAddr, int nSize, ref byte Buffer);
+        public static extern EAPI_STATUS FramReadByteArray(int nAddr, int nSize, ref byte Buffer);
 
         [DllImport("PlatformAPI.dll", EntryPoint = "#28", CallingConvention = CallingConvention.StdCall)]
-        public static extern PAPI_STATUS FramWriteByteArray(int nAddr, int nSize, ref byte Buffer);
+        public static extern EAPI_STATUS FramWriteByteArray(int nAddr, int nSize, ref byte Buffer);
 
         [DllImport("PlatformAPI.dll", EntryPoint = "#29", CallingConvention = CallingConvention.StdCall)]
-        public static extern PAPI_STATUS FramReadLong(int nAddr, ref int nVal);
+        public static extern EAPI_STATUS FramReadLong(int nAddr, ref int nVal);
 
         [DllImport("PlatformAPI.dll", EntryPoint = "#30", CallingConvention = CallingConvention.StdCall)]
-        public static extern PAPI_STATUS FramWriteLong(int nAddr, int nVal);
+        public static extern EAPI_STATUS FramWriteLong(int nAddr, int nVal);
 
         [DllImport("PlatformAPI.dll", EntryPoint = "#31", CallingConvention = CallingConvention.StdCall)]
-        public static extern PAPI_STATUS FramReadLongArray(int nAddr, int nSize, ref int Buffer);
+        public static extern EAPI_STATUS FramReadLongArray(int nAddr, int nSize, ref int Buffer);
 
         [DllImport("PlatformAPI.dll", EntryPoint = "#32", CallingConvention = CallingConvention.StdCall)]
-        public static extern PAPI_STATUS FramWriteLongArray(int nAddr, int nSize, ref int Buffer);
+        public static extern EAPI_STATUS FramWriteLongArray(int nAddr, int nSize, ref int Buffer);
 
         [DllImport("PlatformAPI.dll", EntryPoint = "#33", CallingConvention = CallingConvention.StdCall)]
-        public static extern PAPI_STATUS FramLock();
+        public static extern EAPI_STATUS FramLock();
 
         [DllImport("PlatformAPI.dll", EntryPoint = "#34", CallingConvention = CallingConvention.StdCall)]
-        public static extern PAPI_STATUS FramUnlock();
+        public static extern EAPI_STATUS FramUnlock();
 
         [DllImport("PlatformAPI.dll", EntryPoint = "#35", CallingConvention = CallingConvention.StdCall)]
-        public static extern PAPI_STATUS FramSize(ref int nSize);
+        public static extern EAPI_STATUS FramSize(ref int nSize);
 
         [DllImport("PlatformAPI.dll", EntryPoint = "#36", CallingConvention = CallingConvention.StdCall)]
-        public static extern PAPI_STATUS FramLockStatus(ref bool bLockStatus);
+        public static extern EAPI_STATUS FramLockStatus(ref bool bLockStatus);
         #endregion
 
         #region Function LED
 
         [DllImport("PlatformAPI.dll", EntryPoint = "#37", CallingConvention = CallingConvention.StdCall)]
-        public static extern PAPI_STATUS LEDSetStatus(int nNo, int nMode);
+        public static extern EAPI_STATUS LEDSetStatus(int nNo, int nMode);
 
         #endregion
 
@@ -178,10 +177,10 @@ namespace Calleno.MMICommon
 
 
             // Added Obit
-            In_PAP_IOBitArray In_Buffer = new In_PAP_IOBitArray();
+            PAP_IOBitArrayParams_In In_Buffer = new PAP_IOBitArrayParams_In();
             // Because this is a ref argument, the marshaller copies the native output struct back
             // into OutBuffer after the call returns.
-            Out_PAP_IOBitArray OutBuffer = new Out_PAP_IOBitArray();
+            PAP_IOBitArrayParams_Out OutBuffer = new PAP_IOBitArrayParams_Out();
             const int NUM_BIT_IN_UNIT = 32;
 
             uint nTemp = 0;
@@ -205,16 +204,16 @@ namespace Calleno.MMICommon
             }
             In_Buffer.nObitArray2 = nTemp;
 
-            PAPI_STATUS eState = Platform_API(PAP_CODE.IOBitArray, ref In_Buffer, Marshal.SizeOf(In_Buffer)
+            EAPI_STATUS eState = Platform_API(PAP_CODE.IOBitArray, ref In_Buffer, Marshal.SizeOf(In_Buffer)
                 , ref OutBuffer, Marshal.SizeOf(OutBuffer));
 
             // If either the call status or the driver's hr fails, Ibit is returned untouched, so
             // the caller keeps its previous input values.
-            if (eState != PAPI_STATUS.S_OK)
+            if (eState != EAPI_STATUS.S_OK)
             {
                 return false;
             }
-            if (FAILED(OutBuffer.hr))
+            if (FAILED((int)OutBuffer.hr))
             {
                 return false;
             }
@@ -242,16 +241,16 @@ namespace Calleno.MMICommon
         #region Function Register
 
         [DllImport("PlatformAPI.dll", EntryPoint = "#51", CallingConvention = CallingConvention.StdCall)]
-        public static extern PAPI_STATUS RawMemRead(uint nAddr, ref uint nVal);
+        public static extern EAPI_STATUS RawMemRead(uint nAddr, ref uint nVal);
 
         [DllImport("PlatformAPI.dll", EntryPoint = "#52", CallingConvention = CallingConvention.StdCall)]
-        public static extern PAPI_STATUS RawMemWrite(uint nAddr, uint nVal);
+        public static extern EAPI_STATUS RawMemWrite(uint nAddr, uint nVal);
         #endregion
 
         #region Function Reboot
 
         [DllImport("PlatformAPI.dll", EntryPoint = "#53", CallingConvention = CallingConvention.StdCall)]
-        public static extern PAPI_STATUS Reboot();
+        public static extern EAPI_STATUS Reboot();
         #endregion
 
         /// <summary>
@@ -264,7 +263,7 @@ namespace Calleno.MMICommon
 
             public PlatformAPIPowerLine()
             {
-                if (PAPI_STATUS.S_OK == PlatformAPIInit())
+                if (EAPI_STATUS.S_OK == PlatformAPIInit())
                     m_bPlatformAPIInit = true;
             }
 
@@ -328,24 +327,24 @@ namespace Calleno.MMICommon
         public static PAPI_LcdResResult GetLcdResolution(ref uint nWidth, ref uint nHeight)
         {
             int nTempInput = 0;
-            Out_PAP_GetLcdResolution OutBuffer = new Out_PAP_GetLcdResolution();
+            TWMQ_GetLcdResolutionParams_Out OutBuffer = new TWMQ_GetLcdResolutionParams_Out();
             // If the call status is not OK, the result is reported as NotSupport rather than a
             // failure, and that is what isSupportSetLcdResolution relies on. The width and height
             // are assigned only on SOK.
-            PAPI_STATUS eState = Platform_API(PAP_CODE.GetLcdResolution, ref nTempInput, 0
+            EAPI_STATUS eState = Platform_API(PAP_CODE.GetLcdResolution, ref nTempInput, 0
                 , ref OutBuffer, Marshal.SizeOf(OutBuffer));
-            if (eState != PAPI_STATUS.S_OK)
+            if (eState != EAPI_STATUS.S_OK)
             {
                 return PAPI_LcdResResult.NotSupport;
             }
 
             // Read and write errors on the boot configuration map to ReadWriteFail. A signature or
             // version error, and any unknown code, means NotSupport.
-            switch (OutBuffer.hr)
+            switch ((int)OutBuffer.hr)
             {
                 case SOK:
-                    nWidth = OutBuffer.nLcdWidth;
-                    nHeight = OutBuffer.nLcdHeight;
+                    nWidth = OutBuffer.nWidth;
+                    nHeight = OutBuffer.nHeight;
                     return PAPI_LcdResResult.Success;
 
                 case ERR_READ_BOOTCFG:
@@ -364,20 +363,20 @@ namespace Calleno.MMICommon
         /// </summary>
         public static PAPI_LcdResResult SetLcdResolution(uint nWidth, uint nHeight)
         {
-            In_PAP_SetLcdResolution InBuffer = new In_PAP_SetLcdResolution();
-            Out_PAP_SetLcdResolution OutBuffer = new Out_PAP_SetLcdResolution();
-            InBuffer.nLcdWidth = nWidth;
-            InBuffer.nLcdHeight = nHeight;
+            TWMQ_SetLcdResolutionParams_In InBuffer = new TWMQ_SetLcdResolutionParams_In();
+            TWMQ_SetLcdResolutionParams_Out OutBuffer = new TWMQ_SetLcdResolutionParams_Out();
+            InBuffer.nWidth = nWidth;
+            InBuffer.nHeight = nHeight;
 
-            PAPI_STATUS eState = Platform_API(PAP_CODE.SetLcdResolution, ref InBuffer, Marshal.SizeOf(InBuffer)
+            EAPI_STATUS eState = Platform_API(PAP_CODE.SetLcdResolution, ref InBuffer, Marshal.SizeOf(InBuffer)
                 , ref OutBuffer, Marshal.SizeOf(OutBuffer));
 
-            if (eState != PAPI_STATUS.S_OK)
+            if (eState != EAPI_STATUS.S_OK)
             {
                 return PAPI_LcdResResult.NotSupport;
             }
 
-            switch (OutBuffer.hr)
+            switch ((int)OutBuffer.hr)
             {
                 case SOK:
                     return PAPI_LcdResResult.Success;

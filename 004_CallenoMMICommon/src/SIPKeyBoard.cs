@@ -6,7 +6,7 @@ using System.Xml;
 using System.Drawing;
 using Microsoft.WindowsCE.Forms;
 
-using Paths;
+using static Calleno.MMICommon.Paths;
 
 namespace Calleno.MMICommon
 {

@@ -4,20 +4,15 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.IO;
 
-using Calleno.MMICommon.MessageBar;
-using Calleno.MMICommon.XmlMessageBar;
 
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 
 using Calleno.MMICommon.Tools;
-using Calleno.MMICommon.System;
-using Calleno.MMICommon.Process;
 using Calleno.MMICommon.OBControl;
 
-using Calleno.Controller;
 
-using FileUtilities;
+using static Calleno.MMICommon.FileUtilities;
 
 namespace Calleno.MMICommon
 {

@@ -7,7 +7,6 @@ using System.Xml;
 using System.IO;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using MI.Utility;
 
 namespace Calleno.MMICommon
 
@@ -1082,6 +1081,14 @@ namespace Calleno.MMICommon
                     f.Close();
                 }
             }
+        }
+        /// <summary>The words of an RTL line (blank, tab or comma separated); missing words are null.</summary>
+        private static string[] SeparateString(string szLine)
+        {
+            string[] VE = new string[8];
+            string[] words = szLine.Split(new char[] { ' ', '\t', ',' }, StringSplitOptions.RemoveEmptyEntries);
+            Array.Copy(words, VE, Math.Min(words.Length, VE.Length));
+            return VE;
         }
         private bool isMatchString(string sourceSTR, string targetSTR)
         {

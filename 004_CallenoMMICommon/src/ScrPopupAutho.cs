@@ -4,8 +4,6 @@ using System.Drawing;
 
 using Calleno.MMICommon.Tools;
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.KernelBase;
-using Calleno.OpenCNC.Mlogic;
 using Calleno.OpenCNC.Forms;
 
 namespace Calleno.MMICommon

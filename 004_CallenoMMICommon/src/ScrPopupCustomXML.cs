@@ -47,7 +47,7 @@ namespace Calleno.MMICommon
 
         }
 
-        private void DoExitPopupScr()
+        private void DoExitPopupScr(object sender, EventArgs e)
         {
             RaiseExitScreenEvent(this);
         }

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using Calleno.OpenCNC.Authorization;
 using Calleno.MMICommon.Tools;
 
 namespace Calleno.MMICommon

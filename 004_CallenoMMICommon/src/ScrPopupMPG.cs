@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using Calleno.MMICommon;
-using Calleno.MMICommon.MMIUI.MMIPopupDialog;
 using Calleno.MMICommon.Tools;
 using Calleno.OpenCNC;
-using Calleno.Utility;
-using Calleno.OpenCNC.Machine;
 using Calleno.OpenCNC.Forms;
 
 namespace Calleno.MMICommon

@@ -649,7 +649,7 @@ namespace Calleno.MMICommon
 
             if (m_isValidMultiFile)
             {
-                ExtComp_Info Info1 = ExtCompManager.FindCompInfo(OCT1_NAME);
+                ComApi.ComInfo Info1 = ExtCompManager.FindCompInfo(OCT1_NAME);
                 // Assumes both component infos exist and are TextWnd.Info, which InitialOCText
                 // sets up by name.
                 TextWnd.Info qInfo1 = (TextWnd.Info)Info1;
@@ -657,16 +657,16 @@ namespace Calleno.MMICommon
                 // with -1 for both otherwise.
                 qInfo1.nAxesGp = 1;
 
-                ExtComp_Info Inf2 = ExtCompManager.FindCompInfo(OCT2_NAME);
+                ComApi.ComInfo Inf2 = ExtCompManager.FindCompInfo(OCT2_NAME);
                 TextWnd.Info qInfo2 = (TextWnd.Info)Inf2;
                 qInfo2.nAxesGp = 2;
             }
             else
             {
-                ExtComp_Info Info1 = ExtCompManager.FindCompInfo(OCT1_NAME);
+                ComApi.ComInfo Info1 = ExtCompManager.FindCompInfo(OCT1_NAME);
                 TextWnd.Info qInfo1 = (TextWnd.Info)Info1;
                 qInfo1.nAxesGp = -1;
-                ExtComp_Info Info2 = ExtCompManager.FindCompInfo(OCT2_NAME);
+                ComApi.ComInfo Info2 = ExtCompManager.FindCompInfo(OCT2_NAME);
                 TextWnd.Info qInfo2 = (TextWnd.Info)Info2;
                 qInfo2.nAxesGp = -1;
             }

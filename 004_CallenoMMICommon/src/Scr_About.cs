@@ -7,7 +7,7 @@ using Calleno.MMICommon;
 using Calleno.MMICommon.Tools;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using Calleno.OpenCNC.Cnc;
+using static Calleno.OpenCNC.Cnc;
 
 namespace Calleno.MMICommon
 {
@@ -45,7 +45,7 @@ namespace Calleno.MMICommon
             OCB_About.BorderStyle = BorderStyle.Fixed3D;
             OCB_About.BackColor = Color.White;
             OCB_About.RefreshEnabled = false;
-            OCB_About.Font = new Font(MMIConfig.DefAppFontType, 12F * MMIConfig.ScreenStretch, FontStyle.Regular);
+            OCB_About.Font = new Font(MMIConfig.DefAppFontType, 12F * (float)MMIConfig.ScreenStretch, FontStyle.Regular);
 
             Controls.Add(OCB_About);
             // The page must be loaded after the browser is added to the controls, since On_Load
@@ -102,7 +102,7 @@ namespace Calleno.MMICommon
                 }
                 OCB_About.ComponentProperty["Lab_ImageVerValue.Caption"] = SystemInfo.ImageVersion;
                 int BLVerValue = 0;
-                if (PlatformAPI.GetBLVersion(ref BLVerValue) == PlatformApiEnum.PAPI_STATUS.S_NOSUPPORT)
+                if (PlatformAPI.GetBLVersion(ref BLVerValue) == EAPI_STATUS.S_NOSUPPORT)
                 {
                     OCB_About.ComponentProperty["Lab_BLVerValue.Caption"] = "Not Define";
                 }

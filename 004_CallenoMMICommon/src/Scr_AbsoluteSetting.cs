@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using Paths = Calleno.OpenCNC.Paths;
+using Paths = Calleno.MMICommon.Paths;
 using Cnc = Calleno.OpenCNC.Cnc;
 using Timer = System.Windows.Forms.Timer;
 using OCBrowser = Calleno.OpenCNC.Forms.OCBrowser;

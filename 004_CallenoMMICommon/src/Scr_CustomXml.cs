@@ -8,8 +8,8 @@ using System.Collections.Generic;
 using System.Text;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using Calleno.OpenCNC.Cnc;
-using Calleno.OpenCNC.Cnc.PLC;
+using static Calleno.OpenCNC.Cnc;
+using static Calleno.OpenCNC.Cnc.PLC;
 using Calleno.MMICommon.OBControl;
 using Paths = Calleno.MMICommon.Paths;
 using Calleno.MMICommon.Tools;
@@ -477,13 +477,13 @@ namespace Calleno.MMICommon
                         switch (xTextReader.Value.ToUpper())
                         {
                             case "REMODE_ENTER":
-                                OCB_CustomXml.RequestEditMode = OBControl.OB_Extension.RequestEditMode.Enter;
+                                OCB_CustomXml.EditMode = OBControl.OB_Extension.RequestEditMode.Enter;
                                 break;
                             case "REMODE_NUMORLETTERORSTAR":
-                                OCB_CustomXml.RequestEditMode = OBControl.OB_Extension.RequestEditMode.NumOrLetterOrStar;
+                                OCB_CustomXml.EditMode = OBControl.OB_Extension.RequestEditMode.NumOrLetterOrStar;
                                 break;
                             default:
-                                OCB_CustomXml.RequestEditMode = OBControl.OB_Extension.RequestEditMode.Enter;
+                                OCB_CustomXml.EditMode = OBControl.OB_Extension.RequestEditMode.Enter;
                                 break;
                         }
                     }

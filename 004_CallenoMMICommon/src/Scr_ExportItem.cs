@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using Calleno.MMICommon.ControlLib;
 using Calleno.MMICommon.Tools;
 
 namespace Calleno.MMICommon

@@ -1,11 +1,10 @@
 using System;
 using System.Windows.Forms;
 using Calleno.OpenCNC;
+using static Calleno.OpenCNC.Cnc;
 using Calleno.OpenCNC.Forms;
-using Calleno.MMI_Library;
 using Calleno.MMICommon.OBControl;
 using System.Threading;
-using Calleno.MMICommon.Asynchronous;
 
 namespace Calleno.MMICommon
 {

@@ -5,16 +5,7 @@ using System.IO;
 using System.Collections.Generic;
 
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.SrcSwitch;
-using Calleno.OpenCNC.OCMath;
-using OpenCNC.Forms;
 using Calleno.OpenCNC.Forms;
-using Calleno.OpenCNC.Fonts;
-using Calleno.OpenCNC.Res;
-using Calleno.OpenCNC.IO;
-using Calleno.OpenCNC.RCS;
-using Calleno.OpenCNC.Report;
-using Calleno.OpenCNC.Printer;
 using Calleno.MMICommon;
 using Calleno.MMICommon.Tools;
 using Calleno.MMICommon.OBControl;
@@ -67,7 +58,7 @@ namespace Calleno.MMICommon
             if (!this.isLoaded)
             {
                 OCL_FileI_E_Title = new Calleno.OpenCNC.Forms.OCLabel();
-                OCL_FileI_E_Title.Font = new System.Drawing.Font(MMIConfig.DefAppFontType, 12.0F * MMIConfig.ScreenStretch, System.Drawing.FontStyle.Regular);
+                OCL_FileI_E_Title.Font = new System.Drawing.Font(MMIConfig.DefAppFontType, 12.0F * (float)MMIConfig.ScreenStretch, System.Drawing.FontStyle.Regular);
                 OCL_FileI_E_Title.Location = ReLayout.Point(0, 0);
                 OCL_FileI_E_Title.Size = ReLayout.Size(800, 25);
                 OCL_FileI_E_Title.BorderStyle = System.Windows.Forms.BorderStyle.Fixed3D;
@@ -99,7 +90,7 @@ namespace Calleno.MMICommon
                 m_FileSrc.Size = ReLayout.Size(10, 10);
                 m_FileSrc.NameLength = 200;
                 m_FileSrc.BackAction = "DoI_E_DeviceChange";
-                m_FileSrc.Font = new Font(MMIConfig.DefAppFontType, 14.0F * MMIConfig.ScreenStretch, System.Drawing.FontStyle.Regular);
+                m_FileSrc.Font = new Font(MMIConfig.DefAppFontType, 14.0F * (float)MMIConfig.ScreenStretch, System.Drawing.FontStyle.Regular);
                 m_FileSrc.OnFileSelected += new OBFileList.OnFileSelectedEventHandler(m_FileSrc_OnFileSelected);
                 m_FileSrc.RaiseEvent += new DoBrowserActionEventHandler(this.RaiseBrowserAction);
                 this.Controls.Add(m_FileSrc);

@@ -293,7 +293,7 @@ namespace Calleno.MMICommon
 				Tools.NcFile.EFileStatus tStat = Tools.NcFile.CheckNCFileValid(strFileName);
 				// Any status other than NORMAL keeps the operator on the list without changing the
 				// edit program.
-				if(tStat != Tools.NcFile.EFileStatus.NORMAL)
+				if(tStat != Tools.NcFile.EFileStatus.Normal)
 				{
 					this.SetChildFocus();
 					return;
@@ -584,7 +584,7 @@ namespace Calleno.MMICommon
 			string strFileName=this.OB_FileList.GetFileName(this.OB_FileList.FileIndex);
 
 			Tools.NcFile.EFileStatus tStat = Tools.NcFile.CheckNCFileValid(strFileName);
-			if(tStat != Tools.NcFile.EFileStatus.NORMAL)
+			if(tStat != Tools.NcFile.EFileStatus.Normal)
 			{
 				this.SetChildFocus();
 				return;
@@ -600,7 +600,7 @@ namespace Calleno.MMICommon
 			// directory.
 			string strName = Tools.Disk.File.NameAndExt(OB_FileList.GetFileName(OB_FileList.FileIndex));
 			Tools.NcFile.EFileStatus tStat = Tools.NcFile.CheckNCFileValid(strName);
-			if(tStat != Tools.NcFile.EFileStatus.NORMAL)
+			if(tStat != Tools.NcFile.EFileStatus.Normal)
 			{
 				this.SetChildFocus();
 				return;
@@ -618,7 +618,7 @@ namespace Calleno.MMICommon
 		{
 			// Uses the last value typed into InputBox, which may come from an earlier dialog.
 			Tools.NcFile.EFileStatus tStat = Tools.NcFile.CheckNCFileValid(InputBox.InputValue);
-			if(tStat != Tools.NcFile.EFileStatus.NORMAL)
+			if(tStat != Tools.NcFile.EFileStatus.Normal)
 			{
 				this.SetChildFocus();
 				return;

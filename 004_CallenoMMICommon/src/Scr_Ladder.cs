@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using Calleno.OpenCNC.Forms;
 using Calleno.OpenCNC;
+using static Calleno.OpenCNC.OcApiTCP;
 using Calleno.MMICommon.Tools;
 
 namespace Calleno.MMICommon
@@ -136,7 +137,7 @@ namespace Calleno.MMICommon
             }
             else
             {
-                if (e.FinishStatus == ProgressBase<TFileTransferParameter>.StopState.Finish)
+                if (e.FinishStatus == Scr_Progress<TFileTransferParameter>.TFinish.Successed)
                 {
                     isLadderReloaded = true;
                     // The reload reads the same local path that DoShowLadder passes as

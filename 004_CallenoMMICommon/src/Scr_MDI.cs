@@ -5,7 +5,7 @@ namespace Calleno.MMICommon
     using System.Runtime.CompilerServices;
     using System.Windows.Forms;
     using Calleno.MMICommon.Tools;
-    using Calleno.OpenCNC.Cnc;
+    using static Calleno.OpenCNC.Cnc;
     using Calleno.OpenCNC.Forms;
     using System.IO;
 

@@ -58,7 +58,7 @@ namespace Calleno.MMICommon
         {
             // The page layout must be loaded before UpdatePage, which writes into the grid
             // components it defines.
-            OCB_MMIConfig.LoadPage(Calleno.OpenCNC.Paths.Res.RePath("\\Common\\AppData\\SetMMIConfig.xml"), true);
+            OCB_MMIConfig.LoadPage(Calleno.MMICommon.Paths.Res.RePath("\\Common\\AppData\\SetMMIConfig.xml"), true);
             UpdatePage();
         }
         public override void On_Show(object sender, ActionEventArgs e)

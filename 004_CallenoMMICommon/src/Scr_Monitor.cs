@@ -4,6 +4,8 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.ComponentModel;
 using Microsoft.Win32;
+using Calleno.OpenCNC;
+using static Calleno.OpenCNC.Cnc;
 using Calleno.OpenCNC.Forms;
 using Calleno.MMICommon.OBControl;
 using Calleno.MMICommon.Tools;
@@ -821,7 +823,7 @@ namespace Calleno.MMICommon
                     }
                     else
                     {
-                        m_LineSearch.Start(Calleno.OpenCNC.Paths.CncDir.NC + "\\" + State.CurrentMainProgram, lineno);
+                        m_LineSearch.Start(Calleno.MMICommon.Paths.CncDir.NC + "\\" + State.CurrentMainProgram, lineno);
                     }
                 }
                 else
@@ -1250,12 +1252,12 @@ namespace Calleno.MMICommon
                         if (iCurGroup == 2)
                         {
                             m_nSimuGroupID = 2;
-                            m_nSimuStartLineNo = Calleno.MMICommon.Tools.NcFile.GetAxisGroupStartLineNo(Calleno.OpenCNC.Paths.CncDir.NC + "\\" + State.CurrentMainProgram, "$2");
+                            m_nSimuStartLineNo = Calleno.MMICommon.Tools.NcFile.GetAxisGroupStartLineNo(Calleno.MMICommon.Paths.CncDir.NC + "\\" + State.CurrentMainProgram, "$2");
                         }
                         else
                         {
                             m_nSimuGroupID = 1;
-                            m_nSimuStartLineNo = Calleno.MMICommon.Tools.NcFile.GetAxisGroupStartLineNo(Calleno.OpenCNC.Paths.CncDir.NC + "\\" + State.CurrentMainProgram, "$1");
+                            m_nSimuStartLineNo = Calleno.MMICommon.Tools.NcFile.GetAxisGroupStartLineNo(Calleno.MMICommon.Paths.CncDir.NC + "\\" + State.CurrentMainProgram, "$1");
                         }
                         
                         Smu_Monitor.Abort();
@@ -1307,7 +1309,7 @@ namespace Calleno.MMICommon
         private void UpdateAxesGroupProgramCursor(int CoordID,OCText OCT_Program)
         {
             string szCurrentProgramShort = State.CurrentProgramEx[CoordID - 1];
-            string szCurrentProgramLong = Calleno.OpenCNC.Paths.CncDir.NC + "\\" + szCurrentProgramShort;
+            string szCurrentProgramLong = Calleno.MMICommon.Paths.CncDir.NC + "\\" + szCurrentProgramShort;
             string iCoord = CoordID.ToString();
             int iLineNo = System.Convert.ToInt32(SystemVar[CoordID, 1622]);
             if (iLineNo >= 1)
@@ -1498,7 +1500,7 @@ namespace Calleno.MMICommon
             {
                 // MDIBlock is recreated when it is missing or its group sections do not match the
                 // configured number of groups.
-                if (!File.Exists(Paths.CncDir.NC + "\\" + "MDIBlock") || !Calleno.MMICommon.Tools.NcFile.isFitAxesGpNumber(Calleno.OpenCNC.Paths.CncDir.NC + "\\" + "MDIBlock"))
+                if (!File.Exists(Paths.CncDir.NC + "\\" + "MDIBlock") || !Calleno.MMICommon.Tools.NcFile.isFitAxesGpNumber(Calleno.MMICommon.Paths.CncDir.NC + "\\" + "MDIBlock"))
                     CreateEmptyNcFile("MDIBlock");
             }
             // Mode and status changes force a full reload only in worklist-simulation mode;

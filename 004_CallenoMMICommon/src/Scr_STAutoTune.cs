@@ -7,7 +7,7 @@ using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 using Calleno.OpenCNC.MMI_AutoTuning;
 using Microsoft.WindowsCE.Forms;
-using MMI_MessageBox = Calleno.MMICommon.MessageBox;
+using MMI_MessageBox = Calleno.MMICommon.MMI_MessageBox;
 using Keys = System.Windows.Forms.Keys;
 
 namespace Calleno.MMICommon
@@ -201,7 +201,7 @@ namespace Calleno.MMICommon
             // An empty screen or fenu name keeps the current page or fenu loaded.
             if (strScr != "")
             {
-                string strPath = Calleno.OpenCNC.Paths.Res.RePath(String.Format(@"\Common\AppData\{0}", strScr));
+                string strPath = Calleno.MMICommon.Paths.Res.RePath(String.Format(@"\Common\AppData\{0}", strScr));
                 OCB_AutoTune.LoadPage(strPath, true);
             }
 
@@ -302,7 +302,7 @@ namespace Calleno.MMICommon
         private void DoShowAutoTuning(object sender, EventArgs e)
         {
             RaiseSwitchScreen(this, true);
-            OCB_AutoTune.LoadPage(Calleno.OpenCNC.Paths.Res.RePath(@"\Common\AppData\AutoTuning_Home.xml"), true);
+            OCB_AutoTune.LoadPage(Calleno.MMICommon.Paths.Res.RePath(@"\Common\AppData\AutoTuning_Home.xml"), true);
             m_nLabStep = 1;
             m_State = FlowChart.AT_State.SetAxis;
             m_CurFenu = "ST_AutoTuning_Home";

@@ -2,7 +2,6 @@ using System;
 using Calleno.OpenCNC.Forms;
 using System.Windows.Forms;
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.Forms.MMITool.Input;
 using System.Drawing;
 
 namespace Calleno.MMICommon

@@ -160,10 +160,10 @@ namespace Calleno.MMICommon
             if (this.isLoaded) return;
 
             OCB_SerialServoInfo = new Calleno.OpenCNC.Forms.OCBrowser();
-            OCB_SerialServoInfo.HStretch = ((int)MMIConfig.ScreenStretchType == (int)EnumScreenStretchType.ResizeMMI)
+            OCB_SerialServoInfo.HStretch = (MMIConfig.ScreenStretchType == MMIConfig.EScreenStretchType.AutoFit)
                 ? MMIConfig.ScreenHStretch
                 : MMIConfig.LayoutHStretch;
-            OCB_SerialServoInfo.VStretch = ((int)MMIConfig.ScreenStretchType == (int)EnumScreenStretchType.ResizeMMI)
+            OCB_SerialServoInfo.VStretch = (MMIConfig.ScreenStretchType == MMIConfig.EScreenStretchType.AutoFit)
                 ? MMIConfig.ScreenVStretch
                 : MMIConfig.LayoutVStretch;
             OCB_SerialServoInfo.Location = new Point(0, 0);

@@ -7,8 +7,6 @@ using System.Xml;
 using System.Threading;
 
 using Calleno.MMICommon.Tools;
-using Calleno.MMICommon.Tools.FileFuncLibrary;
-using Calleno.MMICommon.Axis;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 using Calleno.MMICommon.SerialServoEnum;
@@ -350,7 +348,7 @@ namespace Calleno.MMICommon
                     {
                         string[] Files = listFiles.ToArray();
                         ZipFunc.Compress(Files, FileDialogBox.SelectedDirPath + "\\TunningParam.zip",
-                                    System.IO.Compression.CompressionLevel.Optimal);
+                                    9);
                         // The temporary files in the User directory are removed once they are in
                         // the zip. If Compress throws, they are left behind.
                         foreach (string fileName in listFiles)
@@ -1335,7 +1333,7 @@ namespace Calleno.MMICommon
                                                 // pause, so a drive that never answers costs at
                                                 // least about 0.5 s per parameter before the backup
                                                 // gives up.
-                                                if (Machine.SerialServo.ReadData(Machine.Param.AxisCorrespond[n], lstCommand[k].Index, lstCommand[k].SubIndex, out nValue))
+                                                if (Machine.SerialServo.ReadData(Machine.Param.AxisCorrespond[n], lstCommand[k].Index, lstCommand[k].SubIndex, ref nValue))
                                                 {
                                                     break;
                                                 }

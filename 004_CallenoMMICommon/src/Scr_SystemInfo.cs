@@ -5,7 +5,7 @@ using Calleno.OpenCNC.Forms;
 using Calleno.OpenCNC;
 using Calleno.MMICommon.Tools;
 using Calleno.MMICommon.OBControl;
-using Calleno.OpenCNC.Cnc;
+using static Calleno.OpenCNC.Cnc;
 
 namespace Calleno.MMICommon
 {
@@ -225,7 +225,7 @@ namespace Calleno.MMICommon
             {
                 OCB_SystemInfo.ComponentProperty["Val_CPUBoradName.Caption"] = Calleno.OpenCNC.Cnc.Hardware.MainBoardPlatformName;
                 OCB_SystemInfo.ComponentProperty["Val_CNCSerial.Caption"] = OptionProtect.SerialNo;
-                OCB_SystemInfo.ComponentProperty["Val_CNCModel.Caption"] = Calleno.MMICommon.Machine.GetModelAliasName() + "      " + GetEnabledAxesNumString();
+                OCB_SystemInfo.ComponentProperty["Val_CNCModel.Caption"] = Calleno.OpenCNC.Machine.GetModelAliasName() + "      " + GetEnabledAxesNumString();
                 OCB_SystemInfo.ComponentProperty["Val_MachineType.Caption"] = OptionProtect.Machine;
 
                 // A non-zero status means the options are time-limited. The remaining hours are

@@ -1,11 +1,9 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using OpenNETCF.Windows.Forms;
-using OpenNETCF.Windows.Forms.Design;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using Paths;
+using static Calleno.MMICommon.Paths;
 
 namespace Calleno.MMICommon
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Threading;
-using Calleno.OpenCNC.OcApiTCP;
+using static Calleno.OpenCNC.OcApiTCP;
 
 namespace Calleno.MMICommon
 {

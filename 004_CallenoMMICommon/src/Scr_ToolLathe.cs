@@ -3,10 +3,9 @@ using System.Drawing;
 using System.Windows.Forms;
 using Calleno.OpenCNC.Forms;
 using Calleno.MMICommon.OBControl;
-using Calleno.OpenCNC.OBTerminal;
 using Calleno.OpenCNC;
 using Calleno.MMICommon.Tools;
-using Calleno.OpenCNC.Cnc;
+using static Calleno.OpenCNC.Cnc;
 
 
 namespace Calleno.MMICommon

@@ -458,7 +458,7 @@ namespace Calleno.MMICommon
         #region Static screen
         public override void On_Load(object sender, EventArgs e)
         {
-            OCB_ToolManagement.LoadPage(Calleno.OpenCNC.Paths.Res.RePath("\\Common\\AppData\\ToolManagement.xml"), true);
+            OCB_ToolManagement.LoadPage(Calleno.MMICommon.Paths.Res.RePath("\\Common\\AppData\\ToolManagement.xml"), true);
         }
         public override void On_Show(object sender, ActionEventArgs e)
         {

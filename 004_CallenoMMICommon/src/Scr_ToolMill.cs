@@ -2,9 +2,9 @@ using System;
 using System.Windows.Forms;
 using System.Drawing;
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.Cnc;
+using static Calleno.OpenCNC.Cnc;
 using Calleno.OpenCNC.Forms;
-using MMI_MessageBox;
+using static Calleno.MMICommon.MMI_MessageBox;
 using Calleno.MMICommon.OBControl;
 
 namespace Calleno.MMICommon
@@ -869,7 +869,7 @@ namespace Calleno.MMICommon
 		public override void On_Load(object sender, EventArgs e)
 		{
 			// The layout is loaded before the page count is set and the table is resized.
-			OCB_ToolTable.LoadPage_OB_Extension(Calleno.OpenCNC.Paths.Res.RePath(@"\Common\AppData\ToolMill.xml"), true);
+			OCB_ToolTable.LoadPage_OB_Extension(Calleno.MMICommon.Paths.Res.RePath(@"\Common\AppData\ToolMill.xml"), true);
 			PageNo = 0;
 			// Both layouts hold 96 tools: 12 pages of 8, or 8 pages of 12.
 			if (Machine.isNewMMI)

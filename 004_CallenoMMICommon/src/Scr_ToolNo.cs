@@ -3,8 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using Calleno.OpenCNC.Cnc;
-using Calleno.OpenCNC.Hardware.HAL;
+using static Calleno.OpenCNC.Cnc;
 using Calleno.MMICommon.Tools;
 using Calleno.MMICommon.OBControl;
 

@@ -5,7 +5,6 @@ using System.Drawing;
 using Calleno.MMICommon.OBControl;
 using Calleno.MMICommon.Tools;
 using Calleno.OpenCNC.Forms;
-using Calleno.OpenCNC.Utilities;
 
 namespace Calleno.MMICommon
 {

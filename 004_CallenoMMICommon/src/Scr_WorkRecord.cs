@@ -9,7 +9,6 @@ using Calleno.MMICommon.Tools;
 
 using System.IO;
 using System.Xml;
-using Utility = MI.OpenInstaller.Utility;
 
 namespace Calleno.MMICommon
 {

@@ -3,6 +3,7 @@ using System.IO;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
+using Calleno.OpenCNC;
 using Calleno.MMICommon;
 using Calleno.MMICommon.Tools;
 

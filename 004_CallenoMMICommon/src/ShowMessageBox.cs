@@ -1,5 +1,5 @@
 using System;
-using MMI_MessageBox;
+using static Calleno.MMICommon.MMI_MessageBox;
 using System.Windows.Forms;
 
 using Calleno.OpenCNC.Forms.MMITool;
@@ -50,7 +50,7 @@ namespace Calleno.MMICommon
             }
             //==========================
 
-            MMI_MessageBox.MMI_MessageBox msgBox = new MMI_MessageBox.MMI_MessageBox(buttons, nButton);
+            MMI_MessageBox msgBox = new MMI_MessageBox(buttons, nButton);
             msgBox.KeyPreview = true;
             msgBox.KeyDown += new KeyEventHandler(MMIApi.CaptureForm_KeyDown);
             msgBox.KeyUp += new KeyEventHandler(MMIApi.CaptureForm_KeyUp);

@@ -44,7 +44,7 @@ namespace Calleno.MMICommon
             lbl_Prompt = new System.Windows.Forms.Label();
             lbl_Prompt.Location = ReLayout.Point(30, 20);
             lbl_Prompt.Size = ReLayout.Size(270, 28);
-            lbl_Prompt.Font = new System.Drawing.Font(MMIConfig.ProgFontType, 12 * MMIConfig.ScreenStretch, FontStyle.Regular);
+            lbl_Prompt.Font = new System.Drawing.Font(MMIConfig.ProgFontType, 12 * (float)MMIConfig.ScreenStretch, FontStyle.Regular);
             lbl_Prompt.Text = ResMap.Lookup("Autho::PromptChooseNamePwd");
             Controls.Add(lbl_Prompt);
 
@@ -52,7 +52,7 @@ namespace Calleno.MMICommon
             lbl_Name.Location = ReLayout.Point(35, 62);
             lbl_Name.Size = ReLayout.Size(60, 28);
             lbl_Name.TextAlign = ContentAlignment.TopLeft;  
-            lbl_Name.Font = new System.Drawing.Font(MMIConfig.ProgFontType, 12 * MMIConfig.ScreenStretch, FontStyle.Regular);
+            lbl_Name.Font = new System.Drawing.Font(MMIConfig.ProgFontType, 12 * (float)MMIConfig.ScreenStretch, FontStyle.Regular);
             lbl_Name.Text = ResMap.Lookup("Autho::Lab_Name");
             Controls.Add(lbl_Name);
 
@@ -60,7 +60,7 @@ namespace Calleno.MMICommon
             lbl_Password.Location = ReLayout.Point(35, 102);
             lbl_Password.Size = ReLayout.Size(60, 28);
             lbl_Password.TextAlign = ContentAlignment.TopLeft;  
-            lbl_Password.Font = new System.Drawing.Font(MMIConfig.ProgFontType, 12 * MMIConfig.ScreenStretch, FontStyle.Regular);
+            lbl_Password.Font = new System.Drawing.Font(MMIConfig.ProgFontType, 12 * (float)MMIConfig.ScreenStretch, FontStyle.Regular);
             lbl_Password.Text = ResMap.Lookup("Autho::Lab_Password");
             Controls.Add(lbl_Password);
 
@@ -68,7 +68,7 @@ namespace Calleno.MMICommon
             tbx_Password.Location = ReLayout.Point(100, 100);
             tbx_Password.Size = ReLayout.Size(190, 28);
             tbx_Password.TextAlign = HorizontalAlignment.Left;
-            tbx_Password.Font = new Font(MMIConfig.ProgFontType, 12 * MMIConfig.ScreenStretch, FontStyle.Regular);
+            tbx_Password.Font = new Font(MMIConfig.ProgFontType, 12 * (float)MMIConfig.ScreenStretch, FontStyle.Regular);
             tbx_Password.KeyDown += new KeyEventHandler(Input_KeyDown);
             tbx_Password.KeyUp += new KeyEventHandler(tbx_Password_KeyUp);
             tbx_Password.PasswordChar = '*';
@@ -80,7 +80,7 @@ namespace Calleno.MMICommon
             cbx_NameList.Location = ReLayout.Point(100, 60);
             cbx_NameList.Size = ReLayout.Size(190, 28);
             cbx_NameList.TabIndex = 1;
-            cbx_NameList.Font = new Font(MMIConfig.ProgFontType, 12 * MMIConfig.ScreenStretch, FontStyle.Regular);
+            cbx_NameList.Font = new Font(MMIConfig.ProgFontType, 12 * (float)MMIConfig.ScreenStretch, FontStyle.Regular);
             cbx_NameList.KeyDown += new KeyEventHandler(Input_KeyDown);
             cbx_NameList.KeyUp += new KeyEventHandler(cbx_NameList_KeyUp);
             cbx_NameList.DropDownStyle = ComboBoxStyle.DropDownList;
@@ -90,7 +90,7 @@ namespace Calleno.MMICommon
             btn_Ok.Location = ReLayout.Point(220, 140);
             btn_Ok.Size = ReLayout.Size(70, 25);
             btn_Ok.Text = ResMap.Lookup("MMI::Common::BtnOK");
-            btn_Ok.Font = new System.Drawing.Font(MMIConfig.ProgFontType, 10 * MMIConfig.ScreenStretch, FontStyle.Regular);
+            btn_Ok.Font = new System.Drawing.Font(MMIConfig.ProgFontType, 10 * (float)MMIConfig.ScreenStretch, FontStyle.Regular);
             // Kept out of the tab order so arrow and tab navigation only moves between the name
             // list and the password box.
             btn_Ok.TabStop = false;
@@ -99,7 +99,7 @@ namespace Calleno.MMICommon
 
             Location = ReLayout.Point(230, 150);
             Size = ReLayout.Size(320, 200);
-            Font = new System.Drawing.Font(MMIConfig.ProgFontType, 12 * MMIConfig.ScreenStretch, FontStyle.Regular);
+            Font = new System.Drawing.Font(MMIConfig.ProgFontType, 12 * (float)MMIConfig.ScreenStretch, FontStyle.Regular);
             Text = ResMap.Lookup("Autho::TitleLogIn");
             MinimizeBox = false;
             MaximizeBox = false;

@@ -1,13 +1,12 @@
-using Calleno.OpenCNC.Cnc;
+using static Calleno.OpenCNC.Cnc;
 using Calleno.OpenCNC.Forms;
 using System;
 using System.Collections.Generic;
-using MMICommon.Tools;
+using Calleno.MMICommon.Tools;
 using System.Windows.Forms;
 using Calleno.MMICommon;
-using Calleno.OpenCNC.ComboList;
+using Calleno.MMICommon.AdjustEnum;
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.Forms.Kernel;
 
 namespace Calleno.MMICommon
 {

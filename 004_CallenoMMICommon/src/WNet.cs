@@ -1,8 +1,6 @@
 using System;
 using System.IO;
-using Microsoft.WindowsCE;
 using System.Runtime.InteropServices;
-using Calleno.Utility;
 using Calleno.OpenCNC;
 
 namespace Calleno.MMICommon

@@ -112,7 +112,7 @@ namespace Oscillograph
         #region Show, Hide, Load
         public override void On_Load(object sender, EventArgs e)
         {
-            OCB_DataAcqSet.LoadPage(Paths.Res.RePath("Common\\AppData\\DataAcqSetting.xml"), true);
+            OCB_DataAcqSet.LoadPage(Calleno.MMICommon.Paths.Res.RePath("Common\\AppData\\DataAcqSetting.xml"), true);
             OnResize(e);
         }
 

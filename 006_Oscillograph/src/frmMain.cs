@@ -11,7 +11,7 @@ namespace Oscillograph {
 	using System.Threading;
 	using System.Windows.Forms;
 	using System.Xml;
-	using Calleno.MMICommon.Paths;
+	using Res = Calleno.MMICommon.Paths.Res;
 	using System.Collections.Generic;
 
 	public class frmMain : System.Windows.Forms.Form {

@@ -7,7 +7,9 @@ namespace CncMon
     using Calleno.OpenCNC;
     using Calleno.OpenCNC.Forms;
     using Calleno.MMICommon;
-    using Calleno.MMICommon.FileUtilities;
+    using Tools = Calleno.MMICommon.Tools;
+    using Install_Backup = Calleno.MMICommon.Install_Backup;
+    using Paths = Calleno.MMICommon.Paths;
     using System.Threading;
 
     public partial class FrmBackgnd : Form
@@ -177,6 +179,45 @@ namespace CncMon
                 // Mark the slot free before moving on, so the reader can refill it.
                 DNC_Buff[DNC_CurrentDataCount] = "";
                 DNC_CurrentDataCount = (DNC_CurrentDataCount + 1) % DNC_BuffNum;
+            }
+        }
+
+        /// <summary>
+        /// Fills the free slots with whole lines of the DNC file, at most DNC_BuffSize bytes a
+        /// slot, from DNC_FileReadPosition (a byte offset, as a breakpoint search gives it).
+        /// </summary>
+        private void DNC_ReadFileIntoMemoryBuff()
+        {
+            try
+            {
+                if (DNCFileReader == null)
+                {
+                    DNCFileReader = new StreamReader(DNCVar.DNC_FileName, System.Text.Encoding.ASCII);
+                }
+                Stream file = DNCFileReader.BaseStream;
+                byte[] data = new byte[DNC_BuffSize];
+                while (!DNC_FileReadToEnd && DNC_Buff[DNC_CurrentBuffCount].Length == 0 && !isDNCBuffFull())
+                {
+                    file.Position = DNC_FileReadPosition;
+                    int count = file.Read(data, 0, data.Length);
+                    if (count > 0 && file.Position < file.Length && Array.LastIndexOf(data, (byte)'\n', count - 1) >= 0)
+                    {
+                        count = Array.LastIndexOf(data, (byte)'\n', count - 1) + 1;
+                    }
+                    DNC_FileReadPosition += count;
+                    DNC_FileReadToEnd = DNC_FileReadPosition >= file.Length;
+                    DNC_Buff[DNC_CurrentBuffCount] = System.Text.Encoding.ASCII.GetString(data, 0, count);
+                    if (count > 0)
+                    {
+                        DNC_CurrentBuffCount = (DNC_CurrentBuffCount + 1) % DNC_BuffNum;
+                    }
+                }
+            }
+            catch (IOException)
+            {
+                // A file that cannot be read three times in a row ends the streaming.
+                DNCFileReader = null;
+                isDncMode = ++DNC_FileReadFailCount < 3;
             }
         }
 

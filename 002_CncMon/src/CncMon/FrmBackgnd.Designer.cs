@@ -12,7 +12,10 @@ namespace CncMon
     using System.Diagnostics;
     using System.Globalization;
     using System.Reflection;
-    using Calleno.MMICommon.MotionParam;
+    using Tools = Calleno.MMICommon.Tools;
+    using Install_Backup = Calleno.MMICommon.Install_Backup;
+    using Paths = Calleno.MMICommon.Paths;
+    using Utility = MI.OpenInstaller.Utility.Utility;
 
     public partial class FrmBackgnd : Form
     {
@@ -369,12 +372,26 @@ namespace CncMon
             CustomApi.CustomSetDeviceStr(e.Action.Substring(13, e.Action.Length - 13));
         }
 
+        private bool m_SIPShown = false;
+        // Shows the touch keyboard at the bottom of the screen area, or hides it again.
         private void CustomSIPOnOff(object sender, EventArgs e)
         {
+            m_SIPShown = !m_SIPShown;
+            if (!m_SIPShown)
+            {
+                SIPKeyBoard.Hide();
+                return;
+            }
+            Point pos = this.PointToScreen(new Point(Pan_BackBone.Left, Pan_BackBone.Bottom - SIPKeyBoard.GetKeyBoardSize().Height));
+            SIPKeyBoard.Show(pos.X, pos.Y);
         }
 
+        // CUSTOMSIP_<name> picks the touch keyboard of that name and shows it.
         private void CUSTOMSIP(object sender, ActionEventArgs e)
         {
+            SIPKeyBoard.SetStyle(e.Action.Substring("CUSTOMSIP_".Length));
+            m_SIPShown = false;
+            CustomSIPOnOff(sender, e);
         }
 
         private void DLL(object sender, ActionEventArgs e)
@@ -440,12 +457,62 @@ namespace CncMon
         #endregion
 
         #region 螢幕配置
+        // The screen saver: a black full-screen form with the backlight off and S88 set, shown by
+        // this action or after Param 3225 minutes without a key; a key, a click, a mouse move or
+        // C88 wakes the screen.
+        private Form Frm_ScreenSaver = null;
+        private IntPtr m_TopestWnd = IntPtr.Zero;
+        private Point m_SaverMouse;
+        private int ScreenSaverCounter = 0;
+
         private void DoScreenSaver(object sender, EventArgs e)
         {
+            if (Frm_ScreenSaver == null)
+            {
+                Frm_ScreenSaver = new Form();
+                Frm_ScreenSaver.FormBorderStyle = FormBorderStyle.None;
+                Frm_ScreenSaver.StartPosition = FormStartPosition.Manual;
+                Frm_ScreenSaver.Bounds = Screen.PrimaryScreen.Bounds;
+                Frm_ScreenSaver.BackColor = Color.Black;
+                Frm_ScreenSaver.KeyDown += delegate { ScreenSaver_MouseAndKeyHandle(); };
+                Frm_ScreenSaver.MouseDown += delegate { ScreenSaver_MouseAndKeyHandle(); };
+                Frm_ScreenSaver.MouseMove += delegate(object s, MouseEventArgs m)
+                {
+                    // The first move only records where the pointer is.
+                    if (m_SaverMouse.X >= 0 && m.Location != m_SaverMouse) ScreenSaver_MouseAndKeyHandle();
+                    m_SaverMouse = m.Location;
+                };
+            }
+            m_SaverMouse = new Point(-1, -1);
+            m_TopestWnd = WinApi.GetForegroundWindow();
+            Frm_ScreenSaver.Visible = true;
+            Frm_ScreenSaver.TopMost = true;
+            try { Platform.BackLightOff(); }
+            catch { }
+            Cnc.PLC.SBit[88] = 0xFF;
+        }
+
+        private void ScreenSaver_MouseAndKeyHandle()
+        {
+            ScreenSaverCounter = 0;
+            if (Frm_ScreenSaver == null || !Frm_ScreenSaver.Visible)
+            {
+                return;
+            }
+            Frm_ScreenSaver.Visible = false;
+            Cnc.PLC.SBit[88] = 0x00;
+            try
+            {
+                Platform.BackLightOn();
+                if (m_TopestWnd == IntPtr.Zero) ActivePanel.SetChildFocus();
+                else WinApi.SetForegroundWindow(m_TopestWnd);
+            }
+            catch { }
         }
 
         private void DoTouchAdjust(object sender, EventArgs e)
         {
+            Tools.Touch.DoTouchCalibration();
         }
         #endregion
 
@@ -468,6 +535,11 @@ namespace CncMon
 
         private static void LoadKernelServerConfig()
         {
+            // The kernel server is started at boot when its settings say KernelServer = 1.
+            if (Calleno.MMICommon.Dipole.Scr_ServerConf.ConfigFile.GetConfigNodeValue("KernelServer") == "1")
+            {
+                RunKernelServer();
+            }
         }
 
         private static void RunKernelServer()
@@ -587,7 +659,8 @@ namespace CncMon
                 string AutoRetryCountStr;
                 AutoRetryCountStr = AutoRetryCount.ToString();
 
-                ProcessStartInfo Info = new ProcessStartInfo(Assembly.GetExecutingAssembly().GetName().CodeBase, AutoRetryCountStr);
+                // The file path, not the CodeBase URI, which the process start cannot run.
+                ProcessStartInfo Info = new ProcessStartInfo(Assembly.GetExecutingAssembly().Location, AutoRetryCountStr);
                 Process.Start(Info);
             }
             clientErrorConf.Dispose();

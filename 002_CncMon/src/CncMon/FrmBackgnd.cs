@@ -9,12 +9,15 @@ namespace CncMon
     using System.Windows.Forms;
     using System.Diagnostics;
     using System.Globalization;
-    using Calleno.MMICommon.CustomFenu;
-    using Calleno.MMICommon.MotionParam;
     using Calleno.OpenCNC;
     using Calleno.OpenCNC.Forms;
     using Calleno.MMICommon;
-    using Calleno.MMICommon.FileUtilities;
+    using static Calleno.MMICommon.FileUtilities;
+    using Tools = Calleno.MMICommon.Tools;
+    using Install_Backup = Calleno.MMICommon.Install_Backup;
+    using Paths = Calleno.MMICommon.Paths;
+    using Utility = MI.OpenInstaller.Utility.Utility;
+    using SerialServoEnum = Calleno.MMICommon.SerialServoEnum;
 
     public partial class FrmBackgnd : Form
     {
@@ -51,9 +54,10 @@ namespace CncMon
             //巨集
             FenuDoAction.Add("FENULINKTO", new DoActionHandler(FENULINKTO));
             FenuDoAction.Add("CUSTOMFENU", new DoActionHandler(CUSTOMFENU));
-            FenuDoAction.Add("PutMainTitle", new DoActionHandler(PutMainTitle));
-            FenuDoAction.Add("DoSelectFile", new DoActionHandler(DoSelectFile));
-            FenuDoAction.Add("ShowHelpWindow", new DoActionHandler(ShowHelpWindow));
+            // These take a parameter after '_', so their keys are upper-cased like the dispatcher's.
+            FenuDoAction.Add("PUTMAINTITLE", new DoActionHandler(PutMainTitle));
+            FenuDoAction.Add("DOSELECTFILE", new DoActionHandler(DoSelectFile));
+            FenuDoAction.Add("SHOWHELPWINDOW", new DoActionHandler(ShowHelpWindow));
 
             //按鈕資訊動態更新
             FenuDoAction.Add("CUSTOMPASS", new DoActionHandler(CUSTOMPASS));
@@ -390,6 +394,13 @@ namespace CncMon
             m_ScreenManager.DoBrowserAction += new ScreenManager.DoBrowserActionEventHandler(Fbr_FunctionKey_DoAction);
             m_ScreenManager.ActiveScreenChanged += new ScreenManager.ActiveScreenChangedHandler(ScreenMgr_ActiveScreenChanged);
             m_ScreenManager.SendKeyBoardValueToInputLine += new ScreenManager.DoSendKeyBoardValueToInputLine(ScreenMgr_SendKeyBoardValueToInputLine);
+            // Keys and mouse moves on the screens and dialogs wake the screen saver and restart its count.
+            m_ScreenManager.MouseHandlerProc = ScreenSaver_MouseAndKeyHandle;
+            MMI_MessageBox.MouseHandlerProc = ScreenSaver_MouseAndKeyHandle;
+            MMI_MessageBox.KeyHandlerProc = ScreenSaver_MouseAndKeyHandle;
+            FileDialogBox.MouseHandlerProc = ScreenSaver_MouseAndKeyHandle;
+            FileDialogBox.KeyHandlerProc = ScreenSaver_MouseAndKeyHandle;
+            this.KeyDown += delegate { ScreenSaver_MouseAndKeyHandle(); };
 
             m_PopupMPG = new ScrPopupMPG();
             // Both dimensions use the horizontal stretch factor, so the MPG popup keeps its shape
@@ -459,7 +470,7 @@ namespace CncMon
 
             // The shift applies only to the popups added below. Screens added above this line are
             // placed without it.
-            if (MMIConfig.PopupScreenPosType == MMIConfig.EPopupScreenPosType.Relative)
+            if (MMIConfig.PopupScreenPosType == MMIConfig.EPopupScreenPosType.RefBackBone)
             {
                 BackBoneShiftLeft = Pan_BackBone.Left;
                 BackBoneShiftTop = Pan_BackBone.Top;
@@ -930,12 +941,12 @@ namespace CncMon
             bool watchDogReady = Tools.ImageSetting.WatchDogInitial();
             if (!watchDogReady)
             {
-                Err.Show(Err.Status.Error, Err.Code.WatchDogFail, "");
+                Err.Show(Err.Status.InitializingCNC, Err.Code.ImageWatchDog, "");
                 return;
             }
             if (hasError)
             {
-                Err.Show(Err.Status.Error, Err.Code.Unknown, step.ToString("D4"));
+                Err.Show(Err.Status.InitializingCNC, Err.Code.RDUse, step.ToString("D4"));
             }
         }
 
@@ -976,6 +987,10 @@ namespace CncMon
         private void tmr_Time_Tick(object sender, EventArgs e)
         {
             m_MMIState.backgndtmr_1000ms_Tick(OCB_Backgnd);
+            if (Cnc.Param[3225] > 0 && ++ScreenSaverCounter > Cnc.Param[3225] * 60 && (Frm_ScreenSaver == null || !Frm_ScreenSaver.Visible))
+            {
+                DoScreenSaver(this, e);
+            }
         }
 
         /// <summary>
@@ -1017,6 +1032,10 @@ namespace CncMon
                 DoChangeMPGShiftFBtn(sender, e);
             }
             m_R606 = r606;
+            if (Frm_ScreenSaver != null && Frm_ScreenSaver.Visible && Cnc.PLC.CBit[88] == 0xFF)
+            {
+                ScreenSaver_MouseAndKeyHandle();
+            }
         }
         #endregion
 

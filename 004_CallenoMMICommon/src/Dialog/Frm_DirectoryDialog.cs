@@ -1,8 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.Drawing;
-using OpenNETCF.Windows.Forms;
-using OpenNETCF.Windows.Forms.Design;
 using System.Runtime.InteropServices;
 using Calleno.MMICommon.OBControl;
 

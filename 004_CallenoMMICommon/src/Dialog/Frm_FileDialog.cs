@@ -2,8 +2,6 @@ using System;
 
 using System.Drawing;
 using System.Windows.Forms;
-using Calleno.Remoting;
-using Calleno.StateMachine.Machine1;
 using Calleno.OpenCNC;
 using Calleno.MMICommon.OBControl;
 using System.IO;

@@ -186,7 +186,7 @@ namespace Calleno.MMICommon.Dialog
                 string path = FileDialogBox.SelectedDirPath + "\\" + FileDialogBox.SelectedFileName;
                 Package package = new Package(path);
                 Package.Err errCode = package.ReadAndCheckInfo();
-                if (errCode!=Package.Err.NoError)
+                if (errCode!=Package.Err.Success)
                 {
                     // An error code not listed below shows an empty message under the restore
                     // title.

@@ -1,7 +1,5 @@
 using System.Drawing;
 using System.Windows.Forms;
-using Calleno.Remoting;
-using Calleno.StateMachine.Machine1;
 using Calleno.OpenCNC;
 using Calleno.MMICommon.OBControl;
 using System.IO;

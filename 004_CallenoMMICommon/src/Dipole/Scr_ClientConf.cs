@@ -1,6 +1,5 @@
 using System;
 using Calleno.OpenCNC;
-using Calleno.MMICommon.RemoteClient;
 using Calleno.OpenCNC.Forms;
 using Calleno.MMICommon.Tools;
 

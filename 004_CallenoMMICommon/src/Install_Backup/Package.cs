@@ -127,10 +127,10 @@ namespace Calleno.MMICommon.Install_Backup
             }
 
             ZipFunc.EStatus nRetVal = ZipFunc.UnzipOneFile(m_szPkgFile, m_szOInew);
-            if (nRetVal != ZipFunc.EStatus.Sucess)
+            if (nRetVal != ZipFunc.EStatus.Success)
             {
                 nRetVal = ZipFunc.UnzipOneFile(m_szPkgFile, "\\DiskC\\Shared\\Dotnet\\OpenInstaller.new");
-                if (nRetVal != ZipFunc.EStatus.Sucess)
+                if (nRetVal != ZipFunc.EStatus.Success)
                 {
                     return false;
                 }               
@@ -155,7 +155,7 @@ namespace Calleno.MMICommon.Install_Backup
                 return Checker.Err.Success;
             }
 
-            if (nRetVal != ZipFunc.EStatus.Sucess)
+            if (nRetVal != ZipFunc.EStatus.Success)
             {
                 return Checker.Err.UnzipFail;
             }

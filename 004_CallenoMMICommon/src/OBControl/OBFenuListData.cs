@@ -4,10 +4,7 @@ using Calleno.OpenCNC;
 using System.Xml;
 using System.Windows.Forms;
 using System.IO;
-using Calleno.MMICommon.OB;
-using STCommon;
 using Calleno.MMICommon.Tools;
-using MTDATATOOL;
 
 namespace Calleno.MMICommon.OBControl
 {

@@ -5,19 +5,15 @@ using System.Drawing;
 using System.IO;
 
 using Calleno.MMICommon;
-using Calleno.MMICommon.Form;
 using Calleno.MMICommon.Tools;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using Calleno.OpenCNC.Hardware.CNC;
 
-using MI.Screen;
 
-using Paths = Calleno.MMICommon.Path;
+using Paths = Calleno.MMICommon.Paths;
 using Disk = Calleno.MMICommon.Tools.Disk;
 using NcFile = Calleno.MMICommon.Tools.NcFile;
-using FileUtilities;
-using MMI_MessageBox = MI.Graphic.Windows.Forms.MessageBox;
+using static Calleno.MMICommon.FileUtilities;
 
 namespace Calleno.MMICommon.OBControl
 {	
@@ -59,7 +55,7 @@ namespace Calleno.MMICommon.OBControl
         #endregion
 
         #region PUBLIC
-        public Calleno.OpenCNC.Forms.ScreenBase.DoBrowserActionEventHandler RaiseEvent;
+        public Calleno.MMICommon.ScreenBase.DoBrowserActionEventHandler RaiseEvent;
         #endregion
 
         private string m_BackAction = "";

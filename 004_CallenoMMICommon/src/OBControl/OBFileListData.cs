@@ -2,10 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.IO;
-using MTDATATOOL;
 using System.Windows.Forms;
 using Calleno.MMICommon.Tools;
-using Calleno.MMICommon.Tools.Disk;
+using static Calleno.MMICommon.Tools.Disk;
 using Calleno.OpenCNC;
 namespace Calleno.MMICommon.OBControl
 {
@@ -261,9 +260,9 @@ namespace Calleno.MMICommon.OBControl
                         // Files ending ".1", ".2" or ".HMF" are never listed by a pattern filter,
                         // even with "*.*". Only the ".HMF" check is called with the extra true
                         // argument.
-                        if (!Str.Equ(file.Name.Ext(), ".1") &&
-                            !Str.Equ(file.Name.Ext(), ".2") &&
-                            !Str.Equ(file.Name.Ext(), ".HMF", true))
+                        if (!Str.Equ(Tools.Disk.File.Ext(file.Name), ".1") &&
+                            !Str.Equ(Tools.Disk.File.Ext(file.Name), ".2") &&
+                            !Str.Equ(Tools.Disk.File.Ext(file.Name), ".HMF", true))
                         {
                             if (seperateMulti
                                 && hasMultiMark(di + "\\" + file.Name))

@@ -11,12 +11,9 @@ using System.Runtime.InteropServices;
 
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using Calleno.OpenCNC.Forms.BaseUI;
-using Calleno.OpenCNC.IO;
 
 using Calleno.MMICommon.Tools;
 using Calleno.MMICommon.OBControl;
-using Calleno.MMICommon.Debug;
 
 
 namespace Calleno.MMICommon.OBControl

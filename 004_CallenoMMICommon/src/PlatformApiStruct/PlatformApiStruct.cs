@@ -1,5 +1,4 @@
 using System;
-using Calleno.MMICommon.PlatformApiEnum;
 
 namespace Calleno.MMICommon.PlatformApiStruct
 {
@@ -9,21 +8,21 @@ namespace Calleno.MMICommon.PlatformApiStruct
         /// Every Out record carries hr so the caller can check the status before trusting the other
         /// fields.
         /// </summary>
-        public PAPI_STATUS hr;
+        public EAPI_STATUS hr;
         public UInt32 nIbitArray1;
         public UInt32 nIbitArray2;
     }
 
     public struct PAP_LEDSetStatusParams
     {
-        public PAPI_STATUS hr;
+        public EAPI_STATUS hr;
         public int nID;
         public int nMode;
     }
 
     public struct PAP_PlatformApiVersionParams
     {
-        public PAPI_STATUS hr;
+        public EAPI_STATUS hr;
         /// <summary>
         /// The version is written through this pointer rather than returned in a field, so it must
         /// point at memory that stays fixed and valid until the call returns.
@@ -33,7 +32,7 @@ namespace Calleno.MMICommon.PlatformApiStruct
 
     public struct PAP_PlatformVersionParams
     {
-        public PAPI_STATUS hr;
+        public EAPI_STATUS hr;
         public unsafe UInt32* lpnVersion;
     }
 
@@ -44,7 +43,7 @@ namespace Calleno.MMICommon.PlatformApiStruct
 
     public struct PAP_RawMemReadByteParams_Out
     {
-        public PAPI_STATUS hr;
+        public EAPI_STATUS hr;
         /// <summary>
         /// The byte read from nAddr lands where this points, so the pointer must be valid for the
         /// whole call.
@@ -54,7 +53,7 @@ namespace Calleno.MMICommon.PlatformApiStruct
 
     public struct PAP_RawMemReadLongParams
     {
-        public PAPI_STATUS hr;
+        public EAPI_STATUS hr;
         public UInt32 nAddr;
         public unsafe UInt32* lpnVal;
     }
@@ -66,7 +65,7 @@ namespace Calleno.MMICommon.PlatformApiStruct
 
     public struct PAP_RawMemReadWordParams_Out
     {
-        public PAPI_STATUS hr;
+        public EAPI_STATUS hr;
         public unsafe UInt16* lpnVal;
     }
 
@@ -78,12 +77,12 @@ namespace Calleno.MMICommon.PlatformApiStruct
 
     public struct PAP_RawMemWriteByteParams_Out
     {
-        public PAPI_STATUS hr;
+        public EAPI_STATUS hr;
     }
 
     public struct PAP_RawMemWriteLongParams
     {
-        public PAPI_STATUS hr;
+        public EAPI_STATUS hr;
         public UInt32 nAddr;
         public UInt32 nVal;
     }
@@ -96,17 +95,17 @@ namespace Calleno.MMICommon.PlatformApiStruct
 
     public struct PAP_RawMemWriteWordParams_Out
     {
-        public PAPI_STATUS hr;
+        public EAPI_STATUS hr;
     }
 
     public struct PAP_RebootParams
     {
-        public PAPI_STATUS hr;
+        public EAPI_STATUS hr;
     }
 
     public struct PAP_SetExtentionBoardIDParams
     {
-        public PAPI_STATUS hr;
+        public EAPI_STATUS hr;
         /// <summary>
         /// lpBuffer holds nIDLength bytes of the identifier. The count actually written comes back
         /// through lpnLengthWrite, which must point at writable memory.
@@ -118,7 +117,7 @@ namespace Calleno.MMICommon.PlatformApiStruct
 
     public struct TWMQ_GetLcdResolutionParams_Out
     {
-        public PAPI_STATUS hr;
+        public EAPI_STATUS hr;
         public UInt32 nWidth;
         public UInt32 nHeight;
     }
@@ -131,6 +130,6 @@ namespace Calleno.MMICommon.PlatformApiStruct
 
     public struct TWMQ_SetLcdResolutionParams_Out
     {
-        public PAPI_STATUS hr;
+        public EAPI_STATUS hr;
     }
 }

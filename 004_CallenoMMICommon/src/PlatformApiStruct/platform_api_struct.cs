@@ -1,5 +1,4 @@
 using System;
-using Calleno.MMICommon.PlatformApiEnum;
 
 namespace Calleno.MMICommon.PlatformApiStruct
 {
@@ -7,19 +6,19 @@ namespace Calleno.MMICommon.PlatformApiStruct
 
 	public struct PAP_BackLightOffParams
 	{
-		public PAPI_STATUS hr;
+		public EAPI_STATUS hr;
 	}
 
 	public struct PAP_BackLightOnParams
 	{
-		public PAPI_STATUS hr;
+		public EAPI_STATUS hr;
 	}
 
 	//Device Base address
 
 	public unsafe struct PAP_DeviceBaseAddrParams
 	{
-		public PAPI_STATUS hr;
+		public EAPI_STATUS hr;
 		public uint nDeviceID;
 		public uint* lpDeviceBaseAddr;
 	}
@@ -28,7 +27,7 @@ namespace Calleno.MMICommon.PlatformApiStruct
 
 	public struct PAP_FPGADownloadParams
 	{
-		public PAPI_STATUS hr;
+		public EAPI_STATUS hr;
 		public IntPtr lpBuffer;
 		public uint nBufferLength;
 	}
@@ -37,18 +36,18 @@ namespace Calleno.MMICommon.PlatformApiStruct
 
 	public struct PAP_FramLockParams
 	{
-		public PAPI_STATUS hr;
+		public EAPI_STATUS hr;
 	}
 
 	public unsafe struct PAP_FramLockStatusParams
 	{
-		public PAPI_STATUS hr;
+		public EAPI_STATUS hr;
 		public uint* lpbLockStatus;
 	}
 
 	public unsafe struct PAP_FramReadByteArrayParams
 	{
-		public PAPI_STATUS hr;
+		public EAPI_STATUS hr;
 		public uint nAddr;
 		public uint nSize;
 		public byte* lpBuffer;
@@ -56,14 +55,14 @@ namespace Calleno.MMICommon.PlatformApiStruct
 
 	public unsafe struct PAP_FramReadByteParams
 	{
-		public PAPI_STATUS hr;
+		public EAPI_STATUS hr;
 		public uint nAddr;
 		public byte* lpnVal;
 	}
 
 	public unsafe struct PAP_FramReadLongArrayParams
 	{
-		public PAPI_STATUS hr;
+		public EAPI_STATUS hr;
 		public uint nAddr;
 		public uint nSize;
 		public uint* lpBuffer;
@@ -71,25 +70,25 @@ namespace Calleno.MMICommon.PlatformApiStruct
 
 	public unsafe struct PAP_FramReadLongParams
 	{
-		public PAPI_STATUS hr;
+		public EAPI_STATUS hr;
 		public uint nAddr;
 		public uint* lpnVal;
 	}
 
 	public unsafe struct PAP_FramSizeParams
 	{
-		public PAPI_STATUS hr;
+		public EAPI_STATUS hr;
 		public uint* lpnSize;
 	}
 
 	public struct PAP_FramUnlockParams
 	{
-		public PAPI_STATUS hr;
+		public EAPI_STATUS hr;
 	}
 
 	public unsafe struct PAP_FramWriteByteArrayParams
 	{
-		public PAPI_STATUS hr;
+		public EAPI_STATUS hr;
 		public uint nAddr;
 		public uint nSize;
 		public byte* lpBuffer;
@@ -97,14 +96,14 @@ namespace Calleno.MMICommon.PlatformApiStruct
 
 	public struct PAP_FramWriteByteParams
 	{
-		public PAPI_STATUS hr;
+		public EAPI_STATUS hr;
 		public uint nAddr;
 		public byte nVal;
 	}
 
 	public unsafe struct PAP_FramWriteLongArrayParams
 	{
-		public PAPI_STATUS hr;
+		public EAPI_STATUS hr;
 		public uint nAddr;
 		public uint nSize;
 		public uint* lpBuffer;
@@ -112,21 +111,21 @@ namespace Calleno.MMICommon.PlatformApiStruct
 
 	public struct PAP_FramWriteLongParams
 	{
-		public PAPI_STATUS hr;
+		public EAPI_STATUS hr;
 		public uint nAddr;
 		public uint nVal;
 	}
 
 	public unsafe struct PAP_GetBLVerParams
 	{
-		public PAPI_STATUS hr;
+		public EAPI_STATUS hr;
 		public uint* lpnBLVersion;
 	}
 
 	//Board ID
 	public unsafe struct PAP_GetBaseBoardIDParams
 	{
-		public PAPI_STATUS hr;
+		public EAPI_STATUS hr;
 		public IntPtr lpBuffer;
 		public uint nBufferLength;
 		public uint* lpnLengthRead;
@@ -136,19 +135,19 @@ namespace Calleno.MMICommon.PlatformApiStruct
 
 	public unsafe struct PAP_GetCpuClockParams
 	{
-		public PAPI_STATUS hr;
+		public EAPI_STATUS hr;
 		public uint* lpnCpuClock;
 	}
 
 	public unsafe struct PAP_GetCpuTempertureParams
 	{
-		public PAPI_STATUS hr;
+		public EAPI_STATUS hr;
 		public uint* lpnCpuTemperture;
 	}
 
 	public unsafe struct PAP_GetExtentionBoardIDParams
 	{
-		public PAPI_STATUS hr;
+		public EAPI_STATUS hr;
 		public IntPtr lpBuffer;
 		public uint nBufferLength;
 		public uint* lpnLengthRead;
@@ -156,7 +155,7 @@ namespace Calleno.MMICommon.PlatformApiStruct
 
 	public unsafe struct PAP_GetHW_IDParams
 	{
-		public PAPI_STATUS hr;
+		public EAPI_STATUS hr;
 		public uint* lpnHW_ID;
 	}
 

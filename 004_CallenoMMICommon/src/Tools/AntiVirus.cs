@@ -1,6 +1,6 @@
 using System.IO;
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.Cnc;
+using static Calleno.OpenCNC.Cnc;
 namespace Calleno.MMICommon.Tools
 {
     public class AntiVirus

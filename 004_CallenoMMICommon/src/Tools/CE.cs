@@ -5,19 +5,24 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;    // for marshal
 
 using System.Xml;
+using Calleno.OpenCNC;
 
 using Microsoft.Win32;
 
-using NXCLIB = Calleno.OpenCNC.NXCLib;
 namespace Calleno.MMICommon.Tools
 {
     public class CE
     {
+        public static void SoftReboot()
+        {
+            Platform.SoftReboot();
+        }
+
         public class RegKey
         {
             public static void Initial()
             {
-                if (Platform.CPU == PlatformEnum.CPUType.LX)
+                if (Platform.CPU == Platform.ECPUType.LX)
                 {
                     StatusOnTop(false);
                     StatusAutoHide(true);

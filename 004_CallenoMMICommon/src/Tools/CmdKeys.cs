@@ -10,7 +10,7 @@ namespace Calleno.MMICommon.Tools
 		private int m_nKeyState;
 		private Handler m_Cmd;
 		
-		public CmdKeys(Handler cmd,Keys[] keys)
+		public CmdKeys(Handler cmd,params Keys[] keys)
 		{
 			m_nKeyState = 0;
             m_Cmd = cmd;

@@ -19,6 +19,10 @@ namespace Calleno.MMICommon.Tools
         /// </summary>
         public class Dir
         {
+            static public bool Exists(string strDir)
+            {
+                return Directory.Exists(strDir);
+            }
             static public void CheckAndCreate(string strDir)
             {
                 if (!Directory.Exists(strDir))
@@ -580,10 +584,10 @@ namespace Calleno.MMICommon.Tools
             }
             
             // If GetFullPath threw, szFull stays empty and this returns an empty string.
-            if (!szFull.StartsWith("\\"))
+            if (!szFull.StartsWith("\\") && !szFull.StartsWith("/"))
                 return "";
 
-            string[] szSplit = szFull.Split('\\');
+            string[] szSplit = szFull.Split('\\', '/');
             // Index 1 always exists here, because a path starting with "\" splits into at least
             // two parts.
             if (szSplit[1].Length == 0)
@@ -617,6 +621,10 @@ namespace Calleno.MMICommon.Tools
             {
                 GetAllSubFiles(szFileList, szSrcDir + "\\" + sSubDirs[i].Name);
             }
+        }
+        public static void FetchFileList(List<string> szDstList, string szSrcDir)
+        {
+            GetAllSubFiles(szDstList, szSrcDir);
         }
         #endregion FileOp
 

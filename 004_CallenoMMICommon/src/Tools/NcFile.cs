@@ -1,6 +1,5 @@
 using System;
 using Calleno.OpenCNC;
-using OpenNETCF.Windows.Forms;
 using System.Windows.Forms;
 using Calleno.OpenCNC.Forms;
 

@@ -14,7 +14,7 @@ namespace Calleno.MMICommon.Tools
         {
             get
             {
-                if (MMIConfig.ScreenStretchType == ReScreenStretchEnum.STY_STRETCH_BY_SCREEN_RESOLUTION)
+                if (MMIConfig.ScreenStretchType == MMIConfig.EScreenStretchType.AutoFit)
                 {
                     return MMIConfig.ScreenHStretch;
                 }
@@ -29,7 +29,7 @@ namespace Calleno.MMICommon.Tools
         {
             get
             {
-                if (MMIConfig.ScreenStretchType == ReScreenStretchEnum.STY_STRETCH_BY_SCREEN_RESOLUTION)
+                if (MMIConfig.ScreenStretchType == MMIConfig.EScreenStretchType.AutoFit)
                 {
                     return MMIConfig.ScreenVStretch;
                 }

@@ -1,6 +1,7 @@
 using System;
 using OpenNETCF.Win32;
 using System.Runtime.InteropServices;
+using Calleno.OpenCNC;
 
 namespace Calleno.MMICommon.Tools
 {
@@ -19,6 +20,11 @@ namespace Calleno.MMICommon.Tools
         const uint Touch_COM4 = 4;
         const uint Touch_PM9000 = 1;
         const uint Touch_PM6000 = 3;
+
+        /// <summary>
+        /// Values of the TouchType parameter (0 is no panel, 9 a panel without driver changes).
+        /// </summary>
+        enum Touch_Type { Dmc9x00 = 1, TouchKit, PM9000, PM6000 }
 
         #region Register Str
 
@@ -149,7 +155,7 @@ namespace Calleno.MMICommon.Tools
             }
             else
             {
-                if (Platform.CPU == PlatformEnum.CPUType.AM335x)
+                if (Platform.CPU == Platform.ECPUType.AM335x)
                 {
                     TouchCalibrate();
                     return true;

@@ -3,12 +3,11 @@ using System.Text;
 using System.IO;
 
 using ICSharpCode.SharpZipLib.Zip;
-using ICSharpCode.SharpZipLib.Checksums;
 using Calleno.OpenCNC;
 
 namespace Calleno.MMICommon.Tools
 {
-	class ZipFunc
+	public class ZipFunc
 	{
 		private const int MAXCOMMENT = 200;
 

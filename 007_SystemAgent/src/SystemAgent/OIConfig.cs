@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using OpenNETCF.Win32;
-using Calleno.MMICommon.Tools.CE;
+using Calleno.MMICommon.Tools;
 
 namespace SystemAgent
 {
@@ -65,7 +65,7 @@ namespace SystemAgent
                 case EPackageType.DiskC:
                 case EPackageType.DiskC_DiskA:
                 case EPackageType.CNC:
-                    Reg_Node = RegKey.DumpCNC(xmlOI);
+                    Reg_Node = CE.RegKey.DumpCNC(xmlOI);
                     break;
                 default:
                     break;

@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using Calleno.MMICommon;
+using Tools = Calleno.MMICommon.Tools;
 
 
 namespace SystemAgent

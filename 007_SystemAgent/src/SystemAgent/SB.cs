@@ -3,6 +3,8 @@ using System.IO;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using Calleno.MMICommon;
+using Tools = Calleno.MMICommon.Tools;
+using Install_Backup = Calleno.MMICommon.Install_Backup;
 
 namespace SystemAgent
 {
@@ -625,7 +627,7 @@ namespace SystemAgent
 			{
 				string cncmonce_exe = @"\DiskC\Shared\Dotnet\cncmonce.exe";
 				Calleno.MMICommon.Tools.Disk.File.CheckAndExecute(@"\DiskC\Shared\Dotnet\OpenInstaller.exe",
-					strRestoreZip + " " + cncmonce_exe);
+					"\"" + strRestoreZip + "\" \"" + cncmonce_exe + "\"");
 			}
 			else
 			{
@@ -838,8 +840,7 @@ namespace SystemAgent
 		private static string PackCncPackage(ref string strMsg)
 		{
 			string strZipFile;
-			// No separator is added, so this gives "\DiskCOpenInstallerConfigurationFile.xml".
-			string strDiskC_xml = @"\DiskC" + m_strPackageXML;
+			string strDiskC_xml = @"\DiskC\" + m_strPackageXML;
 
 			List<string> lstSrc = new List<string>();
 			List<string> lstTarget = new List<string>();

@@ -69,7 +69,7 @@ namespace ObmeTec
         {
             while (true)
             {
-                Message msgOut = new Message();
+                System.MessagingCE.Message msgOut = new System.MessagingCE.Message();
                 ReadWriteResult rwr = m_SB_MsgQue.Receive(msgOut, INFINITE);
                 if (rwr == ReadWriteResult.InvalidHandle)
                 {
@@ -193,7 +193,7 @@ namespace ObmeTec
         {
             try
             {
-                Process prc = Process.Start(filePath, parameters);
+                Process prc = Process.Start(filePath, parameters == null ? null : "\"" + parameters + "\"");
                 prc.WaitForExit();
             }
             catch (Exception ex)

@@ -1,11 +1,10 @@
 using System;
-using ScreenBase;
+using HintEventArgs = Calleno.MMICommon.ScreenBase.HintEventArgs;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 using System.Windows.Forms;
 using CncMon;
 using System.IO;
-using Calleno.OpenCNC.Panel.PageDiagnostic;
 
 
 namespace Calleno.MMICommon

@@ -1,6 +1,6 @@
 using System.Windows.Forms;
 using System.Drawing;
-using Calleno.MMICommon.Tools.CE;
+using Calleno.MMICommon.Tools;
 
 namespace SystemAgent.Page
 {

@@ -1,0 +1,345 @@
+// Stand-in for the controller's CNC kernel (reached through the SDK Calleno.OpenCNC): a table-based
+// simulated kernel. Every access is one text line (the same lines travel over TCP to the kernel server):
+//   GET t i | SET t i v | DUMP t i n | GETS t i | PUTS t i text | ALARM P|H | RAISE cls id text
+//   CMD START|HOLD|RESET|CLEARHINT | MAIN name | EXEC blocks | EVT | VER | FGET path | FPUT path base64
+//   FEXISTS path | LIST dir | RELOAD | SN | OPLOG id data | CLEAR t | DNC PUT blocks|SIZE|RESET
+// File paths without a drive ("\..." or "/...") are taken under \DiskC\UserTmp.
+// Tables t: P Param, T State, R R-register, C/S/I/O/A bits, D DebugVar, Y SystemVar (group*100000+i),
+// G RegistryVar, V GlobalVar, W workpiece frames mm (frame*10+axis), M/L mill/lathe tools (tool*20+field),
+// H precision records (record*10+field). State: 5 status, 6 mode, 7 start line, 9 run time s, 10 line,
+// 11 N number, 13 unit, 25 frame, 26 coordinate mode, 27 length comp, 101+ machine, 141+ relative, 181+ program
+// position (0.001 mm), 261+ decimals, 341+ axis load %. R701+ axis feed, R711+ command increment, R741+ position.
+// Blocks end at a line break or ';'. MAIN NETDNC runs the blocks queued by DNC PUT.
+// Answers: "OK [value]" or "ERR text". Param and RegistryVar live in Data\Param.dat: a 28-byte header
+// (signature 0x28000040, CRC, NumOfRecord, WriteCount, ModifiedTime, 6 reserved bytes) then one int per
+// record: Param n at record n, RegistryVar n at record RegBase+n.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading;
+
+namespace Calleno.OpenCNC
+{
+    internal class SimKernel
+    {
+        internal const int NumAxes = 3, RegBase = 20000, Records = 40000, HeadLen = 28;
+        internal const int StStatus = 5, StMode = 6, RegVersion = RegBase - 1;
+        static SimKernel local;
+        internal static SimKernel Local { get { lock (typeof(SimKernel)) return local ?? (local = new SimKernel()); } }
+
+        readonly object L = new object();
+        readonly Dictionary<char, Dictionary<long, double>> tab = new Dictionary<char, Dictionary<long, double>>();
+        readonly Dictionary<string, string> str = new Dictionary<string, string>();
+        readonly List<string> pending = new List<string>(), history = new List<string>();
+        readonly Queue<string> dnc = new Queue<string>();
+        const int DncSize = 65536;
+        bool dncRun;
+        internal int ParamSerial, AlarmSerial, ResetSerial;
+        string dataFile;
+        List<Tuple<int, string>> prog = new List<Tuple<int, string>>();
+        int pc;
+        List<double[]> path = new List<double[]>();
+        NcInterp ip = new NcInterp();
+        Thread runner;
+        bool hold;
+        DateTime started;
+        static readonly CultureInfo IC = CultureInfo.InvariantCulture;
+
+        internal SimKernel()
+        {
+            dataFile = OcSettings.Host(Cnc.LookupDirs("Data") + "\\Param.dat");
+            for (int a = 0; a < NumAxes; a++) Put('T', 261 + a, 3);
+            Put('T', 25, 1); Put('T', 26, (int)StateDef.CoordSystem.G69); Put('T', 27, (int)StateDef.RadiusComp.G49);
+            Put('T', StMode, (int)Cnc.ECncMode.Auto);
+            Put('P', 3, OcSettings.Get("MachineType", "mill") == "lathe" ? 2 : 0);
+            foreach (var kv in OcSettings.All)
+                if (kv.Key.StartsWith("Param.", StringComparison.OrdinalIgnoreCase))
+                    Put('P', long.Parse(kv.Key.Substring(6)), double.Parse(kv.Value, IC));
+            try
+            {
+                if (File.Exists(dataFile)) Load();
+                else
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(dataFile));
+                    var b = new byte[HeadLen + Records * 4];
+                    BitConverter.GetBytes(0x28000040).CopyTo(b, 0);
+                    BitConverter.GetBytes(Records).CopyTo(b, 8);
+                    foreach (var kv in T('P')) BitConverter.GetBytes((int)kv.Value).CopyTo(b, HeadLen + (int)kv.Key * 4);
+                    File.WriteAllBytes(dataFile, b);
+                }
+            }
+            catch (Exception) { dataFile = null; }
+        }
+
+        void Load()
+        {
+            byte[] b = File.ReadAllBytes(dataFile);
+            int n = Math.Min(BitConverter.ToInt32(b, 8), (b.Length - HeadLen) / 4);
+            if (BitConverter.ToInt32(b, 0) != 0x28000040) return;
+            for (int i = 0; i < n; i++)
+            {
+                int v = BitConverter.ToInt32(b, HeadLen + i * 4);
+                if (i < RegBase) Put('P', i, v); else Put('G', i - RegBase, v);
+            }
+            ParamSerial++;
+        }
+
+        static string FilePath(string p)
+        {
+            p = p.Trim();
+            return OcSettings.Host(p.StartsWith("\\") || p.StartsWith("/") ? p : Cnc.LookupDirs("Shared") + "\\UserTmp\\" + p);
+        }
+
+        Dictionary<long, double> T(char t)
+        {
+            Dictionary<long, double> d;
+            if (!tab.TryGetValue(t, out d)) tab[t] = d = new Dictionary<long, double>();
+            return d;
+        }
+
+        internal bool Has(char t, long i) { lock (L) return T(t).ContainsKey(i); }
+
+        internal double Get(char t, long i) { double v; lock (L) return T(t).TryGetValue(i, out v) ? v : 0; }
+
+        void Put(char t, long i, double v) { T(t)[i] = v; }
+
+        void Persist(long rec, int v)
+        {
+            if (dataFile == null || rec < 0 || rec >= Records) return;
+            try
+            {
+                using (var f = new FileStream(dataFile, FileMode.Open, FileAccess.ReadWrite))
+                {
+                    var h = new byte[HeadLen];
+                    f.Read(h, 0, HeadLen);
+                    BitConverter.GetBytes(BitConverter.ToInt32(h, 12) + 1).CopyTo(h, 12);
+                    BitConverter.GetBytes((int)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds).CopyTo(h, 16);
+                    f.Position = 0; f.Write(h, 0, HeadLen);
+                    f.Position = HeadLen + rec * 4; f.Write(BitConverter.GetBytes(v), 0, 4);
+                }
+            }
+            catch (IOException) { }
+        }
+
+        internal void Set(char t, long i, double v)
+        {
+            lock (L)
+            {
+                double old = Get(t, i);
+                Put(t, i, v);
+                if (t == 'P') { ParamSerial++; Persist(i, (int)v); }
+                if (t == 'G') Persist(RegBase + i, (int)v);
+                if (t == 'G' && i != RegVersion && Get('G', RegVersion) == 0) Set('G', RegVersion, 1);
+                if (t == 'R' && i == 520 && ((int)old & 1) == 0 && ((int)v & 1) == 1)
+                {
+                    Main(string.Format("O{0:0000}", (int)Get('R', 522)));
+                    Start();
+                }
+            }
+        }
+
+        static string F(double v) { return v.ToString("R", IC); }
+
+        internal string Handle(string line)
+        {
+            string[] a = line.Split(new[] { ' ' }, 4);
+            try
+            {
+                lock (L)
+                {
+                    char t = a.Length > 1 && a[1].Length > 0 ? a[1][0] : ' ';
+                    string rest = line.Length > a[0].Length ? line.Substring(a[0].Length + 1) : "";
+                    switch (a[0])
+                    {
+                        case "GET": { double v; return T(t).TryGetValue(long.Parse(a[2]), out v) ? "OK " + F(v) : "OK"; }
+                        case "SET": Set(t, long.Parse(a[2]), double.Parse(a[3], IC)); return "OK";
+                        case "DUMP":
+                            long s = long.Parse(a[2]);
+                            return "OK " + string.Join(" ", Enumerable.Range(0, int.Parse(a[3])).Select(k => F(Get(t, s + k))));
+                        case "GETS": { string v; return "OK " + (str.TryGetValue(a[1] + a[2], out v) ? v : ""); }
+                        case "PUTS": str[a[1] + a[2]] = a.Length > 3 ? a[3] : ""; return "OK";
+                        case "ALARM": return "OK " + string.Join("\t", t == 'H' ? history : pending);
+                        case "RAISE": Raise(int.Parse(a[1]), int.Parse(a[2]), a.Length > 3 ? a[3] : ""); return "OK";
+                        case "CMD":
+                            if (a[1] == "START") Start();
+                            else if (a[1] == "HOLD") { if (runner != null) { hold = true; Status(Cnc.ECncStatus.FeedHold); } }
+                            else if (a[1] == "RESET") Reset();
+                            else if (a[1] == "CLEARHINT") { pending.RemoveAll(e => e.StartsWith((int)EAlarmClassID.MSG + ",") || e.StartsWith((int)EAlarmClassID.PLCH + ",")); AlarmSerial++; }
+                            return "OK";
+                        case "CLEAR": T(t).Clear(); return "OK";
+                        case "DNC":
+                            if (a[1] == "PUT") foreach (var b in Blocks(line.Substring(8))) dnc.Enqueue(b.Item2);
+                            else if (a[1] == "RESET") dnc.Clear();
+                            return "OK " + (DncSize - dnc.Sum(b => b.Length + 1));
+                        case "OPLOG":
+                            if (dataFile != null)
+                                using (var f = new FileStream(OcSettings.Host(Cnc.LookupDirs("Log") + "\\OPLog.dat"), FileMode.Append))
+                                {
+                                    f.Write(BitConverter.GetBytes(ushort.Parse(a[1])), 0, 2);
+                                    f.Write(BitConverter.GetBytes(ushort.Parse(a[2])), 0, 2);
+                                }
+                            return "OK";
+                        case "MAIN": return Main(rest) ? "OK" : "ERR no program";
+                        case "EXEC": return Exec(Blocks(rest)) ? "OK" : "ERR busy";
+                        case "EVT": return string.Format("OK {0} {1} {2} {3} {4}", Get('T', StStatus), Get('T', StMode), AlarmSerial, ParamSerial, ResetSerial);
+                        case "FGET": { string p = FilePath(rest); return File.Exists(p) ? "OK " + Convert.ToBase64String(File.ReadAllBytes(p)) : "ERR no file"; }
+                        case "FPUT":
+                            {
+                                int k = rest.LastIndexOf(' ');
+                                string p = FilePath(rest.Substring(0, k)), d = Path.GetDirectoryName(p);
+                                if (d != "") Directory.CreateDirectory(d);
+                                File.WriteAllBytes(p, Convert.FromBase64String(rest.Substring(k + 1)));
+                                return "OK";
+                            }
+                        case "VER": return "OK " + typeof(SimKernel).Assembly.GetName().Version;
+                        case "FEXISTS": return "OK " + (File.Exists(FilePath(rest)) ? 1 : 0);
+                        case "LIST":
+                            {
+                                string d = FilePath(rest);
+                                return "OK " + (Directory.Exists(d) ? string.Join("\t", Directory.GetFiles(d).Select(f => rest + "\\" + Path.GetFileName(f))) : "");
+                            }
+                        case "RELOAD": if (dataFile != null) Load(); return "OK";
+                        case "SN": return "OK " + OcSettings.Get("SerialNo");
+                    }
+                }
+                return "ERR unknown";
+            }
+            catch (Exception e) { return "ERR " + e.Message.Replace('\n', ' '); }
+        }
+
+        internal void Raise(int cls, int id, string text)
+        {
+            lock (L)
+            {
+                string e = string.Format("{0},{1},{2},{3}", cls, id, DateTime.Now.Ticks, text.Replace('\t', ' '));
+                pending.Add(e); history.Insert(0, e);
+                if (history.Count > 200) history.RemoveAt(200);
+                AlarmSerial++;
+                Put('S', 31, 255);
+                if (runner != null) Stop(Cnc.ECncStatus.Idle);
+            }
+        }
+
+        void Status(Cnc.ECncStatus s) { Put('T', StStatus, (int)s); }
+
+        // (line number, block) pairs: blocks end at a line break or ';'.
+        static List<Tuple<int, string>> Blocks(string text)
+        {
+            var r = new List<Tuple<int, string>>();
+            string[] l = text.Replace("\\n", "\n").Split('\n');
+            for (int i = 0; i < l.Length; i++) foreach (string b in l[i].Split(';')) r.Add(Tuple.Create(i + 1, b));
+            return r;
+        }
+
+        bool Main(string name)
+        {
+            if (name == "NETDNC") { str["T0"] = str["T1"] = name; str["T2"] = ""; return true; }
+            string p = name.IndexOfAny(new[] { '\\', '/' }) < 0 ? Cnc.LookupDirs("NcFiles") + "\\" + name : name;
+            if (!File.Exists(OcSettings.Host(p))) { Raise((int)EAlarmClassID.COM, 1, "program not found: " + name); return false; }
+            str["T0"] = str["T1"] = Path.GetFileName(OcSettings.Host(p));
+            str["T2"] = p;
+            return true;
+        }
+
+        void Start()
+        {
+            if (runner != null) { if (hold) { hold = false; Status(Cnc.ECncStatus.Run); } return; }
+            if (pending.Count > 0) return;
+            string p;
+            str.TryGetValue("T2", out p);
+            if (p == "") { Exec(new List<Tuple<int, string>>(), true); return; }
+            if (p == null || !File.Exists(OcSettings.Host(p))) { Raise((int)EAlarmClassID.OP, 2, "no main program"); return; }
+            Exec(Blocks(File.ReadAllText(OcSettings.Host(p))));
+            int from = (int)Get('T', 7);
+            pc = Math.Max(0, prog.FindIndex(b => b.Item1 >= from));
+            Put('T', 7, 0);
+        }
+
+        bool Exec(List<Tuple<int, string>> lines, bool fromDnc = false)
+        {
+            if (runner != null) return false;
+            prog = lines; pc = 0; path.Clear(); hold = false; dncRun = fromDnc;
+            ip = new NcInterp { Pos = Enumerable.Range(0, 3).Select(k => Get('T', 101 + k) / 1000.0).ToArray() };
+            started = DateTime.Now;
+            Status(Cnc.ECncStatus.Run);
+            runner = new Thread(Run) { IsBackground = true, Name = "SimKernel" };
+            runner.Start();
+            return true;
+        }
+
+        void Reset()
+        {
+            pending.Clear(); ResetSerial++; AlarmSerial++;
+            Put('S', 31, 0);
+            Stop(Cnc.ECncStatus.Idle);
+        }
+
+        void Stop(Cnc.ECncStatus s)
+        {
+            runner = null; hold = false; path.Clear();
+            for (int k = 0; k < NumAxes; k++) { Put('R', 701 + k, 0); Put('R', 711 + k, 0); Put('T', 341 + k, 0); }
+            Status(s);
+        }
+
+        // Moves the axes along the program, 20 ms per tick, at the programmed feed (G0 at RapidFeed); after
+        // the last move the axes settle in position for 300 ms before the kernel is idle again.
+        void Run()
+        {
+            Thread me = Thread.CurrentThread;
+            DateTime settled = DateTime.MaxValue;
+            double rapid = OcSettings.Int("RapidFeed", 6000);
+            while (true)
+            {
+                Thread.Sleep(20);
+                lock (L)
+                {
+                    if (runner != me) return;
+                    if (hold) continue;
+                    if (DateTime.Now >= settled) { Stop(Cnc.ECncStatus.Idle); return; }
+                    Put('T', 9, (int)(DateTime.Now - started).TotalSeconds);
+                    double budget = (ip.Motion == 0 ? rapid : Math.Max(ip.Feed, 1)) / 60 * 0.02;
+                    var cur = Enumerable.Range(0, 3).Select(k => Get('T', 101 + k) / 1000.0).ToArray();
+                    var from = (double[])cur.Clone();
+                    bool done = settled != DateTime.MaxValue;
+                    while (!done && budget > 1e-12)
+                    {
+                        if (path.Count == 0)
+                        {
+                            if (dncRun && !ip.End && pc >= prog.Count)
+                            {
+                                if (dnc.Count == 0) break;
+                                prog.Add(Tuple.Create(prog.Count + 1, dnc.Dequeue()));
+                            }
+                            if (ip.End || pc >= prog.Count) { done = true; break; }
+                            path.AddRange(ip.Block(prog[pc].Item2));
+                            Put('T', 10, prog[pc++].Item1);
+                            if (ip.RegNo > 0) { Set('R', ip.RegNo, ip.RegValue); ip.RegNo = 0; }
+                            Put('T', 11, ip.SeqNo);
+                            if (ip.Error != null) { Raise((int)EAlarmClassID.COM, 3, ip.Error + " L" + pc); return; }
+                            if (path.Count == 0) continue;
+                            break;
+                        }
+                        double[] p = path[0];
+                        double d = Math.Sqrt(Enumerable.Range(0, 3).Sum(k => (p[k] - cur[k]) * (p[k] - cur[k])));
+                        if (d <= budget) { cur = p; path.RemoveAt(0); budget -= d; }
+                        else { for (int k = 0; k < 3; k++) cur[k] += (p[k] - cur[k]) * budget / d; budget = 0; }
+                    }
+                    for (int k = 0; k < NumAxes; k++)
+                    {
+                        int m = (int)Math.Round(cur[k] * 1000);
+                        Put('R', 701 + k, Math.Round(Math.Abs(cur[k] - from[k]) * 3000 * 1000));
+                        Put('R', 711 + k, m - Get('T', 101 + k));
+                        Put('R', 741 + k, m);
+                        Put('T', 341 + k, Math.Min(100, Math.Round(Math.Abs(m - Get('T', 101 + k)) / (rapid / 60 * 0.02 * 10))));
+                        Put('T', 101 + k, m);
+                        Put('T', 141 + k, m - Get('T', 221 + k));
+                        Put('T', 181 + k, m - Math.Round(1000 * (Get('W', k) + Get('W', (long)Get('T', 25) * 10 + k))));
+                    }
+                    if (done && settled == DateTime.MaxValue) settled = DateTime.Now.AddMilliseconds(300);
+                }
+            }
+        }
+    }
+}

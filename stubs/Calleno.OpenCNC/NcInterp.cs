@@ -1,0 +1,103 @@
+// Stand-in for the controller SDK Calleno.OpenCNC: the plain G-code interpreter shared by the simulated
+// kernel and OCSimuView. G0/G1/G2/G3 (G17/G18/G19 planes, R or I/J/K), G90/G91, X/Y/Z, F; M2/M30 end;
+// G10 L1000 P<n> R<v> sets PLC register R<n>; O/N words, '%', comments "(...)" and other words are skipped.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+
+namespace Calleno.OpenCNC
+{
+    internal class NcInterp
+    {
+        public double[] Pos = new double[3];
+        public int Motion, SeqNo, Plane = 17, RegNo, RegValue;
+        public double Feed = 1000;
+        public bool Abs = true, End;
+        public string Error;
+
+        // One line of blocks (separated by ';'): the points the tool passes (the last is the end point).
+        public List<double[]> Block(string line)
+        {
+            var pts = new List<double[]>();
+            foreach (string b in line.Split(';')) if (!End) pts.AddRange(Single(b));
+            return pts;
+        }
+
+        List<double[]> Single(string line)
+        {
+            var pts = new List<double[]>();
+            var w = new Dictionary<char, double>();
+            int m = Motion;
+            string s = line.ToUpperInvariant();
+            for (int i = 0; i < s.Length; i++)
+            {
+                char c = s[i];
+                if (c == '(') { int e = s.IndexOf(')', i); if (e < 0) break; i = e; continue; }
+                if (c < 'A' || c > 'Z') continue;
+                int j = i + 1;
+                while (j < s.Length && (char.IsDigit(s[j]) || s[j] == '.' || s[j] == '-' || s[j] == '+' || s[j] == ' ')) j++;
+                double v;
+                bool ok = double.TryParse(s.Substring(i + 1, j - i - 1).Replace(" ", ""), NumberStyles.Float, CultureInfo.InvariantCulture, out v);
+                i = j - 1;
+                if (!ok) continue;
+                if (c == 'G')
+                {
+                    int g = (int)v;
+                    if (g <= 3) m = g; else if (g == 90) Abs = true; else if (g == 91) Abs = false;
+                    else if (g >= 17 && g <= 19) Plane = g; else if (g == 10) w['g'] = 10;
+                }
+                else if (c == 'M') { if (v == 2 || v == 30) End = true; }
+                else if (c == 'N') SeqNo = (int)v;
+                else if (c == 'F') Feed = v;
+                else w[c] = v;
+            }
+            Motion = m;
+            double l, r;
+            if (w.ContainsKey('g') && w.TryGetValue('L', out l) && l == 1000 && w.TryGetValue('R', out r)) { RegNo = (int)w['P']; RegValue = (int)r; return pts; }
+            bool circle = m >= 2 && (w.ContainsKey('I') || w.ContainsKey('J') || w.ContainsKey('K'));
+            if (!circle && !w.ContainsKey('X') && !w.ContainsKey('Y') && !w.ContainsKey('Z')) return pts;
+            var t = (double[])Pos.Clone();
+            string ax = "XYZ";
+            for (int k = 0; k < 3; k++)
+                if (w.ContainsKey(ax[k])) t[k] = Abs ? w[ax[k]] : Pos[k] + w[ax[k]];
+            if (m >= 2) Arc(pts, t, m == 2, w);
+            pts.Add(t);
+            Pos = t;
+            return pts;
+        }
+
+        // Arc in the plane (a, b) with c the linear axis; offsets I/J/K name the centre.
+        void Arc(List<double[]> pts, double[] t, bool cw, Dictionary<char, double> w)
+        {
+            int a = Plane == 18 ? 2 : Plane == 19 ? 1 : 0, b = (a + 1) % 3, c = (a + 2) % 3;
+            string off = "IJK";
+            double x0 = Pos[a], y0 = Pos[b], cx, cy, r;
+            if (w.ContainsKey('R'))
+            {
+                r = w['R'];
+                double dx = t[a] - x0, dy = t[b] - y0, d = Math.Sqrt(dx * dx + dy * dy);
+                if (d == 0 || Math.Abs(r) * 2 < d - 1e-9) { Error = "arc radius"; return; }
+                double h = Math.Sqrt(Math.Max(0, r * r - d * d / 4)) * ((cw ^ r < 0) ? 1 : -1);
+                cx = x0 + dx / 2 + h * dy / d; cy = y0 + dy / 2 - h * dx / d;
+                r = Math.Abs(r);
+            }
+            else
+            {
+                double ci, cj;
+                w.TryGetValue(off[a], out ci); w.TryGetValue(off[b], out cj);
+                cx = x0 + ci; cy = y0 + cj; r = Math.Sqrt(ci * ci + cj * cj);
+            }
+            double a0 = Math.Atan2(y0 - cy, x0 - cx), a1 = Math.Atan2(t[b] - cy, t[a] - cx), sw = a1 - a0;
+            if (cw && sw >= -1e-9) sw -= 2 * Math.PI;
+            if (!cw && sw <= 1e-9) sw += 2 * Math.PI;
+            int n = Math.Max(2, (int)(Math.Abs(sw) / (Math.PI / 36)));
+            for (int k = 1; k < n; k++)
+            {
+                double an = a0 + sw * k / n;
+                var p = new double[3];
+                p[a] = cx + r * Math.Cos(an); p[b] = cy + r * Math.Sin(an); p[c] = Pos[c] + (t[c] - Pos[c]) * k / n;
+                pts.Add(p);
+            }
+        }
+    }
+}
