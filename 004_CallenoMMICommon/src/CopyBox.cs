@@ -358,7 +358,7 @@ namespace Calleno.MMICommon
 			
 			for(int i=0; i<szSrcList.Count; i++)
 			{
-				szDstList.Add(szSrcList[i].Replace(szSrcDir, szDstDir));
+				szDstList.Add(szSrcList[i].Replace('/', '\\').Replace(szSrcDir, szDstDir)); // szSrcDir comes with '\' only
 			}
 			
 			return szDstList;

@@ -215,23 +215,23 @@ namespace Calleno.MMICommon
         {
             // Each layout rectangle is read from the resource copy of ProgramEditor.xml and falls
             // back to the standard copy when it is not valid.
-            m_rect_single_OCT = CustomApi.GetPanelRectangle(Paths.Res.RePath("Common\\Appdata\\ProgramEditor.xml"), "Pan_SingleText");
+            m_rect_single_OCT = CustomApi.GetPanelRectangle(Paths.Res.RePath("Common\\AppData\\ProgramEditor.xml"), "Pan_SingleText");
             if (!m_rect_single_OCT.DataValid)
             {
-                m_rect_single_OCT = CustomApi.GetPanelRectangle(Paths.Res.Std.RePath("Common\\Appdata\\ProgramEditor.xml"), "Pan_SingleText");
+                m_rect_single_OCT = CustomApi.GetPanelRectangle(Paths.Res.Std.RePath("Common\\AppData\\ProgramEditor.xml"), "Pan_SingleText");
             }
-            m_rect_seprate_OCT1 = CustomApi.GetPanelRectangle(Paths.Res.RePath("Common\\Appdata\\ProgramEditor.xml"), "Pan_Text1");
+            m_rect_seprate_OCT1 = CustomApi.GetPanelRectangle(Paths.Res.RePath("Common\\AppData\\ProgramEditor.xml"), "Pan_Text1");
             if (!m_rect_seprate_OCT1.DataValid)
             {
-                m_rect_seprate_OCT1 = CustomApi.GetPanelRectangle(Paths.Res.Std.RePath("Common\\Appdata\\ProgramEditor.xml"), "Pan_Text1");
+                m_rect_seprate_OCT1 = CustomApi.GetPanelRectangle(Paths.Res.Std.RePath("Common\\AppData\\ProgramEditor.xml"), "Pan_Text1");
             }
-            m_rect_seprate_OCT2 = CustomApi.GetPanelRectangle(Paths.Res.RePath("Common\\Appdata\\ProgramEditor.xml"), "Pan_Text2");
+            m_rect_seprate_OCT2 = CustomApi.GetPanelRectangle(Paths.Res.RePath("Common\\AppData\\ProgramEditor.xml"), "Pan_Text2");
             if (!m_rect_seprate_OCT2.DataValid)
             {
-                m_rect_seprate_OCT2 = CustomApi.GetPanelRectangle(Paths.Res.Std.RePath("Common\\Appdata\\ProgramEditor.xml"), "Pan_Text2");
+                m_rect_seprate_OCT2 = CustomApi.GetPanelRectangle(Paths.Res.Std.RePath("Common\\AppData\\ProgramEditor.xml"), "Pan_Text2");
             }
 
-            LoadPage_ExtComp(OCB_Program, Paths.Res.RePath("Common\\Appdata\\ProgramEditor.xml"), true);
+            LoadPage_ExtComp(OCB_Program, Paths.Res.RePath("Common\\AppData\\ProgramEditor.xml"), true);
             InitialOCText();
         }
 

@@ -728,7 +728,8 @@ namespace Calleno.MMICommon
         {
             string Action = e.Action.ToUpper();
             RaiseSwitchScreen(this, false);
-            // Strips the 10-character "CUSTOMXML_" prefix; the rest is upper-cased.
+            // Strips the 10-character "CUSTOMXML_" prefix; the rest is upper-cased to pick the branch,
+            // while the page is loaded by its name as written (file names keep their case).
             string fileName = Action.Substring(10, Action.Length - 10);
             if (ActivePanel != null)
             {
@@ -796,7 +797,7 @@ namespace Calleno.MMICommon
                 SwitchToBrowser();
                 OCB_CustomXml.Enabled = true;
                 DeleteExtComponent();
-                IsDotnetExtension = LoadPage_ExtComp(OCB_CustomXml, Paths.Res.RePath("\\Common\\AppData\\" + fileName), true);
+                IsDotnetExtension = LoadPage_ExtComp(OCB_CustomXml, Paths.Res.RePath("\\Common\\AppData\\" + e.Action.Substring(10)), true);
                 DoShow(this);
                 OCB_CustomXml.UpdateCoordData(IsDotnetExtension);
                 XmlName = fileName;

@@ -1,6 +1,6 @@
 // Stand-in for the controller SDK Calleno.OpenCNC: AuthoManager, a plain sign-in with users and rights
 // kept in the file named by Users in OpenCNC.ini, one user a line: name TAB password TAB action=value;...
-// "U" is the built-in end user (empty password) and the user after log-out. Rights: 0 closed; for "Edit..."
+// "U" is the built-in end user (empty password); "DEFAULT" (nobody logged in) has the rights of "U". Rights: 0 closed; for "Edit..."
 // actions (SetType.Both) 1 open; for others 1 display only, 2 open; an action without a value is open.
 // Forgotten passwords are not reset by the stand-in (no reset key is accepted).
 using System;
@@ -22,7 +22,7 @@ namespace Calleno.OpenCNC
 
         class User { public string Pwd = ""; public Dictionary<string, int> Rights = new Dictionary<string, int>(); }
         static Dictionary<string, User> users;
-        static string current = "U";
+        static string current = "DEFAULT";
         static readonly Random rnd = new Random();
 
         static string FileName { get { return OcSettings.Host(OcSettings.Get("Users", "\\DiskC\\OpenCNC\\Data\\Users.txt")); } }
@@ -70,13 +70,13 @@ namespace Calleno.OpenCNC
         {
             User u;
             int v;
-            if (!Users.TryGetValue(current, out u) || !u.Rights.TryGetValue(action, out v)) return true;
+            if (!Users.TryGetValue(current == "DEFAULT" ? "U" : current, out u) || !u.Rights.TryGetValue(action, out v)) return true;
             return v == (GetItemSetType(action) == AuthActionTable.SetType.Both ? 1 : 2);
         }
 
         public static List<string> GetActionList()
         {
-            return Users.Values.SelectMany(u => u.Rights.Keys).Concat(new[] {
+            return Users.Values.SelectMany(u => u.Rights.Keys).Concat(OcSettings.Get("AuthActions").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)).Concat(new[] {
                 "EditAcumPartCount", "EditAuthority", "EditAutoCenter", "EditAutoToolInpMode", "EditHSHPLevel", "EditHSHPParam",
                 "EditKernelServer", "EditNetworkSet", "EditProgram", "EditRemoteServer", "EditRequiredPartCount", "EditSerialTuningParam",
                 "EditSystemSet", "EditToolSet", "EditTotalAcumPartCount", "EditWorkPiece", "EditWorkShift" }).Distinct().OrderBy(a => a).ToList();
@@ -107,12 +107,12 @@ namespace Calleno.OpenCNC
             return true;
         }
 
-        public static void LogOut() { current = "U"; Changed(); }
+        public static void LogOut() { current = "DEFAULT"; Changed(); }
 
         public static bool ChangePassword(string now, string pwd, string confirm, ref string msg)
         {
-            User u = Users[current];
-            if (u.Pwd != now || pwd != confirm) { msg = ResMap.Lookup("Autho::PasswordError"); return false; }
+            User u;
+            if (!Users.TryGetValue(current, out u) || u.Pwd != now || pwd != confirm) { msg = ResMap.Lookup("Autho::PasswordError"); return false; }
             u.Pwd = pwd;
             return Save();
         }

@@ -38,7 +38,7 @@ namespace Calleno.OpenCNC
 
     public class TWorkpieceFrame
     {
-        public double[] Origin = new double[SimKernel.NumAxes];
+        public double[] Origin = new double[16];
     }
 
     public class TPrecisionRecord
@@ -91,13 +91,20 @@ namespace Calleno.OpenCNC
         public partial class ParamTable
         {
             internal ParamTable(char t) : base(t) { }
-            // Every parameter number the kernel keeps, with the range of a 32-bit value.
+            // Every parameter number the kernel keeps; ranges from OpenCNC.ini "ParamRange.<n>[-<m>]=lo~hi"
+            // (default -99999999~99999999).
             public TParamSpec[] GetSchema()
             {
-                return Enumerable.Range(1, SimKernel.RegBase - 1).Select(n => new TParamSpec { No = n, LBound = int.MinValue, UBound = int.MaxValue, Title = "Pr" + n }).ToArray();
+                var s = Enumerable.Range(1, SimKernel.RegBase - 1).Select(n => new TParamSpec { No = n, LBound = -99999999, UBound = 99999999, Title = "Pr" + n }).ToArray();
+                foreach (var kv in OcSettings.All.Where(e => e.Key.StartsWith("ParamRange.", StringComparison.OrdinalIgnoreCase)))
+                {
+                    int[] n = kv.Key.Substring(11).Split('-').Select(int.Parse).ToArray(), r = kv.Value.Split('~').Select(int.Parse).ToArray();
+                    for (int i = n[0]; i <= n[n.Length - 1] && i <= s.Length; i++) { s[i - 1].LBound = r[0]; s[i - 1].UBound = r[1]; }
+                }
+                return s;
             }
-            public int SpeedLevel { get { return this[3240]; } set { this[3240] = value; } }
-            public int SmoothLevel { get { return this[3241]; } set { this[3241] = value; } }
+            public int SpeedLevel { get { return this[3232]; } set { this[3232] = value; } }
+            public int SmoothLevel { get { return this[3233]; } set { this[3233] = value; } }
         }
 
         public class TableParamData
@@ -128,13 +135,14 @@ namespace Calleno.OpenCNC
         public static string AutoProgramName { get { return GetS('N', 1); } set { PutS('N', 1, value); } }
         public static string EditProgramName { get { return GetS('N', 0); } set { PutS('N', 0, value); } }
         public static bool ExecuteBlocks(string blocks) { return Ok("EXEC " + (blocks ?? "").Replace("\r", "").Replace("\n", "\\n")) != null; }
-        public static void PutStartSequenceNo(int seqNo, int lineNo) { Set('T', 7, lineNo); }
-        public static void PutStartSequenceNoEx(int group, int seqNo, int lineNo) { Set('T', 7, lineNo); }
+        // The next cycle start of the main program begins at the 0-based line lineNo.
+        public static void PutStartSequenceNo(int seqNo, int lineNo) { Set('T', 7, lineNo + 1); }
+        public static void PutStartSequenceNoEx(int group, int seqNo, int lineNo) { Set('T', 7, lineNo + 1); }
         public static void NcSetMachinePosition(int axis, int position) { Set('T', 100 + axis, position); }
         public static void ClearHint() { Call("CMD CLEARHINT"); }
         public static void NcStartControlSystem() { if (!OcApiTCP.IsTCPMode()) SimKernel.Local.ToString(); }
-        public static void RestorePrecisionParamDefault() { Call("CLEAR H"); }
-        public static void RestoreQuickParamDefault() { Call("CLEAR H"); }
+        public static void RestorePrecisionParamDefault() { Call("HDEFAULT"); }
+        public static void RestoreQuickParamDefault() { Call("HDEFAULT"); }
 
         public static class DNC
         {
@@ -230,14 +238,16 @@ namespace Calleno.OpenCNC
         {
             public TWorkpieceFrame this[int i]
             {
-                get { return new TWorkpieceFrame { Origin = DumpD('W', i * 10, SimKernel.NumAxes) }; }
-                set { for (int k = 0; k < SimKernel.NumAxes; k++) Set('W', i * 10 + k, value.Origin[k]); }
+                get { return new TWorkpieceFrame { Origin = DumpD('W', i * 20, 16) }; }
+                set { for (int k = 0; k < 16; k++) Set('W', i * 20 + k, value.Origin[k]); }
             }
         }
 
         public static readonly FrameTable WorkpieceFrame = new FrameTable();
 
-        // Precision records: H record*10 + field; QuickLV1/QuickLV9 are records 11 and 19.
+        // Precision records: H record*10 + field (levels 1..10, QuickLV1/QuickLV9 records 11 and 19); the
+        // defaults come from OpenCNC.ini "Precision.<record>" or "Precision" (7 values: CuttingTA,BellShapeTA,
+        // PostTA,CornerFeedrate,ArcRefFeedrate,RadialCmpsEnable,CuttingTOL).
         public class PrecisionTable
         {
             public TPrecisionRecord this[int i]

@@ -5,8 +5,8 @@ namespace Calleno.OpenCNC
     public static class StateDef
     {
         public enum Idx { CurrentToolNum = 2, CoordSystem = 26, RadiusComp = 27 }
-        public enum CoordSystem { G0068002 = 68002, G69 = 69000 }
-        public enum RadiusComp { G43 = 43000, G43004 = 43004, G49 = 49000 }
+        public enum CoordSystem { G0068002 = 68002, G69 = 69 }
+        public enum RadiusComp { G43 = 43, G43004 = 43004, G49 = 49 }
     }
 
     public enum StateItem { MachinePosition_Z = 103, AxisDecimalDigit = 261 }

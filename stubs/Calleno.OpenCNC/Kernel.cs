@@ -2,13 +2,15 @@
 // simulated kernel. Every access is one text line (the same lines travel over TCP to the kernel server):
 //   GET t i | SET t i v | DUMP t i n | GETS t i | PUTS t i text | ALARM P|H | RAISE cls id text
 //   CMD START|HOLD|RESET|CLEARHINT | MAIN name | EXEC blocks | EVT | VER | FGET path | FPUT path base64
-//   FEXISTS path | LIST dir | RELOAD | SN | OPLOG id data | CLEAR t | DNC PUT blocks|SIZE|RESET
+//   FEXISTS path | LIST dir | RELOAD | HDEFAULT | SN | OPLOG id data | DNC PUT blocks|SIZE|RESET
 // File paths without a drive ("\..." or "/...") are taken under \DiskC\UserTmp.
 // Tables t: P Param, T State, R R-register, C/S/I/O/A bits, D DebugVar, Y SystemVar (group*100000+i),
-// G RegistryVar, V GlobalVar, W workpiece frames mm (frame*10+axis), M/L mill/lathe tools (tool*20+field),
+// G RegistryVar, V GlobalVar, W workpiece frames mm (frame*20+axis), M/L mill/lathe tools (tool*20+field),
 // H precision records (record*10+field). State: 5 status, 6 mode, 7 start line, 9 run time s, 10 line,
 // 11 N number, 13 unit, 25 frame, 26 coordinate mode, 27 length comp, 101+ machine, 141+ relative, 181+ program
-// position (0.001 mm), 261+ decimals, 341+ axis load %. R701+ axis feed, R711+ command increment, R741+ position.
+// position (0.001 mm), 261+ decimals, 341+ axis load %. R701+ axis feed, R711+ command increment, R741+ and
+// R31/R32 position, R13 mode (3 MDI: CMD START runs NcFiles\MDIBlock), R1000 parts made in Auto, R1002 parts
+// required (S34 when reached), S16+ axis homed, S31 alarm; SystemVar 1/1622 line.
 // Blocks end at a line break or ';'. MAIN NETDNC runs the blocks queued by DNC PUT.
 // Answers: "OK [value]" or "ERR text". Param and RegistryVar live in Data\Param.dat: a 28-byte header
 // (signature 0x28000040, CRC, NumOfRecord, WriteCount, ModifiedTime, 6 reserved bytes) then one int per
@@ -43,7 +45,7 @@ namespace Calleno.OpenCNC
         List<double[]> path = new List<double[]>();
         NcInterp ip = new NcInterp();
         Thread runner;
-        bool hold;
+        bool hold, part;
         DateTime started;
         static readonly CultureInfo IC = CultureInfo.InvariantCulture;
 
@@ -54,6 +56,7 @@ namespace Calleno.OpenCNC
             Put('T', 25, 1); Put('T', 26, (int)StateDef.CoordSystem.G69); Put('T', 27, (int)StateDef.RadiusComp.G49);
             Put('T', StMode, (int)Cnc.ECncMode.Auto);
             Put('P', 3, OcSettings.Get("MachineType", "mill") == "lathe" ? 2 : 0);
+            PrecisionDefaults();
             foreach (var kv in OcSettings.All)
                 if (kv.Key.StartsWith("Param.", StringComparison.OrdinalIgnoreCase))
                     Put('P', long.Parse(kv.Key.Substring(6)), double.Parse(kv.Value, IC));
@@ -71,6 +74,17 @@ namespace Calleno.OpenCNC
                 }
             }
             catch (Exception) { dataFile = null; }
+            // S16+i: axis i homed; an axis with an absolute encoder (Pr261+i) waits for NcSetMachinePosition.
+            for (int a = 0; a < NumAxes; a++) Put('S', 16 + a, Get('P', 261 + a) != 0 ? 0 : 255);
+        }
+
+        void PrecisionDefaults()
+        {
+            for (int r = 0; r < 20; r++)
+            {
+                string[] v = OcSettings.Get("Precision." + r, OcSettings.Get("Precision")).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                for (int k = 0; k < v.Length; k++) Put('H', r * 10 + k, double.Parse(v[k], IC));
+            }
         }
 
         void Load()
@@ -132,6 +146,9 @@ namespace Calleno.OpenCNC
                 if (t == 'P') { ParamSerial++; Persist(i, (int)v); }
                 if (t == 'G') Persist(RegBase + i, (int)v);
                 if (t == 'G' && i != RegVersion && Get('G', RegVersion) == 0) Set('G', RegVersion, 1);
+                if (t == 'T' && i > 100 && i <= 100 + NumAxes) Put('S', 15 + i - 100, 255);
+                if (t == 'R' && i == 13) Put('T', StMode, (int)(v == 3 ? Cnc.ECncMode.Mdi : Cnc.ECncMode.Auto));
+                if (t == 'R' && (i == 1000 || i == 1002)) PartCount(0);
                 if (t == 'R' && i == 520 && ((int)old & 1) == 0 && ((int)v & 1) == 1)
                 {
                     Main(string.Format("O{0:0000}", (int)Get('R', 522)));
@@ -168,7 +185,6 @@ namespace Calleno.OpenCNC
                             else if (a[1] == "RESET") Reset();
                             else if (a[1] == "CLEARHINT") { pending.RemoveAll(e => e.StartsWith((int)EAlarmClassID.MSG + ",") || e.StartsWith((int)EAlarmClassID.PLCH + ",")); AlarmSerial++; }
                             return "OK";
-                        case "CLEAR": T(t).Clear(); return "OK";
                         case "DNC":
                             if (a[1] == "PUT") foreach (var b in Blocks(line.Substring(8))) dnc.Enqueue(b.Item2);
                             else if (a[1] == "RESET") dnc.Clear();
@@ -201,6 +217,7 @@ namespace Calleno.OpenCNC
                                 return "OK " + (Directory.Exists(d) ? string.Join("\t", Directory.GetFiles(d).Select(f => rest + "\\" + Path.GetFileName(f))) : "");
                             }
                         case "RELOAD": if (dataFile != null) Load(); return "OK";
+                        case "HDEFAULT": PrecisionDefaults(); return "OK";
                         case "SN": return "OK " + OcSettings.Get("SerialNo");
                     }
                 }
@@ -224,6 +241,14 @@ namespace Calleno.OpenCNC
 
         void Status(Cnc.ECncStatus s) { Put('T', StStatus, (int)s); }
 
+        // Parts made since the program was selected (R1000); S34 while the required count (R1002) is reached.
+        void PartCount(int add)
+        {
+            double n = Get('R', 1000) + add, need = Get('R', 1002);
+            Put('R', 1000, n);
+            Put('S', 34, need > 0 && n >= need ? 255 : 0);
+        }
+
         // (line number, block) pairs: blocks end at a line break or ';'.
         static List<Tuple<int, string>> Blocks(string text)
         {
@@ -235,10 +260,11 @@ namespace Calleno.OpenCNC
 
         bool Main(string name)
         {
-            if (name == "NETDNC") { str["T0"] = str["T1"] = name; str["T2"] = ""; return true; }
+            if (name == "") { str.Remove("T2"); str["T0"] = str["T1"] = str["N1"] = ""; return true; }
+            if (name == "NETDNC") { str["T0"] = str["T1"] = str["N1"] = name; str["T2"] = ""; return true; }
             string p = name.IndexOfAny(new[] { '\\', '/' }) < 0 ? Cnc.LookupDirs("NcFiles") + "\\" + name : name;
             if (!File.Exists(OcSettings.Host(p))) { Raise((int)EAlarmClassID.COM, 1, "program not found: " + name); return false; }
-            str["T0"] = str["T1"] = Path.GetFileName(OcSettings.Host(p));
+            str["T0"] = str["T1"] = str["N1"] = Path.GetFileName(OcSettings.Host(p));
             str["T2"] = p;
             return true;
         }
@@ -249,9 +275,12 @@ namespace Calleno.OpenCNC
             if (pending.Count > 0) return;
             string p;
             str.TryGetValue("T2", out p);
+            bool mdi = Get('T', StMode) == (int)Cnc.ECncMode.Mdi;
+            if (mdi) { p = Cnc.LookupDirs("NcFiles") + "\\MDIBlock"; str["T1"] = "MDIBlock"; }
             if (p == "") { Exec(new List<Tuple<int, string>>(), true); return; }
             if (p == null || !File.Exists(OcSettings.Host(p))) { Raise((int)EAlarmClassID.OP, 2, "no main program"); return; }
             Exec(Blocks(File.ReadAllText(OcSettings.Host(p))));
+            part = !mdi;
             int from = (int)Get('T', 7);
             pc = Math.Max(0, prog.FindIndex(b => b.Item1 >= from));
             Put('T', 7, 0);
@@ -260,8 +289,9 @@ namespace Calleno.OpenCNC
         bool Exec(List<Tuple<int, string>> lines, bool fromDnc = false)
         {
             if (runner != null) return false;
-            prog = lines; pc = 0; path.Clear(); hold = false; dncRun = fromDnc;
-            ip = new NcInterp { Pos = Enumerable.Range(0, 3).Select(k => Get('T', 101 + k) / 1000.0).ToArray() };
+            prog = lines; pc = 0; path.Clear(); hold = part = false; dncRun = fromDnc;
+            var off = Enumerable.Range(0, 3).Select(k => Get('W', k) + Get('W', (long)Get('T', 25) * 20 + k)).ToArray();
+            ip = new NcInterp { Off = off, Pos = Enumerable.Range(0, 3).Select(k => Get('T', 101 + k) / 1000.0 - off[k]).ToArray() };
             started = DateTime.Now;
             Status(Cnc.ECncStatus.Run);
             runner = new Thread(Run) { IsBackground = true, Name = "SimKernel" };
@@ -272,13 +302,15 @@ namespace Calleno.OpenCNC
         void Reset()
         {
             pending.Clear(); ResetSerial++; AlarmSerial++;
-            Put('S', 31, 0);
+            Put('S', 31, 0); Put('S', 34, 0);
             Stop(Cnc.ECncStatus.Idle);
         }
 
         void Stop(Cnc.ECncStatus s)
         {
             runner = null; hold = false; path.Clear();
+            string main;
+            if (str.TryGetValue("T0", out main)) str["T1"] = main;
             for (int k = 0; k < NumAxes; k++) { Put('R', 701 + k, 0); Put('R', 711 + k, 0); Put('T', 341 + k, 0); }
             Status(s);
         }
@@ -300,7 +332,7 @@ namespace Calleno.OpenCNC
                     if (DateTime.Now >= settled) { Stop(Cnc.ECncStatus.Idle); return; }
                     Put('T', 9, (int)(DateTime.Now - started).TotalSeconds);
                     double budget = (ip.Motion == 0 ? rapid : Math.Max(ip.Feed, 1)) / 60 * 0.02;
-                    var cur = Enumerable.Range(0, 3).Select(k => Get('T', 101 + k) / 1000.0).ToArray();
+                    var cur = Enumerable.Range(0, 3).Select(k => Get('T', 101 + k) / 1000.0 - ip.Off[k]).ToArray();
                     var from = (double[])cur.Clone();
                     bool done = settled != DateTime.MaxValue;
                     while (!done && budget > 1e-12)
@@ -314,12 +346,11 @@ namespace Calleno.OpenCNC
                             }
                             if (ip.End || pc >= prog.Count) { done = true; break; }
                             path.AddRange(ip.Block(prog[pc].Item2));
-                            Put('T', 10, prog[pc++].Item1);
-                            if (ip.RegNo > 0) { Set('R', ip.RegNo, ip.RegValue); ip.RegNo = 0; }
+                            Put('T', 10, prog[pc].Item1); Put('Y', 101622, prog[pc++].Item1);
+                            foreach (var w in ip.Writes) if (w.Item1 == 'R') Set('R', w.Item2, w.Item3); else Put(w.Item1, w.Item2, w.Item3);
                             Put('T', 11, ip.SeqNo);
                             if (ip.Error != null) { Raise((int)EAlarmClassID.COM, 3, ip.Error + " L" + pc); return; }
-                            if (path.Count == 0) continue;
-                            break;
+                            continue;
                         }
                         double[] p = path[0];
                         double d = Math.Sqrt(Enumerable.Range(0, 3).Sum(k => (p[k] - cur[k]) * (p[k] - cur[k])));
@@ -328,16 +359,21 @@ namespace Calleno.OpenCNC
                     }
                     for (int k = 0; k < NumAxes; k++)
                     {
-                        int m = (int)Math.Round(cur[k] * 1000);
+                        int m = (int)Math.Round((cur[k] + ip.Off[k]) * 1000);
                         Put('R', 701 + k, Math.Round(Math.Abs(cur[k] - from[k]) * 3000 * 1000));
                         Put('R', 711 + k, m - Get('T', 101 + k));
                         Put('R', 741 + k, m);
+                        if (k < 2) Put('R', 31 + k, m);
                         Put('T', 341 + k, Math.Min(100, Math.Round(Math.Abs(m - Get('T', 101 + k)) / (rapid / 60 * 0.02 * 10))));
                         Put('T', 101 + k, m);
                         Put('T', 141 + k, m - Get('T', 221 + k));
-                        Put('T', 181 + k, m - Math.Round(1000 * (Get('W', k) + Get('W', (long)Get('T', 25) * 10 + k))));
+                        Put('T', 181 + k, m - Math.Round(1000 * ip.Off[k]));
                     }
-                    if (done && settled == DateTime.MaxValue) settled = DateTime.Now.AddMilliseconds(300);
+                    if (done && settled == DateTime.MaxValue)
+                    {
+                        settled = DateTime.Now.AddMilliseconds(300);
+                        if (part) PartCount(1);
+                    }
                 }
             }
         }

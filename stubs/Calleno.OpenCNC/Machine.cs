@@ -1,13 +1,16 @@
 // Stand-in for the controller SDK Calleno.OpenCNC: Machine, the machine configuration read from the
 // kernel's parameters. Parameters used (the stand-in's own layout; 0 = default shown):
-//   Pr3 control type (0/1 mill, 2/3 lathe; default from MachineType of OpenCNC.ini), Pr21+i port of axis i+1
-//   (0 = axis not used), Pr41+id resolution (10000), Pr61+id pitch um (10000), Pr81+id feedback multiple (4),
-//   Pr101+id teeth ratio (1), Pr121+id spindle of axis, Pr141+id motion reverse, Pr220+id rotary axis,
-//   Pr241+id axes-group bits (1), Pr250 axes groups on, Pr3209 language, Pr3210/3211 screen size (800x600),
+//   Pr3 control type (0/1 mill, 2/3 lathe; default from MachineType of OpenCNC.ini); for axis index i (0-based):
+//   Pr21+i port (0 = axis not used), Pr41+i resolution (10000), Pr61+i pitch um (10000), Pr81+i feedback
+//   multiple (4), Pr101+i teeth ratio (1), Pr121+i spindle of axis, Pr141+i motion reverse, Pr221+i rotary axis,
+//   Pr241+i axes-group bits (1), Pr321+i axis code (letter*100+number, +10000 hidden), Pr250 axes groups on, Pr3209 language, Pr3210/3211 screen size (800x600),
 //   Pr3212 touch type, Pr3213 keyboard type, Pr3214 ext disk id, Pr3215 disk2 id, Pr3216 wear comp max (1000),
 //   Pr3217 G95 feed mode, Pr3218 standard decimal type, Pr3228 tool management, Pr3229 set tool length,
-//   Pr3230 save tool data, Pr3231 spindle position display.
-// No serial servo is connected in the stand-in: SerialServo lists are empty and its reads/writes fail.
+//   Pr3230 save tool data, Pr3231 spindle position display, Pr3232/3233 HSHP speed/smooth level.
+// Serial servo drives are simulated only when named: the vendor of port p is Pr3240+p, or else the p-th entry of
+// SerialServos=<vendor>,... in OpenCNC.ini (1000 Yaskawa, 2000 Calleno); the drive serves the axis whose Pr21+i
+// is p; Pr261+i marks an absolute encoder.
+// A drive keeps the objects written to it; its position loop gain (Kp) is object 0x2201 sub 0 ("P2-01").
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -63,40 +66,41 @@ namespace Calleno.OpenCNC
         // Raised when a serial servo reports a parameter change (no servo is connected to the stand-in).
         public static event SerialServoEventHandler SerialParamChange;
 
+        // Axes by 0-based index (SupportAxesID and isSpindleAxis use 1-based ids).
         public static class Axis
         {
             const string Letters = "?XYZABCUVW";
-            public static bool isEnable(int id) { return id >= 1 && id <= MaxAxes && Cnc.Param[20 + id] != 0; }
-            public static bool isVisible(int id) { return isEnable(id) && Param.AxisName[id - 1] < 10000; }
-            public static bool isRotation(int id) { return Cnc.Param[220 + id] != 0; }
-            public static bool isLinear(int id) { return !isRotation(id); }
+            public static bool isEnable(int i) { return i >= 0 && i < MaxAxes && Cnc.Param[21 + i] != 0; }
+            public static bool isVisible(int i) { return isEnable(i) && Param.AxisName[i] < 10000; }
+            public static bool isRotation(int i) { return Cnc.Param[221 + i] != 0; }
+            public static bool isLinear(int i) { return !isRotation(i); }
             public static bool isEnable(string name) { return isEnable(GetID(name)); }
             public static bool isVisible(string name) { return isVisible(GetID(name)); }
-            public static bool isLinear(string name) { return GetID(name) > 0 && isLinear(GetID(name)); }
+            public static bool isLinear(string name) { return GetID(name) >= 0 && isLinear(GetID(name)); }
             public static bool isSpindleAxis(int id) { return Cnc.Param[120 + id] != 0; }
-            public static bool isDiameterType(int id) { return isLathe && id == 1; }
-            public static bool isHomeOK(int id) { return isEnable(id); }
-            public static bool isBelongToAxisGroup(int index, int group) { return (Param.AxesGroupOfAxis[index] & (1 << (group - 1))) != 0; }
+            public static bool isDiameterType(int i) { return isLathe && i == 0; }
+            public static bool isHomeOK(int i) { return Cnc.PLC.SBit[16 + i] == 0xFF; }
+            public static bool isBelongToAxisGroup(int i, int group) { return (Param.AxesGroupOfAxis[i] & (1 << (group - 1))) != 0; }
             // Name from the axis code (Param.AxisName): hundreds = letter (1 X .. 9 W), rest = number.
-            public static string GetName(int id)
+            public static string GetName(int i)
             {
-                if (id < 1 || id > MaxAxes) return "";
-                int c = Param.AxisName[id - 1] % 10000;
+                if (i < 0 || i >= MaxAxes) return "";
+                int c = Param.AxisName[i] % 10000;
                 return Letters[c / 100 % 10] + (c % 100 != 0 ? (c % 100).ToString() : "");
             }
-            public static string GetName(int index, bool zeroBased) { return GetName(zeroBased ? index + 1 : index); }
+            public static string GetName(int i, bool withNumber) { return GetName(i); }
             public static int GetID(string name)
             {
                 name = (name ?? "").Trim().ToUpperInvariant();
-                for (int id = 1; id <= MaxAxes; id++) if (isEnable(id) && GetName(id) == name) return id;
+                for (int i = 0; i < MaxAxes; i++) if (isEnable(i) && GetName(i) == name) return i;
                 return -1;
             }
-            public static int Resolution(int id) { return P(40 + id, 10000); }
-            public static int Pitch(int id) { return P(60 + id, 10000); }
-            public static int FeedbackMultiple(int id) { return P(80 + id, 4); }
-            public static int TeethRatio(int id) { return P(100 + id, 1); }
-            public static List<int> SupportAxesID { get { return Enumerable.Range(1, MaxAxes).Where(isEnable).ToList(); } }
-            public static List<string> SupportAxesName { get { return SupportAxesID.Select(GetName).ToList(); } }
+            public static int Resolution(int i) { return P(41 + i, 10000); }
+            public static int Pitch(int i) { return P(61 + i, 10000); }
+            public static int FeedbackMultiple(int i) { return P(81 + i, 4); }
+            public static int TeethRatio(int i) { return P(101 + i, 1); }
+            public static List<int> SupportAxesID { get { return Enumerable.Range(0, MaxAxes).Where(i => isEnable(i)).Select(i => i + 1).ToList(); } }
+            public static List<string> SupportAxesName { get { return SupportAxesID.Select(id => GetName(id - 1)).ToList(); } }
             public static int CountOfEnabled { get { return SupportAxesID.Count; } }
             public static int CountOfVisible { get { return CountOfEnabled; } }
         }
@@ -204,6 +208,7 @@ namespace Calleno.OpenCNC
         public static class Limit
         {
             public static double InputMaxValue, InputMinValue, InputInchMaxValue, InputInchMinValue;
+            static Limit() { GetLimitValue(); }
             public static void GetLimitValue()
             {
                 double m = 99999999 / Math.Pow(10, Cnc.State[261]);
@@ -222,6 +227,9 @@ namespace Calleno.OpenCNC
 
             public static readonly List<int> AxesIdList = new List<int>(), AxesPortNoList = new List<int>(), SpindleIdList = new List<int>(), SpindlePortNoList = new List<int>(), m_AbsUsageAxesID = new List<int>();
             public static readonly Dictionary<int, Vendor> VendorIdByPortList = new Dictionary<int, Vendor>();
+            const int KpIndex = 0x2201, KpSub = 0;
+            static readonly Dictionary<long, int> objects = new Dictionary<long, int>();
+            static SerialServo() { UpdateAllAxesList(); }
             public static int NumOfConnectServo { get { return AxesPortNoList.Count + SpindlePortNoList.Count; } }
             public static bool isConnect { get { return NumOfConnectServo > 0; } }
             public static bool isReady(int station) { return AxesPortNoList.Contains(station) || SpindlePortNoList.Contains(station); }
@@ -229,19 +237,56 @@ namespace Calleno.OpenCNC
             public static bool isEnableAutoTuning { get { return isConnect; } }
             public static bool AbsUsage;
             public static void Initialize() { UpdateAllAxesList(); }
-            public static void UpdateAllAxesList() { }
+            public static void UpdateAllAxesList()
+            {
+                AxesIdList.Clear(); AxesPortNoList.Clear(); VendorIdByPortList.Clear(); SpindleIdList.Clear(); SpindlePortNoList.Clear(); m_AbsUsageAxesID.Clear();
+                string[] v = OcSettings.Get("SerialServos").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                for (int p = 1; p <= MaxAxes; p++)
+                {
+                    int vendor = Cnc.Param[3240 + p] != 0 ? Cnc.Param[3240 + p] : p <= v.Length ? int.Parse(v[p - 1]) : 0;
+                    int i = Enumerable.Range(0, MaxAxes).FirstOrDefault(k => Cnc.Param[21 + k] == p);
+                    if (vendor == 0 || Cnc.Param[21 + i] != p) continue;
+                    AxesPortNoList.Add(p); AxesIdList.Add(i + 1); VendorIdByPortList[p] = (Vendor)vendor;
+                    if (Cnc.Param[261 + i] != 0) m_AbsUsageAxesID.Add(i + 1);
+                }
+                AbsUsage = m_AbsUsageAxesID.Count > 0;
+            }
             public static bool EnableAbsHomeSet() { return AbsUsage; }
             public static List<int> GetAbsUsageAxesID() { return m_AbsUsageAxesID; }
-            public static AxisInfo GetAxisInfo(int axis) { return new AxisInfo { AxisID = axis, Name = Axis.GetName(axis) }; }
+            public static AxisInfo GetAxisInfo(int axis)
+            {
+                int k = AxesIdList.IndexOf(axis + 1);
+                return new AxisInfo { AxisID = axis, Name = Axis.GetName(axis), PortID = k < 0 ? -1 : AxesPortNoList[k], VendorID = k < 0 ? 0 : VendorIdByPortList[AxesPortNoList[k]] };
+            }
             public static int GetAxisIdByPort(int port) { int i = AxesPortNoList.IndexOf(port); return i < 0 ? -1 : AxesIdList[i]; }
             public static int GetSpindleIdByPort(int port) { int i = SpindlePortNoList.IndexOf(port); return i < 0 ? -1 : SpindleIdList[i]; }
-            public static string GetDeviceInfo(int axis, int func) { return ""; }
-            public static int GetCacheListIndex(int port, int index, int sub) { return -1; }
-            public static bool ReadData(int port, int index, int sub, ref int data) { return false; }
-            public static bool ReadData(int port, int cache, ref int data) { return false; }
-            public static bool WriteData(int port, int index, int sub, int data) { return false; }
-            public static bool WriteData(int port, int cache, int data) { return false; }
-            public static bool isKpChange(int port, int index, int sub) { return false; }
+            // Drive information by function code: 17 pack model, 18 pack firmware, 19 pack serial, 20 motor model,
+            // 21 motor serial, 22 encoder firmware, 23 encoder resolution, 24 encoder type.
+            public static string GetDeviceInfo(int axis, int func)
+            {
+                var a = GetAxisInfo(axis);
+                if (a.PortID < 0 || func < 17 || func > 24) return "";
+                string[] t = { "SIM-" + (int)a.VendorID, "V1.00", "SN" + a.PortID.ToString("0000"), "SIM-MOTOR", "MSN" + a.PortID.ToString("0000"), "V1.00", Axis.Resolution(axis).ToString(), Cnc.Param[261 + axis] != 0 ? "ABS" : "INC" };
+                return t[func - 17];
+            }
+            public static int GetCacheListIndex(int port, int index, int sub) { return index << 8 | sub; }
+            static long Key(int port, int index, int sub) { return (long)port << 32 | (uint)(index << 8 | sub); }
+            public static bool ReadData(int port, int index, int sub, ref int data)
+            {
+                if (!isReady(port)) return false;
+                objects.TryGetValue(Key(port, index, sub), out data);
+                return true;
+            }
+            public static bool ReadData(int port, int cache, ref int data) { return ReadData(port, cache >> 8, cache & 0xff, ref data); }
+            public static bool WriteData(int port, int index, int sub, int data)
+            {
+                if (!isReady(port)) return false;
+                objects[Key(port, index, sub)] = data;
+                if (SerialParamChange != null) SerialParamChange(port, index, sub, data);
+                return true;
+            }
+            public static bool WriteData(int port, int cache, int data) { return WriteData(port, cache >> 8, cache & 0xff, data); }
+            public static bool isKpChange(int port, int index, int sub) { return isReady(port) && index == KpIndex && sub == KpSub; }
             public static int StanderlizeKpParamterValue(StandlizeType type, int axis, int value) { return value; }
         }
     }

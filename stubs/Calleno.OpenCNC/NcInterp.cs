@@ -1,6 +1,8 @@
 // Stand-in for the controller SDK Calleno.OpenCNC: the plain G-code interpreter shared by the simulated
-// kernel and OCSimuView. G0/G1/G2/G3 (G17/G18/G19 planes, R or I/J/K), G90/G91, X/Y/Z, F; M2/M30 end;
-// G10 L1000 P<n> R<v> sets PLC register R<n>; O/N words, '%', comments "(...)" and other words are skipped.
+// kernel and OCSimuView. G0/G1/G2/G3 (G17/G18/G19 planes, R or I/J/K), G90/G91, G53 (machine coordinates),
+// X/Y/Z (program coordinates = machine - Off), F; M2/M30 end. State writes (Writes, applied by the kernel):
+// G10 L1000 P<n> R<v> sets R<n>, G68.2/G69 State 26 = 68002/69, G43/G43.4/G49 State 27 = 43/43004/49.
+// G68.2 and the probing macros G999000.. do not move. O/N words, '%', "(...)" and other words are skipped.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -10,7 +12,9 @@ namespace Calleno.OpenCNC
     internal class NcInterp
     {
         public double[] Pos = new double[3];
-        public int Motion, SeqNo, Plane = 17, RegNo, RegValue;
+        public int Motion, SeqNo, Plane = 17;
+        public double[] Off = new double[3];
+        public readonly List<Tuple<char, int, int>> Writes = new List<Tuple<char, int, int>>();
         public double Feed = 1000;
         public bool Abs = true, End;
         public string Error;
@@ -19,6 +23,7 @@ namespace Calleno.OpenCNC
         public List<double[]> Block(string line)
         {
             var pts = new List<double[]>();
+            Writes.Clear();
             foreach (string b in line.Split(';')) if (!End) pts.AddRange(Single(b));
             return pts;
         }
@@ -28,6 +33,7 @@ namespace Calleno.OpenCNC
             var pts = new List<double[]>();
             var w = new Dictionary<char, double>();
             int m = Motion;
+            bool mach = false, still = false;
             string s = line.ToUpperInvariant();
             for (int i = 0; i < s.Length; i++)
             {
@@ -42,9 +48,12 @@ namespace Calleno.OpenCNC
                 if (!ok) continue;
                 if (c == 'G')
                 {
-                    int g = (int)v;
-                    if (g <= 3) m = g; else if (g == 90) Abs = true; else if (g == 91) Abs = false;
-                    else if (g >= 17 && g <= 19) Plane = g; else if (g == 10) w['g'] = 10;
+                    int g = (int)v, code = g * 1000 + (int)Math.Round((v - g) * 10);
+                    if (g <= 3 && code % 1000 == 0) m = g; else if (g == 90) Abs = true; else if (g == 91) Abs = false;
+                    else if (g >= 17 && g <= 19) Plane = g; else if (g == 53) mach = true; else if (g == 10) w['g'] = 10;
+                    else if (code == 68002 || g == 69) { Writes.Add(Tuple.Create('T', 26, g == 69 ? 69 : code)); still = g != 69; }
+                    else if (code == 43000 || code == 43004 || g == 49) Writes.Add(Tuple.Create('T', 27, code == 43004 ? code : g));
+                    else if (g >= 999000) still = true;
                 }
                 else if (c == 'M') { if (v == 2 || v == 30) End = true; }
                 else if (c == 'N') SeqNo = (int)v;
@@ -53,13 +62,14 @@ namespace Calleno.OpenCNC
             }
             Motion = m;
             double l, r;
-            if (w.ContainsKey('g') && w.TryGetValue('L', out l) && l == 1000 && w.TryGetValue('R', out r)) { RegNo = (int)w['P']; RegValue = (int)r; return pts; }
+            if (w.ContainsKey('g') && w.TryGetValue('L', out l) && l == 1000 && w.TryGetValue('R', out r)) { Writes.Add(Tuple.Create('R', (int)w['P'], (int)r)); return pts; }
+            if (still) return pts;
             bool circle = m >= 2 && (w.ContainsKey('I') || w.ContainsKey('J') || w.ContainsKey('K'));
             if (!circle && !w.ContainsKey('X') && !w.ContainsKey('Y') && !w.ContainsKey('Z')) return pts;
             var t = (double[])Pos.Clone();
             string ax = "XYZ";
             for (int k = 0; k < 3; k++)
-                if (w.ContainsKey(ax[k])) t[k] = Abs ? w[ax[k]] : Pos[k] + w[ax[k]];
+                if (w.ContainsKey(ax[k])) t[k] = mach ? w[ax[k]] - Off[k] : Abs ? w[ax[k]] : Pos[k] + w[ax[k]];
             if (m >= 2) Arc(pts, t, m == 2, w);
             pts.Add(t);
             Pos = t;

@@ -1,6 +1,7 @@
 // Stand-in for the controller's kernel server OCAPIServer_WinCE.exe: hosts the simulated kernel of the
 // Calleno.OpenCNC stand-in and answers the kernel protocol (one line per request, see the SDK's Kernel.cs)
 // on TCP port ServerPort of OpenCNC.ini (6011), on every address. Usage: OCAPIServer_WinCE.exe [NO_UI]
+// It logs start and client connections to \DiskC\ServLOG.txt and holds PLC S98 = 255 while it serves.
 using System;
 using System.IO;
 using System.Net;
@@ -17,7 +18,8 @@ namespace KernelServer
         {
             var l = new TcpListener(IPAddress.Any, KernelHost.Port);
             l.Start();
-            Console.WriteLine("kernel server on port " + KernelHost.Port);
+            KernelHost.Handle("SET S 98 255");
+            Log("server started on port " + KernelHost.Port);
             while (true)
             {
                 var c = l.AcceptTcpClient();
@@ -25,8 +27,17 @@ namespace KernelServer
             }
         }
 
+        static void Log(string text)
+        {
+            string f = (Cnc.LookupDirs("Shared") + "\\ServLOG.txt").Replace('\\', Path.DirectorySeparatorChar);
+            try { lock (typeof(Program)) File.AppendAllText(f, DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss ") + text + Environment.NewLine); }
+            catch (IOException) { }
+            Console.WriteLine(text);
+        }
+
         static void Serve(TcpClient c)
         {
+            Log("client " + c.Client.RemoteEndPoint + " connected");
             using (c)
             using (var s = c.GetStream())
             {
@@ -39,6 +50,7 @@ namespace KernelServer
                 }
                 catch (IOException) { }
             }
+            Log("client disconnected");
         }
     }
 }

@@ -1,9 +1,18 @@
 #!/usr/bin/env bash
 # Stand-in for the device's factory registry (Windows CE image): writes, where missing, the keys the code reads
 # at start and cannot do without, in Mono's registry store (what OpenNETCF.Win32.RegistryKey's stand-in uses):
-# HKLM\Hardware Platform (Platform's type initializer reads it; this machine is X86).
+# HKLM\Hardware Platform (Platform's type initializer; this machine is X86), the FontLink\SystemLink key,
+# the NC folder of each disk id (Tools.CE.FTP.ConfigServer) and the network adapter (NetworkSetting).
 # Usage: stubs/WinCE/registry.sh   (honours MONO_REGISTRY_PATH like Mono does)
 set -euo pipefail
 store="${MONO_REGISTRY_PATH:-/etc/mono/registry}/LocalMachine"
-mkdir -p "$store/hardware"
-[ -e "$store/hardware/values.xml" ] || printf '<values>\n<value name="Platform"\ntype="string">X86</value>\n</values>\n' > "$store/hardware/values.xml"
+key() { # $1 = key path (lower case, '/'), $2 = the values, written only where the key has none
+  mkdir -p "$store/$1"
+  [ -e "$store/$1/values.xml" ] || printf '<values>\n%b</values>\n' "$2" > "$store/$1/values.xml"
+}
+key hardware '<value name="Platform"\ntype="string">X86</value>\n'
+key software/microsoft/fontlink/systemlink ''
+for id in 0 1 2; do
+  key software/calleno/opencnc/cnc/systemconfig/$id '<value name="NcFiles"\ntype="string">\\DiskC\\OpenCNC\\NcFiles</value>\n'
+done
+key comm/pci/e100ce1/parms/tcpip '<value name="IPAddress"\ntype="string-array">\n<string>127.0.0.1</string>\n</value>\n<value name="SubnetMask"\ntype="string-array">\n<string>255.0.0.0</string>\n</value>\n<value name="DefaultGateway"\ntype="string-array">\n<string></string>\n</value>\n<value name="EnableDHCP"\ntype="int">0</value>\n'

@@ -1,17 +1,14 @@
 using System;
-using System.Collections.Generic;
 using System.Drawing;
-using System.Windows.Forms;
-using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 using Calleno.MMICommon.Tools;
 
 namespace Calleno.MMICommon
 {
     /// <summary>
-    /// Favourite buttons (MyFavorite.xml): the user picks one of the favourite items and the fenu
-    /// position it goes to; the choice is kept in the MMI configuration (Favorite/&lt;fenu&gt;-&lt;pos&gt;)
-    /// and the fenu buttons are copied at once.
+    /// Favourite buttons (MyFavorite.xml): the user picks one of the favourite items (Favorite.xml) and
+    /// one of the favourite slots of the MMI configuration (Favorite/&lt;fenu&gt;-&lt;pos&gt;); the choice is
+    /// kept in the customer configuration and the fenu buttons are copied at once.
     /// </summary>
     public class Scr_MyFavorite : ScreenBase
     {
@@ -48,8 +45,17 @@ namespace Calleno.MMICommon
             OCB_Favor.LoadPage(Paths.Res.RePath(@"\Common\AppData\MyFavorite.xml"), true);
             string items = "<ListItems>";
             foreach (FavorInfo.ItemInfo item in FavorInfo.GetFavorItemList())
-                items += string.Format("<Item><ItemCaption>{0}</ItemCaption><ItemValue>{1}</ItemValue></Item>", item.title, item.btnName);
+                items += Item(item.title, item.btnName);
             OCB_Favor.ComponentProperty["Lst_Favor.ListItems"] = items + "</ListItems>";
+            items = "<ListItems>";
+            foreach (FavorInfo.BtnInfo slot in MMIConfig.FavorSetting)
+                items += Item(slot.fenu + "-" + slot.nPos + " " + slot.val, slot.fenu + "-" + slot.nPos);
+            OCB_Favor.ComponentProperty["Lst_Slot.ListItems"] = items + "</ListItems>";
+        }
+
+        static string Item(string caption, string value)
+        {
+            return "<Item><ItemCaption>" + System.Security.SecurityElement.Escape(caption) + "</ItemCaption><ItemValue>" + System.Security.SecurityElement.Escape(value) + "</ItemValue></Item>";
         }
 
         private void DoShowMyFavorite(object sender, EventArgs e)
@@ -60,13 +66,12 @@ namespace Calleno.MMICommon
 
         private void DoSetFavorite(object sender, EventArgs e)
         {
-            string szBtn = OCB_Favor.ComponentProperty["Lst_Favor.Value"];
-            string szFenu = OCB_Favor.ComponentProperty["Inp_Fenu.Value"];
-            string szPos = OCB_Favor.ComponentProperty["Inp_Pos.Value"];
-            if (string.IsNullOrEmpty(szFenu) || !Utility.isPositiveInt(szPos))
+            string szSlot = OCB_Favor.ComponentProperty["Lst_Slot.Value"];
+            if (szSlot.Length == 0)
                 return;
-            MMIConfig.ModifyNodeInfo("Favorite/" + szFenu + "-" + szPos, szBtn);
+            MMIConfig.ModifyNodeInfo("Favorite/" + szSlot, OCB_Favor.ComponentProperty["Lst_Favor.Value"]);
             FavorInfo.ChangeFavorBtn();
+            On_Load(this, null);
         }
     }
 }

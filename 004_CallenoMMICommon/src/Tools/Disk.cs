@@ -195,7 +195,8 @@ namespace Calleno.MMICommon.Tools
             }
             static public string Path(string strFullFilename)
             {
-                return System.IO.Path.GetDirectoryName(strFullFilename);
+                // Keeps the caller's '\' separators where the runtime gives '/'.
+                return System.IO.Path.GetDirectoryName(strFullFilename)?.Replace('/', '\\');
             }
             static public string Name(string strFullFilename)
             {

@@ -58,12 +58,12 @@ namespace SystemAgent
 			get { return m_ExFilePattern; }
 		}
 
-		static string m_Dir_DiskC = @"DiskC\SB\";
+		static string m_Dir_DiskC = @"\DiskC\SB\";
 		public static string DiskCSBDir
 		{
 			get { return m_Dir_DiskC; }
 		}
-		static string m_Dir_DiskA = @"DiskA\SB\";
+		static string m_Dir_DiskA = @"\DiskA\SB\";
 		public static string DiskASBDir
 		{
 			get { return m_Dir_DiskA; }
@@ -574,7 +574,7 @@ namespace SystemAgent
 
 			// xxx.zip => package_zipCRC.zip
 			string StampCRC = srcFile.Substring(srcFile.IndexOf(".zip") - 8, 12);
-			StampCRC = @"DiskC\" + @"package_" + StampCRC;
+			StampCRC = @"\DiskC\" + @"package_" + StampCRC;
 
 			Tools.Disk.File.CheckAndMove(tmpFile, StampCRC);
 

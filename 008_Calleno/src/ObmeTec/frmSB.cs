@@ -47,6 +47,7 @@ namespace ObmeTec
             InitializeComponent();
             VolumeScan.Scandisk.ScanProgressEvent += new VolumeScan.Scandisk.ScanProgressDelegate(ScanProgress);
             VolumeScan.Scandisk.ScanMessageEvent += new VolumeScan.Scandisk.ScanMessageDelegate(ScanMessage);
+            CreateHandle();  // the receive thread invokes on the form, so its window comes first (as on CE)
             InitMsgQueue();
             if (Directory.Exists(@"\DiskC\OpenCNC") == false)
             {

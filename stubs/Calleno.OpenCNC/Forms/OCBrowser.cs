@@ -6,16 +6,21 @@
 //     <Input Name="Inp_B" ... Value="0" EmptyVal="" InputRange="0~100" InputStorage="P12" Hint="STR::.." (or HintLabel)/>
 //     <Button Name="Btn_C" ... Caption="OK" Action="ACTION_STRING"/>
 //     <List Name="Lst_D" ...><ListItems><Item><ItemCaption>a</ItemCaption><ItemValue>0</ItemValue></Item></ListItems></List>
-//     <Display Name="Dsp_E" ... DisplaySource="S12" DisplayFormat="0.000"/>   shows a kernel value while RefreshEnabled
+//     <Display Name="Dsp_E" ... DisplaySource="K12" DisplayFormat="0.000"/>   shows a kernel value while RefreshEnabled
+//       (DisplayFormat "Coordinate": K101.. axis positions scaled by the axis' decimals State[260+axis])
 //     <Panel/>, <Picture Picture="file.bmp"/>, <Marquee/> (rotates its items), <InputLine/> (the MMI input line),
 //     <Meter Max="100" MeterValue="0"/> (or DisplaySource) as a bar
 //     <Grid Name="G" Left= Top= Repeat="10" RowHeight="24" First="1"> child components, Top relative to the row </Grid>
+//       (ComponentProperty["G.Repeat"] etc. answer the grid's own attributes)
 //   </Screen>
 // Root attributes MachineType / ModelInfo / SerialNo, when given and not the controller's, raise OnPageSecurityErr_*.
 // Every property may be an attribute or a child element (<Name>Lab_A</Name>), so the page text that OB_Extension
-// builds loads as is. A grid child "Inp" is named "G.Inp[i]" for i = First..First+Repeat-1; Count="n" on a plain
-// component makes "Name[0]".."Name[n-1]" stacked by Height. Colours are "r,g,b"; captions "STR::key" go through
-// ResMap. Storage "P<n>" = Cnc.Param, "R<n>" = PLC R register, "L<n>" = Cnc.RegistryVar, "K<n>" = Cnc.State (read only).
+// builds loads as is. A grid child "Inp" is named "G.Inp[i]" for i = First..First+Repeat-1, with Count="n" it is
+// "G.Inp[i][1]".."G.Inp[i][n]" side by side (Left + (k-1)*Width); Count="n" on a plain component makes
+// "Name[0]".."Name[n-1]" stacked by Height. FontSize is in pixels. Colours are "r,g,b"; captions "STR::key" go
+// through ResMap. Storage "P<n>" = Cnc.Param, "R<n>" = PLC R register, "L<n>" = Cnc.RegistryVar, "K<n>" = Cnc.State
+// (read only); an input's value, committed or set through ComponentProperty, is written to its InputStorage.
+// ComponentValue of a component without a value (label, display, button...) is a Vacant.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -98,6 +103,7 @@ namespace Calleno.OpenCNC.Forms
 
         readonly Dictionary<string, BrowserComponent> m_Comps = new Dictionary<string, BrowserComponent>(StringComparer.OrdinalIgnoreCase);
         readonly List<BrowserComponent> m_Order = new List<BrowserComponent>();
+        readonly Dictionary<string, Dictionary<string, string>> m_Grids = new Dictionary<string, Dictionary<string, string>>(StringComparer.OrdinalIgnoreCase);
         BrowserComponent m_Focus, m_Fake;
         readonly Timer m_Timer = new Timer { Interval = 250 };
         string m_PageName = "", m_Dir = "";
@@ -130,7 +136,7 @@ namespace Calleno.OpenCNC.Forms
         public OCIndexer<string, string> ComponentProperty { get { return new OCIndexer<string, string>(GetProperty, SetProperty); } }
         public OCIndexer<string, object> ComponentValue
         {
-            get { return new OCIndexer<string, object>(n => { var c = this[n]; return c == null ? null : c.Val; }, (n, v) => SetProperty(n + ".Value", Convert.ToString(v, CultureInfo.InvariantCulture))); }
+            get { return new OCIndexer<string, object>(n => { var c = this[n]; return c == null ? null : "".Equals(c.Val) && c.Type != "input" && c.Type != "list" && c.Type != "inputline" ? new Vacant() : c.Val; }, (n, v) => SetProperty(n + ".Value", Convert.ToString(v, CultureInfo.InvariantCulture))); }
         }
         /// <summary>Hint of the focused component: its HintLabel, else its Hint.</summary>
         public string HintLine { get { return m_Focus == null ? "" : Res(m_Focus.Get("HintLabel").Length > 0 ? m_Focus.Get("HintLabel") : m_Focus.Get("Hint")); } }
@@ -166,7 +172,7 @@ namespace Calleno.OpenCNC.Forms
             m_Loading = true;
             SuspendLayout();
             foreach (var c in m_Order) { if (c == s_InputLine) s_InputLine = null; c.Ctl.Dispose(); }
-            m_Comps.Clear(); m_Order.Clear(); m_Focus = m_Fake = null;
+            m_Comps.Clear(); m_Order.Clear(); m_Grids.Clear(); m_Focus = m_Fake = null;
             m_PageName = root.GetAttribute("Name").Length > 0 ? root.GetAttribute("Name") : defName;
             m_PageW = Int(root.GetAttribute("Width"), 0); m_PageH = Int(root.GetAttribute("Height"), 0);
             foreach (XmlNode n in root.ChildNodes)
@@ -204,20 +210,26 @@ namespace Calleno.OpenCNC.Forms
         void LoadGrid(XmlElement g)
         {
             var gp = Props(g);
-            string gname = gp.ContainsKey("Name") ? gp["Name"] : "";
-            int rows = Int(gp.ContainsKey("Repeat") ? gp["Repeat"] : "", 1), rh = Int(gp.ContainsKey("RowHeight") ? gp["RowHeight"] : "", 24);
-            int first = Int(gp.ContainsKey("First") ? gp["First"] : "", 1), gx = Int(gp.ContainsKey("Left") ? gp["Left"] : "", 0), gy = Int(gp.ContainsKey("Top") ? gp["Top"] : "", 0);
+            string gname = Val(gp, "Name");
+            m_Grids[gname] = gp;
+            int rows = Int(Val(gp, "Repeat"), 1), rh = Int(Val(gp, "RowHeight"), 24), first = Int(Val(gp, "First"), 1);
             for (int r = 0; r < rows; r++)
                 foreach (XmlNode n in g.ChildNodes)
                 {
                     if (!(n is XmlElement) || Array.IndexOf(Types, n.Name.ToLowerInvariant()) < 0) continue;
-                    var p = Props((XmlElement)n);
-                    p["Left"] = (gx + Int(p.ContainsKey("Left") ? p["Left"] : "", 0)).ToString();
-                    p["Top"] = (gy + r * rh + Int(p.ContainsKey("Top") ? p["Top"] : "", 0)).ToString();
-                    p["Name"] = gname + "." + (p.ContainsKey("Name") ? p["Name"] : "") + "[" + (first + r) + "]";
-                    Add(n.Name, p, "", 0);
+                    var cp = Props((XmlElement)n);
+                    int count = Int(Val(cp, "Count"), 0), w = Int(Val(cp, "Width"), 100);
+                    for (int k = count == 0 ? 0 : 1; k <= count; k++)
+                    {
+                        var p = new Dictionary<string, string>(cp, StringComparer.OrdinalIgnoreCase);
+                        p["Left"] = (Int(Val(gp, "Left"), 0) + Int(Val(cp, "Left"), 0) + Math.Max(0, k - 1) * w).ToString();
+                        p["Top"] = (Int(Val(gp, "Top"), 0) + r * rh + Int(Val(cp, "Top"), 0)).ToString();
+                        p["Name"] = gname + "." + Val(cp, "Name") + "[" + (first + r) + "]" + (count == 0 ? "" : "[" + k + "]");
+                        Add(n.Name, p, "", 0);
+                    }
                 }
         }
+        static string Val(Dictionary<string, string> p, string k) { string v; return p.TryGetValue(k, out v) ? v : ""; }
 
         static Dictionary<string, string> Props(XmlElement e)
         {
@@ -273,7 +285,8 @@ namespace Calleno.OpenCNC.Forms
         {
             int dot = key.LastIndexOf('.');
             BrowserComponent c = dot < 0 ? null : this[key.Substring(0, dot)];
-            if (c == null) return "";
+            Dictionary<string, string> grid;
+            if (c == null) return dot > 0 && m_Grids.TryGetValue(key.Substring(0, dot), out grid) ? Val(grid, key.Substring(dot + 1)) : "";
             string prop = key.Substring(dot + 1);
             if (prop.Equals("Value", StringComparison.OrdinalIgnoreCase))
                 return c.Type == "inputline" ? c.Ctl.Text : Convert.ToString(c.Val, CultureInfo.InvariantCulture);
@@ -288,7 +301,14 @@ namespace Calleno.OpenCNC.Forms
             BrowserComponent c = dot < 0 ? null : this[key.Substring(0, dot)];
             if (c == null || value == null) return;
             string prop = key.Substring(dot + 1);
-            if (prop.Equals("Value", StringComparison.OrdinalIgnoreCase)) { c.Val = Typed(value); if (c.Type == "inputline") c.Ctl.Text = value; Show(c); return; }
+            if (prop.Equals("Value", StringComparison.OrdinalIgnoreCase))
+            {
+                c.Val = Typed(value);
+                if (c.Type == "inputline") c.Ctl.Text = value;
+                if (c.Type == "input" && c.Get("InputStorage").Length > 0) try { WriteStorage(c.Get("InputStorage"), value); } catch (Exception) { }
+                Show(c);
+                return;
+            }
             c.P[prop] = value;
             Apply(c, prop, value);
             if (prop.Equals("Caption", StringComparison.OrdinalIgnoreCase) || prop.Equals("MeterValue", StringComparison.OrdinalIgnoreCase)) Show(c);
@@ -307,7 +327,7 @@ namespace Calleno.OpenCNC.Forms
                 case "enabled": t.Enabled = Bool(v); break;
                 case "forecolor": try { t.ForeColor = ComponentApi.StringColorToRGB(v); } catch (Exception) { } break;
                 case "backcolor": try { t.BackColor = ComponentApi.StringColorToRGB(v); } catch (Exception) { } break;
-                case "fontsize": float f; if (float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out f) && f > 0) t.Font = new Font(Font.FontFamily, f * (float)VStretch); break;
+                case "fontsize": float f; if (float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out f) && f > 0) t.Font = new Font(Font.FontFamily, f * (float)VStretch, GraphicsUnit.Pixel); break;
                 case "borderstyle":
                     if (t is Label) ((Label)t).BorderStyle = Int(v, 0) > 0 ? BorderStyle.FixedSingle : BorderStyle.None;
                     if (t is Panel) ((Panel)t).BorderStyle = Int(v, 0) > 0 ? BorderStyle.FixedSingle : BorderStyle.None; break;
@@ -385,7 +405,13 @@ namespace Calleno.OpenCNC.Forms
             string v;
             try { v = ReadStorage(src); } catch (Exception) { return; }
             if (v == null) return;
-            if (c.Type == "display" && c.Get("DisplayFormat").Length > 0)
+            int n;
+            if (c.Get("DisplayFormat") == "Coordinate" && int.TryParse(src.Substring(1), out n) && n > 100)
+            {
+                int dec = Cnc.State[260 + (n - 101) % 40 + 1];
+                v = (double.Parse(v, CultureInfo.InvariantCulture) / Math.Pow(10, dec)).ToString("F" + dec, CultureInfo.InvariantCulture);
+            }
+            else if (c.Type == "display" && c.Get("DisplayFormat").Length > 0)
             {
                 double d = double.Parse(v, CultureInfo.InvariantCulture);
                 int dec = c.Get("DisplayFormat").IndexOf('.');

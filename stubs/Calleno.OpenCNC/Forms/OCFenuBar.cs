@@ -160,8 +160,15 @@ namespace Calleno.OpenCNC.Forms
             ShowMenu();
         }
 
+        /// <summary>F1..F8 press their soft key; Esc presses the active menu's button that links "..", else goes back.</summary>
         public void SendKeyDown(Keys key)
         {
+            if (key == Keys.Escape)
+            {
+                for (int k = 0; k < m_Num; k++) if (Slot(k) != null && Slot(k).Link == "..") { Press(k); return; }
+                LinkTo("..");
+                return;
+            }
             int i = key - Keys.F1;
             if (i >= 0 && i < m_Num && m_Keys[i].Enabled && m_Keys[i].Visible) { m_Keys[i].FlatStyle = FlatStyle.Flat; Press(i); }
         }

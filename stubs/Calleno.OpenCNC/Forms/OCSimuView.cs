@@ -26,7 +26,8 @@ namespace Calleno.OpenCNC.Forms
         }
 
         public bool RefreshEnabled { get { return timer.Enabled; } set { timer.Enabled = value; } }
-        public string MainProgram { get; set; }
+        string main;
+        public string MainProgram { get { return main; } set { main = value; ip = null; } }
         public EOpMode OpMode { get; set; }
         public bool AutoMargin { get; set; } = true;
         public TObjectMargin ObjectMargin { get; set; }
@@ -41,8 +42,16 @@ namespace Calleno.OpenCNC.Forms
         public int GroupID { get; set; } = 1;
         public int StartLineNumber { get; set; }
         public int LineNo { get; private set; }
-        // Positions of 16 axes in 0.001 mm.
-        public int[] Position { get { var p = new int[16]; for (int k = 0; k < 3; k++) p[k] = (int)Math.Round(pos[k] * 1000); return p; } }
+        // Positions of 16 axes: a Coord reads as 0.001 mm when taken as int and shows mm as text.
+        public Coord[] Position { get { var p = new Coord[16]; for (int k = 0; k < 3; k++) p[k] = new Coord(pos[k]); return p; } }
+
+        public struct Coord
+        {
+            readonly double mm;
+            internal Coord(double v) { mm = v; }
+            public static implicit operator int(Coord c) { return (int)Math.Round(c.mm * 1000); }
+            public override string ToString() { return Math.Round(mm, 3).ToString(); }
+        }
         public readonly AlarmList Alarm = new AlarmList();
         public event EventHandler OnComplete, OnAlarm;
 

@@ -23,17 +23,35 @@ namespace Calleno.OpenCNC.Forms
         readonly List<Tuple<string, bool, Color>> m_Keys = new List<Tuple<string, bool, Color>>();
         static readonly Encoding Enc = Encoding.Default;
 
+        readonly Timer m_Edit = new Timer { Interval = 1000 };
+
         public OCText()
         {
             WordWrap = false; DetectUrls = false; HideSelection = false; ReadOnly = true;
             SelectionChanged += delegate { if (OnSelChanged != null) OnSelChanged(this, EventArgs.Empty); };
+            m_Edit.Tick += delegate { SyncEdit(); };
         }
+
+        /// <summary>In Edit mode the control holds the kernel's edit program (NcFiles\Cnc.EditProgramName): it is
+        /// loaded when the mode is set, when the control is shown and when the name changes.</summary>
+        void SyncEdit()
+        {
+            m_Edit.Enabled = m_Mode == EOpMode.Edit && Visible;
+            if (!m_Edit.Enabled || string.IsNullOrEmpty(Cnc.EditProgramName)) return;
+            string path = Cnc.LookupDirs("NcFiles") + "\\" + Cnc.EditProgramName;
+            if (File.Exists(path) && !Same(path, m_File)) LoadFile(path);
+        }
+        static bool Same(string a, string b)
+        {
+            return a.Replace('/', '\\').TrimStart('\\').Equals(b.Replace('/', '\\').TrimStart('\\'), StringComparison.OrdinalIgnoreCase);
+        }
+        protected override void OnVisibleChanged(EventArgs e) { base.OnVisibleChanged(e); SyncEdit(); }
 
         string[] m_Cache;
         string[] L { get { return m_Cache ?? (m_Cache = Lines); } }
         protected override void OnTextChanged(EventArgs e) { m_Cache = null; base.OnTextChanged(e); }
 
-        public EOpMode OpMode { get { return m_Mode; } set { m_Mode = value; ApplyMode(); } }
+        public EOpMode OpMode { get { return m_Mode; } set { m_Mode = value; ApplyMode(); SyncEdit(); } }
         public bool isEditable { get { return m_Editable; } set { m_Editable = value; ApplyMode(); } }
         void ApplyMode() { ReadOnly = !(m_Editable && m_Mode == EOpMode.Edit); }
 
@@ -53,7 +71,12 @@ namespace Calleno.OpenCNC.Forms
             get { return LineNo * 256 + Col; }
             set { Go(value < 0 ? 0 : value / 256, value < 0 ? 0 : value % 256, 0); }
         }
-        public new int SelectionLength { get { return base.SelectionLength; } set { base.SelectionLength = value; } }
+        /// <summary>Packed like SelectionStart: 256 takes the rest of the line and its line break.</summary>
+        public new int SelectionLength
+        {
+            get { string t = Text; int s = base.SelectionStart; return Packed(t, s + SelectedText.Length) - Packed(t, s); }
+            set { int s = base.SelectionStart; Select(s, Math.Max(s, Index(SelectionStart + Math.Max(0, value))) - s); }
+        }
         public string SelectionText { get { return SelectedText; } set { SelectedText = value; } }
 
         void Go(int line, int col, int len)

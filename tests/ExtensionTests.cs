@@ -1,0 +1,248 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Calleno.MMICommon;
+using Calleno.OpenCNC;
+using Calleno.OpenCNC.Forms;
+using CncMon;
+using Xunit;
+using ReLayout = Calleno.MMICommon.Tools.ReLayout;
+
+// Extension jobs 56-63 of CncMon: the maker's custom pages and plugin of examples/ put in place as the README says,
+// then FrmBackgnd built as Main builds it and driven by action strings.
+public class ExtensionTests : IClassFixture<ExtensionTests.Mon>
+{
+    static readonly string Repo = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", ".."));
+    const string Maker = "/DiskC/OCRes/Common";
+    static readonly string[] Placed = { "AppData/Demo.xml", "AppData/DemoPopup.xml", "AppData/Project.beproj", "Schema/CustomXMLDBData.xml" };
+
+    public class Mon : IDisposable
+    {
+        public readonly FrmBackgnd F;
+        public readonly List<string> Boxes = new List<string>(), Helps = new List<string>();
+        readonly Timer closer = new Timer { Interval = 100 };
+
+        public Mon()
+        {
+            foreach (string f in Placed)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Maker + "/" + f));
+                File.Copy(Path.Combine(Repo, "examples/custom/Common", f), Maker + "/" + f, true);
+            }
+            Directory.CreateDirectory(Maker + "/Plugin/Config");
+            Directory.CreateDirectory(Maker + "/Plugin/Dll");
+            File.Copy(Path.Combine(Repo, "examples/plugin/Plugin.config"), Maker + "/Plugin/Config/Plugin.config", true);
+            File.Copy(Path.Combine(Repo, "bin/ExamplePlugin.dll"), Maker + "/Plugin/Dll/ExamplePlugin.dll", true);
+            closer.Tick += delegate
+            {
+                foreach (Form b in Application.OpenForms.Cast<Form>().Where(f => f is MMI_MessageBox || f is Frm_Help).ToArray())
+                {
+                    (b is Frm_Help ? Helps : Boxes).Add(b is Frm_Help ? b.Text : string.Join(" ", b.Controls.Cast<Control>().Select(c => c.Text)));
+                    b.DialogResult = DialogResult.OK;
+                }
+            };
+            closer.Start();
+            Cnc.Param[3] = 0;
+            CncSetting.StartUp = false;
+            Calleno.MMICommon.Install_Backup.SB.InitMsgQueue();
+            F = new FrmBackgnd();
+            F.Show();
+            Pump(() => false, 20);
+        }
+
+        public void Dispose()
+        {
+            closer.Stop();
+            F.Dispose();
+            foreach (string f in Placed) File.Delete(Maker + "/" + f);
+            if (Directory.Exists(Maker + "/Plugin")) Directory.Delete(Maker + "/Plugin", true);
+        }
+    }
+
+    static readonly BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
+    readonly Mon mon;
+    public ExtensionTests(Mon m) { mon = m; mon.Boxes.Clear(); Do("ShowMenuMachine"); }
+
+    static void Pump(Func<bool> done, int max = 100)
+    {
+        for (int i = 0; i < max && !done(); i++)
+        {
+            Application.DoEvents();
+            System.Threading.Thread.Sleep(50);
+        }
+    }
+
+    object Call(string method, params object[] args) { return typeof(FrmBackgnd).GetMethod(method, Any).Invoke(mon.F, args); }
+    void Do(string action) { Call("Fbr_FunctionKey_DoAction", mon.F, new ActionEventArgs(action)); Pump(() => false, 4); }
+    ScreenManager Sm { get { return (ScreenManager)typeof(FrmBackgnd).GetField("m_ScreenManager", Any).GetValue(mon.F); } }
+    static string Shown { get { return ScreenManager.ActiveScreen.GetType().Name; } }
+
+    // Presses the button of that caption on the active screen's page, as the operator would.
+    static void Press(string caption)
+    {
+        Func<Control, IEnumerable<Control>> all = null;
+        all = c => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(all(x)));
+        ((Button)all(ScreenManager.ActiveScreen).First(c => c is Button && c.Text == caption)).PerformClick();
+        Pump(() => false, 4);
+    }
+
+    static void SignIn(string rights)
+    {
+        File.WriteAllText("/DiskC/OpenCNC/Data/Users.txt", "U\t\t\nOP1\tpw\t" + rights + "\n");
+        AuthoManager.Init();
+        string msg = "";
+        AuthoManager.LogIn("OP1", "pw", ref msg);
+    }
+
+    static void SignOut()
+    {
+        AuthoManager.LogOut();
+        File.Delete("/DiskC/OpenCNC/Data/Users.txt");
+        AuthoManager.Init();
+    }
+
+    [Fact]
+    public void J56_CustomXmlPageOpensAndItsCustomDevButtonWritesTheKernel()
+    {
+        Cnc.PLC.RRegister[100] = 0;
+        Do("CUSTOMXML_Demo.xml");
+        Assert.Same(ScreenManager.Screen_CustomXML, ScreenManager.ActiveScreen);
+        Press("On");
+        Assert.Equal(1, Cnc.PLC.RRegister[100]);
+        Press("Feed...");
+        Assert.Same(ScreenManager.Screen_PopupCustomXML, ScreenManager.ActiveScreen);
+        Press("Close");
+        Assert.Same(ScreenManager.Screen_CustomXML, ScreenManager.ActiveScreen);
+        var pan = ScreenManager.Screen_CustomXML.Controls.OfType<ScrPopupCustomPanel>().Single();
+        Do("POPUPPAN_DemoPopup.xml");
+        Assert.True(pan.Visible);
+        Do("DOCLOSEPOPUP");
+        Assert.False(pan.Visible);
+    }
+
+    [Fact]
+    public void J60_AComponentActionReachesTheComponentOfItsName()
+    {
+        Do("COMP_OCTFOCUS_ScrProgramEditor_Txt1");
+        Assert.Same(ExtCompManager.FindCompInfo("ScrProgramEditor_Txt1").obj, ExtCompManager.focusedExtObj);
+    }
+
+    [Fact]
+    public void J59_TheExamplePluginScreenIsSwitchedTo()
+    {
+        Do("CUSTOMPLUGIN_Example");
+        Assert.Equal("ExampleScreen", Shown);
+        Assert.True(ScreenManager.ActiveScreen.Visible);
+    }
+
+    [Fact]
+    public void J61_AnActionWritesItsOperationLogEntry()
+    {
+        string log = "/DiskC/OpenCNC/Log/OPLog.dat";
+        long n = new FileInfo(log).Length;
+        Do("ShowMenuAlarm");
+        byte[] b = File.ReadAllBytes(log).Skip((int)n).ToArray();
+        var added = Enumerable.Range(0, b.Length / 4).Select(i => new Cnc.TOPLog(BitConverter.ToUInt16(b, 4 * i), BitConverter.ToUInt16(b, 4 * i + 2)));
+        Assert.Contains(added, e => e.ID == 0x1005 && Log.GetLogDisplay(e) == "Alarm page");
+    }
+
+    [Fact]
+    public void J62_AFavouriteKeyIsChangedAndSaved()
+    {
+        string customer = MMIConfig.m_CustomCfgFile.Replace('\\', '/');
+        string saved = File.Exists(customer) ? File.ReadAllText(customer) : null;
+        var fav = new Scr_MyFavorite();
+        Sm.AddScreen(fav, mon.F);
+        try
+        {
+            Do("DoShowMyFavorite");
+            Assert.Same(fav, ScreenManager.ActiveScreen);
+            var page = fav.Controls.OfType<OCBrowser>().First();
+            string slot = MMIConfig.FavorSetting[0].fenu + "-" + MMIConfig.FavorSetting[0].nPos;
+            page.ComponentProperty["Lst_Slot.Value"] = slot;
+            page.ComponentProperty["Lst_Favor.Value"] = "main.Alarm";
+            Do("DoSetFavorite");
+            Assert.Contains("main.Alarm", File.ReadAllText(customer));
+            Assert.Equal("ShowMenuAlarm", CustomApi.Fbr_FunctionKey.Button[MMIConfig.FavorSetting[0].fenu + ".Alarm"].Action);
+        }
+        finally
+        {
+            if (saved == null) File.Delete(customer); else File.WriteAllText(customer, saved);
+            MMIConfig.Init();
+        }
+    }
+
+    [Fact]
+    public void J63_F9OpensTheHelpOfTheActiveScreen()
+    {
+        mon.Helps.Clear();
+        Call("Fbr_FunctionKey_KeyDown", mon.F, new KeyEventArgs(Keys.F9));
+        Pump(() => mon.Helps.Count > 0);
+        Assert.Contains("HelpPosition.htm", Assert.Single(mon.Helps));
+    }
+
+    [Fact]
+    public void Popup_SizeComesFromTheActionOrItsOptions()
+    {
+        Do("POPUPXML_DemoPopup.xml_300_150");
+        Assert.Equal(ReLayout.Size((int)(300 * ReLayout.HStretch), (int)(150 * ReLayout.VStretch)), ScreenManager.Screen_PopupCustomXML.Size);
+        Do("DoExitPopup");
+        Do("POPUPXML_DemoPopup.xml_W=320_H=160_T=0");
+        Assert.Equal(ReLayout.Size(320, 160), ScreenManager.Screen_PopupCustomXML.Size);
+        Do("DoExitPopup");
+    }
+
+    [Fact]
+    public void Dispatch_ADuplicatedKeyIsReportedAndTheFirstOneKept()
+    {
+        var dup = new ScreenBase { Name = "Dup" };
+        dup.AddAction("ShowMenuAlarm", delegate { });
+        Sm.AddScreen(dup, mon.F);
+        Pump(() => mon.Boxes.Count > 0);
+        Assert.Contains(mon.Boxes, b => b.Contains("Dup has duplicated key 'ShowMenuAlarm'"));
+        Do("ShowMenuAlarm");
+        Assert.Equal("ScrAlarm", Shown);
+    }
+
+    [Fact]
+    public void Plugin_AConfigNamingAMissingDllIsReported()
+    {
+        string cfg = Paths.Dir.Param.Replace('\\', '/') + "/Plugin.Config";
+        File.WriteAllText(cfg, "<Configuration><Plugins><Plugin Name=\"Missing\" Type=\"Missing.Plugin\" File=\"Missing.dll\"/></Plugins></Configuration>");
+        try
+        {
+            var sm = new ScreenManager(new Panel());
+            sm.PluginLoad(new Form());
+            Pump(() => mon.Boxes.Count > 0);
+            Assert.NotEmpty(mon.Boxes);
+            Assert.True(sm.PluginExits("Example"));
+            Assert.False(sm.PluginExits("Missing"));
+            mon.Boxes.Clear();
+            sm.ProcessAction(this, new ActionEventArgs("CUSTOMPLUGIN_Missing"), "CUSTOMPLUGIN");
+            Pump(() => mon.Boxes.Count > 0);
+            Assert.Contains(mon.Boxes, b => b.Contains("plugin.config"));
+        }
+        finally
+        {
+            File.Delete(cfg);
+        }
+    }
+
+    [Fact]
+    public void Authority_ARefusedCustomPageIsNotShown()
+    {
+        SignIn("CUSTOMXML_Demo.xml=0");
+        try
+        {
+            Do("CUSTOMXML_Demo.xml");
+            Assert.Equal("Scr_PosCoord", Shown);
+        }
+        finally
+        {
+            SignOut();
+        }
+    }
+}

@@ -1,0 +1,323 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Calleno.MMICommon;
+using Calleno.MMICommon.OBControl;
+using Calleno.OpenCNC;
+using Calleno.OpenCNC.Forms;
+using Calleno.OpenCNC.Forms.MMITool.Input;
+using CncMon;
+using Xunit;
+
+// Jobs 12-18, 21, 24-26: the program, run, simulation and work-record screens of CncMon, driven by their soft-key
+// action strings; values are typed where the operator types them (input boxes, the input line, the text panes).
+public class ProgramRunTests : IClassFixture<ProgramRunTests.Fresh>, IDisposable
+{
+    // CncMon as Main builds it; the component registry is process-wide, so an earlier CncMon's panes are dropped first.
+    public class Fresh : IDisposable
+    {
+        public readonly CncMonTests.Mon Mon;
+        public Fresh() { ExtCompManager.extComps.Clear(); Mon = new CncMonTests.Mon(); }
+        public void Dispose() { Mon.Dispose(); }
+    }
+
+    const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
+    const string NC = @"\DiskC\OpenCNC\NcFiles\";
+    readonly CncMonTests.Mon mon;
+    readonly System.Windows.Forms.Timer typer = new System.Windows.Forms.Timer { Interval = 100 };
+    string typed;
+
+    public ProgramRunTests(Fresh f)
+    {
+        mon = f.Mon;
+        mon.Answer = DialogResult.Yes;
+        // Input boxes get the text queued in "typed", as the operator types it, and OK.
+        typer.Tick += delegate
+        {
+            foreach (InputBoxForm b in Application.OpenForms.OfType<InputBoxForm>().ToArray())
+                if (typed != null) { b.Controls.OfType<TextBox>().First().Text = typed; typed = null; b.DialogResult = DialogResult.OK; }
+        };
+        typer.Start();
+        mon.Boxes.Clear();
+        Cnc.ResetCNC();
+        Cnc.PLC.RRegister[13] = Cnc.PLC.RRegister[1002] = 0;
+        Pump(() => Machine.Status.isNotBusy);
+        Do("ShowMenuMachine");
+    }
+
+    public void Dispose() { typer.Dispose(); mon.Answer = DialogResult.OK; }
+
+    static void Pump(Func<bool> done, int max = 200)
+    {
+        for (int i = 0; i < max && !done(); i++) { Application.DoEvents(); Thread.Sleep(50); }
+    }
+    void Do(string action, string input = null)
+    {
+        typed = input;
+        typeof(FrmBackgnd).GetMethod("Fbr_FunctionKey_DoAction", Any).Invoke(mon.F, new object[] { mon.F, new ActionEventArgs(action) });
+        Pump(() => false, 4);
+    }
+    static T F<T>(object o, string field) { return (T)o.GetType().GetField(field, Any).GetValue(o); }
+    T Screen<T>() { return mon.F.Controls.OfType<T>().First(); }
+    static string Nc(string name, string text) { File.WriteAllText(NC + name, text); return name; }
+
+    OCText Pane { get { return F<OCText>(Screen<ScrTxtEditor>(), "OCT_ProgEditor"); } }
+    OBFileList Files { get { return F<OBFileList>(Screen<Scr_FileMgr>(), "OB_FileList"); } }
+    OCText Edit(string name, string text)
+    {
+        Cnc.EditProgramName = Nc(name, text);
+        Do("ShowMenuProgram");
+        Pump(() => Pane.Text == text.Replace("\r\n", "\n"));
+        return Pane;
+    }
+    void RunToEnd()
+    {
+        Do("CycleStart");
+        Pump(() => Machine.Status.isBusy, 40);
+        Pump(() => Machine.Status.isNotBusy);
+    }
+
+    [Fact]
+    public void J12_EditorReplacesTextAndSavesTheProgram()
+    {
+        Edit("O1201", "G0 X1 Y1\r\nG1 X2 F100\r\nM30");
+        Do("ShowMenuReplace");
+        MMI_Replace box = F<MMI_Replace>(Screen<ScrTxtEditor>(), "ReplaceBox");
+        box.FindInput = "F100"; box.ReplaceInput = "F250";
+        Do("DoReplaceAll");
+        Do("DoSaveFile");
+        Assert.Equal("G0 X1 Y1\r\nG1 X2 F250\r\nM30", File.ReadAllText(NC + "O1201"));
+        Do("AssignEditFileToMainProg");
+        Assert.Equal("O1201", Cnc.State.CurrentMainProgram);
+        Assert.IsType<Scr_Monitor>(ScreenManager.ActiveScreen);
+    }
+
+    [Fact]
+    public void J12_GotoLineAndBlockCopyPaste()
+    {
+        OCText t = Edit("O1202", "N1 G0 X0\r\nN2 G1 X5\r\nN3 M30");
+        Do("DoGotoLine", "2");
+        Assert.Equal(1, t.LineNo);
+        Do("ShowMenuEdit"); Do("DoBlockStart");
+        t.SelectionStart = 512; Do("DoBlockEnd");
+        Do("DoBlockCopy");
+        t.SelectionStart = 0; Do("DoBlockPaste");
+        Do("DoSaveFile");
+        Assert.StartsWith("N2 G1 X5\r\nN1 G0 X0", File.ReadAllText(NC + "O1202"));
+    }
+
+    [Fact]
+    public void J13_TeachLineInsertsTheCurrentPosition()
+    {
+        Cnc.ExecuteBlocks("G90 G0 X12 Y5");
+        Pump(() => Machine.Status.isNotBusy && Cnc.State[181] == 12000);
+        OCText t = Edit("O1301", "M30");
+        Do("ShowMenuTeach");
+        Do("DoLineCutTeach");
+        Assert.Contains("G01 X12.000 Y5.000", t.Text);
+        Do("ExitProgramTeach");
+    }
+
+    [Fact]
+    public void J14_CannedCycleFromItsPageIsInserted()
+    {
+        OCText t = Edit("O1401", "G90\r\nM30");
+        Do("DoInsertCycle");
+        FenuList menu = F<FenuList>(F<Scr_CycleMenu>(Screen<ScrTxtEditor>(), "Scr_Menu"), "m_CycleMenu");
+        menu.m_FenuView_DoItemSelect(null, new OBListView.SelectEventArgs(0));
+        menu.m_FenuView_DoItemSelect(null, new OBListView.SelectEventArgs(0));
+        OCBrowser page = F<OCBrowser>(F<Scr_CycleInput>(Screen<ScrTxtEditor>(), "Scr_CycleInput"), "OCB_CycleInput");
+        page.ComponentProperty["Inp_Abs_X.Value"] = "10"; page.ComponentProperty["Inp_Abs_Z.Value"] = "-5"; page.ComponentProperty["Inp_F.Value"] = "100";
+        Do("ScrCanCycleDoInputOk");
+        Assert.Contains("G81  X10 Z-5 F100;", t.Text);
+    }
+
+    [Fact]
+    public void J15_FileManagerNewCopyRenameAndDeleteChecked()
+    {
+        Nc("O1501", "G0 X1");
+        foreach (string f in new[] { "O1502", "O1503", "O1504" }) File.Delete(NC + f);
+        Do("ShowProgramFileMang");
+        Do("DoNewFile", "O1502");
+        Assert.True(File.Exists(NC + "O1502"));
+        Assert.Equal("O1502", Cnc.EditProgramName);
+        Do("ShowProgramFileMang");
+        Files.SetFocus("O1501"); Do("DoCopyFile", "O1503");
+        Assert.Equal("G0 X1", File.ReadAllText(NC + "O1503"));
+        Files.SetFocus("O1503"); Do("DoRenameFile", "O1504");
+        Assert.True(File.Exists(NC + "O1504") && !File.Exists(NC + "O1503"));
+        Do("DoDelFenu");
+        Files.SetFocus("O1502"); Do("DoDelSelect");
+        Files.SetFocus("O1504"); Do("DoDelSelect");
+        Do("DoDelCheckedFile");
+        Do("ExitDelFenu");
+        Assert.False(File.Exists(NC + "O1502") || File.Exists(NC + "O1504"));
+        Assert.True(File.Exists(NC + "O1501"));
+    }
+
+    [Fact]
+    public void J15_NewFileNamesAreChecked()
+    {
+        Do("ShowProgramFileMang");
+        Do("DoNewFile", "O1 5");
+        Do("DoNewFile", new string('A', 32));
+        Assert.False(File.Exists(NC + "O1 5") || File.Exists(NC + new string('A', 32)));
+        Assert.Equal(2, mon.Boxes.Count(b => b.Contains("InvalidNameInput") || b.Contains("NCNameLimit")));
+    }
+
+    [Fact]
+    public void J16_ImportCopiesTheSelectedUsbFilesIntoNcFiles()
+    {
+        Cnc.Param[3214] = 1;
+        File.WriteAllText(MMIApi.ExternalDevice() + @"\O1601", "G0 Z1");
+        File.Delete(NC + "O1601");
+        Do("ShowProgramFileMang");
+        Do("DoInputFrmDisk");
+        Do("DOI_E_SELECTALL");
+        Do("DOI_E_COPYFILE");
+        Do("DoI_E_Exit");
+        Assert.Equal("G0 Z1", File.ReadAllText(NC + "O1601"));
+    }
+
+    [Fact]
+    public void J17_PickedFileBecomesTheMainProgram()
+    {
+        Nc("O1701", "G0 X1\r\nM30");
+        Do("ShowMenuRun");
+        Do("DoSelectMainProg");
+        OBFileList l = F<OBFileList>(Screen<Scr_FileSel>(), "OB_FileList");
+        l.SetFocus("O1701");
+        l.m_FileListView_ItemActivate(null, null);
+        Assert.Equal("O1701", Cnc.State.CurrentMainProgram);
+        Do("ExitSelectMainProg");
+    }
+
+    [Fact]
+    public void J18_MdiBlockRunsOnCycleStart()
+    {
+        Cnc.PLC.RRegister[13] = 3;
+        Pump(() => Cnc.State.CncMode == Cnc.ECncMode.Mdi, 20);
+        Do("DoMDI");
+        Do("DoClearMDI");
+        OCText t = F<OCText>(Screen<Scr_MDI>(), "OCT_MDI");
+        t.SelectionText = "G90 G0 X7";
+        Do("DoMDIOk");
+        RunToEnd();
+        Assert.Equal(7000, Cnc.State[181]);
+    }
+
+    [Fact]
+    public void J21_RunPageFollowsTheProgramAndRestartsAtTheBreakpoint()
+    {
+        Cnc.ExecuteBlocks("G90 G0 Y1");
+        Pump(() => Machine.Status.isNotBusy && Cnc.State[182] == 1000);
+        MMIApi.SelectMainProgram(Nc("O2101", "G90 G0 X0\r\nG1 Y3 F6000\r\nG1 X4 F6000\r\nM30"));
+        Do("ShowMenuRun");
+        var run = Screen<Scr_Monitor>();
+        OB_Extension status = F<OB_Extension>(run, "OCB_MonStatus");
+        status.SetFocusTo("Inp_NLabelValue");
+        CustomApi.OCB_Backgnd.ComponentProperty["Inl_Inputbox.Value"] = "L3";
+        status.ProcessKeyInFinish();
+        RunToEnd();
+        Assert.Equal(4000, Cnc.State[181]);
+        Assert.Equal(1000, Cnc.State[182]);
+        Assert.Equal("4", status.ComponentProperty["Inp_NLabelValue.Value"]);
+        Assert.Equal(3, F<OCText>(run, "OCT_MonProg").LineNo);
+        Do("DoParameterSet");
+        Assert.True(F<Scr_MonSubData>(run, "Scr_MonSubData").Visible);
+        Do("InvertShowToolWear;ShowMenuToolWearWithoutFenu");
+        Assert.IsType<Scr_ToolMill>(ScreenManager.ActiveScreen);
+        Do("InvertShowToolWear;ShowMenuToolWearWithoutFenu");
+        Assert.Same(run, ScreenManager.ActiveScreen);
+    }
+
+    [Fact]
+    public void J24_SimulationStepsThroughTheEditProgram()
+    {
+        Cnc.EditProgramName = Nc("O2401", "G90 G1 X1 F100\r\nX2\r\nX3\r\nM30");
+        Do("ShowMenuSimulation");
+        var simu = Screen<Scr_Simu>();
+        OCSimuView v = F<OCSimuView>(simu, "Smu_Simulation");
+        Do("DoAbort");
+        Do("DoStep"); Do("DoStep");
+        Pump(() => v.LineNo == 2, 20);
+        Assert.Equal(2, v.LineNo);
+        Assert.Equal(1, F<OCText>(simu, "OCT_SimuProg").LineNo);
+    }
+
+    [Fact]
+    public void J25_SimulationSettingsGoToTheRegistry()
+    {
+        Do("ShowMenuSimulation");
+        Do("DoSimuSetting");
+        OCBrowser b = F<OCBrowser>(Screen<Scr_SimuParam>(), "OCB_SimuParam");
+        b.ComponentProperty["Inp_XMax.Value"] = "150";
+        b.ComponentProperty["Inp_Start.Value"] = "N10";
+        Do("DoOK");
+        Assert.Equal(150, Cnc.RegistryVar[4036]);
+        Assert.Equal("N10", Cnc.RegistryVar.GetString(4004));
+    }
+
+    [Fact]
+    public void J26_FinishedProgramAddsAWorkRecordRowAndSaveWritesIt()
+    {
+        Cnc.Param[3214] = 1;
+        string usb = MMIApi.GetParamExternalDevice() + @"\WorkRec.txt";
+        File.Delete(usb);
+        Do("DoShowWorkRecord");
+        OCCycleEdit rec = F<OCCycleEdit>(Screen<Scr_WorkRecord>(), "OCY_WorkRecord");
+        MMIApi.SelectMainProgram(Nc("O2601", "(PART A)\r\nG90 G0 X1\r\nM30"));
+        int rows = rec.Length;
+        Cnc.PLC.RRegister[1002] = 1;
+        RunToEnd();
+        Pump(() => rec.Length > rows, 40);
+        Assert.Equal(rows + 1, rec.Length);
+        Assert.Contains("O2601", rec.LineXml[0]);
+        var save = new System.Windows.Forms.Timer { Interval = 200 };
+        save.Tick += delegate
+        {
+            foreach (var d in Application.OpenForms.OfType<Calleno.MMICommon.Dialog.Frm_SaveFileDialog>().ToArray())
+                typeof(Calleno.MMICommon.Dialog.Frm_SaveFileDialog).GetMethod("ProcessInput", Any).Invoke(d, null);
+        };
+        save.Start();
+        Do("DoSaveWorkRecord");
+        save.Dispose();
+        Assert.Contains("O2601", File.ReadAllText(usb));
+    }
+
+    [Fact]
+    public void Rules_ReplaceAllWithTheFindTextInsideTheReplacementAndNotFound()
+    {
+        OCText t = Edit("O1203", "X1 X2");
+        Do("ShowMenuReplace");
+        MMI_Replace box = F<MMI_Replace>(Screen<ScrTxtEditor>(), "ReplaceBox");
+        box.FindInput = "X"; box.ReplaceInput = "XX";
+        Do("DoReplaceAll");
+        Assert.Equal("XX1 XX2", t.Text);
+        mon.Boxes.Clear();
+        box.FindInput = "Q";
+        Do("DoReplaceAll");
+        Assert.Equal("XX1 XX2", t.Text);
+        Assert.Contains(mon.Boxes, b => b.Contains("SearchNotFound"));
+    }
+
+    [Fact]
+    public void Rules_TheRunningProgramCanBeNeitherEditedNorDeleted()
+    {
+        MMIApi.SelectMainProgram(Nc("O1204", "G90 G1 X50 F600\r\nM30"));
+        Cnc.EditProgramName = "O1204";
+        Do("CycleStart");
+        Pump(() => Machine.Status.isBusy, 40);
+        Do("ShowMenuProgram");
+        mon.Boxes.Clear();
+        Do("DoInsertLine");
+        Assert.Contains(mon.Boxes, b => b.Contains("EditProhibit"));
+        Do("ShowProgramFileMang");
+        Files.SetFocus("O1204"); Do("DoDelFile");
+        Assert.True(File.Exists(NC + "O1204"));
+        Assert.Contains(mon.Boxes, b => b.Contains("DelFileInhibit"));
+    }
+}

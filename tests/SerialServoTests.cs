@@ -1,0 +1,212 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Calleno.MMICommon;
+using Calleno.MMICommon.Dialog;
+using Calleno.OpenCNC;
+using Calleno.OpenCNC.Forms;
+using CncMon;
+using Xunit;
+
+// Jobs 46-51 (serial servo): FrmBackgnd built as Main builds it on a machine with a Calleno drive on port 1 (X) and
+// a Yaskawa drive on port 2 (Y) and a Calleno drive on port 3 (Z), driven by the action strings of its soft keys.
+public class SerialServoTests : IClassFixture<SerialServoTests.Mon>
+{
+    public class Mon : IDisposable
+    {
+        public FrmBackgnd F;
+        public DialogResult Answer = DialogResult.OK;
+        public readonly List<string> Boxes = new List<string>();
+        readonly System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 100 };
+
+        public Mon()
+        {
+            closer.Tick += delegate
+            {
+                foreach (MMI_MessageBox b in Application.OpenForms.OfType<MMI_MessageBox>().ToArray())
+                {
+                    Boxes.Add(string.Join(" ", b.Controls.Cast<Control>().Select(c => c.Text)));
+                    b.DialogResult = Answer;
+                }
+            };
+            closer.Start();
+            Drives(1);
+            CncSetting.StartUp = false;
+            Calleno.MMICommon.Install_Backup.SB.InitMsgQueue();
+            F = new FrmBackgnd();
+            F.Show();
+            Pump(() => false, 40);
+        }
+
+        public void Dispose() { closer.Stop(); F.Dispose(); Drives(0); }
+    }
+
+    // Drives on ports 1..3 (Pr3241.. vendor), X with an absolute encoder (Pr261).
+    static void Drives(int on)
+    {
+        Cnc.Param[3241] = 2000 * on;
+        Cnc.Param[3242] = 1000 * on;
+        Cnc.Param[3243] = 2000 * on;
+        Cnc.Param[261] = on;
+        Machine.SerialServo.Initialize();
+    }
+
+    const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
+    readonly Mon mon;
+    public SerialServoTests(Mon m) { mon = m; mon.Boxes.Clear(); mon.Answer = DialogResult.OK; Do("FENULINKTO_main;ShowMenuMachine"); }
+
+    static void Pump(Func<bool> done, int max = 100)
+    {
+        for (int i = 0; i < max && !done(); i++) { Application.DoEvents(); Thread.Sleep(50); }
+    }
+    void Do(string action)
+    {
+        typeof(FrmBackgnd).GetMethod("Fbr_FunctionKey_DoAction", Any).Invoke(mon.F, new object[] { mon.F, new ActionEventArgs(action) });
+        Pump(() => false, 4);
+    }
+    static ScreenBase Shown { get { return ScreenManager.ActiveScreen; } }
+    static OCBrowser Page
+    {
+        get { return (OCBrowser)Shown.GetType().GetFields(Any).First(f => typeof(OCBrowser).IsAssignableFrom(f.FieldType)).GetValue(Shown); }
+    }
+    void Enter(string field, string text)
+    {
+        var bg = (OCBrowser)typeof(FrmBackgnd).GetField("OCB_Backgnd", Any).GetValue(mon.F);
+        bg.ComponentProperty["Inl_Inputbox.Value"] = text;
+        OCBrowser p = Page;
+        p.SetFocusTo(field);
+        typeof(OCBrowser).GetMethod("RequestEdit", Any).Invoke(p, new object[] { p.Component[field] });
+        Pump(() => false, 4);
+    }
+    string Fenu { get { return ((OCFenuBar)typeof(FrmBackgnd).GetField("Fbr_FunctionKey", Any).GetValue(mon.F)).ActiveFenu; } }
+    void Wizard(int axis)
+    {
+        Do("DoShowSerialTuningSetting;DoShowAutoTuning");
+        Page.ComponentValue["Param1"] = axis;
+        Do("DoNextStep");
+    }
+    static int Drive(int port, int index, int sub = 0)
+    {
+        int v = 0;
+        Machine.SerialServo.ReadData(port, index, sub, ref v);
+        return v;
+    }
+
+    [Fact]
+    public void J46_GainWrittenOnTheTuningPageReachesTheDriveAndTheCncKp()
+    {
+        Do("DoShowSerialTuningSetting;DoSwitchCALLENO");
+        Assert.IsType<Scr_SerialTunning>(Shown);
+        Assert.Equal("P2-01", Page.ComponentProperty["ParamGrid.Lab_ParamNo[1].Caption"]);
+        Enter("ParamGrid.Inp_AxisParam_1[1]", "120");
+        Assert.Equal(120, Drive(1, 0x2201));
+        Assert.Equal("120", Page.ComponentProperty["ParamGrid.Inp_AxisParam_1[1].Value"]);
+        Assert.Equal(120, Cnc.Param[181]);
+    }
+
+    void With(Action<Frm_FileDialog> set, string action)
+    {
+        var t = new System.Windows.Forms.Timer { Interval = 150 };
+        t.Tick += delegate { foreach (Frm_FileDialog d in Application.OpenForms.OfType<Frm_FileDialog>().ToArray()) { t.Stop(); set(d); } };
+        t.Start();
+        Do(action);
+        t.Dispose();
+    }
+    static void Ok(Frm_FileDialog d)
+    {
+        d.SelectedDirPath = @"\USBDisk";
+        d.TxtFileName.Text = "TunningParam.zip";
+        typeof(Frm_FileDialog).GetMethod("ProcessInput", Any).Invoke(d, null);
+    }
+
+    [Fact]
+    public void J46_DriveParametersAreBackedUpToUsbAndRestored()
+    {
+        File.Delete("/USBDisk/TunningParam.zip");
+        Do("DoShowSerialTuningSetting");
+        Machine.SerialServo.WriteData(1, 0x2202, 0, 77);
+        With(Ok, "DoBackupTunningParam");
+        Assert.True(File.Exists("/USBDisk/TunningParam.zip"));
+        Machine.SerialServo.WriteData(1, 0x2202, 0, 5);
+        Cnc.PLC.CBit[36] = 0xff;
+        With(Ok, "DoRestoreTunningParam");
+        Assert.Equal(77, Drive(1, 0x2202));
+    }
+
+    [Fact]
+    public void Rules_RestoreIsRefusedUnlessEmergencyStopIsPressed()
+    {
+        Do("DoShowSerialTuningSetting");
+        Cnc.PLC.CBit[36] = 0;
+        Do("DoRestoreTunningParam");
+        Assert.Contains(mon.Boxes, b => b.Contains("CheckEmergency"));
+        Assert.Empty(Application.OpenForms.OfType<Frm_FileDialog>());
+    }
+
+    [Fact]
+    public void J48_AbsoluteHomeIsSetForTheChosenAxis()
+    {
+        mon.Answer = DialogResult.Yes;
+        Cnc.NcSetMachinePosition(1, 5000);
+        Do("DoShowSerialTuningSetting;DoShowAbsHomeSet");
+        Assert.IsType<Scr_AbsoluteSetting>(Shown);
+        Assert.Equal("X", Page.ComponentProperty["Lab_Axis_1.Caption"]);
+        Page.SetFocusTo("Btn_Status_1");
+        Do("DoSetMachineHome");
+        Assert.Equal(0, Cnc.State[101]);
+        Assert.Contains("WaitSet", Page.ComponentProperty["Btn_Status_1.Caption"]);
+    }
+
+    [Fact]
+    public void J49_DriveInformationListsEachConnectedDrive()
+    {
+        Do("DoShowNormalAxisInfo");
+        Assert.IsType<Scr_SerialServoInfo>(Shown);
+        Assert.Equal("X", Page.ComponentProperty["Lab_AxisName_1.Caption"]);
+        Assert.Equal("Y", Page.ComponentProperty["Lab_AxisName_2.Caption"]);
+        Assert.NotEqual("", Page.ComponentProperty["ParamGrid.Lab_AxisInfo_1[2].Caption"]);
+    }
+
+    [Fact]
+    public void J47_AutoTuningStepsThroughTuningToTheResultAndStoresIt()
+    {
+        Wizard(0);
+        Assert.Equal("ST_AutoTuning_Calleno_Mode", Fenu);
+        Page.ComponentValue["Param2"] = 1;
+        Do("DoNextStep");
+        Assert.Equal(1, Drive(1, 0x2217));
+        Assert.NotEqual(0, Drive(1, 0x4000));
+        Machine.SerialServo.WriteData(1, 0x2201, 0, 150);
+        Machine.SerialServo.WriteData(1, 0x4000, 0, 0);
+        Pump(() => Fenu == "ST_AutoTuning_Calleno_Result", 40);
+        Assert.StartsWith("150 ", Page.ComponentProperty["P2-01.Value"]);
+        Assert.Equal(1, Drive(1, 0x4000, 48));
+        Assert.Equal(150, Cnc.Param[181]);
+    }
+
+    [Fact]
+    public void Rules_AutoTuningAbortSwitchesTheDriveFunctionOff()
+    {
+        Wizard(0);
+        Do("DoNextStep");
+        Assert.NotEqual(0, Drive(1, 0x4000));
+        Do("DoAbortAutoTuning");
+        Assert.Equal(0, Drive(1, 0x4000));
+        Assert.Equal("ST_AutoTuning_Calleno_Result", Fenu);
+    }
+
+    [Fact]
+    public void Rules_AutoTuningStaysOnTheLimitStepUntilTheStrokeIsSet()
+    {
+        Wizard(1);
+        Assert.Equal("ST_AutoTuning_Limit", Fenu);
+        Do("DoSetLimit1;DoSetLimit2;DoNextStep");
+        Assert.Equal("ST_AutoTuning_Limit", Fenu);
+        Do("DoPrevStep");
+        Assert.Equal("ST_AutoTuning_Home", Fenu);
+    }
+}

@@ -1,0 +1,113 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using ObmeTec;
+using Xunit;
+using SBQueue = Calleno.MMICommon.Install_Backup.SB;
+
+// SB.exe's jobs through frmSB as Program runs it; CncMon's side of the "SB" queue is the library's writer.
+public class SplashTests
+{
+    class Splash : frmSB
+    {
+        public void Press(Keys k) { OnKeyDown(new KeyEventArgs(k)); }
+        public Label Percent { get { return Controls.OfType<Label>().First(); } }
+        public string Log { get { return Controls.OfType<TextBox>().Single().Text; } }
+    }
+
+    static void Pump(Func<bool> done)
+    {
+        for (int i = 0; i < 200 && !done(); i++)
+        {
+            Application.DoEvents();
+            Thread.Sleep(50);
+        }
+    }
+
+    // A program that notes its arguments in <path>.args.
+    static void Recorder(string path)
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        File.WriteAllText(path, "#!/bin/sh\nprintf '%s' \"$*\" > \"$0.args\"\n");
+        Process.Start("chmod", "+x " + path).WaitForExit();
+        File.Delete(path + ".args");
+    }
+
+    [Fact]
+    public void B1_QueueMessagesMoveTheProgressAndStarHidesIt()
+    {
+        // Messages of earlier CncMon runs are read off first.
+        System.MessagingCE.P2PMessageQueue old = new System.MessagingCE.P2PMessageQueue(true, "SB");
+        while (old.Receive(new System.MessagingCE.Message(), 0) == System.MessagingCE.ReadWriteResult.Success) { }
+        old.Close();
+        using (Splash s = new Splash())
+        {
+            s.Show();
+            SBQueue.InitMsgQueue();
+            SBQueue.WriteMsg(30, "MMI: StartUp");
+            Pump(() => s.Percent.Text == "30");
+            Assert.Equal("30", s.Percent.Text);
+            Assert.Contains("Initial OCKrnl: Ready", s.Log);
+            Assert.Contains("MMI: StartUp", s.Log);
+            SBQueue.WriteMsg("*");
+            Pump(() => !s.Percent.Visible);
+            Assert.False(s.Percent.Visible);
+            SBQueue.DeinitMsgQueue();
+        }
+    }
+
+    [Fact]
+    public void B2_DiskAScanShowsItsSummary()
+    {
+        using (RegistryKey k = Registry.LocalMachine.CreateSubKey("init"))
+            k.SetValue("Depend57", new byte[] { 20, 0, 30, 0, 53, 0 }, RegistryValueKind.Binary);
+        using (Splash s = new Splash())
+        {
+            s.Show();
+            Assert.Contains("Summary of scan:", s.Log);
+            Assert.Contains("Scan DiskA 100%", s.Log);
+        }
+    }
+
+    [Fact]
+    public void B3_SettingFileOnTheUsbDiskStartsSAWithIt()
+    {
+        Recorder("/DiskC/Shared/Dotnet/SA.exe");
+        File.WriteAllText("/USBDisk/Setting0.ini", "");
+        try
+        {
+            using (Splash s = new Splash())
+            {
+                s.Show();
+                Assert.Contains("SA starts.", s.Log);
+            }
+            Assert.Equal(@"\USBDISK\Setting0.ini", File.ReadAllText("/DiskC/Shared/Dotnet/SA.exe.args"));
+        }
+        finally
+        {
+            File.Delete("/USBDisk/Setting0.ini");
+            File.Delete("/DiskC/Shared/Dotnet/SA.exe");
+        }
+    }
+
+    [Fact]
+    public void B4_CtrlAltCStartsCncmonce()
+    {
+        Recorder("/DiskC/Shared/Dotnet/Cncmonce.exe");
+        try
+        {
+            using (Splash s = new Splash())
+                s.Press(Keys.Control | Keys.Alt | Keys.C);
+            Pump(() => File.Exists("/DiskC/Shared/Dotnet/Cncmonce.exe.args"));
+            Assert.True(File.Exists("/DiskC/Shared/Dotnet/Cncmonce.exe.args"));
+        }
+        finally
+        {
+            File.Delete("/DiskC/Shared/Dotnet/Cncmonce.exe");
+        }
+    }
+}
