@@ -2,17 +2,25 @@
 # Stand-in for the controller's drives: lays out \DiskC, \DiskC2, \DiskA, \USBDisk, \Windows and
 # \Hard Disk as folders at the file-system root, so that the code's backslash paths work under
 # MONO_IOMAP=all, and links the resource tree that ships in the repo (res/) into \DiskC.
-# Usage: stubs/drives.sh [--clean]   (--clean empties the drives first; the resource tree stays)
+# Usage: stubs/drives.sh [--clean]   (--clean first empties the drives, the device registry (Mono's
+# LocalMachine store) and the native stand-ins' device state, as on a new controller; res/ stays)
 set -euo pipefail
 repo="$(cd "$(dirname "$0")/.." && pwd)"
 if [ "${1:-}" = --clean ]; then
-  rm -rf /DiskC /DiskC2 /DiskA /USBDisk /USBDISK "/Hard Disk"
+  rm -rf /DiskC /DiskC2 /DiskA /USBDisk /USBDISK "/Hard Disk" "${CE_DEVICE_DIR:-/tmp/cedevice}" \
+         "${MONO_REGISTRY_PATH:-/etc/mono/registry}/LocalMachine"
 fi
 mkdir -p /DiskC/OpenCNC/NcFiles /DiskC/OpenCNC/Data /DiskC/OpenCNC/Ladder /DiskC/OpenCNC/Macro \
          /DiskC/OpenCNC/Reg /DiskC/OpenCNC/Log /DiskC/Shared/DOTNET /DiskC/UserTmp \
          /DiskC2 /DiskA /USBDisk /Windows "/Hard Disk"
 # The PC tool's own folders on the PC it runs on (<ProgramFiles> is empty under Mono; c:\ is the folder /c:).
 mkdir -p /Ralmerio/30GM/OpenCNC/NcFiles "/c:/RALMERIO/30GM/Motion_Programs"
+# The maker layer, where the screens write their customer settings.
+mkdir -p /DiskC/OCRes/Common
+# The kernel-server stand-in where the kernel server settings start it (copies: a test overwrites the exe).
+cp -f "$repo/bin/OCAPIServer_WinCE.exe" "$repo/bin/Calleno.OpenCNC.dll" "$repo/bin/OpenCNC.ini" /DiskC/Shared/DOTNET/ 2>/dev/null || true
+# The code spells \DiskC\Shared\DOTNET three ways; on the device they are one folder.
+for d in Dotnet dotnet; do [ -e /DiskC/Shared/$d ] || ln -s DOTNET /DiskC/Shared/$d; done
 # The device's USB disk is named both \USBDisk and \USBDISK by the code.
 [ -e /USBDISK ] || ln -s /USBDisk /USBDISK
 # The shipped resource tree (Std layer) is read where the stand-in's LookupDirs puts it.

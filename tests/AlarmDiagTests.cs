@@ -164,21 +164,39 @@ public class AlarmDiagTests : IClassFixture<CncMonTests.Mon>
     }
 
     [Fact]
-    public void J53_BackupZipIsWrittenAndRestored()
+    public void J53_BackupOfTheTickedItemsIsZippedAndRestored()
     {
         foreach (string f in Directory.GetFiles(Usb, "*_MB_*.zip")) File.Delete(f);
-        try { FileUtilities.CopyFile(@"\DiskC\OpenCNC\Data\param.dat", @"\DiskC\UserTmp\x9\param.dat", CopyFileOptions.None, null, false, true); File.WriteAllText("/tmp/cp.txt", "ok " + File.Exists("/DiskC/UserTmp/x9/param.dat")); }
-        catch (Exception e) { File.WriteAllText("/tmp/cp.txt", e.ToString()); }
+        string macro = File.ReadAllText("/DiskC/OpenCNC/Macro/O9013");
         Do("ShowMenuDiagnostic;DoShowBackupTips;DoShowSelectItem");
+        var boxes = F<System.Collections.Generic.List<CheckBox>>(Shown.ActivePanel, "m_checkBoxList");
+        for (int i = 0; i < boxes.Count; i++) boxes[i].Checked = i == (int)Scr_SelectItem.SelectItem.PLC || i == (int)Scr_SelectItem.SelectItem.MACRO;
+        Shown.ScreenKeyDown(mon.F, new KeyEventArgs(Keys.F1));
         With<Frm_BackupFileDialog>(d => Ok(d, @"\USBDisk", "bk53"), "DoSelectBackupLoc");
         Do("DoEditFileCommit;DoQueryTips;DoBackSys");
-        File.WriteAllLines("/tmp/ad53.txt", mon.Boxes.Concat(new[] { Shown.GetType().Name, Shown.ActivePanel + "", FileDialogBox.SelectedDirPath, FileDialogBox.SelectedFileName, Paths.Dir.User, Paths.Dir.UserTmp }));
         string zip = Directory.GetFiles(Usb, "*_MB_*.zip").Single();
         mon.Boxes.Clear();
+        File.WriteAllText("/DiskC/OpenCNC/Macro/O9013", "changed");
         With<Frm_FileDialog>(d => Ok(d, @"\USBDisk", Path.GetFileName(zip)), "DoRestoreFileLoc");
         Do("DoQueryTips;DoInstallSys");
-        File.WriteAllLines("/tmp/ad53b.txt", mon.Boxes);
-        File.WriteAllLines("/tmp/ad53b.txt", mon.Boxes);
-        Assert.Equal(new string[0], mon.Boxes);
+        Assert.Contains(mon.Boxes, b => b.Contains("InstallSuccess"));
+        Assert.Equal(macro, File.ReadAllText("/DiskC/OpenCNC/Macro/O9013"));
+    }
+
+    [Fact]
+    public void Rules_RestoreOfAZipWhoseCrcDoesNotMatchIsRefused()
+    {
+        string zip = Usb + "x_MB_12345678.zip";
+        using (var z = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(File.Create(zip)))
+        {
+            z.SetComment("##MACRO=3");
+            z.PutNextEntry(new ICSharpCode.SharpZipLib.Zip.ZipEntry("Macro/O9013"));
+            z.Write(new byte[] { 77, 57, 57 }, 0, 3);
+        }
+        Do("ShowMenuDiagnostic");
+        With<Frm_FileDialog>(d => Ok(d, @"\USBDisk", Path.GetFileName(zip)), "DoRestoreFileLoc");
+        Do("DoQueryTips;DoInstallSys");
+        Assert.Contains(mon.Boxes, b => b.Contains("CRCFail"));
+        Assert.DoesNotContain(mon.Boxes, b => b.Contains("InstallSuccess"));
     }
 }

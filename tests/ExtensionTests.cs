@@ -154,6 +154,7 @@ public class ExtensionTests : IClassFixture<ExtensionTests.Mon>
     {
         string customer = MMIConfig.m_CustomCfgFile.Replace('\\', '/');
         string saved = File.Exists(customer) ? File.ReadAllText(customer) : null;
+        Assert.NotEmpty(MMIConfig.FavorSetting);
         var fav = new Scr_MyFavorite();
         Sm.AddScreen(fav, mon.F);
         try
@@ -161,6 +162,7 @@ public class ExtensionTests : IClassFixture<ExtensionTests.Mon>
             Do("DoShowMyFavorite");
             Assert.Same(fav, ScreenManager.ActiveScreen);
             var page = fav.Controls.OfType<OCBrowser>().First();
+            Assert.Contains("main.Alarm", page.ComponentProperty["Lst_Favor.ListItems"]);
             string slot = MMIConfig.FavorSetting[0].fenu + "-" + MMIConfig.FavorSetting[0].nPos;
             page.ComponentProperty["Lst_Slot.Value"] = slot;
             page.ComponentProperty["Lst_Favor.Value"] = "main.Alarm";

@@ -15,7 +15,7 @@ public class KernelTests
     [Fact]
     public void CycleStartByR520RunsMainProgramAndMovesAxes()
     {
-        File.WriteAllText("/DiskC/OpenCNC/NcFiles/O9001", "O9001\nN10 G1 X1 Y1 F6000\nN20 G2 X2 Y0 R1 (arc)\nM30\nG0 X9\n");
+        File.WriteAllText("/DiskC/OpenCNC/NcFiles/O9001", "O9001\nN10 G1 X1 Y1 Z0 F6000\nN20 G2 X2 Y0 R1 (arc)\nM30\nG0 X9\n");
         Cnc.ResetCNC();
         Cnc.PLC.RRegister[522] = 9001;
         int r = Cnc.PLC.RRegister[520];

@@ -32,7 +32,6 @@ public class ParamSettingsTests : IClassFixture<ParamSettingsTests.Mon>
                 }
             };
             closer.Start();
-            Directory.CreateDirectory(Paths.Res.Maker.Common);   // the maker's folder of the device (SA7 removes it)
             CncSetting.StartUp = false;
             Calleno.MMICommon.Install_Backup.SB.InitMsgQueue();
             F = new FrmBackgnd();
@@ -45,7 +44,13 @@ public class ParamSettingsTests : IClassFixture<ParamSettingsTests.Mon>
 
     const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
     readonly Mon mon;
-    public ParamSettingsTests(Mon m) { mon = m; mon.Boxes.Clear(); Do("FENULINKTO_main;ShowMenuMachine"); }
+    public ParamSettingsTests(Mon m)
+    {
+        mon = m;
+        mon.Boxes.Clear();
+        Directory.CreateDirectory(Paths.Res.Maker.Common);   // the device's maker folder (SystemAgent SA7 removes it)
+        Do("FENULINKTO_main;ShowMenuMachine");
+    }
 
     static void Pump(Func<bool> done, int max = 100)
     {
@@ -151,10 +156,9 @@ public class ParamSettingsTests : IClassFixture<ParamSettingsTests.Mon>
         try
         {
             Do("DoShowService");
-            row = Row("181") > 0 ? Row("181") : 1;
-            int no = int.Parse(Page.ComponentProperty["ParamGrid.Lab_ParamNo[" + row + "].Caption"]);
+            int no = int.Parse(Page.ComponentProperty["ParamGrid.Lab_ParamNo[1].Caption"]);
             old = Cnc.Param[no];
-            Enter("ParamGrid.Inp_Param[" + row + "]", (old + 1).ToString());
+            Enter("ParamGrid.Inp_Param[1]", (old + 1).ToString());
             Assert.Equal(old, Cnc.Param[no]);
         }
         finally { AuthoManager.LogOut(); }
@@ -243,7 +247,7 @@ public class ParamSettingsTests : IClassFixture<ParamSettingsTests.Mon>
     }
 
     [Fact]
-    public void J42_KernelServerAutoStartIsSavedForTheServer()
+    public void J42_KernelServerSettingsAreSavedAndTheServerStarts()
     {
         const string file = "/DiskC/Shared/DOTNET/DipoleSettings.xml";
         Do("DoConnectKernelServer");
@@ -251,9 +255,21 @@ public class ParamSettingsTests : IClassFixture<ParamSettingsTests.Mon>
         Enter("Inp_TimeOut", "4000");
         Do("DoSetKernelServ");
         Assert.Equal("4000", (string)System.Xml.Linq.XElement.Load(file).Element("TimeOut"));
+        var before = Servers();
+        Do("DoStartKernelServer");
+        Pump(() => Servers().Except(before).Any(), 60);
+        var started = Servers().Except(before).ToList();
+        foreach (int pid in started) try { System.Diagnostics.Process.GetProcessById(pid).Kill(); } catch (ArgumentException) { }
+        Assert.NotEmpty(started);
+    }
+    static int[] Servers()
+    {
+        return Directory.GetDirectories("/proc").Select(Path.GetFileName).Where(d => d.All(char.IsDigit)).Where(d =>
+        {
+            try { return File.ReadAllText("/proc/" + d + "/cmdline").Contains("OCAPIServer_WinCE.exe\0NO_UI"); } catch (IOException) { return false; }
+        }).Select(int.Parse).ToArray();
     }
 
-    static OCFenuBar Bar { get { return CustomApi.Fbr_FunctionKey; } }
     string LogInAs(string user, string pwd)
     {
         string msg = "";
@@ -276,7 +292,7 @@ public class ParamSettingsTests : IClassFixture<ParamSettingsTests.Mon>
         {
             Assert.Equal("PT43", LogInAs("PT43", "43"));
             Assert.Contains("PT43", CustomApi.OCB_Backgnd.ComponentProperty["Lab_CurrentUser.Caption"]);
-            Assert.True(Bar.Button["LogOut"].Enabled);
+            Assert.True(CustomApi.Fbr_FunctionKey.Button["LogOut"].Enabled);
             Do("DoSystemSet");
             Assert.NotEqual("Scr_SystemSet", Shown);
         }
@@ -320,7 +336,7 @@ public class ParamSettingsTests : IClassFixture<ParamSettingsTests.Mon>
         Do("ShowEndUserRights");
         Assert.Equal("Scr_AuthoManager", Shown);
         var set = (OCBrowser)typeof(Scr_AuthoManager).GetField("OCB_AuthoSetting", Any).GetValue(ScreenManager.ActiveScreen);
-        int row = Enumerable.Range(1, 12).First(i => set.ComponentProperty["AuthoGrid.Lab_ItemTitle[" + i + "].Caption"].EndsWith("DoSystemSet"));
+        int row = ((System.Collections.Generic.List<string>)typeof(Scr_AuthoManager).GetField("m_ActionList", Any).GetValue(ScreenManager.ActiveScreen)).IndexOf("DoSystemSet") + 1;
         set.SetFocusTo("AuthoGrid.Inp_ItemValue[" + row + "]");
         Do("DoClose");
         try
@@ -343,13 +359,12 @@ public class ParamSettingsTests : IClassFixture<ParamSettingsTests.Mon>
         {
             Do("ShowMenuParameter");
             Do("DoShowEndUser");
-            string f = "ParamGrid.Inp_Param[" + Row("182") + "]";
-            Page.SetFocusTo(f);
+            Page.SetFocusTo("ParamGrid.Inp_Param[" + Row("182") + "]");
             ScreenManager.ActiveScreen.RaiseBrowserAction(Page, new ActionEventArgs("CustomKeyBoard"));
             Pump(() => false, 4);
             Assert.Equal("Scr_KeyBoard", Shown);
             int v = Cnc.Param[182] == 75 ? 57 : 75;
-            foreach (string k in new[] { v.ToString().Substring(0, 1), v.ToString().Substring(1), "ENT" })
+            foreach (string k in new[] { v / 10 + "", v % 10 + "", "ENT" })
             {
                 ((Button)Page.Component["Btn_" + k].GetType().GetField("Ctl", Any).GetValue(Page.Component["Btn_" + k])).PerformClick();
                 Pump(() => false, 2);

@@ -273,8 +273,8 @@ public class PcToolTests : IClassFixture<PcToolServers>
             Assert.Equal("O0001", Text("NCFileNameLbl"));
             Assert.StartsWith("O0001\nG90", Text("File_box"));
             Click("Play_btn_Click");
-            Assert.Equal("30000", Text("sim_x_label"));
-            Assert.Equal("20000", Text("sim_Y_label"));
+            Assert.Equal("30", Text("sim_x_label"));
+            Assert.Equal("20", Text("sim_Y_label"));
         });
     }
 

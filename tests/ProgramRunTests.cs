@@ -179,6 +179,7 @@ public class ProgramRunTests : IClassFixture<ProgramRunTests.Fresh>, IDisposable
         Do("DOI_E_SELECTALL");
         Do("DOI_E_COPYFILE");
         Do("DoI_E_Exit");
+        Assert.True(File.Exists(NC + "O1601"), string.Join("|", mon.Boxes));
         Assert.Equal("G0 Z1", File.ReadAllText(NC + "O1601"));
     }
 

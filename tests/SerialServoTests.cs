@@ -12,8 +12,8 @@ using Calleno.OpenCNC.Forms;
 using CncMon;
 using Xunit;
 
-// Jobs 46-51 (serial servo): FrmBackgnd built as Main builds it on a machine with a Calleno drive on port 1 (X) and
-// a Yaskawa drive on port 2 (Y) and a Calleno drive on port 3 (Z), driven by the action strings of its soft keys.
+// Jobs 46-51 (serial servo): FrmBackgnd built as Main builds it on a machine with Calleno drives on ports 1 and 3
+// (X, Z) and a Yaskawa drive on port 2 (Y), driven by the action strings of its soft keys.
 public class SerialServoTests : IClassFixture<SerialServoTests.Mon>
 {
     public class Mon : IDisposable
@@ -45,13 +45,14 @@ public class SerialServoTests : IClassFixture<SerialServoTests.Mon>
         public void Dispose() { closer.Stop(); F.Dispose(); Drives(0); }
     }
 
-    // Drives on ports 1..3 (Pr3241.. vendor), X with an absolute encoder (Pr261).
+    // Drives on ports 1..3 (Pr3241.. vendor), X with an absolute encoder (Pr261), one serial PLC axis (Pr3250).
     static void Drives(int on)
     {
         Cnc.Param[3241] = 2000 * on;
         Cnc.Param[3242] = 1000 * on;
         Cnc.Param[3243] = 2000 * on;
         Cnc.Param[261] = on;
+        Cnc.Param[3250] = on;
         Machine.SerialServo.Initialize();
     }
 
@@ -73,11 +74,11 @@ public class SerialServoTests : IClassFixture<SerialServoTests.Mon>
     {
         get { return (OCBrowser)Shown.GetType().GetFields(Any).First(f => typeof(OCBrowser).IsAssignableFrom(f.FieldType)).GetValue(Shown); }
     }
-    void Enter(string field, string text)
+    void Enter(string field, string text, OCBrowser p = null)
     {
         var bg = (OCBrowser)typeof(FrmBackgnd).GetField("OCB_Backgnd", Any).GetValue(mon.F);
         bg.ComponentProperty["Inl_Inputbox.Value"] = text;
-        OCBrowser p = Page;
+        p = p ?? Page;
         p.SetFocusTo(field);
         typeof(OCBrowser).GetMethod("RequestEdit", Any).Invoke(p, new object[] { p.Component[field] });
         Pump(() => false, 4);
@@ -89,6 +90,7 @@ public class SerialServoTests : IClassFixture<SerialServoTests.Mon>
         Page.ComponentValue["Param1"] = axis;
         Do("DoNextStep");
     }
+    static dynamic Field(object o, string name) { return o.GetType().GetField(name, Any).GetValue(o); }
     static int Drive(int port, int index, int sub = 0)
     {
         int v = 0;
@@ -106,6 +108,45 @@ public class SerialServoTests : IClassFixture<SerialServoTests.Mon>
         Assert.Equal(120, Drive(1, 0x2201));
         Assert.Equal("120", Page.ComponentProperty["ParamGrid.Inp_AxisParam_1[1].Value"]);
         Assert.Equal(120, Cnc.Param[181]);
+    }
+
+    [Fact]
+    public void Rules_TuningPopupRefusesAGainOutsideTheDriveRange()
+    {
+        Do("DoShowSerialTuningSetting;DoSwitchCALLENO");
+        OCBrowser input = Field(Field(Shown, "Scr_PopupInput"), "OCB_Input");
+        foreach (string v in new[] { "5000", "150" })
+        {
+            Enter("ParamGrid.Inp_AxisParam_1[1]", "");
+            Enter("Inp_Value", v, input);
+            Do("DoInputOK");
+            Assert.Equal(v == "150", Drive(1, 0x2201) == 150);
+        }
+        Assert.NotEqual(5000, Drive(1, 0x2201));
+    }
+
+    [Fact]
+    public void J50_PlcAxisMonitorFollowsTheAxisToItsTarget()
+    {
+        Cnc.PLC.RRegister[7000] = 5000;
+        Cnc.PLC.RRegister[7001] = 100000;
+        Do("DoShowSPLCADiagnostic");
+        Assert.IsType<Scr_SerialPLCAxisDiag>(Shown);
+        Pump(() => Page.ComponentProperty["MonitorGrid.Lab_SPLCAMonitor_1[11].Caption"] == "5.000", 60);
+        Assert.Equal("5.000", Page.ComponentProperty["MonitorGrid.Lab_SPLCAMonitor_1[11].Caption"]);
+        Assert.Equal("", Page.ComponentProperty["MonitorGrid.Lab_SPLCAMonitor_2[11].Caption"]);
+    }
+
+    [Fact]
+    public void SerialParamTableShowsTheParametersOfEachDrive()
+    {
+        Machine.SerialServo.WriteData(1, 0x2201, 0, 90);
+        Do("DoShowSerialParam");
+        Assert.Equal("X", Page.ComponentProperty["Lab_Device.Caption"]);
+        Assert.Equal("P2-01", Page.ComponentProperty["Grid.Lab_No[4].Caption"]);
+        Assert.Equal("90", Page.ComponentProperty["Grid.Lab_Value[4].Caption"]);
+        Shown.ScreenKeyDown(null, new KeyEventArgs(Keys.Right));
+        Assert.Equal("Pn0-00", Page.ComponentProperty["Grid.Lab_No[1].Caption"]);
     }
 
     void With(Action<Frm_FileDialog> set, string action)
@@ -168,7 +209,7 @@ public class SerialServoTests : IClassFixture<SerialServoTests.Mon>
         Assert.IsType<Scr_SerialServoInfo>(Shown);
         Assert.Equal("X", Page.ComponentProperty["Lab_AxisName_1.Caption"]);
         Assert.Equal("Y", Page.ComponentProperty["Lab_AxisName_2.Caption"]);
-        Assert.NotEqual("", Page.ComponentProperty["ParamGrid.Lab_AxisInfo_1[2].Caption"]);
+        Assert.Equal("V1.00", Page.ComponentProperty["ParamGrid.Lab_AxisInfo_1[2].Caption"]);
     }
 
     [Fact]
@@ -189,6 +230,19 @@ public class SerialServoTests : IClassFixture<SerialServoTests.Mon>
     }
 
     [Fact]
+    public void J47_AdvancedModeProposesGainsFromTheBandwidthAndWritesThem()
+    {
+        Wizard(0);
+        Do("DoSwitchAdvance");
+        Page.ComponentValue["Param3"] = 50;
+        Do("DoCalculateGain");
+        Assert.Equal("500", Page.ComponentProperty["Param4.Value"]);
+        Do("DoSetParam");
+        Assert.Equal(500, Drive(1, 0x2201));
+        Assert.Equal(500, Cnc.Param[181]);
+    }
+
+    [Fact]
     public void Rules_AutoTuningAbortSwitchesTheDriveFunctionOff()
     {
         Wizard(0);
@@ -206,7 +260,41 @@ public class SerialServoTests : IClassFixture<SerialServoTests.Mon>
         Assert.Equal("ST_AutoTuning_Limit", Fenu);
         Do("DoSetLimit1;DoSetLimit2;DoNextStep");
         Assert.Equal("ST_AutoTuning_Limit", Fenu);
-        Do("DoPrevStep");
+        Cnc.NcSetMachinePosition(2, Cnc.State[102] + 50000);
+        Pump(() => false, 10);
+        Do("DoSetLimit2;DoNextStep");
+        Assert.Equal("ST_AutoTuning_Mode", Fenu);
+        Do("DoPrevStep;DoPrevStep");
         Assert.Equal("ST_AutoTuning_Home", Fenu);
+    }
+
+    [Fact]
+    public void J51_BallBarAdjustmentRunsItsProgramAndDrawsTheCircle()
+    {
+        Cnc.ResetCNC();
+        Do("DoShowAdjust;DoShowBallBarAdjust;DoGenerateAdjustCode");
+        ListBox code = Page.Controls.OfType<ListBox>().First(l => l.Visible);
+        Assert.Contains("G2 X0 Y0 I-10 J0 F3000", code.Items.Cast<string>());
+        int x0 = Cnc.State[101];
+        Do("DoExecuteAdjustment");
+        object bb = Field(Shown, "m_BallBarAdjustDisplay");
+        Pump(() => Field(bb, "m_OCGraph").Visible, 200);
+        var curve = ((List<OCCurve>)Field(Field(bb, "m_OCGraph"), "m_Curves")).Single();
+        Assert.True(curve.DataPoints.Count > 10);
+        Pump(() => Cnc.State.CncStatus == Cnc.ECncStatus.Idle);
+        Assert.Equal(x0, Cnc.State[101]);
+        Assert.DoesNotContain(mon.Boxes, b => b.Contains("UnExpectedFail"));
+    }
+
+    [Fact]
+    public void Rules_AdjustmentAbortStopsTheProgram()
+    {
+        Cnc.ResetCNC();
+        Do("DoShowAdjust;DoShowBallBarAdjust;DoGenerateAdjustCode;DoExecuteAdjustment");
+        Assert.NotEqual(Cnc.ECncStatus.Idle, Cnc.State.CncStatus);
+        Do("DoAbortExecution");
+        Pump(() => mon.Boxes.Any(b => b.Contains("UserAbort")), 40);
+        Assert.Equal(Cnc.ECncStatus.Idle, Cnc.State.CncStatus);
+        Assert.Contains(mon.Boxes, b => b.Contains("UserAbort"));
     }
 }

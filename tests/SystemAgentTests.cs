@@ -32,6 +32,22 @@ public class SystemAgentTests : IDisposable
         File.WriteAllText(path, text);
     }
 
+    // The installer's stand-in, where SA looks for it.
+    static void PutInstaller()
+    {
+        File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../bin/OpenInstaller.exe"), "/DiskC/Shared/Dotnet/OpenInstaller.exe", true);
+    }
+
+    static void Package(string zip, string name)
+    {
+        using (ZipOutputStream zs = new ZipOutputStream(File.Create(zip)))
+        {
+            byte[] xml = System.Text.Encoding.ASCII.GetBytes("<OpenInstaller><Install name=\"" + name + "\" version=\"1\"/></OpenInstaller>");
+            zs.PutNextEntry(new ZipEntry("OpenInstallerConfigurationFile.xml"));
+            zs.Write(xml, 0, xml.Length);
+        }
+    }
+
     static string[] Entries(string zip)
     {
         using (ZipFile z = new ZipFile(zip))
@@ -121,8 +137,7 @@ public class SystemAgentTests : IDisposable
     [Fact]
     public void SA4_RestoreOfAnEmptyDiskCPutsTheFilesBack()
     {
-        string installer = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../bin/OpenInstaller.exe"));
-        File.Copy(installer, "/DiskC/Shared/Dotnet/OpenInstaller.exe", true);
+        PutInstaller();
         Write("/DiskC/OpenCNC/NcFiles/SA4.nc", "kept");
         Backup();
         Directory.Move("/DiskC/OpenCNC", "/DiskC/OpenCNC.sa4");
@@ -150,9 +165,39 @@ public class SystemAgentTests : IDisposable
     }
 
     [Fact]
+    public void SA5_SoftwareInstallCopiesACheckedPackageToDiskC()
+    {
+        PutInstaller();
+        string tmp = "/USBDisk/package_tmp.zip";
+        Package(tmp, "OpenCNC Application");
+        ICSharpCode.SharpZipLib.Checksum.Crc32 crc = new ICSharpCode.SharpZipLib.Checksum.Crc32();
+        crc.Update(File.ReadAllBytes(tmp));
+        string name = string.Format("package_{0:X8}.zip", crc.Value);
+        File.Delete("/DiskC/" + name);
+        File.Move(tmp, "/USBDisk/" + name);
+        try
+        {
+            using (Wizard w = new Wizard())
+            {
+                w.Pick(EPageId.MAIN, (int)EOperation.SOFTWARE_INSTALL);
+                w.Press(Keys.F11);
+                Choose(w, @"\USBDisk", name);
+                w.Press(Keys.F11);
+                w.Press(Keys.F11);
+                Assert.StartsWith("軟體安裝前置程序完成", w.Finish);
+            }
+            Assert.True(File.Exists("/DiskC/" + name));
+        }
+        finally
+        {
+            File.Delete("/USBDisk/" + name);
+        }
+    }
+
+    [Fact]
     public void SA6_ImageInstallPacksTheWindowsFilesAndAsksForAReboot()
     {
-        Write("/DiskC/Shared/Dotnet/OpenInstaller.exe", "");
+        PutInstaller();
         Write("/DiskC/Shared/Windows/sa6.dll", "dll");
         Write("/USBDisk/NK_OS_1.2.bin", "image");
         File.Delete("/DiskC/Reboot.img");
@@ -217,12 +262,7 @@ public class SystemAgentTests : IDisposable
     [Fact]
     public void RestoreListsOnlyNamedBackupsAndRefusesAPackageWhoseCrcIsNotItsName()
     {
-        using (ZipOutputStream zs = new ZipOutputStream(File.Create("/USBDisk/Line1_SB_12345678.zip")))
-        {
-            byte[] xml = System.Text.Encoding.ASCII.GetBytes("<OpenInstaller><Install name=\"Calleno Cnc\" version=\"1\"/></OpenInstaller>");
-            zs.PutNextEntry(new ZipEntry("OpenInstallerConfigurationFile.xml"));
-            zs.Write(xml, 0, xml.Length);
-        }
+        Package("/USBDisk/Line1_SB_12345678.zip", "Calleno Cnc");
         Write("/USBDisk/other.zip", "");
         try
         {

@@ -1,6 +1,7 @@
 // Stand-in for the controller SDK Calleno.OpenCNC: AuthoManager, a plain sign-in with users and rights
 // kept in the file named by Users in OpenCNC.ini, one user a line: name TAB password TAB action=value;...
-// "U" is the built-in end user (empty password); "DEFAULT" (nobody logged in) has the rights of "U". Rights: 0 closed; for "Edit..."
+// "U" is the built-in end user (empty password); "DEFAULT" (nobody logged in) has rights of its own and cannot
+// log in. Rights: 0 closed; for "Edit..."
 // actions (SetType.Both) 1 open; for others 1 display only, 2 open; an action without a value is open.
 // Forgotten passwords are not reset by the stand-in (no reset key is accepted).
 using System;
@@ -32,7 +33,7 @@ namespace Calleno.OpenCNC
             get
             {
                 if (users != null) return users;
-                users = new Dictionary<string, User>(StringComparer.OrdinalIgnoreCase) { { "U", new User() } };
+                users = new Dictionary<string, User>(StringComparer.OrdinalIgnoreCase) { { "U", new User() }, { "DEFAULT", new User() } };
                 if (File.Exists(FileName))
                     foreach (var f in File.ReadAllLines(FileName).Select(l => l.Split('\t')).Where(f => f.Length >= 2))
                     {
@@ -70,7 +71,7 @@ namespace Calleno.OpenCNC
         {
             User u;
             int v;
-            if (!Users.TryGetValue(current == "DEFAULT" ? "U" : current, out u) || !u.Rights.TryGetValue(action, out v)) return true;
+            if (!Users.TryGetValue(current, out u) || !u.Rights.TryGetValue(action, out v)) return true;
             return v == (GetItemSetType(action) == AuthActionTable.SetType.Both ? 1 : 2);
         }
 
@@ -101,7 +102,7 @@ namespace Calleno.OpenCNC
         public static bool LogIn(string name, string pwd, ref string msg)
         {
             User u;
-            if (!Users.TryGetValue(name ?? "", out u) || u.Pwd != (pwd ?? "")) { msg = ResMap.Lookup("Autho::LogInFail"); return false; }
+            if (name == "DEFAULT" || !Users.TryGetValue(name ?? "", out u) || u.Pwd != (pwd ?? "")) { msg = ResMap.Lookup("Autho::LogInFail"); return false; }
             current = name;
             Changed();
             return true;
@@ -129,7 +130,7 @@ namespace Calleno.OpenCNC
             return false;
         }
 
-        public static List<string> GetEndUserNameList() { return Users.Keys.Where(n => n != "U").ToList(); }
+        public static List<string> GetEndUserNameList() { return Users.Keys.Where(n => n != "U" && n != "DEFAULT").ToList(); }
         public static string GetUserPassword(string name) { User u; return Users.TryGetValue(name, out u) ? u.Pwd : ""; }
         public static string GetMakerBackupXml() { return FileName; }
 
@@ -148,12 +149,12 @@ namespace Calleno.OpenCNC
             return Save();
         }
 
-        public static bool DeleteUser(string name) { return name != "U" && Users.Remove(name) && Save(); }
+        public static bool DeleteUser(string name) { return name != "U" && name != "DEFAULT" && Users.Remove(name) && Save(); }
 
         public static bool SetUserName(string orig, string name, ref string msg)
         {
             User u;
-            if (orig == "U" || string.IsNullOrEmpty(name) || Users.ContainsKey(name) || !Users.TryGetValue(orig, out u)) { msg = ResMap.Lookup("Autho::Error"); return false; }
+            if (orig == "U" || orig == "DEFAULT" || string.IsNullOrEmpty(name) || Users.ContainsKey(name) || !Users.TryGetValue(orig, out u)) { msg = ResMap.Lookup("Autho::Error"); return false; }
             Users.Remove(orig);
             Users[name] = u;
             return Save();

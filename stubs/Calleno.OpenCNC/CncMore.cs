@@ -68,11 +68,24 @@ namespace Calleno.OpenCNC
         public int bRunning, bFeedhold, bAlarm, bReady, bInPosition, bAbsMode, bServoOn;
     }
 
-    // Serial PLC axes: none is connected to the stand-in.
+    // Serial PLC axes: Pr3250 of them; axis i runs toward its target R(7000+2i) (0.001 mm) at R(7001+2i)
+    // (0.001 mm/s), simulated between the reads of its monitor data.
     public static class SerialPLCAxis
     {
-        public static int NumOfAxis { get { return 0; } }
-        public static TSPLCAMonitor GetMonitorData(int axis) { return new TSPLCAMonitor(); }
+        static readonly Dictionary<int, double[]> state = new Dictionary<int, double[]>();
+        public static int NumOfAxis { get { return Cnc.Param[3250]; } }
+        public static TSPLCAMonitor GetMonitorData(int axis)
+        {
+            double now = DateTime.Now.Ticks / 1e7, target = Cnc.PLC.RRegister[7000 + 2 * axis], vel = Math.Abs((double)Cnc.PLC.RRegister[7001 + 2 * axis]);
+            double[] s;
+            lock (state) if (!state.TryGetValue(axis, out s)) state[axis] = s = new[] { 0, now };
+            double step = vel * (now - s[1]), d = target - s[0];
+            s[0] += Math.Abs(d) <= step ? d : Math.Sign(d) * step;
+            s[1] = now;
+            int on = axis < NumOfAxis ? 1 : 0, moving = on == 1 && s[0] != target && vel > 0 ? 1 : 0;
+            return new TSPLCAMonitor { nMode = on, TargetPosition = (int)target, TargetVelocity = (int)vel, CurPosition = (int)Math.Round(s[0]), CurVelocity = moving * (int)vel,
+                bRunning = moving, bInPosition = on * (1 - moving), bReady = on, bServoOn = on };
+        }
         public static readonly Cnc.ParamTable Param = new Cnc.ParamTable('Q');
     }
 

@@ -9,7 +9,7 @@
 //   Pr3230 save tool data, Pr3231 spindle position display, Pr3232/3233 HSHP speed/smooth level.
 // Serial servo drives are simulated only when named: the vendor of port p is Pr3240+p, or else the p-th entry of
 // SerialServos=<vendor>,... in OpenCNC.ini (1000 Yaskawa, 2000 Calleno); the drive serves the axis whose Pr21+i
-// is p; Pr261+i marks an absolute encoder.
+// is p (a spindle drive when Pr121+i, the spindle number, is set); Pr261+i marks an absolute encoder.
 // A drive keeps the objects written to it; its position loop gain (Kp) is object 0x2201 sub 0 ("P2-01").
 using System;
 using System.Collections.Generic;
@@ -246,7 +246,9 @@ namespace Calleno.OpenCNC
                     int vendor = Cnc.Param[3240 + p] != 0 ? Cnc.Param[3240 + p] : p <= v.Length ? int.Parse(v[p - 1]) : 0;
                     int i = Enumerable.Range(0, MaxAxes).FirstOrDefault(k => Cnc.Param[21 + k] == p);
                     if (vendor == 0 || Cnc.Param[21 + i] != p) continue;
-                    AxesPortNoList.Add(p); AxesIdList.Add(i + 1); VendorIdByPortList[p] = (Vendor)vendor;
+                    VendorIdByPortList[p] = (Vendor)vendor;
+                    if (Cnc.Param[121 + i] != 0) { SpindlePortNoList.Add(p); SpindleIdList.Add(Cnc.Param[121 + i]); continue; }
+                    AxesPortNoList.Add(p); AxesIdList.Add(i + 1);
                     if (Cnc.Param[261 + i] != 0) m_AbsUsageAxesID.Add(i + 1);
                 }
                 AbsUsage = m_AbsUsageAxesID.Count > 0;
@@ -255,8 +257,9 @@ namespace Calleno.OpenCNC
             public static List<int> GetAbsUsageAxesID() { return m_AbsUsageAxesID; }
             public static AxisInfo GetAxisInfo(int axis)
             {
-                int k = AxesIdList.IndexOf(axis + 1);
-                return new AxisInfo { AxisID = axis, Name = Axis.GetName(axis), PortID = k < 0 ? -1 : AxesPortNoList[k], VendorID = k < 0 ? 0 : VendorIdByPortList[AxesPortNoList[k]] };
+                int port = Cnc.Param[21 + axis];
+                if (!isReady(port)) return new AxisInfo { AxisID = axis, Name = Axis.GetName(axis), PortID = -1 };
+                return new AxisInfo { AxisID = axis, Name = Axis.GetName(axis), PortID = port, VendorID = VendorIdByPortList[port], AxisType = (int)(SpindlePortNoList.Contains(port) ? AxisType.Spindle : AxisType.NormalAxis) };
             }
             public static int GetAxisIdByPort(int port) { int i = AxesPortNoList.IndexOf(port); return i < 0 ? -1 : AxesIdList[i]; }
             public static int GetSpindleIdByPort(int port) { int i = SpindlePortNoList.IndexOf(port); return i < 0 ? -1 : SpindleIdList[i]; }

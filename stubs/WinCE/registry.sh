@@ -2,6 +2,7 @@
 # Stand-in for the device's factory registry (Windows CE image): writes, where missing, the keys the code reads
 # at start and cannot do without, in Mono's registry store (what OpenNETCF.Win32.RegistryKey's stand-in uses):
 # HKLM\Hardware Platform (Platform's type initializer; this machine is X86), the FontLink\SystemLink key,
+# the CNC identity that the kernel keeps there (SA reads it; the model is the SDK stand-in's, OpenCNC.ini),
 # the NC folder of each disk id (Tools.CE.FTP.ConfigServer) and the network adapter (NetworkSetting).
 # Usage: stubs/WinCE/registry.sh   (honours MONO_REGISTRY_PATH like Mono does)
 set -euo pipefail
@@ -12,6 +13,7 @@ key() { # $1 = key path (lower case, '/'), $2 = the values, written only where t
 }
 key hardware '<value name="Platform"\ntype="string">X86</value>\n'
 key software/microsoft/fontlink/systemlink ''
+key software/calleno/opencnc/cnc '<value name="MachineType"\ntype="string">SIM-M</value>\n<value name="MachineModule"\ntype="string">SIM-M</value>\n<value name="SerialNo"\ntype="string"></value>\n<value name="KernelVersion"\ntype="string">1.0.0.1</value>\n'
 for id in 0 1 2; do
   key software/calleno/opencnc/cnc/systemconfig/$id '<value name="NcFiles"\ntype="string">\\DiskC\\OpenCNC\\NcFiles</value>\n'
 done

@@ -51,6 +51,12 @@ namespace Calleno.MMICommon
                 OCB_Diagnostic.Focus();
         }
 
+        public override void ScreenKeyDown(object sender, KeyEventArgs e)
+        {
+            if (ActivePanel != null)
+                ActivePanel.ScreenKeyDown(sender, e);
+        }
+
         public override void InitComponent()
         {
             if (isLoaded)

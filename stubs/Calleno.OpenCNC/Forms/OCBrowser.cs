@@ -20,7 +20,8 @@
 // "Name[0]".."Name[n-1]" stacked by Height. FontSize is in pixels. Colours are "r,g,b"; captions "STR::key" go
 // through ResMap. Storage "P<n>" = Cnc.Param, "R<n>" = PLC R register, "L<n>" = Cnc.RegistryVar, "K<n>" = Cnc.State
 // (read only); an input's value, committed or set through ComponentProperty, is written to its InputStorage.
-// ComponentValue of a component without a value (label, display, button...) is a Vacant.
+// ComponentValue of a component without a value (label, display, button...) is a Vacant; reading the value of a
+// display reads its DisplaySource.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -136,7 +137,7 @@ namespace Calleno.OpenCNC.Forms
         public OCIndexer<string, string> ComponentProperty { get { return new OCIndexer<string, string>(GetProperty, SetProperty); } }
         public OCIndexer<string, object> ComponentValue
         {
-            get { return new OCIndexer<string, object>(n => { var c = this[n]; return c == null ? null : "".Equals(c.Val) && c.Type != "input" && c.Type != "list" && c.Type != "inputline" ? new Vacant() : c.Val; }, (n, v) => SetProperty(n + ".Value", Convert.ToString(v, CultureInfo.InvariantCulture))); }
+            get { return new OCIndexer<string, object>(n => { var c = this[n]; if (c != null && c.Type != "input") RefreshComp(c); return c == null ? null : "".Equals(c.Val) && c.Type != "input" && c.Type != "list" && c.Type != "inputline" ? new Vacant() : c.Val; }, (n, v) => SetProperty(n + ".Value", Convert.ToString(v, CultureInfo.InvariantCulture))); }
         }
         /// <summary>Hint of the focused component: its HintLabel, else its Hint.</summary>
         public string HintLine { get { return m_Focus == null ? "" : Res(m_Focus.Get("HintLabel").Length > 0 ? m_Focus.Get("HintLabel") : m_Focus.Get("Hint")); } }
@@ -288,6 +289,7 @@ namespace Calleno.OpenCNC.Forms
             Dictionary<string, string> grid;
             if (c == null) return dot > 0 && m_Grids.TryGetValue(key.Substring(0, dot), out grid) ? Val(grid, key.Substring(dot + 1)) : "";
             string prop = key.Substring(dot + 1);
+            if (prop.Equals("Value", StringComparison.OrdinalIgnoreCase) && c.Type != "input") RefreshComp(c);
             if (prop.Equals("Value", StringComparison.OrdinalIgnoreCase))
                 return c.Type == "inputline" ? c.Ctl.Text : Convert.ToString(c.Val, CultureInfo.InvariantCulture);
             if (prop.Equals("Visible", StringComparison.OrdinalIgnoreCase)) return c.Shown.ToString();
