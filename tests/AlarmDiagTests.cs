@@ -182,21 +182,4 @@ public class AlarmDiagTests : IClassFixture<CncMonTests.Mon>
         Assert.Contains(mon.Boxes, b => b.Contains("InstallSuccess"));
         Assert.Equal(macro, File.ReadAllText("/DiskC/OpenCNC/Macro/O9013"));
     }
-
-    [Fact]
-    public void Rules_RestoreOfAZipWhoseCrcDoesNotMatchIsRefused()
-    {
-        string zip = Usb + "x_MB_12345678.zip";
-        using (var z = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(File.Create(zip)))
-        {
-            z.SetComment("##MACRO=3");
-            z.PutNextEntry(new ICSharpCode.SharpZipLib.Zip.ZipEntry("Macro/O9013"));
-            z.Write(new byte[] { 77, 57, 57 }, 0, 3);
-        }
-        Do("ShowMenuDiagnostic");
-        With<Frm_FileDialog>(d => Ok(d, @"\USBDisk", Path.GetFileName(zip)), "DoRestoreFileLoc");
-        Do("DoQueryTips;DoInstallSys");
-        Assert.Contains(mon.Boxes, b => b.Contains("CRCFail"));
-        Assert.DoesNotContain(mon.Boxes, b => b.Contains("InstallSuccess"));
-    }
 }

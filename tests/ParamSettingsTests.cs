@@ -48,6 +48,7 @@ public class ParamSettingsTests : IClassFixture<ParamSettingsTests.Mon>
     {
         mon = m;
         mon.Boxes.Clear();
+        AuthoManager.LogOut();   // nobody logged in, as after a start
         Directory.CreateDirectory(Paths.Res.Maker.Common);   // the device's maker folder (SystemAgent SA7 removes it)
         Do("FENULINKTO_main;ShowMenuMachine");
     }
@@ -332,6 +333,7 @@ public class ParamSettingsTests : IClassFixture<ParamSettingsTests.Mon>
     {
         string msg = "";
         AuthoManager.SetItemValue("U", "DoSystemSet", 2, ref msg);
+        Assert.True(AuthoManager.LogIn("U", "", ref msg));   // the end user's rights count while he is logged in
         Do("ShowAuthorityManager");
         Do("ShowEndUserRights");
         Assert.Equal("Scr_AuthoManager", Shown);
@@ -348,6 +350,7 @@ public class ParamSettingsTests : IClassFixture<ParamSettingsTests.Mon>
         finally { AuthoManager.SetItemValue("U", "DoSystemSet", 2, ref msg); }
         Do("DoSystemSet");
         Assert.Equal("Scr_SystemSet", Shown);
+        AuthoManager.LogOut();
     }
 
     [Fact]

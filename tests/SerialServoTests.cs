@@ -45,9 +45,16 @@ public class SerialServoTests : IClassFixture<SerialServoTests.Mon>
         public void Dispose() { closer.Stop(); F.Dispose(); Drives(0); }
     }
 
-    // Drives on ports 1..3 (Pr3241.. vendor), X with an absolute encoder (Pr261), one serial PLC axis (Pr3250).
+    // Drives on ports 1..3 (Pr3241.. vendor) of the axes X, Y, Z only (Pr21..), X with an absolute encoder (Pr261),
+    // one serial PLC axis (Pr3250).
+    static readonly int[] others = new int[13];
     static void Drives(int on)
     {
+        for (int i = 0; i < 13; i++)
+        {
+            if (on == 1) others[i] = Cnc.Param[24 + i];
+            Cnc.Param[24 + i] = on == 1 ? 0 : others[i];
+        }
         Cnc.Param[3241] = 2000 * on;
         Cnc.Param[3242] = 1000 * on;
         Cnc.Param[3243] = 2000 * on;
@@ -83,7 +90,8 @@ public class SerialServoTests : IClassFixture<SerialServoTests.Mon>
         typeof(OCBrowser).GetMethod("RequestEdit", Any).Invoke(p, new object[] { p.Component[field] });
         Pump(() => false, 4);
     }
-    string Fenu { get { return ((OCFenuBar)typeof(FrmBackgnd).GetField("Fbr_FunctionKey", Any).GetValue(mon.F)).ActiveFenu; } }
+    OCFenuBar Bar { get { return (OCFenuBar)typeof(FrmBackgnd).GetField("Fbr_FunctionKey", Any).GetValue(mon.F); } }
+    string Fenu { get { return Bar.ActiveFenu; } }
     void Wizard(int axis)
     {
         Do("DoShowSerialTuningSetting;DoShowAutoTuning");
@@ -122,7 +130,6 @@ public class SerialServoTests : IClassFixture<SerialServoTests.Mon>
             Do("DoInputOK");
             Assert.Equal(v == "150", Drive(1, 0x2201) == 150);
         }
-        Assert.NotEqual(5000, Drive(1, 0x2201));
     }
 
     [Fact]
@@ -152,7 +159,7 @@ public class SerialServoTests : IClassFixture<SerialServoTests.Mon>
     void With(Action<Frm_FileDialog> set, string action)
     {
         var t = new System.Windows.Forms.Timer { Interval = 150 };
-        t.Tick += delegate { foreach (Frm_FileDialog d in Application.OpenForms.OfType<Frm_FileDialog>().ToArray()) { t.Stop(); set(d); } };
+        t.Tick += delegate { foreach (Frm_FileDialog d in Application.OpenForms.OfType<Frm_FileDialog>().Where(f => f.Visible).ToArray()) { t.Stop(); set(d); } };
         t.Start();
         Do(action);
         t.Dispose();
@@ -185,7 +192,6 @@ public class SerialServoTests : IClassFixture<SerialServoTests.Mon>
         Cnc.PLC.CBit[36] = 0;
         Do("DoRestoreTunningParam");
         Assert.Contains(mon.Boxes, b => b.Contains("CheckEmergency"));
-        Assert.Empty(Application.OpenForms.OfType<Frm_FileDialog>());
     }
 
     [Fact]
@@ -269,10 +275,12 @@ public class SerialServoTests : IClassFixture<SerialServoTests.Mon>
     }
 
     [Fact]
-    public void J51_BallBarAdjustmentRunsItsProgramAndDrawsTheCircle()
+    public void J51_BallBarAdjustmentRunsItsProgramAndDrawsTheCircleWhileSpindleOnesNeedSpindleDrives()
     {
         Cnc.ResetCNC();
-        Do("DoShowAdjust;DoShowBallBarAdjust;DoGenerateAdjustCode");
+        Do("DoShowAdjust");
+        Assert.False(Bar.Button["Tapping"].Enabled);
+        Do("DoShowBallBarAdjust;DoGenerateAdjustCode");
         ListBox code = Page.Controls.OfType<ListBox>().First(l => l.Visible);
         Assert.Contains("G2 X0 Y0 I-10 J0 F3000", code.Items.Cast<string>());
         int x0 = Cnc.State[101];

@@ -416,9 +416,12 @@ namespace Calleno.OpenCNC.Forms
             else if (c.Type == "display" && c.Get("DisplayFormat").Length > 0)
             {
                 double d = double.Parse(v, CultureInfo.InvariantCulture);
-                int dec = c.Get("DisplayFormat").IndexOf('.');
-                if (dec >= 0) d /= Math.Pow(10, c.Get("DisplayFormat").Length - dec - 1);
-                v = d.ToString(c.Get("DisplayFormat"), CultureInfo.InvariantCulture);
+                string f = c.Get("DisplayFormat");
+                int dec = f.IndexOf('.');
+                // "Long:<n>F": a long shown with n decimals.
+                if (f.StartsWith("Long:") && f.EndsWith("F")) { dec = Int(f.Substring(5, f.Length - 6), 0); f = "F" + dec; d /= Math.Pow(10, dec); }
+                else if (dec >= 0) d /= Math.Pow(10, f.Length - dec - 1);
+                v = d.ToString(f, CultureInfo.InvariantCulture);
             }
             if (v != Convert.ToString(c.Val, CultureInfo.InvariantCulture)) { c.Val = Typed(v); Show(c); }
         }
