@@ -167,7 +167,8 @@ public class AlarmDiagTests : IClassFixture<CncMonTests.Mon>
     public void J53_BackupOfTheTickedItemsIsZippedAndRestored()
     {
         foreach (string f in Directory.GetFiles(Usb, "*_MB_*.zip")) File.Delete(f);
-        string macro = File.ReadAllText("/DiskC/OpenCNC/Macro/O9013");
+        string macro = "M99\n";
+        File.WriteAllText("/DiskC/OpenCNC/Macro/O9013", macro);
         Do("ShowMenuDiagnostic;DoShowBackupTips;DoShowSelectItem");
         var boxes = F<System.Collections.Generic.List<CheckBox>>(Shown.ActivePanel, "m_checkBoxList");
         for (int i = 0; i < boxes.Count; i++) boxes[i].Checked = i == (int)Scr_SelectItem.SelectItem.PLC || i == (int)Scr_SelectItem.SelectItem.MACRO;

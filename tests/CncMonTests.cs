@@ -40,6 +40,8 @@ public class CncMonTests : IClassFixture<CncMonTests.Mon>
             Cnc.Param[3] = 0;
             CncSetting.StartUp = false;
             Calleno.MMICommon.Install_Backup.SB.InitMsgQueue();
+            // The copy box lives as long as the program; the window of an earlier test class may have taken it along.
+            if (FileUtilities.FileCopyBox.IsDisposed) FileUtilities.FileCopyBox = new CopyBox();
             F = new FrmBackgnd();
             F.Show();
             Pump(() => false, 20);
@@ -114,7 +116,8 @@ public class CncMonTests : IClassFixture<CncMonTests.Mon>
     static P2PMessageQueue DrainedSB()
     {
         var q = new P2PMessageQueue(true, "SB");
-        ReadSB(q, 1);
+        // Every message already there goes, also those after an earlier "*".
+        while (q.Receive(new System.MessagingCE.Message(), 500) == ReadWriteResult.Success) { }
         return q;
     }
 
@@ -332,23 +335,29 @@ public class CncMonTests : IClassFixture<CncMonTests.Mon>
     public void M13_MacroAndNcFilesStagedByAReinstallAreRestoredAtStart()
     {
         string tmp = Paths.Dir.UserTmp;
-        Directory.CreateDirectory(tmp + "/NcFiles");
-        Directory.CreateDirectory(tmp + "/Macro");
-        File.WriteAllText(tmp + "/StartInstall.txt", "");
-        File.WriteAllText(tmp + "/NcFiles/O1313", "M30\n");
-        File.WriteAllText(tmp + "/Macro/O9013", "M99\n");
-        File.Delete(Paths.CncDir.NC + "/O1313");
-        Process p = Mono("CncMon.exe");
+        Process p = null;
         try
         {
-            Pump(() => !Directory.Exists(tmp), 1200);
+            // Mono's libgdiplus may abort when the restore message and the main window measure text at once: try again.
+            for (int i = 0; i < 3 && (p == null || p.HasExited && Directory.Exists(tmp)); i++)
+            {
+                if (Directory.Exists(tmp)) Directory.Delete(tmp, true);
+                Directory.CreateDirectory(tmp + "/NcFiles");
+                Directory.CreateDirectory(tmp + "/Macro");
+                File.WriteAllText(tmp + "/StartInstall.txt", "");
+                File.WriteAllText(tmp + "/NcFiles/O1313", "M30\n");
+                File.WriteAllText(tmp + "/Macro/O9013", "M99\n");
+                File.Delete(Paths.CncDir.NC + "/O1313");
+                p = Mono("CncMon.exe");
+                Pump(() => !Directory.Exists(tmp) || p.HasExited, 1200);
+            }
             Assert.Equal("M30\n", File.ReadAllText(Paths.CncDir.NC + "/O1313"));
             Assert.Equal("M99\n", File.ReadAllText(Paths.Dir.Macro + "/O9013"));
             Assert.False(Directory.Exists(tmp));
         }
         finally
         {
-            p.Kill();
+            if (!p.HasExited) p.Kill();
         }
     }
 
