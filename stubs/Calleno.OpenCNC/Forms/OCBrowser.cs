@@ -17,8 +17,9 @@
 // Every property may be an attribute or a child element (<Name>Lab_A</Name>), so the page text that OB_Extension
 // builds loads as is. A grid child "Inp" is named "G.Inp[i]" for i = First..First+Repeat-1, with Count="n" it is
 // "G.Inp[i][1]".."G.Inp[i][n]" side by side (Left + (k-1)*Width); Count="n" on a plain component makes
-// "Name[0]".."Name[n-1]" stacked by Height. FontSize is in pixels. Colours are "r,g,b"; captions "STR::key" go
-// through ResMap. Storage "P<n>" = Cnc.Param, "R<n>" = PLC R register, "L<n>" = Cnc.RegistryVar, "K<n>" = Cnc.State
+// "Name[0]".."Name[n-1]" stacked by Height. FontSize n gives an em size of 3n/4 pixels: the pages lay out a row
+// of n + n/8 pixels for it, and Mono draws nothing in a label whose line does not fit (a border keeps 2 pixels a
+// side). Colours are "r,g,b"; captions "STR::key" go through ResMap. Storage "P<n>" = Cnc.Param, "R<n>" = PLC R register, "L<n>" = Cnc.RegistryVar, "K<n>" = Cnc.State
 // (read only); an input's value, committed or set through ComponentProperty, is written to its InputStorage.
 // ComponentValue of a component without a value (label, display, button...) is a Vacant; reading the value of a
 // display reads its DisplaySource.
@@ -329,7 +330,7 @@ namespace Calleno.OpenCNC.Forms
                 case "enabled": t.Enabled = Bool(v); break;
                 case "forecolor": try { t.ForeColor = ComponentApi.StringColorToRGB(v); } catch (Exception) { } break;
                 case "backcolor": try { t.BackColor = ComponentApi.StringColorToRGB(v); } catch (Exception) { } break;
-                case "fontsize": float f; if (float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out f) && f > 0) t.Font = new Font(Font.FontFamily, f * (float)VStretch, GraphicsUnit.Pixel); break;
+                case "fontsize": float f; if (float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out f) && f > 0) t.Font = new Font(Font.FontFamily, f * 0.75f * (float)VStretch, GraphicsUnit.Pixel); break;
                 case "borderstyle":
                     if (t is Label) ((Label)t).BorderStyle = Int(v, 0) > 0 ? BorderStyle.FixedSingle : BorderStyle.None;
                     if (t is Panel) ((Panel)t).BorderStyle = Int(v, 0) > 0 ? BorderStyle.FixedSingle : BorderStyle.None; break;
