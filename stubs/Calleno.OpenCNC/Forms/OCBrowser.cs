@@ -21,8 +21,8 @@
 // of n + n/8 pixels for it, and Mono draws nothing in a label whose line does not fit (a border keeps 2 pixels a
 // side). Colours are "r,g,b"; captions "STR::key" go through ResMap. Storage "P<n>" = Cnc.Param, "R<n>" = PLC R
 // register, "L<n>" = Cnc.RegistryVar, "K<n>" = Cnc.State (read only); an input's value, committed or set through
-// ComponentProperty, is written to its InputStorage. ComponentValue of a component without a value (label, display, button...) is a Vacant; reading the value of a
-// display reads its DisplaySource.
+// ComponentProperty, is written to its InputStorage. ComponentValue of a component without a value (label,
+// display, button...) is a Vacant; reading the value of a display reads its DisplaySource.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
