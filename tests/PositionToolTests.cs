@@ -117,6 +117,35 @@ public class PositionToolTests : IClassFixture<PositionToolTests.Mon>
         Assert.Equal(7.0, Cnc.WorkpieceFrame[1].Origin[0]);
     }
 
+    // The menus these screens link to by name are in both fenus; the Modify keys of the mill's work-offset menu open
+    // the popup, which adds an incremental value, and its Close key shuts it.
+    [Fact]
+    public void J3_WorkOffsetMenusExistAndTheirKeysDriveThePopup()
+    {
+        string model = Cnc.OptionProtect.Machine;
+        var b5 = new OCFenuBar { FenuXML = Paths.Res.RePath("\\Common\\CncFenu5.xml") };
+        foreach (OCFenuBar b in new[] { Bar, b5 })
+            foreach (string n in new[] { "Offset_" + model, "MenuToolSet_" + model, "MenuWorkPieceCord_Lathe", "MenuWorkPieceCord_Mill", "MenuWorkPieceCord_Mill_Next" })
+            {
+                b.LinkTo(n);
+                Assert.Equal(n, b.ActiveFenu);
+            }
+        Do("ShowMenuOffset");
+        Enter("TableTop.Inp_Axis_1[1]", "3");
+        Bar.SendKeyDown(Keys.F8);
+        Assert.Equal("MenuWorkPieceCord_Mill", Bar.ActiveFenu);
+        Bar.SendKeyDown(Keys.F2);
+        var popup = (ScrPopupInput)ScreenManager.ActiveScreen;
+        ((TextBox)typeof(ScrPopupInput).GetField("txt_First", Any).GetValue(popup)).Text = "2";
+        typeof(ScrPopupInput).GetMethod("txt_KeyDown", Any).Invoke(popup, new object[] { null, new KeyEventArgs(Keys.Return) });
+        Pump(() => false, 4);
+        Assert.Equal(5.0, Cnc.WorkpieceFrame[1].Origin[0]);
+        Bar.SendKeyDown(Keys.F1);
+        Assert.Equal("ScrPopupInput", Shown);
+        Bar.SendKeyDown(Keys.F4);
+        Assert.Equal("Scr_WorkPiece", Shown);
+    }
+
     [Fact]
     public void J5_FeatureCoordinatesStayBehindTheirOption()
     {
@@ -176,6 +205,7 @@ public class PositionToolTests : IClassFixture<PositionToolTests.Mon>
     {
         Do("ShowMenuToolSetMill");
         Assert.Equal("Scr_ToolMill", Shown);
+        Assert.Equal("MenuToolSet_" + Cnc.OptionProtect.Machine, Bar.ActiveFenu);
         Enter("TableMill.Inp_LengthGeometry[3]", "25.5");
         Enter("TableMill.Inp_LengthWear[3]", "0.25");
         Enter("TableMill.Inp_LengthWear[3]", "5");
@@ -238,13 +268,15 @@ public class PositionToolTests : IClassFixture<PositionToolTests.Mon>
             Assert.False(t.Bar.Button["AutoTool"].Visible);
             t.Do("ShowMenuOffset");
             Assert.Equal("Scr_ToolLathe", Shown);
+            Assert.Equal("MenuToolSet_" + Cnc.OptionProtect.Machine, t.Bar.ActiveFenu);
             t.Enter("TableLathe.Inp_Field1[2]", "0.3");
             t.Enter("TableLathe.Inp_Field1[2]", "5");
             Assert.Equal(0.3, Cnc.ToolTable.Lathe[2].LengthWear[0]);
             t.Do("DoSetToolLength");
             t.Enter("TableLathe.Inp_Field1[2]", "40.");
             Assert.Equal(40.0, Cnc.ToolTable.Lathe[2].LengthGeometry[0]);
-            t.Do("DoSetToolNose");
+            t.Bar.SendKeyDown(Keys.F7);
+            t.Bar.SendKeyDown(Keys.F3);
             t.Enter("TableLathe.Inp_Field3[2]", "3");
             Assert.Equal(3, Cnc.ToolTable.Lathe[2].ToolNose);
         }

@@ -107,12 +107,13 @@ namespace Calleno.MMICommon
         {
             this.CreateScreen();
             // Action names must match exactly the strings the browser dispatches, including the
-            // misspelled "Absoltue".
+            // misspelled "Absoltue". An action with '_' is dispatched by the upper-cased text
+            // before it, so "DoExitScrPopup_Input" is registered as "DOEXITSCRPOPUP".
             AddAction("DoAbsoltueModifyValue", DoAbsoltueModifyValue);
             AddAction("DoIncrementalModifyValue", DoIncrementalModifyValue);
             AddAction("DoMassModifyValue", DoMassModifyValue);
             AddAction("GetScrPopupInput", GetScrPopupInput);
-            AddAction("DoExitScrPopup_Input", DoExitScrPopup_Input);
+            AddAction("DOEXITSCRPOPUP", DoExitScrPopup_Input);
         }
 
         public override void InitComponent()

@@ -35,14 +35,15 @@ namespace Calleno.OpenCNC.Forms
             public int UserLevel;
             public string Actions { get { return Action; } set { Action = value; } }
             public string Caption { get { return m_Caption; } set { m_Caption = value; Changed(); } }
-            public bool Enabled { get { return m_Enabled; } set { m_Enabled = value; Changed(); } }
-            public bool Visible { get { return m_Visible; } set { m_Visible = value; Changed(); } }
+            public bool Enabled { get { return m_Enabled; } set { m_Enabled = value; if (Twins != null) foreach (var t in Twins) t.m_Enabled = value; Changed(); } }
+            public bool Visible { get { return m_Visible; } set { m_Visible = value; if (Twins != null) foreach (var t in Twins) t.m_Visible = value; Changed(); } }
+            internal List<FenuButton> Twins;
             public bool HoldDown { get { return m_HoldDown; } set { m_HoldDown = value; Changed(); } }
             public bool LightOn { get { return m_LightOn; } set { m_LightOn = value; Changed(); } }
             public Color BackColor { get { return m_Back; } set { m_Back = value; Changed(); } }
             public Color ForeColor { get { return m_Fore; } set { m_Fore = value; Changed(); } }
             void Changed() { if (Bar != null) Bar.ShowMenu(); }
-            internal FenuButton Copy() { var b = (FenuButton)MemberwiseClone(); b.Bar = null; return b; }
+            internal FenuButton Copy() { var b = (FenuButton)MemberwiseClone(); b.Bar = null; b.Twins = null; return b; }
             internal void Read(XmlElement e)
             {
                 foreach (XmlAttribute a in e.Attributes)
@@ -94,20 +95,28 @@ namespace Calleno.OpenCNC.Forms
         }
         public OCIndexer<string, FenuButton> Button { get { return new OCIndexer<string, FenuButton>(Find, null); } }
 
-        /// <summary>"menu.button" or a button name searched in the active menu first, then in all menus.
-        /// A name that no menu has gives a button that belongs to no menu.</summary>
+        /// <summary>"menu.button" or a button name searched in the active menu first, then in all menus (Enabled and
+        /// Visible set through a bare name reach every button of that name). A name that no menu has gives a button that
+        /// belongs to no menu.</summary>
         FenuButton Find(string name)
         {
             int dot = name.IndexOf('.');
             FenuButton[] m;
             if (dot > 0 && m_Menus.TryGetValue(name.Substring(0, dot), out m))
-                return Array.Find(m, b => b != null && b.Name.Equals(name.Substring(dot + 1), StringComparison.OrdinalIgnoreCase)) ?? new FenuButton();
+            {
+                FenuButton f = Array.Find(m, b => b != null && b.Name.Equals(name.Substring(dot + 1), StringComparison.OrdinalIgnoreCase)) ?? new FenuButton();
+                f.Twins = null;
+                return f;
+            }
             var order = new List<FenuButton[]>();
             if (m_Menus.TryGetValue(ActiveFenu, out m)) order.Add(m);
             order.AddRange(m_Menus.Values);
+            var all = new List<FenuButton>();
             foreach (var menu in order)
-                foreach (var b in menu) if (b != null && b.Name.Equals(name, StringComparison.OrdinalIgnoreCase)) return b;
-            return new FenuButton();
+                foreach (var b in menu) if (b != null && b.Name.Equals(name, StringComparison.OrdinalIgnoreCase) && !all.Contains(b)) all.Add(b);
+            if (all.Count == 0) return new FenuButton();
+            all[0].Twins = all.GetRange(1, all.Count - 1);
+            return all[0];
         }
 
         public void addExtendFenu(string file, bool isModify)
