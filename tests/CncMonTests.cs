@@ -223,7 +223,7 @@ public class CncMonTests : IClassFixture<CncMonTests.Mon>
         Assert.Equal("Scr_WorkPiece", Shown);
         Assert.Equal("MenuWorkPieceCord", Bar.ActiveFenu);
         Do("DoEsc");
-        Assert.Equal("main", Bar.ActiveFenu);
+        Assert.Equal("Offset_" + Cnc.OptionProtect.Machine, Bar.ActiveFenu);
         Cnc.PLC.RRegister[1011] = 75;
         mon.Answer = DialogResult.Yes;
         Do("DoClearCycleTime");
