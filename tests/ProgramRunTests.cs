@@ -57,9 +57,15 @@ public class ProgramRunTests : IClassFixture<ProgramRunTests.Fresh>, IDisposable
     void Do(string action, string input = null)
     {
         typed = input;
-        typeof(FrmBackgnd).GetMethod("Fbr_FunctionKey_DoAction", Any).Invoke(mon.F, new object[] { mon.F, new ActionEventArgs(action) });
+        Send(mon.F, action);
+    }
+    static void Send(FrmBackgnd f, string action)
+    {
+        typeof(FrmBackgnd).GetMethod("Fbr_FunctionKey_DoAction", Any).Invoke(f, new object[] { f, new ActionEventArgs(action) });
         Pump(() => false, 4);
     }
+    // Presses soft key n (F1..F8) of the bar.
+    static void Key(int n) { CustomApi.Fbr_FunctionKey.SendKeyDown(Keys.F1 + n - 1); Pump(() => false, 4); }
     static T F<T>(object o, string field) { return (T)o.GetType().GetField(field, Any).GetValue(o); }
     T Screen<T>() { return mon.F.Controls.OfType<T>().First(); }
     static string Nc(string name, string text) { File.WriteAllText(NC + name, text); return name; }
@@ -107,6 +113,40 @@ public class ProgramRunTests : IClassFixture<ProgramRunTests.Fresh>, IDisposable
         t.SelectionStart = 0; Do("DoBlockPaste");
         Do("DoSaveFile");
         Assert.StartsWith("N2 G1 X5\r\nN1 G0 X0", File.ReadAllText(NC + "O1202"));
+    }
+
+    // The editor's Ctrl-key and line-copy keys, the file manager's "Open sel.", the run graph's zoom menu and, with
+    // axis groups, MDI's $1/$2 key, pressed on the bar as CncMon loads it.
+    [Fact]
+    public void SoftKeys_EditorFileManagerRunAndMdiKeysSendTheirActions()
+    {
+        var sent = new System.Collections.Generic.List<string>();
+        OCFenuBar.DoActionEventHandler rec = (s, e) => sent.Add(e.Action);
+        OCFenuBar bar = CustomApi.Fbr_FunctionKey;
+        bar.DoAction += rec;
+        try
+        {
+            OCText t = Edit("O1205", "N1 G0 X0\r\nM30");
+            Key(4); Key(7); Key(6);
+            Assert.StartsWith("N1 G0 X0\nN1 G0 X0\n", t.Text);
+            Key(4); Key(2); Key(1); Key(3); Key(5); Key(8); Key(8);
+            Assert.Equal(new[] { "DoKSelAll", "DoKCopy", "DoKCut", "DoKPaste", "DoKUndo" }, sent.Skip(3).Take(5));
+            Nc("O1206", "G0 X1");
+            Key(1); Files.SetFocus("O1206"); Key(8); Key(2);
+            Assert.Equal("O1206", Cnc.EditProgramName);
+            Do("ShowMenuRun");
+            Key(4); Key(1); Key(3);
+            Assert.Equal(new[] { "DoRunZoom", "DoRunSimRefresh", "EscapeRunZoom" }, sent.Skip(sent.Count - 3));
+            Assert.Equal("Run_Mill", bar.ActiveFenu);
+            Cnc.Param[250] = 1;
+            Cnc.PLC.RRegister[13] = 3;
+            Pump(() => Cnc.State.CncMode == Cnc.ECncMode.Mdi, 20);
+            Do("FENULINKTO_Machine");
+            Key(6); Key(6);
+            Assert.Equal(OCText.EOpMode.Edit, F<OCText>(Screen<Scr_MDI>(), "OCT_MDI2").OpMode);
+            Key(5);
+        }
+        finally { bar.DoAction -= rec; Cnc.Param[250] = 0; }
     }
 
     [Fact]
@@ -225,6 +265,7 @@ public class ProgramRunTests : IClassFixture<ProgramRunTests.Fresh>, IDisposable
         RunToEnd();
         Assert.Equal(4000, Cnc.State[181]);
         Assert.Equal(1000, Cnc.State[182]);
+        Pump(() => status.ComponentProperty["Inp_NLabelValue.Value"] == "4", 20);
         Assert.Equal("4", status.ComponentProperty["Inp_NLabelValue.Value"]);
         Assert.Equal(3, F<OCText>(run, "OCT_MonProg").LineNo);
         Do("DoParameterSet");
@@ -320,5 +361,81 @@ public class ProgramRunTests : IClassFixture<ProgramRunTests.Fresh>, IDisposable
         Files.SetFocus("O1204"); Do("DoDelFile");
         Assert.True(File.Exists(NC + "O1204"));
         Assert.Contains(mon.Boxes, b => b.Contains("DelFileInhibit"));
+    }
+
+    // Job 14 on a lathe (control type Pr3 = 2): the turning cycles and their two-block form.
+    public class Lathe : IClassFixture<Lathe.LatheFresh>
+    {
+        public class LatheFresh : IDisposable
+        {
+            public readonly PositionToolTests.Mon Mon;
+            public LatheFresh() { ExtCompManager.extComps.Clear(); Mon = new PositionToolTests.Lathe.LatheMon(); }
+            public void Dispose() { Mon.Dispose(); }
+        }
+
+        readonly FrmBackgnd f;
+        public Lathe(LatheFresh m) { f = m.Mon.F; Send(f, "FENULINKTO_main;ShowMenuMachine"); }
+
+        [Fact]
+        public void J14_ThreadingCycleIsInsertedAsItsTwoBlocks()
+        {
+            Cnc.EditProgramName = Nc("O1402", "G0 X50 Z5\r\nM30");
+            Send(f, "ShowMenuProgram");
+            ScrTxtEditor ed = f.Controls.OfType<ScrTxtEditor>().First();
+            OCText t = F<OCText>(ed, "OCT_ProgEditor");
+            Pump(() => t.Text == "G0 X50 Z5\nM30");
+            Send(f, "DoInsertCycle");
+            FenuList menu = F<FenuList>(F<Scr_CycleMenu>(ed, "Scr_Menu"), "m_CycleMenu");
+            menu.m_FenuView_DoItemSelect(null, new OBListView.SelectEventArgs(0));
+            menu.m_FenuView_DoItemSelect(null, new OBListView.SelectEventArgs(6));
+            OCBrowser page = F<OCBrowser>(F<Scr_CycleInput>(ed, "Scr_CycleInput"), "OCB_CycleInput");
+            foreach (string v in new[] { "K=2", "A=60", "D=100", "B=0.02", "Abs_X=20", "Abs_Z=-30", "P=1200", "Q=300", "F=2" })
+                page.ComponentProperty["Inp_" + v.Split('=')[0] + ".Value"] = v.Split('=')[1];
+            Send(f, "ScrCanCycleDoInputOk");
+            Assert.Contains("G76  P2 60 Q100 R0.02;\nG76  X20 Z-30 P1200 Q300 F2;", t.Text);
+        }
+    }
+
+    // Job 21 on an ARM panel with serial drives (HKLM\Hardware Platform "ARM", read again as at power-on): the
+    // run page's axis loading-rate rows follow the axes of its coordinate box.
+    public class ArmSerialServo : IClassFixture<ArmSerialServo.ArmFresh>
+    {
+        public class ArmFresh : IDisposable
+        {
+            public readonly SerialServoTests.Mon Mon;
+            public ArmFresh()
+            {
+                Platform("ARM");
+                ExtCompManager.extComps.Clear();
+                try { Mon = new SerialServoTests.Mon(); } catch { Platform("X86"); throw; }
+            }
+            public void Dispose() { Mon.Dispose(); Platform("X86"); }
+            // An ARM image names its network adapter EMAC1 (NetworkSetting): the factory adapter's values under that name.
+            static void Platform(string p)
+            {
+                Microsoft.Win32.RegistryKey hklm = Microsoft.Win32.Registry.LocalMachine, pci = hklm.OpenSubKey(@"Comm\PCI\E100CE1\Parms\TCPIP");
+                hklm.OpenSubKey("Hardware", true).SetValue("Platform", p);
+                if (p == "X86") hklm.DeleteSubKeyTree(@"Comm\EMAC1", false);
+                else using (Microsoft.Win32.RegistryKey emac = hklm.CreateSubKey(@"Comm\EMAC1\Parms\TCPIP"))
+                        foreach (string v in pci.GetValueNames()) emac.SetValue(v, pci.GetValue(v), pci.GetValueKind(v));
+                Activator.CreateInstance(typeof(Calleno.MMICommon.Platform), true);
+            }
+        }
+
+        readonly FrmBackgnd f;
+        public ArmSerialServo(ArmFresh m) { f = m.Mon.F; }
+
+        [Fact]
+        public void J21_LoadingRateRowsShowTheCoordinateAxes()
+        {
+            Send(f, "ShowMenuRun");
+            Scr_Monitor run = f.Controls.OfType<Scr_Monitor>().First();
+            run.ScreenKeyDown(f, new KeyEventArgs(Keys.Next));
+            run.ScreenKeyDown(f, new KeyEventArgs(Keys.Prior));
+            OCBrowser rows = F<OCBrowser>(F<Scr_AxisLoadingRate>(run, "Scr_AxisLoadingRate"), "OCB_AxisLoad");
+            Assert.Equal("X Y Z", string.Join(" ", Enumerable.Range(1, 3).Select(i => rows.ComponentProperty["Lab_Axis_" + i + ".Caption"])));
+            Assert.Equal("K343", rows.ComponentProperty["Met_Load_2.DisplaySource"]);
+            Assert.Equal("False", rows.ComponentProperty["Met_Load_4.Visible"]);
+        }
     }
 }

@@ -77,7 +77,8 @@ namespace Calleno.OpenCNC.Forms
             get { string t = Text; int s = base.SelectionStart; return Packed(t, s + SelectedText.Length) - Packed(t, s); }
             set { int s = base.SelectionStart; Select(s, Math.Max(s, Index(SelectionStart + Math.Max(0, value))) - s); }
         }
-        public string SelectionText { get { return SelectedText; } set { SelectedText = value; } }
+        /// <summary>A carriage return in the text put in is a line break, as the panel's Enter key gives it.</summary>
+        public string SelectionText { get { return SelectedText; } set { SelectedText = value.Replace("\r\n", "\n").Replace('\r', '\n'); } }
 
         void Go(int line, int col, int len)
         {
