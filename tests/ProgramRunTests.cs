@@ -116,7 +116,7 @@ public class ProgramRunTests : IClassFixture<ProgramRunTests.Fresh>, IDisposable
     }
 
     // The editor's Ctrl-key and line-copy keys, the file manager's "Open sel.", the run graph's zoom menu and, with
-    // axis groups, MDI's $1/$2 key, pressed on the bar as CncMon loads it.
+    // axis groups, the $1/$2 and split/full keys of MDI and the editor, pressed on the bar as CncMon loads it.
     [Fact]
     public void SoftKeys_EditorFileManagerRunAndMdiKeysSendTheirActions()
     {
@@ -145,6 +145,10 @@ public class ProgramRunTests : IClassFixture<ProgramRunTests.Fresh>, IDisposable
             Key(6); Key(6);
             Assert.Equal(OCText.EOpMode.Edit, F<OCText>(Screen<Scr_MDI>(), "OCT_MDI2").OpMode);
             Key(5);
+            Edit("O1207", "G0 X1\r\nM30");
+            Key(8); Key(7); Key(8);
+            Assert.Equal(new[] { "ChangeMenuProgram", "ChangeProgramScreen" }, sent.Skip(sent.Count - 2));
+            Assert.Equal("STR::Fenu::MultiProgram::MultiScreen", bar.Button["ScreenController"].Caption);
         }
         finally { bar.DoAction -= rec; Cnc.Param[250] = 0; }
     }
