@@ -127,14 +127,25 @@ public class AlarmDiagTests : IClassFixture<CncMonTests.Mon>
     }
 
     [Fact]
-    public void J34_ServerLogIsShownOnlyWhenItExists()
+    public void J34_TheKernelServersLogIsShownOnlyWhenItExists()
     {
         File.Delete("/DiskC/ServLOG.txt");
         Do("ShowMenuDiagnostic;DoDipoleLog");
         Assert.IsType<ScrDiagnostic>(Shown);
-        File.WriteAllText("/DiskC/ServLOG.txt", "server started\n");
-        Do("DoDipoleLog");
-        Assert.IsType<Scr_DipoleLog>(Shown);
+        var server = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../bin/OCAPIServer_WinCE.exe NO_UI")) { UseShellExecute = false, RedirectStandardOutput = true });
+        try
+        {
+            for (int i = 0; i < 200 && !OcApiTCP.Connect("127.0.0.1", 1000); i++) Thread.Sleep(50);
+            Assert.True(OcApiTCP.IsTCPMode());
+            Do("DoDipoleLog");
+            Assert.IsType<Scr_DipoleLog>(Shown);
+            Assert.Contains("server started", F<OCText>(Shown, "OCT_DipoleLog").Text);
+        }
+        finally
+        {
+            OcApiTCP.DisconnectEx();
+            server.Kill();
+        }
     }
 
     [Fact]
@@ -145,10 +156,11 @@ public class AlarmDiagTests : IClassFixture<CncMonTests.Mon>
         Directory.CreateDirectory(dir);
         Do("ShowMenuDiagnostic;DoSysFileExportSelect");
         var boxes = F<System.Collections.Generic.List<CheckBox>>(Shown, "m_checkBoxList");
-        for (int i = 0; i < boxes.Count; i++) boxes[i].Checked = i == (int)Scr_ExportItem.ExportItem.PLC;
+        for (int i = 0; i < boxes.Count; i++) boxes[i].Checked = i == (int)Scr_ExportItem.ExportItem.PLC || i == (int)Scr_ExportItem.ExportItem.PARAMETER;
         With<Frm_FileDialog>(d => Ok(d, @"\USBDisk\Exp52", ""), "DoSelectESysFileLoc");
         Do("DoExportSysFile");
-        Assert.Equal(new[] { "cnc.lad" }, Directory.GetFiles(dir).Select(f => Path.GetFileName(f).ToLower()));
+        Assert.Equal(new[] { "cnc.lad", "param.dat" }, Directory.GetFiles(dir).Select(f => Path.GetFileName(f).ToLower()).OrderBy(f => f));
+        Assert.Equal(File.ReadAllBytes("/DiskC/OpenCNC/Data/Param.dat"), File.ReadAllBytes(dir + "/param.dat"));
     }
 
     [Fact]
@@ -182,5 +194,99 @@ public class AlarmDiagTests : IClassFixture<CncMonTests.Mon>
         Do("DoQueryTips;DoInstallSys");
         Assert.Contains(mon.Boxes, b => b.Contains("InstallSuccess"));
         Assert.Equal(macro, File.ReadAllText("/DiskC/OpenCNC/Macro/O9013"));
+    }
+
+    // A backup holds the parameters and the authority data (the users file stays); a package whose name lacks its
+    // CRC is refused before anything is unpacked, and a software package made for another model is refused.
+    [Fact]
+    public void Rules_PackagesWithAWrongCrcOrForAnotherModelAreRefused()
+    {
+        foreach (string f in Directory.GetFiles(Usb, "*_MB_*.zip")) File.Delete(f);
+        Do("ShowMenuDiagnostic;DoShowBackupTips;DoShowSelectItem");
+        var boxes = F<System.Collections.Generic.List<CheckBox>>(Shown.ActivePanel, "m_checkBoxList");
+        for (int i = 0; i < boxes.Count; i++)
+            boxes[i].Checked = i == (int)Scr_SelectItem.SelectItem.PARAMETER || i == (int)Scr_SelectItem.SelectItem.AUTHODATA;
+        Shown.ScreenKeyDown(mon.F, new KeyEventArgs(Keys.F1));
+        With<Frm_BackupFileDialog>(d => Ok(d, @"\USBDisk", "crc"), "DoSelectBackupLoc");
+        Do("DoEditFileCommit;DoQueryTips;DoBackSys");
+        string zip = Directory.GetFiles(Usb, "*_MB_*.zip").Single();
+        using (var z = new ICSharpCode.SharpZipLib.Zip.ZipFile(zip))
+        {
+            Assert.NotNull(z.GetEntry("Parameter/param.dat"));
+            Assert.NotNull(z.GetEntry("AuthoData/Autho.xml"));
+        }
+        Assert.True(File.Exists("/DiskC/OpenCNC/Data/Users.txt"));
+        File.Move(zip, Usb + "crc_MB_00000000.zip");
+        mon.Boxes.Clear();
+        With<Frm_FileDialog>(d => Ok(d, @"\USBDisk", "crc_MB_00000000.zip"), "DoRestoreFileLoc");
+        Do("DoQueryTips;DoInstallSys");
+        Assert.Contains(mon.Boxes, b => b.Contains("CRCFail"));
+        Assert.DoesNotContain(mon.Boxes, b => b.Contains("InstallSuccess"));
+
+        string pkg = Usb + "package_other.zip";
+        using (var z = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(File.Create(pkg)))
+        {
+            z.PutNextEntry(new ICSharpCode.SharpZipLib.Zip.ZipEntry("OpenInstallerConfigurationFile.xml"));
+            byte[] xml = System.Text.Encoding.UTF8.GetBytes("<OpenInstaller><Install name=\"Calleno CNC\" model=\"OTHER-M\"/></OpenInstaller>");
+            z.Write(xml, 0, xml.Length);
+        }
+        string signed = Usb + string.Format("package_other_{0:X8}.zip", MI.OpenInstaller.FileCrc32.GetFileCrc32(pkg));
+        File.Copy(pkg, signed, true);
+        mon.Boxes.Clear();
+        With<Frm_FileDialog>(d => Ok(d, @"\USBDisk", Path.GetFileName(pkg)), "ShowMenuDiagnostic;DoInstallSoftware");
+        Assert.Contains(mon.Boxes, b => b.Contains("Software::Failed::Package"));
+        With<Frm_FileDialog>(d => Ok(d, @"\USBDisk", Path.GetFileName(signed)), "DoInstallSoftware");
+        Assert.Contains(mon.Boxes, b => b.Contains("IncorrectMachineModel"));
+        Assert.False(File.Exists("/DiskC/" + Path.GetFileName(signed)));
+    }
+
+    [Fact]
+    public void J55_BootPictureIsPreviewed()
+    {
+        using (var bmp = new System.Drawing.Bitmap(40, 30)) bmp.Save(Usb + "boot55.bmp", System.Drawing.Imaging.ImageFormat.Bmp);
+        With<Frm_FileDialog>(d => Ok(d, @"\USBDisk", "boot55.bmp"), "ShowMenuDiagnostic;DoSelectBootPicture");
+        Scr_PreviewPic pre = Assert.IsType<Scr_PreviewPic>(Shown.ActivePanel);
+        Assert.Equal(40, F<PictureBox>(pre, "PreviewPic").Image.Width);
+    }
+
+    // Job 28: with AlarmShownMode Popup in the customer layer of MMIConfig, a raised alarm brings up ScrPopupAlarm.
+    public class Popup : IClassFixture<Popup.PopMon>
+    {
+        const string Customer = "/DiskC/OCRes/Common/MMIConfig_Customer.xml";
+        public class PopMon : CncMonTests.Mon, IDisposable
+        {
+            // Runs before the base constructor builds the window, which reads MMIConfig.
+            readonly bool placed = Place();
+            static bool Place()
+            {
+                File.WriteAllText(Customer, "<MMIConfig><Common><AlarmShownMode>Popup</AlarmShownMode></Common></MMIConfig>");
+                MMIConfig.Init();
+                return true;
+            }
+            public new void Dispose()
+            {
+                // The popup of this window leaves the kernel's alarm event, as the window goes.
+                var ev = typeof(CncEvent).GetField("CncAlarmChanged", BindingFlags.NonPublic | BindingFlags.Static);
+                var list = (EventHandler)ev.GetValue(null);
+                foreach (Delegate d in list == null ? new Delegate[0] : list.GetInvocationList())
+                    if (d.Target is ScrPopupAlarm) CncEvent.CncAlarmChanged -= (EventHandler)d;
+                base.Dispose();
+                File.Delete(Customer);
+                MMIConfig.Init();
+            }
+        }
+        readonly PopMon mon;
+        public Popup(PopMon m) { mon = m; Cnc.ResetCNC(); }
+
+        [Fact]
+        public void J28_AlarmRaisedInTheKernelPopsUp()
+        {
+            Assert.True(MMIConfig.isAlarmPopup);
+            Cnc.AssignMainProgram("O2899", 0, 0);
+            for (int i = 0; i < 40 && !(ScreenManager.ActiveScreen is ScrPopupAlarm); i++) Pump();
+            ScreenBase pop = Assert.IsType<ScrPopupAlarm>(ScreenManager.ActiveScreen);
+            Assert.Contains("O2899", F<ListBox>(pop, "LstAlarm").Items[0].ToString());
+            Cnc.ResetCNC();
+        }
     }
 }

@@ -33,6 +33,8 @@ namespace Calleno.OpenCNC
             get
             {
                 if (users != null) return users;
+                // Data\Autho.xml, put there by a restore of the authority data, replaces the users file.
+                if (File.Exists(BackupFile)) { File.Copy(BackupFile, FileName, true); File.Delete(BackupFile); }
                 users = new Dictionary<string, User>(StringComparer.OrdinalIgnoreCase) { { "U", new User() }, { "DEFAULT", new User() } };
                 if (File.Exists(FileName))
                     foreach (var f in File.ReadAllLines(FileName).Select(l => l.Split('\t')).Where(f => f.Length >= 2))
@@ -132,7 +134,14 @@ namespace Calleno.OpenCNC
 
         public static List<string> GetEndUserNameList() { return Users.Keys.Where(n => n != "U" && n != "DEFAULT").ToList(); }
         public static string GetUserPassword(string name) { User u; return Users.TryGetValue(name, out u) ? u.Pwd : ""; }
-        public static string GetMakerBackupXml() { return FileName; }
+        // The backup takes (moves away) the file named here: a copy of the users file, Data\Autho.xml, where a restore puts it back.
+        static string BackupFile { get { return Path.Combine(Path.GetDirectoryName(FileName), "Autho.xml"); } }
+        public static string GetMakerBackupXml()
+        {
+            if (!Save()) return "";
+            File.Copy(FileName, BackupFile, true);
+            return BackupFile;
+        }
 
         public static bool AddUser(string name)
         {

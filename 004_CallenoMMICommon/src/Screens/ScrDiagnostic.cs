@@ -166,7 +166,7 @@ namespace Calleno.MMICommon
                     if (FileDialogBox.ShowOpen(ResMap.Lookup("MMI::UpdateBootPic::QueryUpdateBootPic"), MMIApi.GetParamExternalDevice(), "*.bmp;*.jpg") != DialogResult.OK)
                         return;
                     ShowPanel(Scr_Preview);
-                    Scr_Preview.SetPicturePath(Path.Combine(FileDialogBox.SelectedDirPath, FileDialogBox.SelectedFileName));
+                    Scr_Preview.SetPicturePath(Path.Combine(FileDialogBox.SelectedDirPath, FileDialogBox.SelectedFileName).Replace('\\', Path.DirectorySeparatorChar));
                     return;
             }
             if (s.StartsWith("DoI_E_") || s == "Do_I_E_SwitchFocus" || s == "ShowImportMacro" || s == "ShowExportMacro" || s == "DoSysFileImport")
