@@ -286,6 +286,11 @@ public class AlarmDiagTests : IClassFixture<CncMonTests.Mon>
             for (int i = 0; i < 40 && !(ScreenManager.ActiveScreen is ScrPopupAlarm); i++) Pump();
             ScreenBase pop = Assert.IsType<ScrPopupAlarm>(ScreenManager.ActiveScreen);
             Assert.Contains("O2899", F<ListBox>(pop, "LstAlarm").Items[0].ToString());
+            Assert.Equal("MessageBox", CustomApi.Fbr_FunctionKey.ActiveFenu);
+            CustomApi.Fbr_FunctionKey.SendKeyDown(Keys.F1);
+            Pump();
+            Assert.IsNotType<ScrPopupAlarm>(ScreenManager.ActiveScreen);
+            Assert.NotEqual("MessageBox", CustomApi.Fbr_FunctionKey.ActiveFenu);
             Cnc.ResetCNC();
         }
     }

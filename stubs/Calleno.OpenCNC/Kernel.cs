@@ -183,7 +183,7 @@ namespace Calleno.OpenCNC
                             if (a[1] == "START") Start();
                             else if (a[1] == "HOLD") { if (runner != null) { hold = true; Status(Cnc.ECncStatus.FeedHold); } }
                             else if (a[1] == "RESET") Reset();
-                            else if (a[1] == "CLEARHINT") { pending.RemoveAll(e => e.StartsWith((int)EAlarmClassID.MSG + ",") || e.StartsWith((int)EAlarmClassID.PLCH + ",")); AlarmSerial++; }
+                            else if (a[1] == "CLEARHINT") { if (pending.RemoveAll(e => e.StartsWith((int)EAlarmClassID.MSG + ",") || e.StartsWith((int)EAlarmClassID.PLCH + ",")) > 0) AlarmSerial++; }
                             return "OK";
                         case "DNC":
                             if (a[1] == "PUT") foreach (var b in Blocks(line.Substring(8))) dnc.Enqueue(b.Item2);
