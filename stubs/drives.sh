@@ -11,7 +11,7 @@ if [ "${1:-}" = --clean ]; then
          "${MONO_REGISTRY_PATH:-/etc/mono/registry}/LocalMachine"
 fi
 mkdir -p /DiskC/OpenCNC/NcFiles /DiskC/OpenCNC/Data /DiskC/OpenCNC/Ladder /DiskC/OpenCNC/Macro \
-         /DiskC/OpenCNC/Reg /DiskC/OpenCNC/Log /DiskC/Shared/DOTNET /DiskC/UserTmp \
+         /DiskC/OpenCNC/Reg /DiskC/OpenCNC/Log /DiskC/Shared/DOTNET /DiskC/Shared/Windows /DiskC/UserTmp \
          /DiskC2 /DiskA /USBDisk /Windows "/Hard Disk"
 # The PC tool's own folders on the PC it runs on (<ProgramFiles> is empty under Mono; c:\ is the folder /c:).
 mkdir -p /Ralmerio/30GM/OpenCNC/NcFiles "/c:/RALMERIO/30GM/Motion_Programs"

@@ -240,6 +240,47 @@ public class AlarmDiagTests : IClassFixture<CncMonTests.Mon>
         Assert.False(File.Exists("/DiskC/" + Path.GetFileName(signed)));
     }
 
+    // Job 53, install image: only an NK_<platform>_<version>.bin is taken; it becomes the boot image, the registry is
+    // packed for the first boot, and the restart notice is shown (the warning is OK'd, the query answered Yes).
+    [Fact]
+    public void J53_ImageIsWrittenAsTheBootImageOnlyWhenItsNameIsAnImages()
+    {
+        File.WriteAllText(Usb + "NK_SIM_100.bin", "image 100");
+        File.WriteAllText(Usb + "image.bin", "other");
+        File.Delete("/DiskC/nk.bin");
+        var closer = F<System.Windows.Forms.Timer>(mon, "closer");
+        var answer = new System.Windows.Forms.Timer { Interval = 50 };
+        answer.Tick += delegate
+        {
+            foreach (MMI_MessageBox b in Application.OpenForms.OfType<MMI_MessageBox>().ToArray())
+            {
+                string text = string.Join(" ", b.Controls.Cast<Control>().Select(c => c.Text));
+                mon.Boxes.Add(text);
+                b.DialogResult = text.Contains("ImgUpgrade::Serious") ? DialogResult.OK : DialogResult.Yes;
+            }
+        };
+        closer.Stop();
+        answer.Start();
+        try
+        {
+            With<Frm_FileDialog>(d => Ok(d, @"\USBDisk", "image.bin"), "ShowMenuDiagnostic;DoInstallImage");
+            Assert.Contains(mon.Boxes, b => b.Contains("MMI::Setup::FileError"));
+            Assert.False(File.Exists("/DiskC/nk.bin"));
+            With<Frm_FileDialog>(d => Ok(d, @"\USBDisk", "NK_SIM_100.bin"), "DoInstallImage");
+            Assert.Equal("image 100", File.ReadAllText("/DiskC/nk.bin"));
+            Assert.True(File.Exists("/DiskC/Reboot.img"));
+            Assert.Contains("package_", File.ReadAllText("/DiskC/CEInit.xml"));
+            foreach (frmReboot r in Application.OpenForms.OfType<frmReboot>().ToArray()) r.Close();
+        }
+        finally
+        {
+            answer.Dispose();
+            closer.Start();
+            // The next start would reboot and install the queued package.
+            foreach (string f in new[] { "/DiskC/Reboot.img", "/DiskC/CEInit.xml", "/DiskC/nk.bin" }) File.Delete(f);
+        }
+    }
+
     [Fact]
     public void J55_BootPictureIsPreviewed()
     {
