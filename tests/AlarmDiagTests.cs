@@ -243,7 +243,7 @@ public class AlarmDiagTests : IClassFixture<CncMonTests.Mon>
     // Job 53, install image: only an NK_<platform>_<version>.bin is taken; it becomes the boot image, the registry is
     // packed for the first boot, and the restart notice is shown (the warning is OK'd, the query answered Yes).
     [Fact]
-    public void J53_ImageIsWrittenAsTheBootImageOnlyWhenItsNameIsAnImages()
+    public void J53_ImageBecomesTheBootImageOnlyWhenNamedAsAnImage()
     {
         File.WriteAllText(Usb + "NK_SIM_100.bin", "image 100");
         File.WriteAllText(Usb + "image.bin", "other");
