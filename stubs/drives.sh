@@ -11,7 +11,7 @@ if [ "${1:-}" = --clean ]; then
          "${MONO_REGISTRY_PATH:-/etc/mono/registry}/LocalMachine"
 fi
 mkdir -p /DiskC/OpenCNC/NcFiles /DiskC/OpenCNC/Data /DiskC/OpenCNC/Ladder /DiskC/OpenCNC/Macro \
-         /DiskC/OpenCNC/Reg /DiskC/OpenCNC/Log /DiskC/Shared/DOTNET /DiskC/UserTmp \
+         /DiskC/OpenCNC/Reg /DiskC/OpenCNC/Log /DiskC/Shared/DOTNET /DiskC/Shared/Windows /DiskC/UserTmp \
          /DiskC2 /DiskA /USBDisk /Windows "/Hard Disk"
 # The PC tool's own folders on the PC it runs on (<ProgramFiles> is empty under Mono; c:\ is the folder /c:).
 mkdir -p /Ralmerio/30GM/OpenCNC/NcFiles "/c:/RALMERIO/30GM/Motion_Programs"
@@ -23,6 +23,8 @@ mkdir -p /DiskC/OCRes/Common
 cp -f "$repo/bin/OCAPIServer_WinCE.exe" "$repo/bin/Calleno.OpenCNC.dll" "$repo/bin/OpenCNC.ini" /DiskC/Shared/DOTNET/ 2>/dev/null || true
 # The code spells \DiskC\Shared\DOTNET three ways; on the device they are one folder.
 for d in Dotnet dotnet; do [ -e /DiskC/Shared/$d ] || ln -s DOTNET /DiskC/Shared/$d; done
+# The kernel keeps Data\Param.dat (as 007's ParamUtil names it); the library names it param.dat: on the device one file.
+[ -e /DiskC/OpenCNC/Data/param.dat ] || ln -sfn Param.dat /DiskC/OpenCNC/Data/param.dat
 # The device's USB disk is named both \USBDisk and \USBDISK by the code.
 [ -e /USBDISK ] || ln -s /USBDisk /USBDISK
 # The shipped resource tree (Std layer) is read where the stand-in's LookupDirs puts it.
