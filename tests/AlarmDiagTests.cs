@@ -270,6 +270,10 @@ public class AlarmDiagTests : IClassFixture<CncMonTests.Mon>
             Assert.Equal("image 100", File.ReadAllText("/DiskC/nk.bin"));
             Assert.True(File.Exists("/DiskC/Reboot.img"));
             Assert.Contains("package_", File.ReadAllText("/DiskC/CEInit.xml"));
+            // Until the reboot, the install and restore keys are locked.
+            Assert.False(CustomApi.Fbr_FunctionKey.Button["InstallSoftware"].Enabled);
+            Assert.False(CustomApi.Fbr_FunctionKey.Button["RestoreSys"].Enabled);
+            Assert.False(CustomApi.Fbr_FunctionKey.Button["importSysFile"].Enabled);
             foreach (frmReboot r in Application.OpenForms.OfType<frmReboot>().ToArray()) r.Close();
         }
         finally
@@ -278,6 +282,8 @@ public class AlarmDiagTests : IClassFixture<CncMonTests.Mon>
             closer.Start();
             // The next start would reboot and install the queued package.
             foreach (string f in new[] { "/DiskC/Reboot.img", "/DiskC/CEInit.xml", "/DiskC/nk.bin" }) File.Delete(f);
+            foreach (string k in new[] { "InstallSoftware", "InstallImage", "RestoreSys", "importSysFile" })
+                CustomApi.Fbr_FunctionKey.Button[k].Enabled = true;
         }
     }
 
