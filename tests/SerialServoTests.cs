@@ -45,8 +45,8 @@ public class SerialServoTests : IClassFixture<SerialServoTests.Mon>
         public void Dispose() { closer.Stop(); F.Dispose(); Drives(0); }
     }
 
-    // Drives on ports 1..3 (Pr3241.. vendor) of the axes X, Y, Z only (Pr21..), X with an absolute encoder (Pr261),
-    // one serial PLC axis (Pr3250).
+    // Drives on ports 1..3 (Pr3241.. vendor) of the axes X, Y, Z (Pr21..), X with an absolute encoder (Pr261),
+    // a Calleno spindle drive on port 4 (axis A, spindle 1: Pr124), one serial PLC axis (Pr3250).
     static readonly int[] others = new int[13];
     static void Drives(int on)
     {
@@ -58,6 +58,9 @@ public class SerialServoTests : IClassFixture<SerialServoTests.Mon>
         Cnc.Param[3241] = 2000 * on;
         Cnc.Param[3242] = 1000 * on;
         Cnc.Param[3243] = 2000 * on;
+        Cnc.Param[3244] = 2000 * on;
+        Cnc.Param[124] = on;
+        if (on == 1) Cnc.Param[24] = 4;
         Cnc.Param[261] = on;
         Cnc.Param[3250] = on;
         Machine.SerialServo.Initialize();
@@ -275,12 +278,10 @@ public class SerialServoTests : IClassFixture<SerialServoTests.Mon>
     }
 
     [Fact]
-    public void J51_BallBarAdjustmentRunsItsProgramAndDrawsTheCircleWhileSpindleOnesNeedSpindleDrives()
+    public void J51_BallBarAdjustmentRunsItsProgramAndDrawsTheCircle()
     {
         Cnc.ResetCNC();
-        Do("DoShowAdjust");
-        Assert.False(Bar.Button["Tapping"].Enabled);
-        Do("DoShowBallBarAdjust;DoGenerateAdjustCode");
+        Do("DoShowAdjust;DoShowBallBarAdjust;DoGenerateAdjustCode");
         ListBox code = Page.Controls.OfType<ListBox>().First(l => l.Visible);
         Assert.Contains("G2 X0 Y0 I-10 J0 F3000", code.Items.Cast<string>());
         int x0 = Cnc.State[101];
@@ -304,5 +305,62 @@ public class SerialServoTests : IClassFixture<SerialServoTests.Mon>
         Pump(() => mon.Boxes.Any(b => b.Contains("UserAbort")), 40);
         Assert.Equal(Cnc.ECncStatus.Idle, Cnc.State.CncStatus);
         Assert.Contains(mon.Boxes, b => b.Contains("UserAbort"));
+    }
+
+    // Shows the spindle adjustment, sets its inputs, generates and runs the program; the result labels once shown.
+    string[] Adjust(string show, params string[] inputs)
+    {
+        Cnc.ResetCNC();
+        Do("DoShowAdjust;" + show);
+        for (int i = 0; i < inputs.Length; i += 2) Page.ComponentProperty["Inp_Section3_" + inputs[i] + ".Value"] = inputs[i + 1];
+        Do("DoGenerateAdjustCode;DoExecuteAdjustment");
+        Pump(() => Page.ComponentProperty["Lab_Debug_1.Visible"] == "True" || mon.Boxes.Any(b => b.Contains("Fail")), 200);
+        Assert.DoesNotContain(mon.Boxes, b => b.Contains("Fail"));
+        return Enumerable.Range(1, 3).Select(i => Page.ComponentProperty["Lab_Debug_" + i + ".Caption"]).ToArray();
+    }
+
+    [Fact]
+    public void J51_SpindleAccDecAdjustmentMeasuresTheRampOfTheSpindleAccTime()
+    {
+        Cnc.Param[1621] = 200;
+        string[] r = Adjust("DoShowAccDecAdjust", "2", "0.5");
+        Assert.Equal((3000 * 6000).ToString(), r[0]);
+        Assert.InRange(double.Parse(r[1]), 0.58, 0.66);
+        Assert.InRange(double.Parse(r[2]), 0.58, 0.66);
+    }
+
+    [Fact]
+    public void J51_SpindlePositioningAdjustmentOrientsTheSpindleAndShowsTheBusyTime()
+    {
+        Cnc.Param[1621] = 100;
+        string[] r = Adjust("DoShowPositionAdjust", "2", "0.3", "3", "90");
+        Assert.InRange(double.Parse(r[0]), 0.02, 1);
+        Assert.Equal(90000, Cnc.State[104] % 360000);
+        Assert.Equal(2, ((List<OCCurve>)Field(Field(Field(Shown, "m_SpindlePositioningAdjustDisplay"), "m_OCGraph"), "m_Curves")).Count);
+    }
+
+    [Fact]
+    public void J51_SpindleTappingAdjustmentShowsTheSyncErrorOfTheTappingGains()
+    {
+        Cnc.Param[1601] = 20;
+        Cnc.Param[1611] = 40;
+        Cnc.ResetCNC();
+        Do("DoShowAdjust;DoShowTappingAdjust");
+        ComboBox axis = Page.Controls.OfType<ComboBox>().First(c => c.Items.Count > 2);
+        axis.SelectedIndex = 2;
+        string[] r = Adjust("DoShowTappingAdjust");
+        Assert.Equal("417", r[0]);
+    }
+
+    [Fact]
+    public void Rules_SpindleAdjustmentsNeedASpindleDrive()
+    {
+        Cnc.Param[24] = 0;
+        Machine.SerialServo.Initialize();
+        Do("DoShowAdjust");
+        bool off = !Bar.Button["Tapping"].Enabled && !Bar.Button["Positioning"].Enabled;
+        Cnc.Param[24] = 4;
+        Machine.SerialServo.Initialize();
+        Assert.True(off);
     }
 }

@@ -98,7 +98,7 @@ namespace Calleno.OpenCNC
     {
         public enum ECncSpindleCmdType
         {
-            CNC_SPINDLE_CMD_TYPE_SET_LEAVING_CONDITION = 1, CNC_SPINDLE_CMD_TYPE_SPC_SYNC_VAR_POS_FB = 2, CNC_SPINDLE_CMD_TYPE_SPC_SYNC_VAR_POS_QUERY = 3
+            CNC_SPINDLE_CMD_TYPE_SET_LEAVING_CONDITION = 101, CNC_SPINDLE_CMD_TYPE_SPC_SYNC_VAR_POS_FB = 102, CNC_SPINDLE_CMD_TYPE_SPC_SYNC_VAR_POS_QUERY = 103
         }
 
         public partial class ParamTable
@@ -321,13 +321,16 @@ namespace Calleno.OpenCNC
         public static event CheckedRegisterEventHandler OnCheckedRegisterValueChanged { add { checkedChanged += value; Listen(); } remove { checkedChanged -= value; } }
 
         // Event-trigger capture: each registration adds its catches to the device; after its start rule fires,
-        // every 20 ms one record per catch until its end rule.
+        // one record per catch for every kernel tick (State 30, the run clock, is the time stamp) until its end
+        // rule. Events 11, 13 and 17 record a change instead: C<param> or S<param> turning on, R<param> changing.
         class Capture
         {
             public int EventId;
             public TCatchData[] Catch;
             public TCatchRuleEx Rule;
             public bool Started, Ended;
+            public double Stamp = -1;
+            public double[] Last;
             public readonly List<EventTriggerStruct.DataRecord> Records = new List<EventTriggerStruct.DataRecord>();
             public Timer Tick;
         }
@@ -335,18 +338,22 @@ namespace Calleno.OpenCNC
         static readonly Dictionary<int, List<Capture>> captures = new Dictionary<int, List<Capture>>();
 
         // Rules: 0 fires at once (start) or never (end); 16 and EPlcRType.RTYPE_B fire while R<param> is
-        // non-zero, 17 while it is zero; other (spindle command) rules start at once and end when the kernel idles.
+        // non-zero, 17 while it is zero; spindle command rules start when the kernel's orientation command C61 is
+        // on and end when it is in position (S61).
         static bool Fires(TCatchRule r, bool start)
         {
             if (r.nRuleValue == 0) return start;
             if (r.nRuleValue == 17) return PLC.RRegister[r.nRuleParam] == 0;
             if (r.nRuleValue == 16 || r.nRuleValue == (int)EPlcRType.RTYPE_B) return PLC.RRegister[r.nRuleParam] != 0;
-            return start || State.CncStatus == ECncStatus.Idle;
+            return start ? PLC.CBit[61] != 0 : PLC.SBit[61] != 0;
         }
 
-        static double CatchValue(TCatchData c)
+        static double CatchValue(int ev, TCatchData c)
         {
             int a = c.nCatchParam;
+            if (ev == 11) return PLC.CBit[a];
+            if (ev == 13) return PLC.SBit[a];
+            if (ev == 17) return PLC.RRegister[a];
             switch (c.nCatchVaue)
             {
                 case 7: case 8: return State[100 + a];
@@ -358,7 +365,8 @@ namespace Calleno.OpenCNC
         public static int ETMgr_RegisterEvent(int nDeviceId, int nEventId, TCatchData[] tCatch, int nCatchNum, TCatchRuleEx[] tRule, int nRuleLen)
         {
             var c = new Capture { EventId = nEventId, Catch = tCatch.Take(nCatchNum).ToArray(), Rule = nRuleLen > 0 ? tRule[0] : new TCatchRuleEx() };
-            long t0 = DateTime.Now.Ticks;
+            bool change = nEventId == 11 || nEventId == 13 || nEventId == 17;
+            c.Last = c.Catch.Select(d => CatchValue(nEventId, d)).ToArray();
             c.Tick = new Timer(o =>
             {
                 lock (c)
@@ -366,14 +374,23 @@ namespace Calleno.OpenCNC
                     try
                     {
                         if (!c.Ended && !c.Started) c.Started = Fires(c.Rule.StartRule, true);
-                        if (c.Ended || !c.Started) return;
-                        ulong us = (ulong)((DateTime.Now.Ticks - t0) / 10);
-                        foreach (var d in c.Catch)
+                        double stamp = Get('T', 30);
+                        if (c.Ended || !c.Started || (!change && stamp == c.Stamp)) return;
+                        double[] vs = c.Catch.Select(d => CatchValue(nEventId, d)).ToArray();
+                        if (!change && Get('T', 30) != stamp) return;
+                        c.Stamp = stamp;
+                        for (int i = 0; i < c.Catch.Length; i++)
+                        {
+                            TCatchData d = c.Catch[i];
+                            double v = vs[i], was = c.Last[i];
+                            c.Last[i] = v;
+                            if (change && (v == was || (nEventId != 17 && v == 0))) continue;
                             c.Records.Add(new EventTriggerStruct.DataRecord
                             {
                                 tType = new EventTriggerStruct.RecordType { EventID = (uint)c.EventId, DataType = d.nCatchVaue, Param = (uint)d.nCatchParam },
-                                tNode = new EventTriggerStruct.DataNode { nData = CatchValue(d), nTimeStamp = us }
+                                tNode = new EventTriggerStruct.DataNode { nData = v, nTimeStamp = (ulong)stamp }
                             });
+                        }
                         c.Ended = Fires(c.Rule.EndRule, false);
                     }
                     catch (Exception) { }

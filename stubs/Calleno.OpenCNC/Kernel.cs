@@ -9,8 +9,13 @@
 // H precision records (record*10+field). State: 5 status, 6 mode, 7 start line, 9 run time s, 10 line,
 // 11 N number, 13 unit, 25 frame, 26 coordinate mode, 27 length comp, 101+ machine, 141+ relative, 181+ program
 // position (0.001 mm), 261+ decimals, 341+ axis load %. R701+ axis feed, R711+ command increment, R741+ and
-// R31/R32 position, R13 mode (3 MDI: CMD START runs NcFiles\MDIBlock), R1000 parts made in Auto, R1002 parts
+// R31/R32 position, State 30 run clock (us, 20000 per tick), R13 mode (3 MDI: CMD START runs NcFiles\MDIBlock), R1000 parts made in Auto, R1002 parts
 // required (S34 when reached), S16+ axis homed, S31 alarm; SystemVar 1/1622 line.
+// Spindle 1 (on the axis i whose Pr121+i is 1: State 101+i its position in 0.001 deg, counted on; SystemVar
+// 1823 its speed): M3/M4 S turn it, ramped at Pr1621 ms per 1000 rpm (100); M5 stops it (the program waits for the
+// speed); M19 S<angle> stops it on that angle (C61 on while commanded, S61 when in position; the program waits); G84 turns it with the tapping
+// axis, DebugVar 611 the sync error in um: feed x (1/Pr1601 - 1/Pr1611), the spindle's and the axis' tapping
+// gains (30 1/s). G4 waits. A program end or reset stops the spindle.
 // Blocks end at a line break or ';'. MAIN NETDNC runs the blocks queued by DNC PUT.
 // Answers: "OK [value]" or "ERR text". Param and RegistryVar live in Data\Param.dat: a 28-byte header
 // (signature 0x28000040, CRC, NumOfRecord, WriteCount, ModifiedTime, 6 reserved bytes) then one int per
@@ -46,7 +51,10 @@ namespace Calleno.OpenCNC
         NcInterp ip = new NcInterp();
         Thread runner;
         bool hold, part;
-        DateTime started;
+        DateTime started, dwellEnd;
+        double spPos, spRpm, spTarget;
+        int spDir;
+        bool spOrient;
         static readonly CultureInfo IC = CultureInfo.InvariantCulture;
 
         internal SimKernel()
@@ -312,6 +320,8 @@ namespace Calleno.OpenCNC
             string main;
             if (str.TryGetValue("T0", out main)) str["T1"] = main;
             for (int k = 0; k < NumAxes; k++) { Put('R', 701 + k, 0); Put('R', 711 + k, 0); Put('T', 341 + k, 0); }
+            spDir = 0; spRpm = 0; spOrient = false; dwellEnd = DateTime.MinValue;
+            Put('C', 61, 0); Put('S', 61, 0); Put('Y', 101823, 0); Put('D', 611, 0);
             Status(s);
         }
 
@@ -331,7 +341,8 @@ namespace Calleno.OpenCNC
                     if (hold) continue;
                     if (DateTime.Now >= settled) { Stop(Cnc.ECncStatus.Idle); return; }
                     Put('T', 9, (int)(DateTime.Now - started).TotalSeconds);
-                    double budget = (ip.Motion == 0 ? rapid : Math.Max(ip.Feed, 1)) / 60 * 0.02;
+                    Put('T', 30, Get('T', 30) + 20000);
+                    double budget = (ip.Motion == 0 && ip.Tap == 0 ? rapid : Math.Max(ip.Feed, 1)) / 60 * 0.02;
                     var cur = Enumerable.Range(0, 3).Select(k => Get('T', 101 + k) / 1000.0 - ip.Off[k]).ToArray();
                     var from = (double[])cur.Clone();
                     bool done = settled != DateTime.MaxValue;
@@ -339,6 +350,7 @@ namespace Calleno.OpenCNC
                     {
                         if (path.Count == 0)
                         {
+                            if (DateTime.Now < dwellEnd || spOrient || spRpm != spDir * ip.Speed) break;
                             if (dncRun && !ip.End && pc >= prog.Count)
                             {
                                 if (dnc.Count == 0) break;
@@ -349,6 +361,7 @@ namespace Calleno.OpenCNC
                             Put('T', 10, prog[pc].Item1); Put('Y', 101622, prog[pc++].Item1);
                             foreach (var w in ip.Writes) if (w.Item1 == 'R') Set('R', w.Item2, w.Item3); else Put(w.Item1, w.Item2, w.Item3);
                             Put('T', 11, ip.SeqNo);
+                            SpindleBlock();
                             if (ip.Error != null) { Raise((int)EAlarmClassID.COM, 3, ip.Error + " L" + pc); return; }
                             continue;
                         }
@@ -369,6 +382,7 @@ namespace Calleno.OpenCNC
                         Put('T', 141 + k, m - Get('T', 221 + k));
                         Put('T', 181 + k, m - Math.Round(1000 * ip.Off[k]));
                     }
+                    SpindleTick(cur[ip.TapAxis] - from[ip.TapAxis]);
                     if (done && settled == DateTime.MaxValue)
                     {
                         settled = DateTime.Now.AddMilliseconds(300);
@@ -376,6 +390,53 @@ namespace Calleno.OpenCNC
                     }
                 }
             }
+        }
+
+        double Gain(int n) { double v = Get('P', n); return v > 0 ? v : 30; }
+        double Acc { get { double t = Get('P', 1621); return 1000.0 / (t > 0 ? t : 100) * 1000 * 6; } }
+
+        void SpindleBlock()
+        {
+            if (ip.Dwell > 0) dwellEnd = DateTime.Now.AddSeconds(ip.Dwell);
+            if (ip.SpindleM == 0) return;
+            spOrient = false;
+            Put('C', 61, 0); Put('S', 61, 0);
+            spDir = ip.SpindleM == 3 ? 1 : ip.SpindleM == 4 ? -1 : 0;
+            if (ip.SpindleM != 19) return;
+            // Stop where the ramp allows, on to the next position at the angle in the turning direction.
+            double w = spRpm * 6, dir = w < 0 ? -1 : 1, ps = spPos + dir * w * w / (2 * Acc), m = ((ip.Orient - ps) % 360 + 360) % 360;
+            spTarget = dir > 0 ? ps + m : ps - (360 - m) % 360;
+            spOrient = true;
+            Put('C', 61, 255);
+        }
+
+        // One 20 ms tick of spindle 1 (deg, deg/s); dz: the tapping axis' travel of the tick while tapping.
+        void SpindleTick(double dz)
+        {
+            double dt = 0.02, w = spRpm * 6, acc = Acc, err = 0;
+            if (ip.Tap > 0)
+            {
+                w = -dz / ip.Tap * 360 / dt;
+                err = -Math.Sign(dz) * ip.Feed / 60 * 1000 * (1 / Gain(1601) - 1 / Gain(1611));
+                spPos += w * dt;
+            }
+            else if (spOrient)
+            {
+                double rem = spTarget - spPos;
+                w += Math.Max(-acc * dt, Math.Min(acc * dt, Math.Sign(rem) * Math.Sqrt(2 * acc * Math.Abs(rem)) - w));
+                if (Math.Abs(w * dt) >= Math.Abs(rem)) { spPos = spTarget; w = 0; spOrient = false; Put('S', 61, 255); }
+                else spPos += w * dt;
+            }
+            else
+            {
+                double t = spDir * ip.Speed * 6;
+                w = Math.Abs(t - w) <= acc * dt ? t : w + Math.Sign(t - w) * acc * dt;
+                spPos += w * dt;
+            }
+            spRpm = w / 6;
+            Put('D', 611, Math.Round(err));
+            Put('Y', 101823, Math.Round(Math.Abs(spRpm)));
+            for (int i = 0; i < 9; i++) if (Get('P', 121 + i) == 1) Put('T', 101 + i, Math.Round(spPos * 1000));
         }
     }
 }

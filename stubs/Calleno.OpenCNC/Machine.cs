@@ -141,7 +141,8 @@ namespace Calleno.OpenCNC
             }
 
             public static readonly Indexed AxisCorrespond = new Indexed(i => Cnc.Param[21 + i]);
-            public static readonly Indexed AxisSpindle = new Indexed(i => Cnc.Param[121 + i]);
+            // AxisSpindle[s]: the axis (0-based) of spindle s + 1 (the axis i whose Pr121+i is s + 1), -1 if none.
+            public static readonly Indexed AxisSpindle = new Indexed(s => Enumerable.Range(0, MaxAxes).Where(i => Cnc.Param[121 + i] == s + 1).DefaultIfEmpty(-1).First());
             public static readonly Indexed AxisType = new Indexed(i => Cnc.Param[221 + i]);
             public static readonly Indexed MotionReverse = new Indexed(i => Cnc.Param[141 + i]);
             public static readonly Indexed AxesGroupOfAxis = new Indexed(i => P(241 + i, 1));

@@ -3,6 +3,9 @@
 // X/Y/Z (program coordinates = machine - Off), F; M2/M30 end. State writes (Writes, applied by the kernel):
 // G10 L1000 P<n> R<v> sets R<n>, G68.2/G69 State 26 = 68002/69, G43/G43.4/G49 State 27 = 43/43004/49.
 // G68.2 and the probing macros G999000.. do not move. O/N words, '%', "(...)" and other words are skipped.
+// Spindle (acted on by the kernel): S speed (rpm; with M19 the orientation angle), M3/M4/M5/M19 (SpindleM),
+// G4 dwell X seconds or P ms (Dwell), G84 Z.. R.. F.. S.. rigid tapping along the axis normal to the plane (Z in
+// G17, TapAxis) at the point: R plane, bottom, R plane at lead F/S mm per revolution (Tap, until G80).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -15,7 +18,8 @@ namespace Calleno.OpenCNC
         public int Motion, SeqNo, Plane = 17;
         public double[] Off = new double[3];
         public readonly List<Tuple<char, int, int>> Writes = new List<Tuple<char, int, int>>();
-        public double Feed = 1000;
+        public double Feed = 1000, Speed, Tap, Dwell, Orient;
+        public int SpindleM, TapAxis = 2;
         public bool Abs = true, End;
         public string Error;
 
@@ -24,6 +28,7 @@ namespace Calleno.OpenCNC
         {
             var pts = new List<double[]>();
             Writes.Clear();
+            SpindleM = 0; Dwell = 0;
             foreach (string b in line.Split(';')) if (!End) pts.AddRange(Single(b));
             return pts;
         }
@@ -33,7 +38,7 @@ namespace Calleno.OpenCNC
             var pts = new List<double[]>();
             var w = new Dictionary<char, double>();
             int m = Motion;
-            bool mach = false, still = false;
+            bool mach = false, still = false, dwell = false, tap = false;
             string s = line.ToUpperInvariant();
             for (int i = 0; i < s.Length; i++)
             {
@@ -54,14 +59,28 @@ namespace Calleno.OpenCNC
                     else if (code == 68002 || g == 69) { Writes.Add(Tuple.Create('T', 26, g == 69 ? 69 : code)); still = g != 69; }
                     else if (code == 43000 || code == 43004 || g == 49) Writes.Add(Tuple.Create('T', 27, code == 43004 ? code : g));
                     else if (g >= 999000) still = true;
+                    else if (g == 4) dwell = true; else if (g == 84) tap = true; else if (g == 80) Tap = 0;
                 }
-                else if (c == 'M') { if (v == 2 || v == 30) End = true; }
+                else if (c == 'M') { if (v == 2 || v == 30) End = true; else if (v == 3 || v == 4 || v == 5 || v == 19) SpindleM = (int)v; }
                 else if (c == 'N') SeqNo = (int)v;
                 else if (c == 'F') Feed = v;
                 else w[c] = v;
             }
             Motion = m;
-            double l, r;
+            double l, r, sv;
+            if (w.TryGetValue('S', out sv)) { if (SpindleM == 19) Orient = sv; else Speed = sv; }
+            if (dwell) { Dwell = w.TryGetValue('X', out sv) ? sv : w.TryGetValue('P', out sv) ? sv / 1000 : 0; return pts; }
+            if (tap)
+            {
+                int n = TapAxis = Plane == 18 ? 1 : Plane == 19 ? 0 : 2;
+                var q = (double[])Pos.Clone();
+                for (int k = 0; k < 3; k++) if (k != n && w.ContainsKey("XYZ"[k])) q[k] = Abs ? w["XYZ"[k]] : Pos[k] + w["XYZ"[k]];
+                double rz = w.TryGetValue('R', out sv) ? (Abs ? sv : Pos[n] + sv) : Pos[n], bz = w.TryGetValue("XYZ"[n], out sv) ? (Abs ? sv : rz + sv) : rz;
+                Tap = Speed > 0 ? Feed / Speed : 0;
+                foreach (double z in new[] { rz, bz, rz }) { var e = (double[])q.Clone(); e[n] = z; pts.Add(e); }
+                Pos = pts[2];
+                return pts;
+            }
             if (w.ContainsKey('g') && w.TryGetValue('L', out l) && l == 1000 && w.TryGetValue('R', out r)) { Writes.Add(Tuple.Create('R', (int)w['P'], (int)r)); return pts; }
             if (still) return pts;
             bool circle = m >= 2 && (w.ContainsKey('I') || w.ContainsKey('J') || w.ContainsKey('K'));

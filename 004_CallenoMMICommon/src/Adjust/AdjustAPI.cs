@@ -92,10 +92,10 @@ namespace Calleno.MMICommon
             m_RecordPool.RegisterChannel(nChannelID, (uint)nEventId, (uint)nCatchValue, (uint)nCatchParam);
         }
 
-        /// <summary>Feedback (catch 7) and command (catch 8) position of the spindle's axis.</summary>
+        /// <summary>Feedback (catch 7) and command (catch 8) position of the spindle's axis (1-based, as the ball-bar's axes).</summary>
         protected void RegisterAdjustDataandChannel(Calleno.OpenCNC.TCatchRuleEx[] tCatchRule, int nRuleLen, int nSpindleId, uint nFBChannel, uint nCmdChannel)
         {
-            int nAxisNo = Machine.Param.AxisSpindle[nSpindleId - 1];
+            int nAxisNo = Machine.Param.AxisSpindle[nSpindleId - 1] + 1;
             RegisterPollingEventandChannel(3, tCatchRule, nRuleLen, 7, nAxisNo, nFBChannel);
             RegisterPollingEventandChannel(3, tCatchRule, nRuleLen, 8, nAxisNo, nCmdChannel);
         }

@@ -44,12 +44,17 @@ namespace Calleno.MMICommon
             for (int i = 1; i < speed.tPointList.Count; i++)
                 if (Math.Abs(speed.tPointList[i].Y) > Math.Abs(speed.tPointList[nTop].Y))
                     nTop = i;
-            int nEnd = speed.tPointList.Count - 1;
-            while (nEnd > nTop && Math.Abs(speed.tPointList[nEnd - 1].Y) < Math.Abs(speed.tPointList[nTop].Y) * 0.98)
-                nEnd--;
-            result.szParamList.Add(speed.tPointList[nTop].Y.ToString());
-            result.szParamList.Add(((speed.tPointList[nTop].X - speed.tPointList[0].X) / 1000f).ToString());
-            result.szParamList.Add(((speed.tPointList[speed.tPointList.Count - 1].X - speed.tPointList[nEnd].X) / 1000f).ToString());
+            // From the last still sample to the top speed, and from the end of the top speed to the first still one.
+            List<System.Drawing.Point> p = speed.tPointList;
+            int nRise = nTop, nEnd = nTop, nStop;
+            while (nRise > 0 && p[nRise - 1].Y != 0)
+                nRise--;
+            while (nEnd + 1 < p.Count && Math.Abs(p[nEnd + 1].Y) >= Math.Abs(p[nTop].Y) * 0.98)
+                nEnd++;
+            for (nStop = nEnd; nStop + 1 < p.Count && p[nStop].Y != 0; nStop++) { }
+            result.szParamList.Add(p[nTop].Y.ToString());
+            result.szParamList.Add(((p[nTop].X - p[Math.Max(nRise - 1, 0)].X) / 1000f).ToString());
+            result.szParamList.Add(((p[nStop].X - p[nEnd].X) / 1000f).ToString());
             result.tChannelList.Add(speed);
             ClearRecords();
             ConfirmAdjustState(AdjustEnum.EAdjustState.AD_SUCCESS, result);
