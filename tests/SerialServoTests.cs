@@ -148,13 +148,28 @@ public class SerialServoTests : IClassFixture<SerialServoTests.Mon>
     }
 
     [Fact]
-    public void SerialParamTableShowsTheParametersOfEachDrive()
+    public void J50_PlcAxisParameterEnteredIsKeptInSerialParamDat()
+    {
+        Do("DoShowSPLCADiagnostic;DoShowSPLCAParam");
+        Assert.IsType<Scr_SerialPLCAxisParam>(Shown);
+        Enter("Grid.Inp_Value[3]", "250");
+        Assert.Equal(250, SerialPLCAxis.Param[3]);
+        Assert.Equal(250, BitConverter.ToInt32(File.ReadAllBytes("/DiskC/OpenCNC/Data/SerialParam.dat"), 28 + 3 * 4));
+    }
+
+    [Fact]
+    public void SerialParamTableShowsAndWritesTheParametersOfEachDriveWithinTheirRange()
     {
         Machine.SerialServo.WriteData(1, 0x2201, 0, 90);
         Do("DoShowSerialParam");
         Assert.Equal("X", Page.ComponentProperty["Lab_Device.Caption"]);
         Assert.Equal("P2-01", Page.ComponentProperty["Grid.Lab_No[4].Caption"]);
-        Assert.Equal("90", Page.ComponentProperty["Grid.Lab_Value[4].Caption"]);
+        Assert.Equal("90", Page.ComponentProperty["Grid.Inp_Value[4].Value"]);
+        Enter("Grid.Inp_Value[4]", "5000");
+        Assert.Equal(90, Drive(1, 0x2201));
+        Enter("Grid.Inp_Value[4]", "130");
+        Assert.Equal(130, Drive(1, 0x2201));
+        Assert.Equal(130, Cnc.Param[181]);
         Shown.ScreenKeyDown(null, new KeyEventArgs(Keys.Right));
         Assert.Equal("Pn0-00", Page.ComponentProperty["Grid.Lab_No[1].Caption"]);
     }

@@ -19,7 +19,8 @@
 // Blocks end at a line break or ';'. MAIN NETDNC runs the blocks queued by DNC PUT.
 // Answers: "OK [value]" or "ERR text". Param and RegistryVar live in Data\Param.dat: a 28-byte header
 // (signature 0x28000040, CRC, NumOfRecord, WriteCount, ModifiedTime, 6 reserved bytes) then one int per
-// record: Param n at record n, RegistryVar n at record RegBase+n.
+// record: Param n at record n, RegistryVar n at record RegBase+n. The serial PLC axes' parameters (table Q) live
+// in Data\SerialParam.dat, the same layout.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -44,7 +45,7 @@ namespace Calleno.OpenCNC
         const int DncSize = 65536;
         bool dncRun;
         internal int ParamSerial, AlarmSerial, ResetSerial;
-        string dataFile;
+        string dataFile, splcaFile;
         List<Tuple<int, string>> prog = new List<Tuple<int, string>>();
         int pc;
         List<double[]> path = new List<double[]>();
@@ -82,6 +83,12 @@ namespace Calleno.OpenCNC
                 }
             }
             catch (Exception) { dataFile = null; }
+            splcaFile = OcSettings.Host(Cnc.LookupDirs("Data") + "\\SerialParam.dat");
+            if (dataFile != null && File.Exists(splcaFile))
+            {
+                byte[] q = File.ReadAllBytes(splcaFile);
+                for (int i = 0; HeadLen + i * 4 + 4 <= q.Length; i++) if (BitConverter.ToInt32(q, HeadLen + i * 4) != 0) Put('Q', i, BitConverter.ToInt32(q, HeadLen + i * 4));
+            }
             // S16+i: axis i homed; an axis with an absolute encoder (Pr261+i) waits for NcSetMachinePosition.
             for (int a = 0; a < NumAxes; a++) Put('S', 16 + a, Get('P', 261 + a) != 0 ? 0 : 255);
         }
@@ -127,12 +134,19 @@ namespace Calleno.OpenCNC
 
         void Put(char t, long i, double v) { T(t)[i] = v; }
 
-        void Persist(long rec, int v)
+        void Persist(long rec, int v, string file = null)
         {
             if (dataFile == null || rec < 0 || rec >= Records) return;
             try
             {
-                using (var f = new FileStream(dataFile, FileMode.Open, FileAccess.ReadWrite))
+                if (file != null && !File.Exists(file))
+                {
+                    var b = new byte[HeadLen + RegBase * 4];
+                    BitConverter.GetBytes(0x28000040).CopyTo(b, 0);
+                    BitConverter.GetBytes(RegBase).CopyTo(b, 8);
+                    File.WriteAllBytes(file, b);
+                }
+                using (var f = new FileStream(file ?? dataFile, FileMode.Open, FileAccess.ReadWrite))
                 {
                     var h = new byte[HeadLen];
                     f.Read(h, 0, HeadLen);
@@ -153,6 +167,7 @@ namespace Calleno.OpenCNC
                 Put(t, i, v);
                 if (t == 'P') { ParamSerial++; Persist(i, (int)v); }
                 if (t == 'G') Persist(RegBase + i, (int)v);
+                if (t == 'Q') Persist(i, (int)v, splcaFile);
                 if (t == 'G' && i != RegVersion && Get('G', RegVersion) == 0) Set('G', RegVersion, 1);
                 if (t == 'T' && i > 100 && i <= 100 + NumAxes) Put('S', 15 + i - 100, 255);
                 if (t == 'R' && i == 13) Put('T', StMode, (int)(v == 3 ? Cnc.ECncMode.Mdi : Cnc.ECncMode.Auto));

@@ -10,8 +10,8 @@ namespace Calleno.MMICommon
 {
     /// <summary>
     /// A page of parameters of one device (a serial servo axis, a serial PLC axis): number,
-    /// description, range and present value per row; PageUp/PageDown page through the rows,
-    /// Left/Right switch the device.
+    /// description, range and present value per row (a value entered is written to the device);
+    /// PageUp/PageDown page through the rows, Left/Right switch the device.
     /// </summary>
     public abstract class ParamTableScreen : ScreenBase
     {
@@ -42,6 +42,7 @@ namespace Calleno.MMICommon
             OCB_Param.VStretch = ReLayout.VStretch;
             OCB_Param.Location = new Point(0, 0);
             OCB_Param.Size = new Size(Width, Height);
+            OCB_Param.OnValueChanged += new OCBrowser.BrowserEventHandler(OCB_Param_OnValueChanged);
             On_Load(this, null);
         }
 
@@ -77,6 +78,17 @@ namespace Calleno.MMICommon
             }
         }
 
+        // "Grid.Inp_Value[n]" is the n-th row of the page.
+        private void OCB_Param_OnValueChanged(object sender, OCBrowser.BrowserEventArgs e)
+        {
+            if (m_Zone == null || !e.ComponentName.StartsWith("Grid.Inp_Value["))
+                return;
+            int nRow = m_nTopRow + Utility.FastIntParse(e.ComponentName.Substring(15).TrimEnd(']')) - 1;
+            if (nRow < m_Zone.RowSize)
+                m_Zone[0, nRow].Value = Utility.FastIntParse(OCB_Param.ComponentProperty[e.ComponentName + ".Value"]);
+            FillPage();
+        }
+
         private void SelectDevice(int nDevice)
         {
             m_nDevice = nDevice;
@@ -100,7 +112,8 @@ namespace Calleno.MMICommon
                 OCB_Param.ComponentProperty["Grid.Lab_No" + row] = bHas ? pd.Title : "";
                 OCB_Param.ComponentProperty["Grid.Lab_Desc" + row] = bHas ? pd.Description : "";
                 OCB_Param.ComponentProperty["Grid.Lab_Range" + row] = bHas ? pd.Range : "";
-                OCB_Param.ComponentProperty["Grid.Lab_Value" + row] = bHas ? pd.Value.ToString() : "";
+                OCB_Param.ComponentProperty["Grid.Inp_Value[" + (i + 1) + "].InputRange"] = bHas ? pd.Range ?? "" : "";
+                OCB_Param.ComponentProperty["Grid.Inp_Value[" + (i + 1) + "].Value"] = bHas ? pd.Value.ToString() : "";
             }
         }
     }
