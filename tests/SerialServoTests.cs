@@ -233,7 +233,10 @@ public class SerialServoTests : IClassFixture<SerialServoTests.Mon>
         Assert.IsType<Scr_SerialServoInfo>(Shown);
         Assert.Equal("X", Page.ComponentProperty["Lab_AxisName_1.Caption"]);
         Assert.Equal("Y", Page.ComponentProperty["Lab_AxisName_2.Caption"]);
-        Assert.Equal("V1.00", Page.ComponentProperty["ParamGrid.Lab_AxisInfo_1[2].Caption"]);
+        Assert.Equal("2.05", Page.ComponentProperty["ParamGrid.Lab_AxisInfo_1[2].Caption"]);
+        Assert.Equal("C1804001", Page.ComponentProperty["ParamGrid.Lab_AxisInfo_1[3].Caption"]);
+        Assert.Equal("SGD7S-2R8A00A", Page.ComponentProperty["ParamGrid.Lab_AxisInfo_2[1].Caption"]);
+        Assert.Equal("10000", Page.ComponentProperty["ParamGrid.Lab_AxisInfo_2[7].Caption"]);
     }
 
     [Fact]

@@ -265,13 +265,16 @@ namespace Calleno.OpenCNC
             public static int GetAxisIdByPort(int port) { int i = AxesPortNoList.IndexOf(port); return i < 0 ? -1 : AxesIdList[i]; }
             public static int GetSpindleIdByPort(int port) { int i = SpindlePortNoList.IndexOf(port); return i < 0 ? -1 : SpindleIdList[i]; }
             // Drive information by function code: 17 pack model, 18 pack firmware, 19 pack serial, 20 motor model,
-            // 21 motor serial, 22 encoder firmware, 23 encoder resolution, 24 encoder type.
+            // 21 motor serial, 22 encoder firmware, 23 encoder resolution (the axis' Pr41+i), 24 encoder type; the
+            // drive's nameplate is Drive.<port>=<17>,<18>,<19>,<20>,<21>,<22>,<24> of OpenCNC.ini ("" if not given).
             public static string GetDeviceInfo(int axis, int func)
             {
                 var a = GetAxisInfo(axis);
                 if (a.PortID < 0 || func < 17 || func > 24) return "";
-                string[] t = { "SIM-" + (int)a.VendorID, "V1.00", "SN" + a.PortID.ToString("0000"), "SIM-MOTOR", "MSN" + a.PortID.ToString("0000"), "V1.00", Axis.Resolution(axis).ToString(), Cnc.Param[261 + axis] != 0 ? "ABS" : "INC" };
-                return t[func - 17];
+                if (func == 23) return Axis.Resolution(axis).ToString();
+                string[] t = OcSettings.Get("Drive." + a.PortID).Split(',');
+                int k = func == 24 ? 6 : func - 17;
+                return k < t.Length ? t[k].Trim() : "";
             }
             public static int GetCacheListIndex(int port, int index, int sub) { return index << 8 | sub; }
             static long Key(int port, int index, int sub) { return (long)port << 32 | (uint)(index << 8 | sub); }
