@@ -63,7 +63,7 @@ namespace Calleno.OpenCNC
         public static void Refresh() { Param.Refresh(); }
 
         public delegate void SerialServoEventHandler(int node_id, int index, int sub_index, int value);
-        // Raised when a serial servo reports a parameter change (no servo is connected to the stand-in).
+        // Raised when a parameter of a simulated serial drive is written (WriteData).
         public static event SerialServoEventHandler SerialParamChange;
 
         // Axes by 0-based index (SupportAxesID and isSpindleAxis use 1-based ids).
