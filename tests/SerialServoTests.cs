@@ -227,6 +227,23 @@ public class SerialServoTests : IClassFixture<SerialServoTests.Mon>
     }
 
     [Fact]
+    public void Rules_AbsHomeKeysAreOffWhenNoAxisHasAnAbsoluteEncoder()
+    {
+        Do("DoShowSerialTuningSetting;DoShowAbsHomeSet");
+        Cnc.Param[261] = 0;
+        Machine.SerialServo.Initialize();
+        Cnc.ResetCNC();
+        Cnc.ExecuteBlocks("G91 G01 X0.1 F600");
+        Pump(() => !Bar.Button["HomeSet"].Enabled, 60);
+        bool off = !Bar.Button["HomeSet"].Enabled && !Bar.Button["AbsoluteHomeSet"].Enabled;
+        Cnc.Param[261] = 1;
+        Machine.SerialServo.Initialize();
+        Pump(() => Cnc.State.CncStatus == Cnc.ECncStatus.Idle && Bar.Button["HomeSet"].Enabled);
+        Assert.True(off);
+        Assert.True(Bar.Button["AbsoluteHomeSet"].Enabled);
+    }
+
+    [Fact]
     public void J49_DriveInformationListsEachConnectedDrive()
     {
         Do("DoShowNormalAxisInfo");
