@@ -9,13 +9,13 @@
 // H precision records (record*10+field). State: 5 status, 6 mode, 7 start line, 9 run time s, 10 line,
 // 11 N number, 13 unit, 25 frame, 26 coordinate mode, 27 length comp, 101+ machine, 141+ relative, 181+ program
 // position (0.001 mm), 261+ decimals, 341+ axis load %. R701+ axis feed, R711+ command increment, R741+ and
-// R31/R32 position, State 30 run clock (us, 20000 per tick), R13 mode (3 MDI: CMD START runs NcFiles\MDIBlock), R1000 parts made in Auto, R1002 parts
-// required (S34 when reached), S16+ axis homed, S31 alarm; SystemVar 1/1622 line.
-// Spindle 1 (on the axis i whose Pr121+i is 1: State 101+i its position in 0.001 deg, counted on; SystemVar
-// 1823 its speed): M3/M4 S turn it, ramped at Pr1621 ms per 1000 rpm (100); M5 stops it (the program waits for the
-// speed); M19 S<angle> stops it on that angle (C61 on while commanded, S61 when in position; the program waits); G84 turns it with the tapping
-// axis, DebugVar 611 the sync error in um: feed x (1/Pr1601 - 1/Pr1611), the spindle's and the axis' tapping
-// gains (30 1/s). G4 waits. A program end or reset stops the spindle.
+// R31/R32 position, R13 mode (3 MDI: CMD START runs NcFiles\MDIBlock), R1000 parts made in Auto, R1002 parts
+// required (S34 when reached), S16+ axis homed, S31 alarm; SystemVar 1/1622 line. State 30: run clock (us, 20000 a tick).
+// Spindle 1 (on the axis i whose Pr121+i is 1: State 101+i its position in 0.001 deg, counted on; SystemVar 1823
+// its speed): M3/M4 S turn it, ramped at Pr1621 ms per 1000 rpm (100); M5 stops it (the program waits for the
+// speed); M19 S<angle> stops it on that angle (C61 on while commanded, S61 when in position; the program waits);
+// G84 turns it with the tapping axis, DebugVar 611 the sync error in um: feed x (1/Pr1601 - 1/Pr1611), the
+// spindle's and the axis' tapping gains (30 1/s). G4 waits. A program end or reset stops the spindle.
 // Blocks end at a line break or ';'. MAIN NETDNC runs the blocks queued by DNC PUT.
 // Answers: "OK [value]" or "ERR text". Param and RegistryVar live in Data\Param.dat: a 28-byte header
 // (signature 0x28000040, CRC, NumOfRecord, WriteCount, ModifiedTime, 6 reserved bytes) then one int per
