@@ -437,9 +437,9 @@ public class ProgramRunTests : IClassFixture<ProgramRunTests.Fresh>, IDisposable
             run.ScreenKeyDown(f, new KeyEventArgs(Keys.Next));
             run.ScreenKeyDown(f, new KeyEventArgs(Keys.Prior));
             OCBrowser rows = F<OCBrowser>(F<Scr_AxisLoadingRate>(run, "Scr_AxisLoadingRate"), "OCB_AxisLoad");
-            Assert.Equal("X Y Z", string.Join(" ", Enumerable.Range(1, 3).Select(i => rows.ComponentProperty["Lab_Axis_" + i + ".Caption"])));
+            Assert.Equal("X Y Z A", string.Join(" ", Enumerable.Range(1, 4).Select(i => rows.ComponentProperty["Lab_Axis_" + i + ".Caption"])));
             Assert.Equal("K343", rows.ComponentProperty["Met_Load_2.DisplaySource"]);
-            Assert.Equal("False", rows.ComponentProperty["Met_Load_4.Visible"]);
+            Assert.Equal("False", rows.ComponentProperty["Met_Load_5.Visible"]);
         }
     }
 }
