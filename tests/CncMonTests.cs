@@ -338,8 +338,9 @@ public class CncMonTests : IClassFixture<CncMonTests.Mon>
         Process p = null;
         try
         {
-            // Mono's libgdiplus may abort when the restore message and the main window measure text at once: try again.
-            for (int i = 0; i < 3 && (p == null || p.HasExited && Directory.Exists(tmp)); i++)
+            // Mono's libgdiplus (fontconfig through pango) may abort when the restore message and the main window
+            // measure text at once: try again.
+            for (int i = 0; i < 8 && (p == null || p.HasExited && Directory.Exists(tmp)); i++)
             {
                 if (Directory.Exists(tmp)) Directory.Delete(tmp, true);
                 Directory.CreateDirectory(tmp + "/NcFiles");
