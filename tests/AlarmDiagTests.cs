@@ -6,6 +6,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Calleno.MMICommon;
 using Calleno.MMICommon.Dialog;
+using Calleno.MMICommon.OBControl;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 using Calleno.OpenCNC.Forms.MMITool.Input;
@@ -285,6 +286,61 @@ public class AlarmDiagTests : IClassFixture<CncMonTests.Mon>
             foreach (string k in new[] { "InstallSoftware", "InstallImage", "RestoreSys", "importSysFile" })
                 CustomApi.Fbr_FunctionKey.Button[k].Enabled = true;
         }
+    }
+
+    // Job 54: a macro goes to the USB disk (the external device the code picks: \Hard Disk where it exists) and back;
+    // a system file from there is packed for the installer, which puts it in its folder at the next boot; the list
+    // offers only the system files the filter names.
+    [Fact]
+    public void J54_MacrosGoToUsbAndBackAndASystemFileIsImported()
+    {
+        string ext = MMIApi.ExternalDevice().Replace('\\', '/') + "/";
+        if (Directory.Exists(ext + "Macro")) Directory.Delete(ext + "Macro", true);
+        File.WriteAllText("/DiskC/OpenCNC/Macro/O9054", "M99\n");
+        Do("ShowMenuDiagnostic;ShowExportMacro");
+        Pick("O9054");
+        Do("DoExportMacro");
+        Assert.Equal("M99\n", File.ReadAllText(ext + "Macro/O9054"));
+        File.WriteAllText("/DiskC/OpenCNC/Macro/O9054", "changed");
+        Do("ShowImportMacro");
+        Pick("Macro");
+        typeof(OBFileList).GetMethod("m_FileListView_ItemActivate").Invoke(F<OBFileList>(Shown.ActivePanel, "m_FileSrc"), new object[] { null, EventArgs.Empty });
+        Pick("O9054");
+        Do("DoImportMacro");
+        Assert.Equal("M99\n", File.ReadAllText("/DiskC/OpenCNC/Macro/O9054"));
+
+        File.WriteAllText(ext + "cnc.lad", "ladder 54");
+        File.WriteAllText(ext + "notes.dat", "other");
+        foreach (string f in Directory.GetFiles("/DiskC", "package_*.zip")) File.Delete(f);
+        Do("DoShowSysFileTips;DoSysFileImport;DoI_E_SelectAll");
+        var src = F<OBFileList>(Shown.ActivePanel, "m_FileSrc");
+        Assert.Contains("cnc.lad", src.GetSelectedFiles());
+        Assert.DoesNotContain("notes.dat", src.GetSelectedFiles());
+        try
+        {
+            Do("DoI_SysFileQueryTips;DoImportSysFile");
+            Assert.False(CustomApi.Fbr_FunctionKey.Button["importSysFile"].Enabled);
+            string pkg = Directory.GetFiles("/DiskC", "package_*.zip").Single();
+            Assert.Contains(Path.GetFileName(pkg), File.ReadAllText("/DiskC/CEInit.xml"));
+            System.Diagnostics.Process.Start("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../bin/OpenInstaller.exe") + " " + pkg).WaitForExit(30000);
+            Assert.Equal("ladder 54", File.ReadAllText("/DiskC/OpenCNC/Ladder/cnc.lad"));
+        }
+        finally
+        {
+            foreach (string f in Directory.GetFiles("/DiskC", "package_*.zip").Concat(new[] { "/DiskC/CEInit.xml" })) File.Delete(f);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../stubs/DiskC/OpenCNC/Ladder/cnc.lad"), "/DiskC/OpenCNC/Ladder/cnc.lad", true);
+            foreach (string k in new[] { "InstallSoftware", "InstallImage", "RestoreSys", "importSysFile" })
+                CustomApi.Fbr_FunctionKey.Button[k].Enabled = true;
+        }
+    }
+
+    // Puts the cursor of the import/export source list on the named row and ticks it (Select key) unless it is a folder.
+    void Pick(string name)
+    {
+        var list = F<OBFileList>(Shown.ActivePanel, "m_FileSrc");
+        ListViewItem row = F<ListView>(list, "m_FileListView").Items.Cast<ListViewItem>().First(r => list.GetFileName(r.Index) == name);
+        row.Focused = row.Selected = true;
+        if (list.GetItemType(row.Index) == "File") Do("DoI_E_SelectFile");
     }
 
     [Fact]
