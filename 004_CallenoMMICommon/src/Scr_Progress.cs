@@ -38,6 +38,9 @@ namespace Calleno.MMICommon
                 // Copies the list so later changes to the caller's list do not shift the index
                 // while items are worked through.
                 _ItemList = new List<Item>(ItemList);
+                // The window's handle exists before the transfer starts, so a transfer that ends at
+                // once reports through this thread when the dialog runs, not before it is shown.
+                CreateHandle();
                 // If the first item cannot start, Finished(false) raises Stopped with Failed and
                 // no dialog is shown.
                 if (DoTransfer(_ItemList[_ItemIndex], ref ItemName, ref ItemSize))
