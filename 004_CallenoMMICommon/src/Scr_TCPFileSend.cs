@@ -60,16 +60,20 @@ namespace Calleno.MMICommon
 
         protected override bool DoTransfer(TFileTransferParameter File, ref string ItemName, ref uint ItemSize)
         {
+            // Held until the timer exists: a transfer that ends at once waits here in the stop handler.
+            TimerMutex.WaitOne();
             if (Fp.Start(File.LocalFileName, File.DestFileName))
             {
                 ItemSize = Fp.TotalProgress();
                 ItemName = File.LocalFileName;
                 // First tick fires at once, then every 1000 ms.
                 ProgressUpdateTimer = new Timer(new TimerCallback(this.ProgressUpdateTimer_Elapsed), null, 0, 1000);
+                TimerMutex.ReleaseMutex();
                 return true;
             }
             else
             {
+                TimerMutex.ReleaseMutex();
                 ItemSize = 0;
                 ItemName = "";
                 return false;
