@@ -362,17 +362,15 @@ public class AlarmDiagTests : IClassFixture<CncMonTests.Mon>
     public class Popup : IClassFixture<Popup.PopMon>
     {
         const string Customer = "/DiskC/OCRes/Common/MMIConfig_Customer.xml";
-        public class PopMon : CncMonTests.Mon, IDisposable
+        public class PopMon : CncMonTests.Mon
         {
-            // Runs before the base constructor builds the window, which reads MMIConfig.
-            readonly bool placed = Place();
-            static bool Place()
+            // Before the window is built, as it reads MMIConfig.
+            protected override void BeforeStart()
             {
                 File.WriteAllText(Customer, "<MMIConfig><Common><AlarmShownMode>Popup</AlarmShownMode></Common></MMIConfig>");
                 MMIConfig.Init();
-                return true;
             }
-            public new void Dispose()
+            public override void Dispose()
             {
                 // The popup of this window leaves the kernel's alarm event, as the window goes.
                 var ev = typeof(CncEvent).GetField("CncAlarmChanged", BindingFlags.NonPublic | BindingFlags.Static);

@@ -18,39 +18,47 @@ using Xunit;
 // driven by the action strings its soft keys send.
 public class CncMonTests : IClassFixture<CncMonTests.Mon>
 {
+    // The window of every CncMon test class: built as Main builds it, for the given control type (Pr3), after
+    // BeforeStart has laid out what the class needs; the control type is put back when it goes.
     public class Mon : IDisposable
     {
         public readonly FrmBackgnd F;
         public DialogResult Answer = DialogResult.OK;
-        public readonly List<string> Boxes = new List<string>();
+        public readonly List<string> Boxes = new List<string>(), Helps = new List<string>();
         readonly System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 100 };
+        readonly int type = Cnc.Param[3];
 
-        public Mon()
+        public Mon() : this(0, 20) { }
+        protected Mon(int controlType, int settle)
         {
-            // Message boxes are answered, as the operator would, while the tests wait.
+            // Message boxes are answered and help windows closed, as the operator would, while the tests wait.
             closer.Tick += delegate
             {
-                foreach (MMI_MessageBox b in Application.OpenForms.OfType<MMI_MessageBox>().ToArray())
+                foreach (Form b in Application.OpenForms.Cast<Form>().Where(f => f is MMI_MessageBox || f is Frm_Help).ToArray())
                 {
-                    Boxes.Add(string.Join(" ", b.Controls.Cast<Control>().Select(c => c.Text)));
-                    b.DialogResult = Answer;
+                    (b is Frm_Help ? Helps : Boxes).Add(b is Frm_Help ? b.Text : string.Join(" ", b.Controls.Cast<Control>().Select(c => c.Text)));
+                    b.DialogResult = b is Frm_Help ? DialogResult.OK : Answer;
                 }
             };
             closer.Start();
-            Cnc.Param[3] = 0;
+            Cnc.Param[3] = controlType;
+            BeforeStart();
             CncSetting.StartUp = false;
             Calleno.MMICommon.Install_Backup.SB.InitMsgQueue();
             // The copy box lives as long as the program; the window of an earlier test class may have taken it along.
             if (FileUtilities.FileCopyBox.IsDisposed) FileUtilities.FileCopyBox = new CopyBox();
             F = new FrmBackgnd();
             F.Show();
-            Pump(() => false, 20);
+            Pump(() => false, settle);
         }
 
-        public void Dispose()
+        protected virtual void BeforeStart() { }
+
+        public virtual void Dispose()
         {
             closer.Stop();
             F.Dispose();
+            Cnc.Param[3] = type;
         }
     }
 

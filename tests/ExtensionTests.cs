@@ -19,13 +19,9 @@ public class ExtensionTests : IClassFixture<ExtensionTests.Mon>
     const string Maker = "/DiskC/OCRes/Common";
     static readonly string[] Placed = { "AppData/Demo.xml", "AppData/DemoPopup.xml", "AppData/Project.beproj", "Schema/CustomXMLDBData.xml" };
 
-    public class Mon : IDisposable
+    public class Mon : CncMonTests.Mon
     {
-        public readonly FrmBackgnd F;
-        public readonly List<string> Boxes = new List<string>(), Helps = new List<string>();
-        readonly Timer closer = new Timer { Interval = 100 };
-
-        public Mon()
+        protected override void BeforeStart()
         {
             foreach (string f in Placed)
             {
@@ -36,27 +32,11 @@ public class ExtensionTests : IClassFixture<ExtensionTests.Mon>
             Directory.CreateDirectory(Maker + "/Plugin/Dll");
             File.Copy(Path.Combine(Repo, "examples/plugin/Plugin.config"), Maker + "/Plugin/Config/Plugin.config", true);
             File.Copy(Path.Combine(Repo, "bin/ExamplePlugin.dll"), Maker + "/Plugin/Dll/ExamplePlugin.dll", true);
-            closer.Tick += delegate
-            {
-                foreach (Form b in Application.OpenForms.Cast<Form>().Where(f => f is MMI_MessageBox || f is Frm_Help).ToArray())
-                {
-                    (b is Frm_Help ? Helps : Boxes).Add(b is Frm_Help ? b.Text : string.Join(" ", b.Controls.Cast<Control>().Select(c => c.Text)));
-                    b.DialogResult = DialogResult.OK;
-                }
-            };
-            closer.Start();
-            Cnc.Param[3] = 0;
-            CncSetting.StartUp = false;
-            Calleno.MMICommon.Install_Backup.SB.InitMsgQueue();
-            F = new FrmBackgnd();
-            F.Show();
-            Pump(() => false, 20);
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
-            closer.Stop();
-            F.Dispose();
+            base.Dispose();
             foreach (string f in Placed) File.Delete(Maker + "/" + f);
             if (Directory.Exists(Maker + "/Plugin")) Directory.Delete(Maker + "/Plugin", true);
         }

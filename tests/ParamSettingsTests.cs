@@ -13,38 +13,11 @@ using Xunit;
 
 // Jobs 35-37 and 39-45 (parameters, settings, network, users, input): FrmBackgnd built as Main builds it, driven
 // by the action strings of its soft keys, values typed into the input line and confirmed with Enter on a field.
-public class ParamSettingsTests : IClassFixture<ParamSettingsTests.Mon>
+public class ParamSettingsTests : IClassFixture<CncMonTests.Mon>
 {
-    public class Mon : IDisposable
-    {
-        public FrmBackgnd F;
-        public readonly System.Collections.Generic.List<string> Boxes = new System.Collections.Generic.List<string>();
-        readonly System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 100 };
-
-        public Mon()
-        {
-            closer.Tick += delegate
-            {
-                foreach (MMI_MessageBox b in Application.OpenForms.OfType<MMI_MessageBox>().ToArray())
-                {
-                    Boxes.Add(string.Join(" ", b.Controls.Cast<Control>().Select(c => c.Text)));
-                    b.DialogResult = DialogResult.OK;
-                }
-            };
-            closer.Start();
-            CncSetting.StartUp = false;
-            Calleno.MMICommon.Install_Backup.SB.InitMsgQueue();
-            F = new FrmBackgnd();
-            F.Show();
-            Pump(() => false, 20);
-        }
-
-        public void Dispose() { closer.Stop(); F.Dispose(); }
-    }
-
     const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
-    readonly Mon mon;
-    public ParamSettingsTests(Mon m)
+    readonly CncMonTests.Mon mon;
+    public ParamSettingsTests(CncMonTests.Mon m)
     {
         mon = m;
         mon.Boxes.Clear();

@@ -13,33 +13,15 @@ using Xunit;
 // strings of its soft keys, values typed into the input line and confirmed with Enter on the page's field.
 public class PositionToolTests : IClassFixture<PositionToolTests.Mon>
 {
-    public class Mon : IDisposable
+    public class Mon : CncMonTests.Mon
     {
-        public FrmBackgnd F;
-        readonly System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 100 };
-        readonly int type = Cnc.Param[3];
-
         public Mon() : this(0) { }
-        protected Mon(int controlType)
-        {
-            closer.Tick += delegate
-            {
-                foreach (MMI_MessageBox b in Application.OpenForms.OfType<MMI_MessageBox>().ToArray()) b.DialogResult = DialogResult.Yes;
-            };
-            closer.Start();
-            Cnc.Param[3] = controlType;
-            CncSetting.StartUp = false;
-            Calleno.MMICommon.Install_Backup.SB.InitMsgQueue();
-            F = new FrmBackgnd();
-            F.Show();
-            Pump(() => false, 20);
-        }
+        protected Mon(int controlType) : base(controlType, 20) { }
+        protected override void BeforeStart() { Answer = DialogResult.Yes; }
 
-        public void Dispose()
+        public override void Dispose()
         {
-            closer.Stop();
-            F.Dispose();
-            Cnc.Param[3] = type;
+            base.Dispose();
             Cnc.WorkpieceFrame[1] = new TWorkpieceFrame();
         }
     }

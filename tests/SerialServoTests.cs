@@ -16,33 +16,11 @@ using Xunit;
 // (X, Z) and a Yaskawa drive on port 2 (Y), driven by the action strings of its soft keys.
 public class SerialServoTests : IClassFixture<SerialServoTests.Mon>
 {
-    public class Mon : IDisposable
+    public class Mon : CncMonTests.Mon
     {
-        public FrmBackgnd F;
-        public DialogResult Answer = DialogResult.OK;
-        public readonly List<string> Boxes = new List<string>();
-        readonly System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 100 };
-
-        public Mon()
-        {
-            closer.Tick += delegate
-            {
-                foreach (MMI_MessageBox b in Application.OpenForms.OfType<MMI_MessageBox>().ToArray())
-                {
-                    Boxes.Add(string.Join(" ", b.Controls.Cast<Control>().Select(c => c.Text)));
-                    b.DialogResult = Answer;
-                }
-            };
-            closer.Start();
-            Drives(1);
-            CncSetting.StartUp = false;
-            Calleno.MMICommon.Install_Backup.SB.InitMsgQueue();
-            F = new FrmBackgnd();
-            F.Show();
-            Pump(() => false, 40);
-        }
-
-        public void Dispose() { closer.Stop(); F.Dispose(); Drives(0); }
+        public Mon() : base(Cnc.Param[3], 40) { }
+        protected override void BeforeStart() { Drives(1); }
+        public override void Dispose() { base.Dispose(); Drives(0); }
     }
 
     // Drives on ports 1..3 (Pr3241.. vendor) of the axes X, Y, Z (Pr21..), X with an absolute encoder (Pr261),
