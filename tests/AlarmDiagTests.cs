@@ -141,6 +141,12 @@ public class AlarmDiagTests : IClassFixture<CncMonTests.Mon>
             Do("DoDipoleLog");
             Assert.IsType<Scr_DipoleLog>(Shown);
             Assert.Contains("server started", F<OCText>(Shown, "OCT_DipoleLog").Text);
+            // Job 29 in TCP mode: the ladder is fetched from the kernel server before it is shown.
+            File.Delete("/DiskC/OpenCNC/Ladder/cnc_server.lad");
+            Do("DoShowLadder");
+            for (int i = 0; i < 40 && !(Shown is Scr_Ladder); i++) Pump();
+            Assert.IsType<Scr_Ladder>(Shown);
+            Assert.Equal(File.ReadAllBytes("/DiskC/OpenCNC/Ladder/cnc.lad"), File.ReadAllBytes("/DiskC/OpenCNC/Ladder/cnc_server.lad"));
         }
         finally
         {

@@ -346,8 +346,8 @@ public class CncMonTests : IClassFixture<CncMonTests.Mon>
         Process p = null;
         try
         {
-            // Mono's libgdiplus (fontconfig through pango) may abort when the restore message and the main window
-            // measure text at once: try again.
+            // Mono's libgdiplus (fontconfig through pango) may abort or hang when the restore message and the main
+            // window measure text at once: try again.
             for (int i = 0; i < 8 && (p == null || p.HasExited && Directory.Exists(tmp)); i++)
             {
                 if (Directory.Exists(tmp)) Directory.Delete(tmp, true);
@@ -358,7 +358,8 @@ public class CncMonTests : IClassFixture<CncMonTests.Mon>
                 File.WriteAllText(tmp + "/Macro/O9013", "M99\n");
                 File.Delete(Paths.CncDir.NC + "/O1313");
                 p = Mono("CncMon.exe");
-                Pump(() => !Directory.Exists(tmp) || p.HasExited, 1200);
+                Pump(() => !Directory.Exists(tmp) || p.HasExited, 400);
+                if (Directory.Exists(tmp) && !p.HasExited) { p.Kill(); p.WaitForExit(); }
             }
             Assert.Equal("M30\n", File.ReadAllText(Paths.CncDir.NC + "/O1313"));
             Assert.Equal("M99\n", File.ReadAllText(Paths.Dir.Macro + "/O9013"));

@@ -228,6 +228,8 @@ public class SystemAgentTests : IDisposable
             Assert.StartsWith("人機客製檔案移除完成", w.Finish);
         }
         Assert.Empty(Directory.GetFileSystemEntries("/DiskC/OCRes"));
+        // The maker layer back as drives.sh lays it out, for the tests that write their settings there.
+        Directory.CreateDirectory("/DiskC/OCRes/Common");
     }
 
     [Fact]

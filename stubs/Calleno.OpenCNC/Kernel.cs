@@ -81,6 +81,9 @@ namespace Calleno.OpenCNC
                     foreach (var kv in T('P')) BitConverter.GetBytes((int)kv.Value).CopyTo(b, HeadLen + (int)kv.Key * 4);
                     File.WriteAllBytes(dataFile, b);
                 }
+                // The library names the file param.dat: on the device (names ignore case) one file.
+                string lower = Path.Combine(Path.GetDirectoryName(dataFile), "param.dat");
+                if (!File.Exists(lower)) symlink("Param.dat", lower);
             }
             catch (Exception) { dataFile = null; }
             splcaFile = OcSettings.Host(Cnc.LookupDirs("Data") + "\\SerialParam.dat");
@@ -92,6 +95,9 @@ namespace Calleno.OpenCNC
             // S16+i: axis i homed; an axis with an absolute encoder (Pr261+i) waits for NcSetMachinePosition.
             for (int a = 0; a < NumAxes; a++) Put('S', 16 + a, Get('P', 261 + a) != 0 ? 0 : 255);
         }
+
+        [System.Runtime.InteropServices.DllImport("libc")]
+        static extern int symlink(string target, string link);
 
         void PrecisionDefaults()
         {
