@@ -147,6 +147,19 @@ public class AlarmDiagTests : IClassFixture<CncMonTests.Mon>
             for (int i = 0; i < 40 && !(Shown is Scr_Ladder); i++) Pump();
             Assert.IsType<Scr_Ladder>(Shown);
             Assert.Equal(File.ReadAllBytes("/DiskC/OpenCNC/Ladder/cnc.lad"), File.ReadAllBytes("/DiskC/OpenCNC/Ladder/cnc_server.lad"));
+            // Job 54 in TCP mode: the macros picked on the external device go to the kernel server, which puts them in place.
+            string ext = MMIApi.ExternalDevice().Replace('\\', '/') + "/Macro/";
+            Directory.CreateDirectory(ext);
+            File.WriteAllText(ext + "O9034", "M99\n");
+            File.WriteAllText(ext + "O9035", "M98\n");
+            Do("ShowMenuDiagnostic;ShowImportMacro");
+            Pick("Macro");
+            typeof(OBFileList).GetMethod("m_FileListView_ItemActivate").Invoke(F<OBFileList>(Shown.ActivePanel, "m_FileSrc"), new object[] { null, EventArgs.Empty });
+            Pick("O9034");
+            Pick("O9035");
+            Do("DoImportMacro");
+            Assert.Equal("M99\n", File.ReadAllText("/DiskC/OpenCNC/Macro/O9034"));
+            Assert.Equal("M98\n", File.ReadAllText("/DiskC/OpenCNC/Macro/O9035"));
         }
         finally
         {

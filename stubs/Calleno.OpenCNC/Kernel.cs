@@ -2,7 +2,8 @@
 // simulated kernel. Every access is one text line (the same lines travel over TCP to the kernel server):
 //   GET t i | SET t i v | DUMP t i n | GETS t i | PUTS t i text | ALARM P|H | RAISE cls id text
 //   CMD START|HOLD|RESET|CLEARHINT | MAIN name | EXEC blocks | EVT | VER | FGET path | FPUT path base64
-//   FEXISTS path | LIST dir | RELOAD | HDEFAULT | SN | OPLOG id data | DNC PUT blocks|SIZE|RESET
+//   FEXISTS path | LIST dir | RELOAD | MACROS | HDEFAULT | SN | OPLOG id data | DNC PUT blocks|SIZE|RESET
+// MACROS puts the macros sent before (Macro.<name> or Tmp\Macro\<name>) in the macro folder.
 // File paths without a drive ("\..." or "/...") are taken under \DiskC\UserTmp.
 // Tables t: P Param, T State, R R-register, C/S/I/O/A bits, D DebugVar, Y SystemVar (group*100000+i),
 // G RegistryVar, V GlobalVar, W workpiece frames mm (frame*20+axis), M/L mill/lathe tools (tool*20+field),
@@ -246,6 +247,18 @@ namespace Calleno.OpenCNC
                                 return "OK " + (Directory.Exists(d) ? string.Join("\t", Directory.GetFiles(d).Select(f => rest + "\\" + Path.GetFileName(f))) : "");
                             }
                         case "RELOAD": if (dataFile != null) Load(); return "OK";
+                        case "MACROS":
+                            {
+                                string tmp = FilePath(""), sub = Path.Combine(tmp, "Tmp", "Macro"), mac = OcSettings.Host(Cnc.LookupDirs("Macro"));
+                                var sent = Directory.GetFiles(tmp, "Macro.*").Concat(Directory.Exists(sub) ? Directory.GetFiles(sub) : new string[0]);
+                                foreach (string f in sent.ToList())
+                                {
+                                    string to = Path.Combine(mac, Path.GetFileName(f).StartsWith("Macro.") ? Path.GetFileName(f).Substring(6) : Path.GetFileName(f));
+                                    File.Delete(to);
+                                    File.Move(f, to);
+                                }
+                                return "OK";
+                            }
                         case "HDEFAULT": PrecisionDefaults(); return "OK";
                         case "SN": return "OK " + OcSettings.Get("SerialNo");
                     }

@@ -19,9 +19,10 @@ namespace Calleno.OpenCNC
 
         public enum TModifyError { MOSUCCESS = 0, MONOTSUPPORT, MONOTCONNECT, MONOFF }
 
-        public class TFileTransferParameter
+        // A value: the macro import fills one and adds it to the list once for each file.
+        public struct TFileTransferParameter
         {
-            public string LocalFileName = "", DestFileName = "";
+            public string LocalFileName, DestFileName;
         }
 
         public delegate void OCAPITCPFileDownloadStoppedEventHandler(IntPtr Sender, ushort ErrorNo);
@@ -90,11 +91,13 @@ namespace Calleno.OpenCNC
             protected override void Done(TErrorCode e) { if (Stopped != null) Stopped(this, e); }
         }
 
-        // Files sent before are already in place on the kernel's disk; parameters are reloaded.
+        // Files sent before are already in place on the kernel's disk, but macros, which the kernel puts in its macro
+        // folder; parameters are reloaded.
         public static TModifyError Install(TModifyMethods method)
         {
             if (!IsTCPMode()) return TModifyError.MONOTCONNECT;
             if ((method & TModifyMethods.MM_SOFTWARE) != 0) return TModifyError.MONOTSUPPORT;
+            if ((method & TModifyMethods.MM_MACRO) != 0 && Cnc.Ok("MACROS") == null) return TModifyError.MONOTCONNECT;
             if ((method & TModifyMethods.MM_PARAMETER) != 0 && Cnc.Ok("RELOAD") == null) return TModifyError.MONOTCONNECT;
             return TModifyError.MOSUCCESS;
         }
