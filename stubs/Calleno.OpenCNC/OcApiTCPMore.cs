@@ -30,18 +30,22 @@ namespace Calleno.OpenCNC
         public delegate void FileSendStoppedEventHandler(FileSend Sender, TErrorCode ErrorNO);
 
         // One file copied on a worker thread; progress in bytes.
+        // The size is known when Start returns (the callers read TotalProgress then, and a progress poll reads the
+        // total before the count, so the count never passes the total it saw); the bytes move on a thread.
         public abstract class Transfer : IDisposable
         {
             protected uint total, current;
             public uint TotalProgress() { return total; }
             public uint CurrentProgress() { return current; }
+            protected abstract uint Size(string local, string dest);
             protected abstract bool Run(string local, string dest);
             protected abstract void Done(TErrorCode e);
 
             public bool Start(string local, string dest)
             {
                 if (!IsTCPMode()) return false;
-                total = current = 0;
+                current = 0;
+                total = Size(local, dest);
                 new Thread(() =>
                 {
                     bool ok = false;
@@ -58,16 +62,21 @@ namespace Calleno.OpenCNC
         {
             public event FileDownloadStoppedEventHandler Stopped;
             public static void FileDownloadEnd(IntPtr handle) { }
+            byte[] data;
+
+            protected override uint Size(string local, string dest)
+            {
+                string b = Cnc.Ok("FGET " + dest);
+                data = b == null ? null : Convert.FromBase64String(b);
+                return data == null ? 0 : (uint)data.Length;
+            }
 
             protected override bool Run(string local, string dest)
             {
-                string b = Cnc.Ok("FGET " + dest);
-                if (b == null) return false;
-                byte[] d = Convert.FromBase64String(b);
-                total = (uint)d.Length;
+                if (data == null) return false;
                 string p = OcSettings.Host(local);
                 Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(p)));
-                File.WriteAllBytes(p, d);
+                File.WriteAllBytes(p, data);
                 current = total;
                 return true;
             }
@@ -79,10 +88,15 @@ namespace Calleno.OpenCNC
         {
             public event FileSendStoppedEventHandler Stopped;
 
+            protected override uint Size(string local, string dest)
+            {
+                string p = OcSettings.Host(local);
+                return File.Exists(p) ? (uint)new FileInfo(p).Length : 0;
+            }
+
             protected override bool Run(string local, string dest)
             {
                 byte[] d = File.ReadAllBytes(OcSettings.Host(local));
-                total = (uint)d.Length;
                 bool ok = Cnc.Ok("FPUT " + dest + " " + Convert.ToBase64String(d)) != null;
                 if (ok) current = total;
                 return ok;
