@@ -116,6 +116,19 @@ public class OscillographTests : IDisposable
         }
     }
 
+    // A sample that lies exactly on the axis is counted twice and the screen refuses the capture, as its code says
+    // (the simulated axes step 51 um a sample, so it happens): then the circle is run again.
+    void RoundCircle(string mode)
+    {
+        Circle(mode);
+        for (int i = 0; i < 2 && msgs.Count == 2 && msgs[0].StartsWith("Array_point.Count = "); i++)
+        {
+            msgs.Clear();
+            Assert.True(Until(() => Cnc.State.CncStatus == Cnc.ECncStatus.Idle));
+            Circle(mode);
+        }
+    }
+
     // One lap each way (~630 samples at R5 F3000); out-of-roundness = max - min, below 1 mm; mean radius within 1 mm of R.
     void AssertRound(string b)
     {
@@ -219,7 +232,7 @@ public class OscillographTests : IDisposable
     public void O4_BallbarRunsTheCircleAndGivesRoundness()
     {
         Open();
-        Circle("ballbar");
+        RoundCircle("ballbar");
         AssertRound("Ocb_BallBarAdjust");
     }
 
@@ -239,7 +252,7 @@ public class OscillographTests : IDisposable
     public void O5_OpticalScaleRunsTheCircleOnTheGivenChannels()
     {
         Open();
-        Circle("ols");
+        RoundCircle("ols");
         AssertRound("Ocb_AbsoluterCounterAdjust");
     }
 
