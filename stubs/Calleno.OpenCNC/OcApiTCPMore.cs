@@ -29,9 +29,8 @@ namespace Calleno.OpenCNC
         public delegate void FileDownloadStoppedEventHandler(FileDownload Sender, TErrorCode ErrorNO);
         public delegate void FileSendStoppedEventHandler(FileSend Sender, TErrorCode ErrorNO);
 
-        // One file copied on a worker thread; progress in bytes.
-        // The size is known when Start returns (the callers read TotalProgress then, and a progress poll reads the
-        // total before the count, so the count never passes the total it saw); the bytes move on a thread.
+        // One file copied on a worker thread; progress in bytes. The size is known when Start returns (the callers read
+        // TotalProgress then, and a progress poll reads the total before the count, which never passes it).
         public abstract class Transfer : IDisposable
         {
             protected uint total, current;
@@ -105,8 +104,8 @@ namespace Calleno.OpenCNC
             protected override void Done(TErrorCode e) { if (Stopped != null) Stopped(this, e); }
         }
 
-        // Files sent before are already in place on the kernel's disk, but macros, which the kernel puts in its macro
-        // folder; parameters are reloaded.
+        // Files sent before are already in place on the kernel's disk, except macros, which the kernel then puts in its
+        // macro folder; parameters are reloaded.
         public static TModifyError Install(TModifyMethods method)
         {
             if (!IsTCPMode()) return TModifyError.MONOTCONNECT;
