@@ -23,9 +23,7 @@ mkdir -p /DiskC/OCRes/Common
 cp -f "$repo/bin/OCAPIServer_WinCE.exe" "$repo/bin/Calleno.OpenCNC.dll" "$repo/bin/OpenCNC.ini" /DiskC/Shared/DOTNET/ 2>/dev/null || true
 # The code spells \DiskC\Shared\DOTNET three ways; on the device they are one folder.
 for d in Dotnet dotnet; do [ -e /DiskC/Shared/$d ] || ln -s DOTNET /DiskC/Shared/$d; done
-# The kernel keeps Data\Param.dat (as 007's ParamUtil names it); the library names it param.dat: on the device one file
-# (the kernel links it when it first writes Param.dat).
-[ -e /DiskC/OpenCNC/Data/param.dat ] || [ ! -e /DiskC/OpenCNC/Data/Param.dat ] || ln -s Param.dat /DiskC/OpenCNC/Data/param.dat
+# The kernel keeps Data\Param.dat (as 007's ParamUtil names it) and links the library's name param.dat to it.
 # The device's USB disk is named both \USBDisk and \USBDISK by the code.
 [ -e /USBDISK ] || ln -s /USBDisk /USBDISK
 # The shipped resource tree (Std layer) is read where the stand-in's LookupDirs puts it.

@@ -154,7 +154,6 @@ public class AlarmDiagTests : IClassFixture<CncMonTests.Mon>
             File.WriteAllText(ext + "O9035", "M98\n");
             Do("ShowMenuDiagnostic;ShowImportMacro");
             Pick("Macro");
-            typeof(OBFileList).GetMethod("m_FileListView_ItemActivate").Invoke(F<OBFileList>(Shown.ActivePanel, "m_FileSrc"), new object[] { null, EventArgs.Empty });
             Pick("O9034");
             Pick("O9035");
             Do("DoImportMacro");
@@ -323,7 +322,6 @@ public class AlarmDiagTests : IClassFixture<CncMonTests.Mon>
         File.WriteAllText("/DiskC/OpenCNC/Macro/O9054", "changed");
         Do("ShowImportMacro");
         Pick("Macro");
-        typeof(OBFileList).GetMethod("m_FileListView_ItemActivate").Invoke(F<OBFileList>(Shown.ActivePanel, "m_FileSrc"), new object[] { null, EventArgs.Empty });
         Pick("O9054");
         Do("DoImportMacro");
         Assert.Equal("M99\n", File.ReadAllText("/DiskC/OpenCNC/Macro/O9054"));
@@ -360,6 +358,7 @@ public class AlarmDiagTests : IClassFixture<CncMonTests.Mon>
         ListViewItem row = F<ListView>(list, "m_FileListView").Items.Cast<ListViewItem>().First(r => list.GetFileName(r.Index) == name);
         row.Focused = row.Selected = true;
         if (list.GetItemType(row.Index) == "File") Do("DoI_E_SelectFile");
+        else typeof(OBFileList).GetMethod("m_FileListView_ItemActivate").Invoke(list, new object[] { null, EventArgs.Empty });
     }
 
     [Fact]

@@ -76,9 +76,7 @@ namespace Calleno.OpenCNC
                 else
                 {
                     Directory.CreateDirectory(Path.GetDirectoryName(dataFile));
-                    var b = new byte[HeadLen + Records * 4];
-                    BitConverter.GetBytes(0x28000040).CopyTo(b, 0);
-                    BitConverter.GetBytes(Records).CopyTo(b, 8);
+                    var b = NewDataFile(Records);
                     foreach (var kv in T('P')) BitConverter.GetBytes((int)kv.Value).CopyTo(b, HeadLen + (int)kv.Key * 4);
                     File.WriteAllBytes(dataFile, b);
                 }
@@ -95,6 +93,15 @@ namespace Calleno.OpenCNC
             }
             // S16+i: axis i homed; an axis with an absolute encoder (Pr261+i) waits for NcSetMachinePosition.
             for (int a = 0; a < NumAxes; a++) Put('S', 16 + a, Get('P', 261 + a) != 0 ? 0 : 255);
+        }
+
+        // A data file of n zero records: the header with the signature and the record count, then the records.
+        static byte[] NewDataFile(int records)
+        {
+            var b = new byte[HeadLen + records * 4];
+            BitConverter.GetBytes(0x28000040).CopyTo(b, 0);
+            BitConverter.GetBytes(records).CopyTo(b, 8);
+            return b;
         }
 
         [System.Runtime.InteropServices.DllImport("libc")]
@@ -146,13 +153,7 @@ namespace Calleno.OpenCNC
             if (dataFile == null || rec < 0 || rec >= Records) return;
             try
             {
-                if (file != null && !File.Exists(file))
-                {
-                    var b = new byte[HeadLen + RegBase * 4];
-                    BitConverter.GetBytes(0x28000040).CopyTo(b, 0);
-                    BitConverter.GetBytes(RegBase).CopyTo(b, 8);
-                    File.WriteAllBytes(file, b);
-                }
+                if (file != null && !File.Exists(file)) File.WriteAllBytes(file, NewDataFile(RegBase));
                 using (var f = new FileStream(file ?? dataFile, FileMode.Open, FileAccess.ReadWrite))
                 {
                     var h = new byte[HeadLen];
