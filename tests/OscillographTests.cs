@@ -83,6 +83,7 @@ public class OscillographTests : IDisposable
     static string Host(string p) { return p.Replace('\\', Path.DirectorySeparatorChar); }
     string User { get { return Host(Get<string>("FileUser")); } }
     static double D(string s) { return double.Parse(s); }
+    byte[] Graph() { var m = new MemoryStream(); Get<System.Drawing.Bitmap>("curBitmap").Save(m, System.Drawing.Imaging.ImageFormat.Png); return m.ToArray(); }
     double Median(string ch) { var v = Get<Hashtable>(ch).Values.Cast<string>().Select(x => Math.Abs(D(x))).OrderBy(x => x).ToList(); return v[v.Count / 2]; }
 
     // X command velocity on channel 1 and X following error on channel 2, 1 s, while X moves at F3000.
@@ -347,6 +348,7 @@ public class OscillographTests : IDisposable
     {
         Open();
         Capture("time");
+        byte[] captured = Graph();
         B("Ocb_Resolution").ComponentProperty["XResolution.Value"] = "5";
         Call("Ocb_Resolution_OnValueChanged", null, new OCBrowser.BrowserEventArgs("XResolution", ""));
         Assert.Equal(50f, Get<float>("XResolutionValue"));
@@ -358,6 +360,8 @@ public class OscillographTests : IDisposable
         Assert.Equal(0f, Get<float>("XDeflectionY1"));
         Assert.Equal(Get<float>("XResolutionValueBest"), Get<float>("XResolutionValue"));
         Assert.False(Get<Timer>("Changetimer").Enabled);
+        // Each redraw starts from the blank grid: the full view again shows the captured traces alone.
+        Assert.Equal(captured, Graph());
     }
 
     [Fact]

@@ -3144,6 +3144,7 @@ namespace Oscillograph {
 		/// </summary>
 		private void painttime_position() {
 			Graphics g = Graphics.FromImage(curBitmap);
+			g.Clear(Color.Transparent);
 			g.DrawImage(bitmap, 0, 0);
 			if (time_analysis) {
 				// Centres the trace: half the picture width minus half the trace width. Example:
