@@ -73,6 +73,14 @@ public class SerialServoTests : IClassFixture<SerialServoTests.Mon>
     }
     OCFenuBar Bar { get { return (OCFenuBar)typeof(FrmBackgnd).GetField("Fbr_FunctionKey", Any).GetValue(mon.F); } }
     string Fenu { get { return Bar.ActiveFenu; } }
+    // A soft key pressed as the shell passes it on (the button's link is followed).
+    void Press(Keys key) { Bar.SendKeyDown(key); Pump(() => false, 4); }
+    // The text of a cell of the page as the operator reads it: none when it has its background's colour.
+    static string Seen(string cell)
+    {
+        Control c = Field(Page.Component[cell], "Ctl");
+        return c.ForeColor.ToArgb() == c.BackColor.ToArgb() ? "" : c.Text;
+    }
     void Wizard(int axis)
     {
         Do("DoShowSerialTuningSetting;DoShowAutoTuning");
@@ -100,17 +108,22 @@ public class SerialServoTests : IClassFixture<SerialServoTests.Mon>
     }
 
     [Fact]
-    public void Rules_TuningPopupRefusesAGainOutsideTheDriveRange()
+    public void Rules_TuningPageAndPopupRefuseAGainOutsideTheDriveRange()
     {
+        Machine.SerialServo.WriteData(1, 0x2201, 0, 90);
         Do("DoShowSerialTuningSetting;DoSwitchCALLENO");
+        Enter("ParamGrid.Inp_AxisParam_1[1]", "5000");
+        Assert.Equal(90, Drive(1, 0x2201));
         OCBrowser input = Field(Field(Shown, "Scr_PopupInput"), "OCB_Input");
         foreach (string v in new[] { "5000", "150" })
         {
             Enter("ParamGrid.Inp_AxisParam_1[1]", "");
             Enter("Inp_Value", v, input);
-            Do("DoInputOK");
+            Press(Keys.F1);
             Assert.Equal(v == "150", Drive(1, 0x2201) == 150);
         }
+        Assert.Equal("SerialTunning", Fenu);
+        Assert.Equal("150", Seen("ParamGrid.Inp_AxisParam_1[1]"));
     }
 
     [Fact]
@@ -152,12 +165,12 @@ public class SerialServoTests : IClassFixture<SerialServoTests.Mon>
         Assert.Equal("Pn0-00", Page.ComponentProperty["Grid.Lab_No[1].Caption"]);
     }
 
-    void With(Action<Frm_FileDialog> set, string action)
+    void With(Action<Frm_FileDialog> set, Keys key)
     {
         var t = new System.Windows.Forms.Timer { Interval = 150 };
         t.Tick += delegate { foreach (Frm_FileDialog d in Application.OpenForms.OfType<Frm_FileDialog>().Where(f => f.Visible).ToArray()) { t.Stop(); set(d); } };
         t.Start();
-        Do(action);
+        Press(key);
         t.Dispose();
     }
     static void Ok(Frm_FileDialog d)
@@ -171,14 +184,15 @@ public class SerialServoTests : IClassFixture<SerialServoTests.Mon>
     public void J46_DriveParametersAreBackedUpToUsbAndRestored()
     {
         File.Delete("/USBDisk/TunningParam.zip");
-        Do("DoShowSerialTuningSetting");
+        Do("DoShowSerialTuningSetting;DoSwitchCALLENO");
         Machine.SerialServo.WriteData(1, 0x2202, 0, 77);
-        With(Ok, "DoBackupTunningParam");
+        With(Ok, Keys.F6);
         Assert.True(File.Exists("/USBDisk/TunningParam.zip"));
         Machine.SerialServo.WriteData(1, 0x2202, 0, 5);
         Cnc.PLC.CBit[36] = 0xff;
-        With(Ok, "DoRestoreTunningParam");
+        With(Ok, Keys.F7);
         Assert.Equal(77, Drive(1, 0x2202));
+        Assert.Equal("77", Seen("ParamGrid.Inp_AxisParam_1[2]"));
     }
 
     [Fact]

@@ -21,7 +21,8 @@
 // of n + n/8 pixels for it, and Mono draws nothing in a label whose line does not fit (a border keeps 2 pixels a
 // side). Colours are "r,g,b"; captions "STR::key" go through ResMap. Storage "P<n>" = Cnc.Param, "R<n>" = PLC R
 // register, "L<n>" = Cnc.RegistryVar, "K<n>" = Cnc.State (read only); an input's value, committed or set through
-// ComponentProperty, is written to its InputStorage. ComponentValue of a component without a value (label,
+// ComponentProperty, is written to its InputStorage. A value typed, or put into the input by its OnRequestEdit handler,
+// outside the input's InputRange is refused with OnErrorMessage. ComponentValue of a component without a value (label,
 // display, button...) is a Vacant; reading the value of a display reads its DisplaySource.
 using System;
 using System.Collections.Generic;
@@ -106,7 +107,7 @@ namespace Calleno.OpenCNC.Forms
         readonly Dictionary<string, BrowserComponent> m_Comps = new Dictionary<string, BrowserComponent>(StringComparer.OrdinalIgnoreCase);
         readonly List<BrowserComponent> m_Order = new List<BrowserComponent>();
         readonly Dictionary<string, Dictionary<string, string>> m_Grids = new Dictionary<string, Dictionary<string, string>>(StringComparer.OrdinalIgnoreCase);
-        BrowserComponent m_Focus, m_Fake;
+        BrowserComponent m_Focus, m_Fake, m_Requested;
         readonly Timer m_Timer = new Timer { Interval = 250 };
         string m_PageName = "", m_Dir = "";
         int m_PageW, m_PageH;
@@ -306,6 +307,7 @@ namespace Calleno.OpenCNC.Forms
             string prop = key.Substring(dot + 1);
             if (prop.Equals("Value", StringComparison.OrdinalIgnoreCase))
             {
+                if (c == m_Requested && !InRange(c, value)) return;
                 c.Val = Typed(value);
                 if (c.Type == "inputline") c.Ctl.Text = value;
                 if (c.Type == "input" && c.Get("InputStorage").Length > 0) try { WriteStorage(c.Get("InputStorage"), value); } catch (Exception) { }
@@ -480,8 +482,7 @@ namespace Calleno.OpenCNC.Forms
             if (e.KeyCode == Keys.Enter) { RequestEdit(c); e.Handled = e.SuppressKeyPress = true; }
             else if (EditMode == RequestEditMode.NumOrLetterOrStar && !c.Editing && (char.IsLetterOrDigit((char)e.KeyValue) || e.KeyCode == Keys.Multiply))
             {
-                var args = new RequestEditEventArgs(c.Name, m_PageName);
-                if (OnRequestEdit != null) OnRequestEdit(this, args);
+                var args = Request(c);
                 if (args.bHandled) e.Handled = e.SuppressKeyPress = true; else c.Editing = true;
             }
             else if (e.KeyCode == Keys.Escape) { Show(c); }
@@ -501,8 +502,7 @@ namespace Calleno.OpenCNC.Forms
         void RequestEdit(BrowserComponent c)
         {
             Focus(c, false);
-            var args = new RequestEditEventArgs(c.Name, m_PageName);
-            if (OnRequestEdit != null) OnRequestEdit(this, args);
+            var args = Request(c);
             if (args.bHandled) { Show(c); Close(c); }
             else ProcessKeyInFinish();
         }
@@ -520,6 +520,24 @@ namespace Calleno.OpenCNC.Forms
                 s_InputLine.Ctl.Text = "";
                 if (text.Length == 0) { Close(c); return; }
             }
+            if (InRange(c, text)) Commit(c, text);
+            Close(c);
+        }
+
+        /// <summary>Raises OnRequestEdit; a value that the handler puts into the input meanwhile is checked as a typed one.</summary>
+        RequestEditEventArgs Request(BrowserComponent c)
+        {
+            var args = new RequestEditEventArgs(c.Name, m_PageName);
+            m_Requested = c;
+            try { if (OnRequestEdit != null) OnRequestEdit(this, args); }
+            finally { m_Requested = null; }
+            return args;
+        }
+
+        /// <summary>Whether the text is within the input's InputRange (a range of other than two numbers takes any text);
+        /// if not, the input shows its value again and OnErrorMessage tells.</summary>
+        bool InRange(BrowserComponent c, string text)
+        {
             string range = c.Get("InputRange");
             int t = range.IndexOf('~');
             double lo, hi, v;
@@ -529,9 +547,9 @@ namespace Calleno.OpenCNC.Forms
             {
                 Show(c);
                 Error(c.Name, ResMap.Lookup("OCBrowser::OutOfRange") + " " + range);
+                return false;
             }
-            else Commit(c, text);
-            Close(c);
+            return true;
         }
 
         bool HasInputLine { get { return s_InputLine != null && s_InputLine.Owner != this && !s_InputLine.Ctl.IsDisposed; } }
