@@ -95,7 +95,7 @@ public class ProgramRunTests : IClassFixture<ProgramRunTests.Fresh>, IDisposable
         box.FindInput = "F100"; box.ReplaceInput = "F250";
         Do("DoReplaceAll");
         Do("DoSaveFile");
-        Assert.Equal("G0 X1 Y1\r\nG1 X2 F250\r\nM30", File.ReadAllText(NC + "O1201"));
+        Assert.Equal("G0 X1 Y1\r\nG1 X2 F250\r\nM30", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(NC + "O1201")));
         Do("AssignEditFileToMainProg");
         Assert.Equal("O1201", Cnc.State.CurrentMainProgram);
         Assert.IsType<Scr_Monitor>(ScreenManager.ActiveScreen);

@@ -21,7 +21,7 @@ namespace Calleno.OpenCNC.Forms
         string m_File = "", m_Start = "BOF", m_End = "EOF";
         int m_StartLine;
         readonly List<Tuple<string, bool, Color>> m_Keys = new List<Tuple<string, bool, Color>>();
-        static readonly Encoding Enc = Encoding.Default;
+        static readonly Encoding Enc = new UTF8Encoding(false);
 
         readonly Timer m_Edit = new Timer { Interval = 1000 };
 
