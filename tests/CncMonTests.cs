@@ -154,7 +154,7 @@ public class CncMonTests : IClassFixture<CncMonTests.Mon>
     {
         Directory.CreateDirectory("/DiskC/OCRes/Common");
         File.WriteAllText("/DiskC/OCRes/Common/DipoleSettings.xml",
-            File.ReadAllText(Path.Combine(Repo, "res", "Common", "DipoleSettings.xml")).Replace("<TransferMode>0<", "<TransferMode>1<"));
+            File.ReadAllText(Path.Combine(Repo, "res", "Common", "DipoleSettings.xml")).Replace("<TransferMode>0<", "<TransferMode>1<").Replace("<DelayTime>5000<", "<DelayTime>1000<"));
         var q = DrainedSB();
         List<string> before = Procs("CncMon.exe");
         Process p = Mono("CncMon.exe"), server = null;
@@ -176,6 +176,41 @@ public class CncMonTests : IClassFixture<CncMonTests.Mon>
         {
             Kill("CncMon.exe", before);
             if (server != null) server.Kill();
+            File.Delete("/DiskC/OCRes/Common/DipoleSettings.xml");
+            q.Close();
+        }
+    }
+
+    // M2: a failed connect is tried again, DelayTime apart, until the tries, with those of the restart's count, are over
+    // RetryMax: a first start connects to a server started meanwhile, a restart with three tries behind it does not.
+    [Fact]
+    public void M2_TheRetryCountOfTheRestartCountsTowardRetryMax()
+    {
+        Directory.CreateDirectory("/DiskC/OCRes/Common");
+        File.WriteAllText("/DiskC/OCRes/Common/DipoleSettings.xml", File.ReadAllText(Path.Combine(Repo, "res", "Common", "DipoleSettings.xml"))
+            .Replace("<TransferMode>0<", "<TransferMode>1<").Replace("<DelayTime>5000<", "<DelayTime>3000<"));
+        var q = DrainedSB();
+        List<string> before = Procs("CncMon.exe"), servers = Procs("OCAPIServer_WinCE.exe");
+        try
+        {
+            foreach (string count in new[] { "0", "3" })
+            {
+                Mono("CncMon.exe", count);
+                var m = new System.MessagingCE.Message();
+                for (int i = 0; i < 120 && !(q.Receive(m, 500) == ReadWriteResult.Success && Encoding.ASCII.GetString(m.MsgContent) == "MMI: InitDipole"); i++) { }
+                Mono("OCAPIServer_WinCE.exe");
+                if (count == "0") Assert.Equal("*", ReadSB(q, 60).LastOrDefault());
+                else Pump(() => WinApi.FindWindow(null, "Connection Setting") != IntPtr.Zero, 600);
+                Assert.Equal(count == "3", WinApi.FindWindow(null, "Connection Setting") != IntPtr.Zero);
+                Kill("CncMon.exe", before);
+                Kill("OCAPIServer_WinCE.exe", servers);
+                Thread.Sleep(1000);
+            }
+        }
+        finally
+        {
+            Kill("CncMon.exe", before);
+            Kill("OCAPIServer_WinCE.exe", servers);
             File.Delete("/DiskC/OCRes/Common/DipoleSettings.xml");
             q.Close();
         }

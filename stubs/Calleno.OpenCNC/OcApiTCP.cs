@@ -51,13 +51,24 @@ namespace Calleno.OpenCNC
                 var mode = x.SelectSingleNode("//TransferMode");
                 if (mode == null || mode.InnerText.Trim() == "0") break;
                 var ip = x.SelectSingleNode("//ServerIP");
-                var to = x.SelectSingleNode("//TimeOut");
-                int t;
-                return Connect(ip == null ? "127.0.0.1" : ip.InnerText.Trim(), to != null && int.TryParse(to.InnerText, out t) ? t : 3000)
-                    ? TInitialErrorCode.Success : TInitialErrorCode.ConnectFail;
+                // A failed connect is tried again after DelayTime, until the tries, with the RetriedTime ones of the
+                // starts before (CncMon's restart argument), are over RetryMax.
+                while (!Connect(ip == null ? "127.0.0.1" : ip.InnerText.Trim(), Node(x, "TimeOut", 3000)))
+                {
+                    if (++RetriedTime > Node(x, "RetryMax", 3)) return TInitialErrorCode.OVERTIMES;
+                    Thread.Sleep(Node(x, "DelayTime", 5000));
+                }
+                return TInitialErrorCode.Success;
             }
             SimKernel.Local.ToString();
             return TInitialErrorCode.Success;
+        }
+
+        static int Node(XmlDocument x, string name, int def)
+        {
+            var n = x.SelectSingleNode("//" + name);
+            int v;
+            return n != null && int.TryParse(n.InnerText, out v) ? v : def;
         }
 
         public static bool Connect(string ip, int timeout)
