@@ -103,6 +103,31 @@ public class ExtensionTests : IClassFixture<ExtensionTests.Mon>
         Assert.False(pan.Visible);
     }
 
+    // M11 in TCP mode: a main program assigned from the maker's page by CUSTOMACT (no file manager choice before it: the
+    // Run page's program source, GlobalVar[1000], is still vacant) is shown by the Run key without an error box.
+    [Fact]
+    public void M11_InTcpModeAProgramAssignedFromAMakerPageOpensOnTheRunPage()
+    {
+        File.WriteAllText("/DiskC/OpenCNC/NcFiles/O5555", "G0 X1.\nM30\n");
+        var server = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono", Path.Combine(Repo, "bin/OCAPIServer_WinCE.exe NO_UI")) { UseShellExecute = false });
+        try
+        {
+            for (int i = 0; i < 200 && !OcApiTCP.Connect("127.0.0.1", 1000); i++) System.Threading.Thread.Sleep(50);
+            Assert.True(OcApiTCP.IsTCPMode());
+            Do("CUSTOMXML_Demo.xml;CUSTOMACT_ASSIGN_MAIN=O5555;FENULINKTO_main");
+            CustomApi.Fbr_FunctionKey.SendKeyDown(Keys.F3);
+            Pump(() => false, 20);
+            Assert.Equal("Scr_Monitor", Shown);
+            Assert.Equal("O5555", Cnc.State.CurrentMainProgram);
+            Assert.Empty(mon.Boxes);
+        }
+        finally
+        {
+            OcApiTCP.DisconnectEx();
+            server.Kill();
+        }
+    }
+
     [Fact]
     public void J60_AComponentActionReachesTheComponentOfItsName()
     {

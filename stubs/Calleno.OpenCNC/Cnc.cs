@@ -189,8 +189,28 @@ namespace Calleno.OpenCNC
         public static void ResetCNC() { Call("CMD RESET"); }
     }
 
-    // A vacant variable (a macro variable that holds no value).
-    public class Vacant { }
+    // A vacant variable (a macro variable that holds no value). Its text is its type's name, which the callers compare
+    // (CustomApi.CallenoVacant); converted to a number (Convert.ToInt32...) it is 0.
+    public class Vacant : IConvertible
+    {
+        public TypeCode GetTypeCode() { return TypeCode.Object; }
+        public object ToType(Type t, IFormatProvider p) { return t == typeof(string) ? ToString() : Convert.ChangeType(0, t, p); }
+        public string ToString(IFormatProvider p) { return ToString(); }
+        public bool ToBoolean(IFormatProvider p) { return false; }
+        public char ToChar(IFormatProvider p) { return (char)0; }
+        public sbyte ToSByte(IFormatProvider p) { return 0; }
+        public byte ToByte(IFormatProvider p) { return 0; }
+        public short ToInt16(IFormatProvider p) { return 0; }
+        public ushort ToUInt16(IFormatProvider p) { return 0; }
+        public int ToInt32(IFormatProvider p) { return 0; }
+        public uint ToUInt32(IFormatProvider p) { return 0; }
+        public long ToInt64(IFormatProvider p) { return 0; }
+        public ulong ToUInt64(IFormatProvider p) { return 0; }
+        public float ToSingle(IFormatProvider p) { return 0; }
+        public double ToDouble(IFormatProvider p) { return 0; }
+        public decimal ToDecimal(IFormatProvider p) { return 0; }
+        public DateTime ToDateTime(IFormatProvider p) { throw new InvalidCastException(); }
+    }
 
     public struct TVersionInfo
     {
