@@ -15,6 +15,8 @@ mkdir -p /DiskC/OpenCNC/NcFiles /DiskC/OpenCNC/Data /DiskC/OpenCNC/Ladder /DiskC
          /DiskC2 /DiskA /USBDisk /Windows "/Hard Disk"
 # The PC tool's own folders on the PC it runs on (<ProgramFiles> is empty under Mono; c:\ is the folder /c:).
 mkdir -p /Ralmerio/30GM/OpenCNC/NcFiles "/c:/RALMERIO/30GM/Motion_Programs"
+# Mono's DirectoryInfo.Exists takes the tool's relative c:\RALMERIO\30GM\Motion_Programs as one name, unmapped.
+[ -e '/c:\RALMERIO\30GM\Motion_Programs' ] || ln -s c:/RALMERIO/30GM/Motion_Programs '/c:\RALMERIO\30GM\Motion_Programs'
 # The simulated controller's ladder program.
 cp -n "$repo/stubs/DiskC/OpenCNC/Ladder/cnc.lad" /DiskC/OpenCNC/Ladder/
 # The maker layer, where the screens write their customer settings.

@@ -297,33 +297,58 @@ public class PcToolTests : IClassFixture<PcToolServers>
         });
     }
 
+    // A drag from the local tree as Mono's TreeView gets it: the button goes down on the node, the pointer crosses
+    // the tree (over the node, then below the nodes, over none), the drop is on the controller list, and the pointer
+    // comes back over the tree (the button-up went to the list).
+    void DragToController(TreeNode n)
+    {
+        var tree = Get<TreeView>(form, "Local_treeView");
+        var at = new Point(n.Bounds.X + 2, n.Bounds.Y + 2);
+        Call(tree, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0));
+        foreach (var p in new[] { at, new Point(at.X, tree.Height - 5) })
+        {
+            Point s = tree.PointToScreen(p);
+            Call(form, "Local_treeView_DragOver", tree, new DragEventArgs(null, 0, s.X, s.Y, DragDropEffects.Copy, DragDropEffects.Copy));
+        }
+        Drop("FTP_listView_DragDrop", "FTP_listView", "fromtree" + ((FileSystemInfo)n.Tag).FullName);
+        Call(tree, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, at.X + 40, at.Y + 40, 0));
+    }
+
     [Fact]
     public void P9_FtpFileManager()
     {
-        string local = Path.GetFullPath(@"c:\RALMERIO\30GM\Motion_Programs");
-        Directory.CreateDirectory(local);
+        string cwd = Environment.CurrentDirectory, local = "/c:/RALMERIO/30GM/Motion_Programs";
+        Environment.CurrentDirectory = "/"; // the README's start
         File.WriteAllText(local + "/O0777", "G0 X7");
-        foreach (var n in new[] { "O0777", "O0778" }) File.Delete(Nc + n);
-        Ui(() =>
+        File.WriteAllText(local + "/O0779", "G0 X9");
+        foreach (var n in new[] { "O0777", "O0778", "O0779" }) File.Delete(Nc + n);
+        try
         {
-            Click("FileMang_btn_Click");
-            Drop("FTP_listView_DragDrop", "FTP_listView", "fromtree" + local + "/O0777");
-            Assert.Equal("G0 X7", File.ReadAllText(Nc + "O0777"));
-            Assert.Contains("O0777", FtpNames());
-            Select("O0777");
-            reply = "O0778";
-            Click("renameToolStripMenuItem_Click");
-            Assert.Contains("O0778", FtpNames());
-            Assert.False(File.Exists(Nc + "O0777"));
-            File.Delete(local + "/O0778");
-            Select("O0778");
-            Drop("Local_treeView_DragDrop", "Local_treeView", "fromftpO0778");
-            Assert.Equal("G0 X7", File.ReadAllText(local + "/O0778"));
-            Select("O0778");
-            Click("deleteToolStripMenuItem_Click");
-            Assert.DoesNotContain("O0778", FtpNames());
-            Assert.False(File.Exists(Nc + "O0778"));
-        });
+            Ui(() =>
+            {
+                Click("FileMang_btn_Click");
+                var files = Get<TreeView>(form, "Local_treeView").Nodes[0].Nodes.Cast<TreeNode>().ToList();
+                DragToController(files.Single(n => n.Text == "O0777"));
+                DragToController(files.Single(n => n.Text == "O0779"));
+                Assert.Equal("G0 X7", File.ReadAllText(Nc + "O0777"));
+                Assert.Equal("G0 X9", File.ReadAllText(Nc + "O0779"));
+                Assert.Contains("O0777", FtpNames());
+                Select("O0777");
+                reply = "O0778";
+                Click("renameToolStripMenuItem_Click");
+                Assert.Contains("O0778", FtpNames());
+                Assert.False(File.Exists(Nc + "O0777"));
+                File.Delete(local + "/O0778");
+                Select("O0778");
+                Drop("Local_treeView_DragDrop", "Local_treeView", "fromftpO0778");
+                Assert.Equal("G0 X7", File.ReadAllText(local + "/O0778"));
+                Select("O0778");
+                Click("deleteToolStripMenuItem_Click");
+                Assert.DoesNotContain("O0778", FtpNames());
+                Assert.False(File.Exists(Nc + "O0778"));
+            });
+        }
+        finally { Environment.CurrentDirectory = cwd; }
     }
 
     [Fact]

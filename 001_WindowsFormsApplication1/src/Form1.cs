@@ -1812,7 +1812,8 @@ namespace WindowsFormsApplication1
             System.Drawing.Point p;
             p = ((TreeView)Local_treeView).PointToClient(new Point(e.X, e.Y));
             node = ((TreeView)Local_treeView).GetNodeAt(p);
-            ((TreeView)Local_treeView).SelectedNode = node;
+            if (node != null)
+                ((TreeView)Local_treeView).SelectedNode = node;
 
         }
 
