@@ -272,9 +272,19 @@ public class PcToolTests : IClassFixture<PcToolServers>
             Click("LoadFileBtn_Click");
             Assert.Equal("O0001", Text("NCFileNameLbl"));
             Assert.StartsWith("O0001\nG90", Text("File_box"));
-            Click("Play_btn_Click");
-            Assert.Equal("30", Text("sim_x_label"));
+            // Load plays the program, one block a tick; Step then starts it again and runs one block at a time.
+            var view = Get<Calleno.OpenCNC.Forms.OCSimuView>(form, "ocSimView");
+            WaitFor(() => view.LineNo == 4);
+            Click("Step_btn_Click");
+            Click("Step_btn_Click");
+            Assert.Equal("10", Text("sim_x_label"));
             Assert.Equal("20", Text("sim_Y_label"));
+            Assert.Equal("3", Text("sim_lineNo"));
+            Assert.Equal("G1 X30 F1000", Get<RichTextBox>(form, "File_box").SelectedText);
+            Click("Play_btn_Click");
+            Assert.Equal("2", Text("sim_lineNo"));
+            WaitFor(() => view.LineNo == 4);
+            Assert.Equal(30000, (int)view.Position[0]);
         });
     }
 

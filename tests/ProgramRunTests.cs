@@ -280,18 +280,35 @@ public class ProgramRunTests : IClassFixture<ProgramRunTests.Fresh>, IDisposable
         Assert.Same(run, ScreenManager.ActiveScreen);
     }
 
+    // Job 24 with the factory simulation settings (margins 0): the run draws the square block by block and fits
+    // the view to it, and Step runs one block.
     [Fact]
-    public void J24_SimulationStepsThroughTheEditProgram()
+    public void J24_SimulationDrawsTheEditProgramInARunAndStepByStep()
     {
-        Cnc.EditProgramName = Nc("O2401", "G90 G1 X1 F100\r\nX2\r\nX3\r\nM30");
+        for (int i = 4033; i <= 4038; i++) Cnc.RegistryVar[i] = 0;
+        Cnc.EditProgramName = Nc("O5678", "O5678\r\nG90 G0 X0 Y0 Z0\r\nG1 X20 F500\r\nY20\r\nX0\r\nY0\r\nM30");
         Do("ShowMenuSimulation");
         var simu = Screen<Scr_Simu>();
         OCSimuView v = F<OCSimuView>(simu, "Smu_Simulation");
+        Assert.InRange(v.LineNo, 0, 5);
+        Pump(() => v.LineNo == 7, 40);
+        Assert.Equal("X=(20, 0) Y=(20, 0) Z=(0, 0)", F<OCLabel>(simu, "OCL_Margin").Text);
+        using (var b = new System.Drawing.Bitmap(v.Width, v.Height))
+        {
+            v.DrawToBitmap(b, new System.Drawing.Rectangle(0, 0, v.Width, v.Height));
+            var path = (from x in Enumerable.Range(0, v.Width) from y in Enumerable.Range(0, v.Height)
+                        where b.GetPixel(x, y).ToArgb() == v.ForeColor.ToArgb() select new { x, y }).ToList();
+            Assert.True(path.Max(p => p.x) - path.Min(p => p.x) > v.Width / 2, "the square spans the view");
+        }
         Do("DoAbort");
-        Do("DoStep"); Do("DoStep");
-        Pump(() => v.LineNo == 2, 20);
-        Assert.Equal(2, v.LineNo);
-        Assert.Equal(1, F<OCText>(simu, "OCT_SimuProg").LineNo);
+        Do("DoStep"); Do("DoStep"); Do("DoStep");
+        Pump(() => v.LineNo == 3, 20);
+        Assert.Equal(3, v.LineNo);
+        Assert.Equal(20000, (int)v.Position[0]);
+        Assert.Equal(2, F<OCText>(simu, "OCT_SimuProg").LineNo);
+        Do("DoContinue");
+        Pump(() => v.LineNo == 7, 40);
+        Assert.Equal(7, v.LineNo);
     }
 
     [Fact]

@@ -1,6 +1,9 @@
 // Stand-in for the controller SDK control Calleno.OpenCNC.Forms.OCSimuView: draws the tool path of an NC
-// program, computed by the kernel's interpreter (NcInterp). Simulation modes run the program here;
-// Monitor/MACHINING follow the kernel (line number and machine position from Cnc.State).
+// program, computed by the kernel's interpreter (NcInterp). Simulation modes run the program here: Play runs
+// it one block a timer tick (while RefreshEnabled) from where it stands, Step stops that and runs one block, and
+// either starts the program again once it has ended; LineNo is the line last run (1-based). A margin with no
+// extent (the registry's factory zeros) fits the view to the path, and the path's extent is the ObjectMargin on
+// completion. Monitor/MACHINING follow the kernel (line number and machine position from Cnc.State).
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -55,19 +58,23 @@ namespace Calleno.OpenCNC.Forms
         public readonly AlarmList Alarm = new AlarmList();
         public event EventHandler OnComplete, OnAlarm;
 
-        readonly Timer timer = new Timer { Interval = 200 };
+        readonly Timer timer = new Timer { Interval = 100 };
         readonly List<double[]> path = new List<double[]>();
         double[] pos = new double[3];
         string[] lines;
         NcInterp ip;
-        bool zoom;
+        bool zoom, running;
         readonly int[] axes = { 0, 1, 2 };
 
         public OCSimuView()
         {
             SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer | ControlStyles.UserPaint, true);
             BackColor = Color.Black; ForeColor = Color.Lime;
-            timer.Tick += delegate { if (Follows) { Follow(); Invalidate(); } };
+            timer.Tick += delegate
+            {
+                if (Follows) Follow(); else if (running) Advance(); else return;
+                Invalidate();
+            };
         }
 
         bool Follows { get { return OpMode == EOpMode.Monitor; } }
@@ -103,9 +110,11 @@ namespace Calleno.OpenCNC.Forms
             if (OnAlarm != null) OnAlarm(this, EventArgs.Empty);
         }
 
+        bool Done { get { return lines == null || ip.End || LineNo >= lines.Length; } }
+
         bool Next()
         {
-            if (ip.End || LineNo >= lines.Length) return false;
+            if (Done) return false;
             path.AddRange(ip.Block(lines[LineNo++]));
             pos = (double[])ip.Pos.Clone();
             if (ip.Error != null) { Fail(ip.Error + " L" + LineNo); ip.End = true; }
@@ -123,26 +132,46 @@ namespace Calleno.OpenCNC.Forms
             LineNo = l;
         }
 
-        public void Play(TObjectMargin margin) { ObjectMargin = margin; AutoMargin = false; Play(); }
+        // One block of a run or a step; the program's last one completes the simulation.
+        void Advance()
+        {
+            if (Next() && !Done) return;
+            running = false;
+            if (AutoMargin)
+            {
+                Func<int, double> lo = k => path.Min(p => p[k]), hi = k => path.Max(p => p[k]);
+                ObjectMargin = new TObjectMargin { Xmin = lo(0), Ymin = lo(1), Zmin = lo(2), Xmax = hi(0), Ymax = hi(1), Zmax = hi(2) };
+            }
+            if (OnComplete != null) OnComplete(this, EventArgs.Empty);
+        }
+
+        public void Play(TObjectMargin margin)
+        {
+            ObjectMargin = margin;
+            AutoMargin = margin.Xmax <= margin.Xmin && margin.Ymax <= margin.Ymin && margin.Zmax <= margin.Zmin;
+            Play();
+        }
 
         public void Play()
         {
             if (Follows) Follow();
-            else if (Begin())
+            else
             {
-                while (Next()) { }
-                if (OnComplete != null) OnComplete(this, EventArgs.Empty);
+                if (ip != null && Done) ip = null;
+                running = Begin();
             }
             Invalidate();
         }
 
         public void Step()
         {
-            if (Begin() && !Next() && OnComplete != null) OnComplete(this, EventArgs.Empty);
+            running = false;
+            if (ip != null && Done) ip = null;
+            if (Begin()) Advance();
             Invalidate();
         }
 
-        public void Abort() { ip = null; lines = null; path.Clear(); LineNo = 0; pos = new double[3]; Invalidate(); }
+        public void Abort() { ip = null; lines = null; running = false; path.Clear(); LineNo = 0; pos = new double[3]; Invalidate(); }
         public void ToggleZoomFrame() { zoom = !zoom; Invalidate(); }
         public void CancelZoom() { zoom = false; Invalidate(); }
         // Axes (1-based, -1 = none) drawn as X, Y and Z.
