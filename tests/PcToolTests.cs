@@ -394,11 +394,23 @@ public class PcToolTests : IClassFixture<PcToolServers>
     {
         Ui(() =>
         {
-            Get<ComboBox>(form, "LanguageCbb").SelectedIndex = 1;
+            var language = Get<ComboBox>(form, "LanguageCbb");
+            language.SelectedIndex = 1;
             Assert.Equal("zh-Hant", Thread.CurrentThread.CurrentUICulture.Name);
+            Assert.Equal("系統", Text("Sys_btn"));
+            Assert.Equal("離線", Text("OnlineStatus_Label"));
+            Assert.Equal("連線", Text("connect_btn"));
+            Assert.Equal("控制精度", Get<DataTable>(form, "ParaValTable").Rows[1][2]);
+            Assert.Equal("X 軸齒節誤差絕對補償負向表編號 2", Get<DataTable>(form, "ParaValTable1").Rows[101][2]);
+            language.SelectedIndex = 2;
+            Assert.Equal("系统", Text("Sys_btn"));
+            Assert.Equal("连接", Text("connect_btn"));
+            Assert.Equal("X 轴运动方向", Get<DataTable>(form, "ParaValTable").Rows[2][2]);
+            language.SelectedIndex = 0;
             Assert.Equal("System", Text("Sys_btn"));
+            Assert.Equal("OFF LINE", Text("OnlineStatus_Label"));
+            Assert.Equal("Connect", Text("connect_btn"));
             Assert.Equal("Control precision", Get<DataTable>(form, "ParaValTable").Rows[1][2]);
-            Assert.Equal("X axis pitch error table (-) 2", Get<DataTable>(form, "ParaValTable1").Rows[101][2]);
         });
     }
 
