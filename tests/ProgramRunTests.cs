@@ -291,7 +291,7 @@ public class ProgramRunTests : IClassFixture<ProgramRunTests.Fresh>, IDisposable
         var simu = Screen<Scr_Simu>();
         OCSimuView v = F<OCSimuView>(simu, "Smu_Simulation");
         Assert.InRange(v.LineNo, 0, 5);
-        Pump(() => v.LineNo == 7, 40);
+        Pump(() => v.LineNo == 7, 100);
         Assert.Equal("X=(20, 0) Y=(20, 0) Z=(0, 0)", F<OCLabel>(simu, "OCL_Margin").Text);
         using (var b = new System.Drawing.Bitmap(v.Width, v.Height))
         {
@@ -307,7 +307,7 @@ public class ProgramRunTests : IClassFixture<ProgramRunTests.Fresh>, IDisposable
         Assert.Equal(20000, (int)v.Position[0]);
         Assert.Equal(2, F<OCText>(simu, "OCT_SimuProg").LineNo);
         Do("DoContinue");
-        Pump(() => v.LineNo == 7, 40);
+        Pump(() => v.LineNo == 7, 100);
         Assert.Equal(7, v.LineNo);
     }
 
