@@ -272,9 +272,19 @@ public class PcToolTests : IClassFixture<PcToolServers>
             Click("LoadFileBtn_Click");
             Assert.Equal("O0001", Text("NCFileNameLbl"));
             Assert.StartsWith("O0001\nG90", Text("File_box"));
-            Click("Play_btn_Click");
-            Assert.Equal("30", Text("sim_x_label"));
+            // Load plays the program, one block a tick; Step then starts it again and runs one block at a time.
+            var view = Get<Calleno.OpenCNC.Forms.OCSimuView>(form, "ocSimView");
+            WaitFor(() => view.LineNo == 4);
+            Click("Step_btn_Click");
+            Click("Step_btn_Click");
+            Assert.Equal("10", Text("sim_x_label"));
             Assert.Equal("20", Text("sim_Y_label"));
+            Assert.Equal("3", Text("sim_lineNo"));
+            Assert.Equal("G1 X30 F1000", Get<RichTextBox>(form, "File_box").SelectedText);
+            Click("Play_btn_Click");
+            Assert.Equal("2", Text("sim_lineNo"));
+            WaitFor(() => view.LineNo == 4);
+            Assert.Equal(30000, (int)view.Position[0]);
         });
     }
 
@@ -297,33 +307,58 @@ public class PcToolTests : IClassFixture<PcToolServers>
         });
     }
 
+    // A drag from the local tree as Mono's TreeView gets it: the button goes down on the node, the pointer crosses
+    // the tree (over the node, then below the nodes, over none), the drop is on the controller list, and the pointer
+    // comes back over the tree (the button-up went to the list).
+    void DragToController(TreeNode n)
+    {
+        var tree = Get<TreeView>(form, "Local_treeView");
+        var at = new Point(n.Bounds.X + 2, n.Bounds.Y + 2);
+        Call(tree, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0));
+        foreach (var p in new[] { at, new Point(at.X, tree.Height - 5) })
+        {
+            Point s = tree.PointToScreen(p);
+            Call(form, "Local_treeView_DragOver", tree, new DragEventArgs(null, 0, s.X, s.Y, DragDropEffects.Copy, DragDropEffects.Copy));
+        }
+        Drop("FTP_listView_DragDrop", "FTP_listView", "fromtree" + ((FileSystemInfo)n.Tag).FullName);
+        Call(tree, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, at.X + 40, at.Y + 40, 0));
+    }
+
     [Fact]
     public void P9_FtpFileManager()
     {
-        string local = Path.GetFullPath(@"c:\RALMERIO\30GM\Motion_Programs");
-        Directory.CreateDirectory(local);
+        string cwd = Environment.CurrentDirectory, local = "/c:/RALMERIO/30GM/Motion_Programs";
+        Environment.CurrentDirectory = "/"; // the README's start
         File.WriteAllText(local + "/O0777", "G0 X7");
-        foreach (var n in new[] { "O0777", "O0778" }) File.Delete(Nc + n);
-        Ui(() =>
+        File.WriteAllText(local + "/O0779", "G0 X9");
+        foreach (var n in new[] { "O0777", "O0778", "O0779" }) File.Delete(Nc + n);
+        try
         {
-            Click("FileMang_btn_Click");
-            Drop("FTP_listView_DragDrop", "FTP_listView", "fromtree" + local + "/O0777");
-            Assert.Equal("G0 X7", File.ReadAllText(Nc + "O0777"));
-            Assert.Contains("O0777", FtpNames());
-            Select("O0777");
-            reply = "O0778";
-            Click("renameToolStripMenuItem_Click");
-            Assert.Contains("O0778", FtpNames());
-            Assert.False(File.Exists(Nc + "O0777"));
-            File.Delete(local + "/O0778");
-            Select("O0778");
-            Drop("Local_treeView_DragDrop", "Local_treeView", "fromftpO0778");
-            Assert.Equal("G0 X7", File.ReadAllText(local + "/O0778"));
-            Select("O0778");
-            Click("deleteToolStripMenuItem_Click");
-            Assert.DoesNotContain("O0778", FtpNames());
-            Assert.False(File.Exists(Nc + "O0778"));
-        });
+            Ui(() =>
+            {
+                Click("FileMang_btn_Click");
+                var files = Get<TreeView>(form, "Local_treeView").Nodes[0].Nodes.Cast<TreeNode>().ToList();
+                DragToController(files.Single(n => n.Text == "O0777"));
+                DragToController(files.Single(n => n.Text == "O0779"));
+                Assert.Equal("G0 X7", File.ReadAllText(Nc + "O0777"));
+                Assert.Equal("G0 X9", File.ReadAllText(Nc + "O0779"));
+                Assert.Contains("O0777", FtpNames());
+                Select("O0777");
+                reply = "O0778";
+                Click("renameToolStripMenuItem_Click");
+                Assert.Contains("O0778", FtpNames());
+                Assert.False(File.Exists(Nc + "O0777"));
+                File.Delete(local + "/O0778");
+                Select("O0778");
+                Drop("Local_treeView_DragDrop", "Local_treeView", "fromftpO0778");
+                Assert.Equal("G0 X7", File.ReadAllText(local + "/O0778"));
+                Select("O0778");
+                Click("deleteToolStripMenuItem_Click");
+                Assert.DoesNotContain("O0778", FtpNames());
+                Assert.False(File.Exists(Nc + "O0778"));
+            });
+        }
+        finally { Environment.CurrentDirectory = cwd; }
     }
 
     [Fact]
@@ -359,11 +394,23 @@ public class PcToolTests : IClassFixture<PcToolServers>
     {
         Ui(() =>
         {
-            Get<ComboBox>(form, "LanguageCbb").SelectedIndex = 1;
+            var language = Get<ComboBox>(form, "LanguageCbb");
+            language.SelectedIndex = 1;
             Assert.Equal("zh-Hant", Thread.CurrentThread.CurrentUICulture.Name);
+            Assert.Equal("系統", Text("Sys_btn"));
+            Assert.Equal("離線", Text("OnlineStatus_Label"));
+            Assert.Equal("連線", Text("connect_btn"));
+            Assert.Equal("控制精度", Get<DataTable>(form, "ParaValTable").Rows[1][2]);
+            Assert.Equal("X 軸齒節誤差絕對補償負向表編號 2", Get<DataTable>(form, "ParaValTable1").Rows[101][2]);
+            language.SelectedIndex = 2;
+            Assert.Equal("系统", Text("Sys_btn"));
+            Assert.Equal("连接", Text("connect_btn"));
+            Assert.Equal("X 轴运动方向", Get<DataTable>(form, "ParaValTable").Rows[2][2]);
+            language.SelectedIndex = 0;
             Assert.Equal("System", Text("Sys_btn"));
+            Assert.Equal("OFF LINE", Text("OnlineStatus_Label"));
+            Assert.Equal("Connect", Text("connect_btn"));
             Assert.Equal("Control precision", Get<DataTable>(form, "ParaValTable").Rows[1][2]);
-            Assert.Equal("X axis pitch error table (-) 2", Get<DataTable>(form, "ParaValTable1").Rows[101][2]);
         });
     }
 
