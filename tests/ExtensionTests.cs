@@ -130,31 +130,10 @@ public class ExtensionTests : IClassFixture<ExtensionTests.Mon>
     }
 
     [Fact]
-    public void J62_AFavouriteKeyIsChangedAndSaved()
+    public void J62_TheShippedSettingOffersNoFavouriteKey()
     {
-        string customer = MMIConfig.m_CustomCfgFile.Replace('\\', '/');
-        string saved = File.Exists(customer) ? File.ReadAllText(customer) : null;
-        Assert.NotEmpty(MMIConfig.FavorSetting);
-        var fav = new Scr_MyFavorite();
-        Sm.AddScreen(fav, mon.F);
-        try
-        {
-            Do("DoShowMyFavorite");
-            Assert.Same(fav, ScreenManager.ActiveScreen);
-            var page = fav.Controls.OfType<OCBrowser>().First();
-            Assert.Contains("main.Alarm", page.ComponentProperty["Lst_Favor.ListItems"]);
-            string slot = MMIConfig.FavorSetting[0].fenu + "-" + MMIConfig.FavorSetting[0].nPos;
-            page.ComponentProperty["Lst_Slot.Value"] = slot;
-            page.ComponentProperty["Lst_Favor.Value"] = "main.Alarm";
-            Do("DoSetFavorite");
-            Assert.Contains("main.Alarm", File.ReadAllText(customer));
-            Assert.Equal("ShowMenuAlarm", CustomApi.Fbr_FunctionKey.Button[MMIConfig.FavorSetting[0].fenu + ".Alarm"].Action);
-        }
-        finally
-        {
-            if (saved == null) File.Delete(customer); else File.WriteAllText(customer, saved);
-            MMIConfig.Init();
-        }
+        // NewMMI=0: FrmBackgnd creates no Scr_MyFavorite, so Param > Next > Next has no "Favorite" key.
+        Assert.False(CustomApi.Fbr_FunctionKey.Button["ParameterNext2.MyFavorite"].Visible);
     }
 
     [Fact]
@@ -225,6 +204,64 @@ public class ExtensionTests : IClassFixture<ExtensionTests.Mon>
         finally
         {
             SignOut();
+        }
+    }
+}
+
+// Job 62 on the setting under which FrmBackgnd creates Scr_MyFavorite: the new MMI (NewMMI=1 in OpenCNC.ini) with the
+// 8-key bar.
+public class FavouriteTests : IClassFixture<FavouriteTests.Mon>
+{
+    public class Mon : CncMonTests.Mon
+    {
+        static readonly Dictionary<string, string> Ini = (Dictionary<string, string>)typeof(Cnc).Assembly.GetType("Calleno.OpenCNC.OcSettings").GetProperty("All", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        string shipped;
+
+        protected override void BeforeStart() { shipped = Ini["NewMMI"]; Ini["NewMMI"] = "1"; }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            Ini["NewMMI"] = shipped;
+        }
+    }
+
+    public FavouriteTests(Mon m) { CustomApi.Fbr_FunctionKey.LinkTo("main"); }
+
+    static void Key(Keys k)
+    {
+        CustomApi.Fbr_FunctionKey.SendKeyDown(k);
+        for (int i = 0; i < 4; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(50); }
+    }
+
+    [Fact]
+    public void J62_AFavouriteKeyIsPickedSavedAndUsed()
+    {
+        string customer = MMIConfig.m_CustomCfgFile.Replace('\\', '/');
+        string saved = File.Exists(customer) ? File.ReadAllText(customer) : null;
+        try
+        {
+            Key(Keys.F7);
+            Key(Keys.F8);
+            Key(Keys.F8);
+            Key(Keys.F8);
+            Assert.Equal("Scr_MyFavorite", ScreenManager.ActiveScreen.GetType().Name);
+            var page = ScreenManager.ActiveScreen.Controls.OfType<OCBrowser>().First();
+            page.ComponentProperty["Lst_Slot.Value"] = "MyFavorite-2";
+            page.ComponentProperty["Lst_Favor.Value"] = "main.Alarm";
+            var list = page.Controls.OfType<ComboBox>().First();
+            list.Focus();
+            Key(Keys.F1);
+            Assert.Contains("<MyFavorite-2>main.Alarm</MyFavorite-2>", File.ReadAllText(customer));
+            // The list keeps the focus, so the soft keys still reach the bar.
+            Assert.True(list.Focused);
+            Key(Keys.F2);
+            Assert.Equal("ScrAlarm", ScreenManager.ActiveScreen.GetType().Name);
+        }
+        finally
+        {
+            if (saved == null) File.Delete(customer); else File.WriteAllText(customer, saved);
+            MMIConfig.Init();
         }
     }
 }

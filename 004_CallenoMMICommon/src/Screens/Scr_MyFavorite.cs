@@ -8,7 +8,8 @@ namespace Calleno.MMICommon
     /// <summary>
     /// Favourite buttons (MyFavorite.xml): the user picks one of the favourite items (Favorite.xml) and
     /// one of the favourite slots of the MMI configuration (Favorite/&lt;fenu&gt;-&lt;pos&gt;); the choice is
-    /// kept in the customer configuration and the fenu buttons are copied at once.
+    /// kept in the customer configuration and the fenu buttons are copied at once. FrmBackgnd creates it only on the
+    /// new MMI with the 8-key bar; the fenus ship its key hidden, and the screen shows it.
     /// </summary>
     public class Scr_MyFavorite : ScreenBase
     {
@@ -20,6 +21,7 @@ namespace Calleno.MMICommon
             Text = "Scr_MyFavorite";
             AddAction("DoShowMyFavorite", new DoActionHandler(DoShowMyFavorite));
             AddAction("DoSetFavorite", new DoActionHandler(DoSetFavorite));
+            CustomApi.Fbr_FunctionKey.Button["MyFavorite"].Visible = true;
         }
 
         public override void SetChildFocus()
@@ -43,6 +45,12 @@ namespace Calleno.MMICommon
         public override void On_Load(object sender, EventArgs e)
         {
             OCB_Favor.LoadPage(Paths.Res.RePath(@"\Common\AppData\MyFavorite.xml"), true);
+            UpdatePage();
+        }
+
+        // Fills the lists without loading the page again, so the list that has the focus keeps it.
+        private void UpdatePage()
+        {
             string items = "<ListItems>";
             foreach (FavorInfo.ItemInfo item in FavorInfo.GetFavorItemList())
                 items += Item(item.title, item.btnName);
@@ -71,7 +79,7 @@ namespace Calleno.MMICommon
                 return;
             MMIConfig.ModifyNodeInfo("Favorite/" + szSlot, OCB_Favor.ComponentProperty["Lst_Favor.Value"]);
             FavorInfo.ChangeFavorBtn();
-            On_Load(this, null);
+            UpdatePage();
         }
     }
 }
