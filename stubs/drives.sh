@@ -19,8 +19,10 @@ mkdir -p /Ralmerio/30GM/OpenCNC/NcFiles "/c:/RALMERIO/30GM/Motion_Programs"
 cp -n "$repo/stubs/DiskC/OpenCNC/Ladder/cnc.lad" /DiskC/OpenCNC/Ladder/
 # The maker layer, where the screens write their customer settings.
 mkdir -p /DiskC/OCRes/Common
-# The kernel-server stand-in where the kernel server settings start it (copies: a test overwrites the exe).
-cp -f "$repo/bin/OCAPIServer_WinCE.exe" "$repo/bin/Calleno.OpenCNC.dll" "$repo/bin/OpenCNC.ini" /DiskC/Shared/DOTNET/ 2>/dev/null || true
+# The programs that the code starts by their device path, where the device keeps them (copies: a test overwrites
+# the exe): the kernel-server stand-in (boot and kernel server settings) and SA.exe (SB). Started so, a program's
+# folder is / under Mono: it finds its DLLs through the starts' MONO_PATH and LD_LIBRARY_PATH (README).
+cp -f "$repo/bin/OCAPIServer_WinCE.exe" "$repo/bin/Calleno.OpenCNC.dll" "$repo/bin/OpenCNC.ini" "$repo/bin/SA.exe" /DiskC/Shared/DOTNET/ 2>/dev/null || true
 # The code spells \DiskC\Shared\DOTNET three ways; on the device they are one folder.
 for d in Dotnet dotnet; do [ -e /DiskC/Shared/$d ] || ln -s DOTNET /DiskC/Shared/$d; done
 # The kernel keeps Data\Param.dat (as 007's ParamUtil names it) and links the library's name param.dat to it.

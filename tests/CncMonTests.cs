@@ -18,8 +18,8 @@ using Xunit;
 // driven by the action strings its soft keys send.
 public class CncMonTests : IClassFixture<CncMonTests.Mon>
 {
-    // The window of every CncMon test class: built as Main builds it, for the given control type (Pr3), after
-    // BeforeStart has laid out what the class needs; the control type is put back when it goes.
+    // The window of every CncMon test class: built as Main builds it, from / as the README starts it, for the given
+    // control type (Pr3), after BeforeStart has laid out what the class needs; the control type is put back when it goes.
     public class Mon : IDisposable
     {
         public readonly FrmBackgnd F;
@@ -27,6 +27,7 @@ public class CncMonTests : IClassFixture<CncMonTests.Mon>
         public readonly List<string> Boxes = new List<string>(), Helps = new List<string>();
         readonly System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 100 };
         readonly int type = Cnc.Param[3];
+        readonly string cwd = Environment.CurrentDirectory;
 
         public Mon() : this(0, 20) { }
         protected Mon(int controlType, int settle)
@@ -41,6 +42,7 @@ public class CncMonTests : IClassFixture<CncMonTests.Mon>
                 }
             };
             closer.Start();
+            Environment.CurrentDirectory = "/";
             Cnc.Param[3] = controlType;
             BeforeStart();
             CncSetting.StartUp = false;
@@ -59,6 +61,7 @@ public class CncMonTests : IClassFixture<CncMonTests.Mon>
             closer.Stop();
             F.Dispose();
             Cnc.Param[3] = type;
+            Environment.CurrentDirectory = cwd;
         }
     }
 

@@ -231,10 +231,14 @@ public class ParamSettingsTests : IClassFixture<CncMonTests.Mon>
         Assert.Equal("4000", (string)System.Xml.Linq.XElement.Load(file).Element("TimeOut"));
         var before = Servers();
         Do("DoStartKernelServer");
-        Pump(() => Servers().Except(before).Any(), 60);
+        uint info = 0;
+        OcApiTCP.TErrorCode err = 0;
+        Pump(() => OcApiTCP.GetRemoteKernelServerVersion("127.0.0.1", 500, ref info, ref err) == 0, 60);
         var started = Servers().Except(before).ToList();
+        bool serves = OcApiTCP.GetRemoteKernelServerVersion("127.0.0.1", 500, ref info, ref err) == 0;
         foreach (int pid in started) try { System.Diagnostics.Process.GetProcessById(pid).Kill(); } catch (ArgumentException) { }
         Assert.NotEmpty(started);
+        Assert.True(serves);
     }
     static int[] Servers()
     {

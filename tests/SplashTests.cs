@@ -28,6 +28,11 @@ public class SplashTests
         }
     }
 
+    static string DeviceLog
+    {
+        get { string l = (Environment.GetEnvironmentVariable("CE_DEVICE_DIR") ?? "/tmp/cedevice") + "/device.log"; return File.Exists(l) ? File.ReadAllText(l) : ""; }
+    }
+
     // A program that notes its arguments in <path>.args.
     static void Recorder(string path)
     {
@@ -74,10 +79,13 @@ public class SplashTests
     }
 
     [Fact]
-    public void B3_SettingFileOnTheUsbDiskStartsSAWithIt()
+    public void B3_SettingFileOnTheUsbDiskStartsSAWhichAppliesIt()
     {
-        Recorder("/DiskC/Shared/Dotnet/SA.exe");
-        File.WriteAllText("/USBDisk/Setting0.ini", "");
+        // SA.exe where the device keeps it (drives.sh); started from / as the README starts SB. Its settings file sets
+        // the device's date, which the clock stand-in notes.
+        string today = DateTime.Now.ToString("yyyy/MM/dd", System.Globalization.CultureInfo.InvariantCulture), log = DeviceLog, cwd = Environment.CurrentDirectory;
+        File.WriteAllText("/USBDisk/Setting0.ini", "Date=" + today + "\n");
+        Environment.CurrentDirectory = "/";
         try
         {
             using (Splash s = new Splash())
@@ -85,12 +93,12 @@ public class SplashTests
                 s.Show();
                 Assert.Contains("SA starts.", s.Log);
             }
-            Assert.Equal(@"\USBDISK\Setting0.ini", File.ReadAllText("/DiskC/Shared/Dotnet/SA.exe.args"));
+            Assert.Contains("SetLocalTime " + today.Replace('/', '-'), DeviceLog.Substring(log.Length));
         }
         finally
         {
+            Environment.CurrentDirectory = cwd;
             File.Delete("/USBDisk/Setting0.ini");
-            File.Delete("/DiskC/Shared/Dotnet/SA.exe");
         }
     }
 

@@ -4,6 +4,8 @@
 set -uo pipefail
 cd "$(dirname "$0")/.."
 dotnet build Calleno.sln && stubs/drives.sh --clean || exit 1
+# As the README's starts: programs that the tests' programs start by device path or by name find their DLLs and \Windows.
+export MONO_PATH="$PWD/bin" LD_LIBRARY_PATH="$PWD/bin" PATH="/Windows:$PATH"
 log=$(mktemp)
 MONO_IOMAP=all xvfb-run -a dotnet test Calleno.sln --no-build 2>&1 | tee "$log"
 [ "${PIPESTATUS[0]}" = 0 ] && exit 0
