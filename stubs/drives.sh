@@ -23,6 +23,9 @@ mkdir -p /DiskC/OCRes/Common
 # the exe): the kernel-server stand-in (boot and kernel server settings) and SA.exe (SB). Started so, a program's
 # folder is / under Mono: it finds its DLLs through the starts' MONO_PATH and LD_LIBRARY_PATH (README).
 cp -f "$repo/bin/OCAPIServer_WinCE.exe" "$repo/bin/Calleno.OpenCNC.dll" "$repo/bin/OpenCNC.ini" "$repo/bin/SA.exe" /DiskC/Shared/DOTNET/ 2>/dev/null || true
+# The device's own programs in \Windows that the code starts (stubs/native/program.sh); the starts put \Windows on
+# PATH, where Mono looks for a program started by name (explorer.exe, cmd.exe).
+for p in explorer cmd calibrate pm-tchcalib; do install -m 755 "$repo/stubs/native/program.sh" /Windows/$p.exe; done
 # The code spells \DiskC\Shared\DOTNET three ways; on the device they are one folder.
 for d in Dotnet dotnet; do [ -e /DiskC/Shared/$d ] || ln -s DOTNET /DiskC/Shared/$d; done
 # The kernel keeps Data\Param.dat (as 007's ParamUtil names it) and links the library's name param.dat to it.

@@ -103,15 +103,22 @@ public class SplashTests
     }
 
     [Fact]
-    public void B4_CtrlAltCStartsCncmonce()
+    public void B4_CtrlAltKeysStartExplorerCmdAndCncmonce()
     {
         Recorder("/DiskC/Shared/Dotnet/Cncmonce.exe");
+        string log = DeviceLog;
         try
         {
             using (Splash s = new Splash())
+            {
+                s.Press(Keys.Control | Keys.Alt | Keys.E);
+                s.Press(Keys.Control | Keys.Alt | Keys.K);
                 s.Press(Keys.Control | Keys.Alt | Keys.C);
-            Pump(() => File.Exists("/DiskC/Shared/Dotnet/Cncmonce.exe.args"));
+            }
+            Pump(() => File.Exists("/DiskC/Shared/Dotnet/Cncmonce.exe.args") && DeviceLog.Contains("cmd.exe started"));
             Assert.True(File.Exists("/DiskC/Shared/Dotnet/Cncmonce.exe.args"));
+            Assert.Contains("explorer.exe started", DeviceLog.Substring(log.Length));
+            Assert.Contains("cmd.exe started", DeviceLog.Substring(log.Length));
         }
         finally
         {
