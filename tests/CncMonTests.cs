@@ -305,7 +305,7 @@ public class CncMonTests : IClassFixture<CncMonTests.Mon>
     }
 
     [Fact]
-    public void M12_ScreenSaverSipAndKernelServerStart()
+    public void M12_ScreenSaverAndKernelServerStart()
     {
         Do("DoScreenSaver");
         Form saver = Get<Form>("Frm_ScreenSaver");
@@ -316,13 +316,6 @@ public class CncMonTests : IClassFixture<CncMonTests.Mon>
         Cnc.PLC.CBit[88] = 0;
         Assert.False(saver.Visible);
         Assert.Equal(0, Cnc.PLC.SBit[88]);
-
-        Cnc.Param[3212] = 1;
-        Do("CustomSIPOnOff");
-        Assert.Contains(Application.OpenForms.Cast<Form>(), f => f.GetType().Name == "SipForm" && f.Visible);
-        Do("CustomSIPOnOff");
-        Cnc.Param[3212] = 0;
-        Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => f.GetType().Name == "SipForm" && f.Visible);
 
         File.Copy(Path.Combine(Repo, "bin", "OCAPIServer_WinCE.exe"), "/DiskC/Shared/DOTNET/OCAPIServer_WinCE.exe", true);
         List<string> before = Procs("OCAPIServer_WinCE.exe NO_UI");
@@ -441,5 +434,35 @@ public class CncMonTests : IClassFixture<CncMonTests.Mon>
         Assert.True(ScreenManager.ActiveScreen is Scr_CustomXml);
         Do("DoExitPopup");
         Assert.Equal("Scr_PosCoord", Shown);
+    }
+
+    // CncMon started with touch on (P3212 = 1): the start sets up the touch drivers of the factory registry, and
+    // the touch keys (Machine > Next: Touch, Keyboard) work from there.
+    public class TouchOn : IClassFixture<TouchOn.Mon>
+    {
+        public class Mon : CncMonTests.Mon
+        {
+            protected override void BeforeStart() { Cnc.Param[3212] = 1; }
+            public override void Dispose() { base.Dispose(); Cnc.Param[3212] = 0; }
+        }
+
+        readonly FrmBackgnd f;
+        public TouchOn(Mon m) { f = m.F; }
+        void Do(string action) { typeof(FrmBackgnd).GetMethod("Fbr_FunctionKey_DoAction", Any).Invoke(f, new object[] { f, new ActionEventArgs(action) }); Pump(() => false, 4); }
+        static Form Sip { get { return Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.GetType().Name == "SipForm" && x.Visible); } }
+
+        [Fact]
+        public void M12_TouchAdjustStartsTheCalibrationAndTheKeyboardKeysShowAndHideIt()
+        {
+            string log = SplashTests.DeviceLog;
+            Do("DoTouchAdjust");
+            Func<string> added = () => SplashTests.DeviceLog.Substring(log.Length).ToLower();
+            Pump(() => added().Contains("calib"));
+            Assert.Contains("calib", added());
+            Do("CUSTOMSIP_LargeKB");
+            Assert.NotNull(Sip);
+            Do("CustomSIPOnOff");
+            Assert.Null(Sip);
+        }
     }
 }

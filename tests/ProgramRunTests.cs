@@ -414,14 +414,10 @@ public class ProgramRunTests : IClassFixture<ProgramRunTests.Fresh>, IDisposable
                 try { Mon = new SerialServoTests.Mon(); } catch { Platform("X86"); throw; }
             }
             public void Dispose() { Mon.Dispose(); Platform("X86"); }
-            // An ARM image names its network adapter EMAC1 (NetworkSetting): the factory adapter's values under that name.
+            // On ARM the network settings read the adapter EMAC1 (NetworkSetting), which the factory registry holds.
             static void Platform(string p)
             {
-                Microsoft.Win32.RegistryKey hklm = Microsoft.Win32.Registry.LocalMachine, pci = hklm.OpenSubKey(@"Comm\PCI\E100CE1\Parms\TCPIP");
-                hklm.OpenSubKey("Hardware", true).SetValue("Platform", p);
-                if (p == "X86") hklm.DeleteSubKeyTree(@"Comm\EMAC1", false);
-                else using (Microsoft.Win32.RegistryKey emac = hklm.CreateSubKey(@"Comm\EMAC1\Parms\TCPIP"))
-                        foreach (string v in pci.GetValueNames()) emac.SetValue(v, pci.GetValue(v), pci.GetValueKind(v));
+                Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Hardware", true).SetValue("Platform", p);
                 Activator.CreateInstance(typeof(Calleno.MMICommon.Platform), true);
             }
         }

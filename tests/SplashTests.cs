@@ -28,7 +28,8 @@ public class SplashTests
         }
     }
 
-    static string DeviceLog
+    // The device log of the native and program stand-ins.
+    public static string DeviceLog
     {
         get { string l = (Environment.GetEnvironmentVariable("CE_DEVICE_DIR") ?? "/tmp/cedevice") + "/device.log"; return File.Exists(l) ? File.ReadAllText(l) : ""; }
     }
@@ -66,10 +67,21 @@ public class SplashTests
     }
 
     [Fact]
-    public void B2_DiskAScanShowsItsSummary()
+    public void B2_FirstBootOfANewDeviceSetsTheDependencyAndLaterBootsScanDiskA()
     {
-        using (RegistryKey k = Registry.LocalMachine.CreateSubKey("init"))
-            k.SetValue("Depend57", new byte[] { 20, 0, 30, 0, 53, 0 }, RegistryValueKind.Binary);
+        // HKLM\init as the factory registry holds it, before SB's first boot.
+        using (RegistryKey k = Registry.LocalMachine.OpenSubKey("init", true))
+        {
+            k.DeleteValue("Depend53", false);
+            k.DeleteValue("Depend57", false);
+        }
+        using (Splash s = new Splash())
+        {
+            s.Show();
+            Assert.DoesNotContain("Summary of scan:", s.Log);
+        }
+        using (RegistryKey k = Registry.LocalMachine.OpenSubKey("init"))
+            Assert.Equal(new byte[] { 20, 0, 30, 0, 53, 0 }, (byte[])k.GetValue("Depend57"));
         using (Splash s = new Splash())
         {
             s.Show();
