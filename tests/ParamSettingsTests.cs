@@ -224,6 +224,7 @@ public class ParamSettingsTests : IClassFixture<CncMonTests.Mon>
     public void J42_KernelServerSettingsAreSavedAndTheServerStarts()
     {
         const string file = "/DiskC/Shared/DOTNET/DipoleSettings.xml";
+        Assert.True(CustomApi.Fbr_FunctionKey.Button["KernelServSet"].Visible);   // Param > Next: "Server", where the server is
         Do("DoConnectKernelServer");
         Assert.Equal("KernelParamSet", Page.PageName);
         Enter("Inp_TimeOut", "4000");

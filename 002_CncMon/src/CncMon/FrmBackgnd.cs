@@ -980,7 +980,7 @@ namespace CncMon
             Fbr_FunctionKey.Button["SerialTunning"].Enabled = false;
 
             Fbr_FunctionKey.Button["MPGShift"].Visible = Machine.MPGShiftUsable;
-            Fbr_FunctionKey.Button["KernelServSet"].Visible = File.Exists("OCAPIServer_WinCE.exe");
+            Fbr_FunctionKey.Button["KernelServSet"].Visible = File.Exists("\\DiskC\\Shared\\DOTNET\\OCAPIServer_WinCE.exe");
             Fbr_FunctionKey.Button["UpdateBootPic"].Visible = false;
         }
 
