@@ -18,8 +18,8 @@ using Xunit;
 // driven by the action strings its soft keys send.
 public class CncMonTests : IClassFixture<CncMonTests.Mon>
 {
-    // The window of every CncMon test class: built as Main builds it, for the given control type (Pr3), after
-    // BeforeStart has laid out what the class needs; the control type is put back when it goes.
+    // The window of every CncMon test class: built as Main builds it, from / as the README starts it, for the given
+    // control type (Pr3), after BeforeStart has laid out what the class needs; the control type is put back when it goes.
     public class Mon : IDisposable
     {
         public readonly FrmBackgnd F;
@@ -27,6 +27,7 @@ public class CncMonTests : IClassFixture<CncMonTests.Mon>
         public readonly List<string> Boxes = new List<string>(), Helps = new List<string>();
         readonly System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 100 };
         readonly int type = Cnc.Param[3];
+        readonly string cwd = Environment.CurrentDirectory;
 
         public Mon() : this(0, 20) { }
         protected Mon(int controlType, int settle)
@@ -41,6 +42,7 @@ public class CncMonTests : IClassFixture<CncMonTests.Mon>
                 }
             };
             closer.Start();
+            Environment.CurrentDirectory = "/";
             Cnc.Param[3] = controlType;
             BeforeStart();
             CncSetting.StartUp = false;
@@ -59,6 +61,7 @@ public class CncMonTests : IClassFixture<CncMonTests.Mon>
             closer.Stop();
             F.Dispose();
             Cnc.Param[3] = type;
+            Environment.CurrentDirectory = cwd;
         }
     }
 
@@ -337,7 +340,7 @@ public class CncMonTests : IClassFixture<CncMonTests.Mon>
     }
 
     [Fact]
-    public void M12_ScreenSaverSipAndKernelServerStart()
+    public void M12_ScreenSaverAndKernelServerStart()
     {
         Do("DoScreenSaver");
         Form saver = Get<Form>("Frm_ScreenSaver");
@@ -348,13 +351,6 @@ public class CncMonTests : IClassFixture<CncMonTests.Mon>
         Cnc.PLC.CBit[88] = 0;
         Assert.False(saver.Visible);
         Assert.Equal(0, Cnc.PLC.SBit[88]);
-
-        Cnc.Param[3212] = 1;
-        Do("CustomSIPOnOff");
-        Assert.Contains(Application.OpenForms.Cast<Form>(), f => f.GetType().Name == "SipForm" && f.Visible);
-        Do("CustomSIPOnOff");
-        Cnc.Param[3212] = 0;
-        Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => f.GetType().Name == "SipForm" && f.Visible);
 
         File.Copy(Path.Combine(Repo, "bin", "OCAPIServer_WinCE.exe"), "/DiskC/Shared/DOTNET/OCAPIServer_WinCE.exe", true);
         List<string> before = Procs("OCAPIServer_WinCE.exe NO_UI");
@@ -473,5 +469,58 @@ public class CncMonTests : IClassFixture<CncMonTests.Mon>
         Assert.True(ScreenManager.ActiveScreen is Scr_CustomXml);
         Do("DoExitPopup");
         Assert.Equal("Scr_PosCoord", Shown);
+    }
+
+    // CncMon started with touch on (P3212 = 1): the start sets up the touch drivers of the factory registry, and
+    // the touch keys (Machine > Next: Touch, Keyboard) work from there.
+    public class TouchOn : IClassFixture<TouchOn.Mon>
+    {
+        public class Mon : CncMonTests.Mon
+        {
+            protected override void BeforeStart() { Cnc.Param[3212] = 1; }
+            public override void Dispose() { base.Dispose(); Cnc.Param[3212] = 0; }
+        }
+
+        readonly FrmBackgnd f;
+        public TouchOn(Mon m) { f = m.F; }
+        void Do(string action) { typeof(FrmBackgnd).GetMethod("Fbr_FunctionKey_DoAction", Any).Invoke(f, new object[] { f, new ActionEventArgs(action) }); Pump(() => false, 4); }
+        static Form Sip { get { return Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.GetType().Name == "SipForm" && x.Visible); } }
+
+        [Fact]
+        public void M12_TouchAdjustStartsTheCalibrationAndTheKeyboardKeysShowAndHideIt()
+        {
+            string log = SplashTests.DeviceLog;
+            Do("DoTouchAdjust");
+            Func<string> added = () => SplashTests.DeviceLog.Substring(log.Length).ToLower();
+            Pump(() => added().Contains("calib"));
+            Assert.Contains("calib", added());
+            Do("CUSTOMSIP_LargeKB");
+            Assert.NotNull(Sip);
+            Do("CustomSIPOnOff");
+            Assert.Null(Sip);
+        }
+
+        [Fact]
+        public void J45_TouchKeyboardTypesIntoTheFocusedInputLine()
+        {
+            OCBrowser bg = (OCBrowser)typeof(FrmBackgnd).GetField("OCB_Backgnd", Any).GetValue(f);
+            bg.ComponentProperty["Inl_Inputbox.Value"] = "";
+            bg.SetFocusTo("Inl_Inputbox");
+            Do("CustomSIPOnOff");
+            try
+            {
+                // Touched as on the panel: the pointer goes to the key and presses it.
+                foreach (string k in new[] { "5", "6" })
+                {
+                    Control key = Sip.Controls.Cast<Control>().Single(c => c.Text == k);
+                    System.Drawing.Point p = key.PointToScreen(new System.Drawing.Point(key.Width / 2, key.Height / 2));
+                    WinApi.SetCursorPos(p.X, p.Y);
+                    WinApi.mouse_event(WinApi.MEF_LEFTDOWN | WinApi.MEF_LEFTUP, 0, 0, 0, IntPtr.Zero);
+                    Pump(() => false, 10);
+                }
+                Assert.Equal("56", bg.ComponentProperty["Inl_Inputbox.Value"]);
+            }
+            finally { Do("CustomSIPOnOff"); }
+        }
     }
 }

@@ -28,6 +28,12 @@ public class SplashTests
         }
     }
 
+    // The device log of the native and program stand-ins.
+    public static string DeviceLog
+    {
+        get { string l = (Environment.GetEnvironmentVariable("CE_DEVICE_DIR") ?? "/tmp/cedevice") + "/device.log"; return File.Exists(l) ? File.ReadAllText(l) : ""; }
+    }
+
     // A program that notes its arguments in <path>.args.
     static void Recorder(string path)
     {
@@ -61,10 +67,21 @@ public class SplashTests
     }
 
     [Fact]
-    public void B2_DiskAScanShowsItsSummary()
+    public void B2_FirstBootOfANewDeviceSetsTheDependencyAndLaterBootsScanDiskA()
     {
-        using (RegistryKey k = Registry.LocalMachine.CreateSubKey("init"))
-            k.SetValue("Depend57", new byte[] { 20, 0, 30, 0, 53, 0 }, RegistryValueKind.Binary);
+        // HKLM\init as the factory registry holds it, before SB's first boot.
+        using (RegistryKey k = Registry.LocalMachine.OpenSubKey("init", true))
+        {
+            k.DeleteValue("Depend53", false);
+            k.DeleteValue("Depend57", false);
+        }
+        using (Splash s = new Splash())
+        {
+            s.Show();
+            Assert.DoesNotContain("Summary of scan:", s.Log);
+        }
+        using (RegistryKey k = Registry.LocalMachine.OpenSubKey("init"))
+            Assert.Equal(new byte[] { 20, 0, 30, 0, 53, 0 }, (byte[])k.GetValue("Depend57"));
         using (Splash s = new Splash())
         {
             s.Show();
@@ -74,10 +91,13 @@ public class SplashTests
     }
 
     [Fact]
-    public void B3_SettingFileOnTheUsbDiskStartsSAWithIt()
+    public void B3_SettingFileOnTheUsbDiskStartsSAWhichAppliesIt()
     {
-        Recorder("/DiskC/Shared/Dotnet/SA.exe");
-        File.WriteAllText("/USBDisk/Setting0.ini", "");
+        // SA.exe where the device keeps it (drives.sh); started from / as the README starts SB. Its settings file sets
+        // the device's date, which the clock stand-in notes.
+        string today = DateTime.Now.ToString("yyyy/MM/dd", System.Globalization.CultureInfo.InvariantCulture), log = DeviceLog, cwd = Environment.CurrentDirectory;
+        File.WriteAllText("/USBDisk/Setting0.ini", "Date=" + today + "\n");
+        Environment.CurrentDirectory = "/";
         try
         {
             using (Splash s = new Splash())
@@ -85,25 +105,32 @@ public class SplashTests
                 s.Show();
                 Assert.Contains("SA starts.", s.Log);
             }
-            Assert.Equal(@"\USBDISK\Setting0.ini", File.ReadAllText("/DiskC/Shared/Dotnet/SA.exe.args"));
+            Assert.Contains("SetLocalTime " + today.Replace('/', '-'), DeviceLog.Substring(log.Length));
         }
         finally
         {
+            Environment.CurrentDirectory = cwd;
             File.Delete("/USBDisk/Setting0.ini");
-            File.Delete("/DiskC/Shared/Dotnet/SA.exe");
         }
     }
 
     [Fact]
-    public void B4_CtrlAltCStartsCncmonce()
+    public void B4_CtrlAltKeysStartExplorerCmdAndCncmonce()
     {
         Recorder("/DiskC/Shared/Dotnet/Cncmonce.exe");
+        string log = DeviceLog;
         try
         {
             using (Splash s = new Splash())
+            {
+                s.Press(Keys.Control | Keys.Alt | Keys.E);
+                s.Press(Keys.Control | Keys.Alt | Keys.K);
                 s.Press(Keys.Control | Keys.Alt | Keys.C);
-            Pump(() => File.Exists("/DiskC/Shared/Dotnet/Cncmonce.exe.args"));
+            }
+            Pump(() => File.Exists("/DiskC/Shared/Dotnet/Cncmonce.exe.args") && DeviceLog.Contains("cmd.exe started"));
             Assert.True(File.Exists("/DiskC/Shared/Dotnet/Cncmonce.exe.args"));
+            Assert.Contains("explorer.exe started", DeviceLog.Substring(log.Length));
+            Assert.Contains("cmd.exe started", DeviceLog.Substring(log.Length));
         }
         finally
         {
