@@ -155,13 +155,13 @@ public class PositionToolTests : IClassFixture<PositionToolTests.Mon>
         Enter("Inp_OUTINMode", "1");
         Assert.Equal(1, Cnc.RegistryVar[4023]);
         Assert.Equal("ThreePtsCenter", Bar.ActiveFenu);
-        MoveTo("X0. Y10.", 0);
+        MoveTo("X10. Y20.", 10000);
         Do("DoTeach3PtsP1");
-        MoveTo("X10. Y0.", 10000);
+        MoveTo("X20. Y10.", 20000);
         Do("DoTeach3PtsP2");
-        MoveTo("X0. Y-10.", 0);
+        MoveTo("X10. Y0.", 10000);
         Do("DoTeach3PtsP3;Do3PtsCenterResult");
-        Assert.Equal(new[] { 0, 0, 10000 }, new[] { Cnc.PLC.RRegister[1026], Cnc.PLC.RRegister[1029], Cnc.PLC.RRegister[5916] });
+        Assert.Equal(new[] { 10000, 10000, 10000 }, new[] { Cnc.PLC.RRegister[1026], Cnc.PLC.RRegister[1029], Cnc.PLC.RRegister[5916] });
         Cnc.RegistryVar[4023] = 0;
     }
 

@@ -369,7 +369,7 @@ namespace Calleno.MMICommon
             {
                 // Circumcentre from the perpendicular bisectors; e.g. (0,10), (10,0), (0,-10) give
                 // centre (0,0) and radius 10.
-                X0 = Convert.ToInt32(((Y2 - Y3) * (Math.Pow(X3, 2) - Math.Pow(X1, 2) + (Math.Pow(Y3, 2) - Math.Pow(Y1, 2))) -
+                X0 = Convert.ToInt32(((Y2 - Y1) * (Math.Pow(X3, 2) - Math.Pow(X1, 2) + (Math.Pow(Y3, 2) - Math.Pow(Y1, 2))) -
                 (Y3 - Y1) * (Math.Pow(X2, 2) - Math.Pow(X1, 2) + (Math.Pow(Y2, 2) - Math.Pow(Y1, 2))))
                 / (2 * unit));
                 Y0 = Convert.ToInt32(((X1 - X2) * (Math.Pow(X3, 2) - Math.Pow(X1, 2) + (Math.Pow(Y3, 2) - Math.Pow(Y1, 2))) -
