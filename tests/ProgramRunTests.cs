@@ -169,13 +169,19 @@ public class ProgramRunTests : IClassFixture<ProgramRunTests.Fresh>, IDisposable
     public void J14_CannedCycleFromItsPageIsInserted()
     {
         OCText t = Edit("O1401", "G90\r\nM30");
-        Do("DoInsertCycle");
-        FenuList menu = F<FenuList>(F<Scr_CycleMenu>(Screen<ScrTxtEditor>(), "Scr_Menu"), "m_CycleMenu");
+        Key(8); Key(2);
+        Scr_CycleMenu box = F<Scr_CycleMenu>(Screen<ScrTxtEditor>(), "Scr_Menu");
+        // The menu is drawn in the editor, where the editor puts it.
+        Assert.Equal(box.Parent.PointToScreen(box.Location), box.PointToScreen(System.Drawing.Point.Empty));
+        FenuList menu = F<FenuList>(box, "m_CycleMenu");
         menu.m_FenuView_DoItemSelect(null, new OBListView.SelectEventArgs(0));
         menu.m_FenuView_DoItemSelect(null, new OBListView.SelectEventArgs(0));
         OCBrowser page = F<OCBrowser>(F<Scr_CycleInput>(Screen<ScrTxtEditor>(), "Scr_CycleInput"), "OCB_CycleInput");
-        page.ComponentProperty["Inp_Abs_X.Value"] = "10"; page.ComponentProperty["Inp_Abs_Z.Value"] = "-5"; page.ComponentProperty["Inp_F.Value"] = "100";
-        Do("ScrCanCycleDoInputOk");
+        // X is typed into the input line and taken by the page's first field, which has the focus.
+        F<OCBrowser>(mon.F, "OCB_Backgnd").ComponentProperty["Inl_Inputbox.Value"] = "10";
+        page.ProcessKeyInFinish();
+        page.ComponentProperty["Inp_Abs_Z.Value"] = "-5"; page.ComponentProperty["Inp_F.Value"] = "100";
+        Key(1);
         Assert.Contains("G81  X10 Z-5 F100;", t.Text);
     }
 

@@ -129,6 +129,27 @@ namespace Calleno.OpenCNC.Forms
             if (c != null) c.Ctl.Focus();
         }
 
+        /// <summary>Mono leaves the window of a control made before its parent had one under its hidden foster
+        /// window, where it never shows (on the controller the parent takes it in), e.g. the editor's cycle menu,
+        /// whose window the editor's OnResize makes before the menu is added. The page's window is made in its
+        /// screen's: the page puts the screen's hidden children that already have a window back into the screen.</summary>
+        protected override void OnHandleCreated(EventArgs e)
+        {
+            base.OnHandleCreated(e);
+            Control p = Parent;
+            if (p == null || !p.IsHandleCreated) return;
+            var all = new Control[p.Controls.Count];
+            p.Controls.CopyTo(all, 0);
+            foreach (Control c in all)
+                if (c != this && !c.Visible && c.IsHandleCreated)
+                {
+                    int i = p.Controls.GetChildIndex(c);
+                    p.Controls.Remove(c);
+                    p.Controls.Add(c);
+                    p.Controls.SetChildIndex(c, i);
+                }
+        }
+
         public string PageName { get { return m_PageName; } }
         public int PageWidth { get { return m_PageW; } }
         public int PageHeight { get { return m_PageH; } }
@@ -172,6 +193,7 @@ namespace Calleno.OpenCNC.Forms
             try { doc.LoadXml(xml); } catch (XmlException ex) { Error("", ex.Message); return; }
             XmlElement root = m_Root = doc.DocumentElement;
             m_Loading = true;
+            bool focused = ContainsFocus;
             SuspendLayout();
             foreach (var c in m_Order) { if (c == s_InputLine) s_InputLine = null; c.Ctl.Dispose(); }
             m_Comps.Clear(); m_Order.Clear(); m_Grids.Clear(); m_Focus = m_Fake = null;
@@ -196,6 +218,9 @@ namespace Calleno.OpenCNC.Forms
             }
             ResumeLayout();
             m_Loading = false;
+            // A browser that holds the focus passes it on to the new page's first component, as when it gets it.
+            BrowserComponent first = m_Order.Find(x => x.Focusable);
+            if (focused && first != null) first.Ctl.Focus();
             Secure(root, "MachineType", Cnc.OptionProtect.Machine, OnPageSecurityErr_MachineType);
             Secure(root, "ModelInfo", Cnc.OptionProtect.Model, OnPageSecurityErr_ModelInfo);
             Secure(root, "SerialNo", Cnc.OptionProtect.SerialNo, OnPageSecurityErr_SerialNo);
