@@ -280,6 +280,10 @@ public class ProgramRunTests : IClassFixture<ProgramRunTests.Fresh>, IDisposable
         Assert.Equal(3, F<OCText>(run, "OCT_MonProg").LineNo);
         Do("DoParameterSet");
         Assert.True(F<Scr_MonSubData>(run, "Scr_MonSubData").Visible);
+        // Its data page shows the feed and the modal codes of the blocks run.
+        OB_Extension data = F<OB_Extension>(F<Scr_MonSubData>(run, "Scr_MonSubData"), "OCB_MonData");
+        Pump(() => data.ComponentProperty["Val_Interpolation.Caption"] == "G1", 20);
+        Assert.Equal(new[] { "6000", "G1", "G90" }, new[] { "Inp_FeedrateValue.Value", "Val_Interpolation.Caption", "Val_AbsRelMode.Caption" }.Select(p => data.ComponentProperty[p]));
         Do("InvertShowToolWear;ShowMenuToolWearWithoutFenu");
         Assert.IsType<Scr_ToolMill>(ScreenManager.ActiveScreen);
         Do("InvertShowToolWear;ShowMenuToolWearWithoutFenu");

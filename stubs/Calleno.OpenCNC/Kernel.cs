@@ -11,7 +11,8 @@
 // 11 N number, 13 unit, 25 frame, 26 coordinate mode, 27 length comp, 101+ machine, 141+ relative, 181+ program
 // position (0.001 mm), 261+ decimals, 341+ axis load %. R701+ axis feed, R711+ command increment, R741+ and
 // R31/R32 position, R13 mode (3 MDI: CMD START runs NcFiles\MDIBlock), R1000 parts made in Auto, R1002 parts
-// required (S34 when reached), S16+ axis homed, S31 alarm; SystemVar 1/1622 line. State 30: run clock (us, 20000 a tick).
+// required (S34 when reached), S16+ axis homed, S31 alarm; SystemVar 1/1622 line, 1/1822 feed F, 1/1833..1847 the
+// modal G-codes of the blocks run (NcInterp.Modal). State 30: run clock (us, 20000 a tick).
 // Spindle 1 (on the axis i whose Pr121+i is 1: State 101+i its position in 0.001 deg, counted on; SystemVar 1823
 // its speed): M3/M4 S turn it, ramped at Pr1621 ms per 1000 rpm (100); M5 stops it (the program waits for the
 // speed); M19 S<angle> stops it on that angle (C61 on while commanded, S61 when in position; the program waits);
@@ -396,6 +397,8 @@ namespace Calleno.OpenCNC
                             Put('T', 10, prog[pc].Item1); Put('Y', 101622, prog[pc++].Item1);
                             foreach (var w in ip.Writes) if (w.Item1 == 'R') Set('R', w.Item2, w.Item3); else Put(w.Item1, w.Item2, w.Item3);
                             Put('T', 11, ip.SeqNo);
+                            for (int k = 0; k < ip.Modal.Length; k++) Put('Y', 101833 + k, ip.Modal[k]);
+                            Put('Y', 101822, ip.Feed);
                             SpindleBlock();
                             if (ip.Error != null) { Raise((int)EAlarmClassID.COM, 3, ip.Error + " L" + pc); return; }
                             continue;

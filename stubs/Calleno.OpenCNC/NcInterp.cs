@@ -22,6 +22,14 @@ namespace Calleno.OpenCNC
         public int SpindleM, TapAxis = 2;
         public bool Abs = true, End;
         public string Error;
+        // The modal groups as the run page shows them (SystemVar 1833..1847): motion, plane, abs/inc, stroke check,
+        // feed per minute/revolution, inch/metric (G70/G71), radius comp, length comp, scaling, constant surface speed,
+        // cutting mode, rotation, spindle speed check, polar coordinates, polar interpolation. A code is G, or
+        // G * 1000 + the digit after the point (G43.4 = 43004); Modal holds each group's code, from these defaults.
+        static readonly int[][] Groups = { new[] { 0, 1, 2, 3 }, new[] { 17, 18, 19 }, new[] { 90, 91 }, new[] { 22, 23 },
+            new[] { 94, 95 }, new[] { 70, 71 }, new[] { 40, 41, 42 }, new[] { 43, 44, 49, 43004 }, new[] { 50, 51 }, new[] { 96, 97 },
+            new[] { 61, 62, 63, 64 }, new[] { 68, 69, 68002 }, new[] { 25, 26 }, new[] { 15, 16 }, new[] { 12001, 13001 } };
+        public readonly int[] Modal = { 0, 17, 90, 23, 94, 71, 40, 49, 50, 97, 64, 69, 25, 15, 13001 };
 
         // One line of blocks (separated by ';'): the points the tool passes (the last is the end point).
         public List<double[]> Block(string line)
@@ -53,7 +61,8 @@ namespace Calleno.OpenCNC
                 if (!ok) continue;
                 if (c == 'G')
                 {
-                    int g = (int)v, code = g * 1000 + (int)Math.Round((v - g) * 10);
+                    int g = (int)v, code = g * 1000 + (int)Math.Round((v - g) * 10), gc = code % 1000 == 0 ? g : code;
+                    for (int k = 0; k < Groups.Length; k++) if (Array.IndexOf(Groups[k], gc) >= 0) Modal[k] = gc;
                     if (g <= 3 && code % 1000 == 0) m = g; else if (g == 90) Abs = true; else if (g == 91) Abs = false;
                     else if (g >= 17 && g <= 19) Plane = g; else if (g == 53) mach = true; else if (g == 10) w['g'] = 10;
                     else if (code == 68002 || g == 69) { Writes.Add(Tuple.Create('T', 26, g == 69 ? 69 : code)); still = g != 69; }
