@@ -227,17 +227,24 @@ public class ProgramRunTests : IClassFixture<ProgramRunTests.Fresh>, IDisposable
         Assert.Equal("G0 Z1", File.ReadAllText(NC + "O1601"));
     }
 
+    // Run > Main prog: a pick, like the list's Exit, brings back the run page with the Run keys.
     [Fact]
-    public void J17_PickedFileBecomesTheMainProgram()
+    public void J17_PickedFileBecomesTheMainProgramAndTheRunPageComesBack()
     {
         Nc("O1701", "G0 X1\r\nM30");
-        Do("ShowMenuRun");
-        Do("DoSelectMainProg");
+        CustomApi.Fbr_FunctionKey.LinkTo("main");
+        Key(3); Key(1);
+        Assert.IsType<Scr_FileSel>(ScreenManager.ActiveScreen);
         OBFileList l = F<OBFileList>(Screen<Scr_FileSel>(), "OB_FileList");
         l.SetFocus("O1701");
         l.m_FileListView_ItemActivate(null, null);
         Assert.Equal("O1701", Cnc.State.CurrentMainProgram);
-        Do("ExitSelectMainProg");
+        Assert.IsType<Scr_Monitor>(ScreenManager.ActiveScreen);
+        Assert.Equal("Run_Mill", CustomApi.Fbr_FunctionKey.ActiveFenu);
+        Key(1); Key(2);
+        Assert.IsType<Scr_Monitor>(ScreenManager.ActiveScreen);
+        Assert.False(Screen<Scr_FileSel>().Visible);
+        Assert.Equal("Run_Mill", CustomApi.Fbr_FunctionKey.ActiveFenu);
     }
 
     [Fact]

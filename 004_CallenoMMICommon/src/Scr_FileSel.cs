@@ -206,6 +206,7 @@ namespace Calleno.MMICommon
                 return;
             }
             RaiseChangeFenu(this, new HintEventArgs(".."));
+            DoExitSelectMainProgram(this, e);
             return;
         }
 
