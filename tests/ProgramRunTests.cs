@@ -301,17 +301,22 @@ public class ProgramRunTests : IClassFixture<ProgramRunTests.Fresh>, IDisposable
         Assert.Equal(1, F<OCText>(simu, "OCT_SimuProg").LineNo);
     }
 
+    // Program > Next > Simul. > Setting, then OK: stored, and back on the simulation with its keys.
     [Fact]
-    public void J25_SimulationSettingsGoToTheRegistry()
+    public void J25_SimulationSettingsGoToTheRegistryAndOkReturnsToTheSimulation()
     {
-        Do("ShowMenuSimulation");
-        Do("DoSimuSetting");
+        Edit("O2501", "G0 X1\r\nM30");
+        Key(8); Key(4); Key(6);
         OCBrowser b = F<OCBrowser>(Screen<Scr_SimuParam>(), "OCB_SimuParam");
+        Assert.Same(Screen<Scr_SimuParam>(), ScreenManager.ActiveScreen);
         b.ComponentProperty["Inp_XMax.Value"] = "150";
         b.ComponentProperty["Inp_Start.Value"] = "N10";
-        Do("DoOK");
+        Key(1);
         Assert.Equal(150, Cnc.RegistryVar[4036]);
         Assert.Equal("N10", Cnc.RegistryVar.GetString(4004));
+        Assert.IsType<Scr_Simu>(ScreenManager.ActiveScreen);
+        Assert.False(Screen<Scr_SimuParam>().Visible);
+        Assert.Equal("Simulation", CustomApi.Fbr_FunctionKey.ActiveFenu);
     }
 
     [Fact]
