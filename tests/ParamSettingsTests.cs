@@ -244,15 +244,20 @@ public class ParamSettingsTests : IClassFixture<CncMonTests.Mon>
         }).Select(int.Parse).ToArray();
     }
 
-    string LogInAs(string user, string pwd)
+    static OCFenuBar Bar { get { return CustomApi.Fbr_FunctionKey; } }
+    // Presses soft key n (F1..F8) of the bar.
+    static void Key(int n) { Bar.SendKeyDown(Keys.F1 + n - 1); Pump(() => false, 4); }
+
+    // Diagnos. > Log in, the name and a password typed (pwd, unless typed is given), OK.
+    string LogInAs(string user, string pwd, string typed = null)
     {
         string msg = "";
         AuthoManager.AddUser(user);
         AuthoManager.SetUserPassword(user, pwd, ref msg);
-        Do("ShowLogIn");
+        Key(6); Key(7);
         Enter("Inp_UserName", user);
-        Enter("Inp_UserPassword", pwd);
-        Do("DoLogIn");
+        Enter("Inp_UserPassword", typed ?? pwd);
+        Key(1);
         return AuthoManager.CurrentUser;
     }
 
@@ -264,7 +269,15 @@ public class ParamSettingsTests : IClassFixture<CncMonTests.Mon>
         AuthoManager.SetItemValue("PT43", "DoSystemSet", 0, ref msg);
         try
         {
-            Assert.Equal("PT43", LogInAs("PT43", "43"));
+            // A wrong password leaves the popup and its OK/Exit keys for another try; the right one closes it.
+            Assert.Equal("DEFAULT", LogInAs("PT43", "43", "44"));
+            Assert.Equal("ScrPopupAutho", Shown);
+            Assert.Equal("LogIn", Bar.ActiveFenu);
+            Enter("Inp_UserPassword", "43");
+            Key(1);
+            Assert.Equal("PT43", AuthoManager.CurrentUser);
+            Assert.Equal("Diagnostic", Bar.ActiveFenu);
+            Assert.Equal("ScrDiagnostic", Shown);
             Assert.Contains("PT43", CustomApi.OCB_Backgnd.ComponentProperty["Lab_CurrentUser.Caption"]);
             Assert.True(CustomApi.Fbr_FunctionKey.Button["LogOut"].Enabled);
             Do("DoSystemSet");
@@ -272,31 +285,31 @@ public class ParamSettingsTests : IClassFixture<CncMonTests.Mon>
         }
         finally { Do("DoLogOut"); }
         Assert.Equal("DEFAULT", AuthoManager.CurrentUser);
+        Key(8); Key(2);   // Next > Forget: only its message, the keys stay
+        Assert.Equal("DiagnosticNext", Bar.ActiveFenu);
         Do("DoSystemSet");
         Assert.Equal("Scr_SystemSet", Shown);
     }
 
+    // Next > Change pw: a mismatched new password is refused and the popup stays; a matched one closes it.
     [Fact]
-    public void Rules_WrongPasswordAndMismatchedNewPasswordAreRefused()
+    public void Rules_MismatchedNewPasswordIsRefusedAndAMatchedOneIsTaken()
     {
-        Assert.Equal("PT43b", LogInAs("PT43b", "X1"));
-        Do("DoLogOut");
-        Do("ShowLogIn");
-        Enter("Inp_UserName", "PT43b");
-        Enter("Inp_UserPassword", "X2");
-        Do("DoLogIn");
-        Do("DoExitLogIn");
-        Assert.Equal("DEFAULT", AuthoManager.CurrentUser);
         try
         {
-            LogInAs("PT43b", "X1");
-            Do("ShowChangePassword");
+            Assert.Equal("PT43b", LogInAs("PT43b", "X1"));
+            Key(8); Key(4);
             Enter("Inp_NowPassword", "X1");
             Enter("Inp_NewPassword", "Y1");
             Enter("Inp_ConfirmPassword", "Y2");
-            Do("DoChangePassword");
-            Do("DoExitChangePassword");
+            Key(1);
             Assert.Equal("X1", AuthoManager.GetUserPassword("PT43b"));
+            Assert.Equal("ChangePassword", Bar.ActiveFenu);
+            Enter("Inp_ConfirmPassword", "Y1");
+            Key(1);
+            Assert.Equal("Y1", AuthoManager.GetUserPassword("PT43b"));
+            Assert.Equal("DiagnosticNext", Bar.ActiveFenu);
+            Assert.Equal("ScrDiagnostic", Shown);
         }
         finally { Do("DoLogOut"); }
     }

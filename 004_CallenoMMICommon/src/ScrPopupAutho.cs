@@ -210,6 +210,7 @@ namespace Calleno.MMICommon
 			
 			//成功登入以後退回上一層
             CustomApi.Fbr_FunctionKey.LinkTo("..");
+            DoExitLogIn(sender, e);
 		}
 		
 		private void DoExitLogIn(object sender, EventArgs e)
@@ -282,6 +283,7 @@ namespace Calleno.MMICommon
 			
             ShowMessageBox.Show(Calleno.OpenCNC.ResMap.Lookup("Autho::ResetPasswordSuccess"), Calleno.OpenCNC.ResMap.Lookup("Autho::Success"));
             CustomApi.Fbr_FunctionKey.LinkTo("..");
+            DoExitResetPassword(sender, e);
 		}
 		
 		private void DoExitResetPassword(object sender, EventArgs e)
@@ -334,6 +336,7 @@ namespace Calleno.MMICommon
 
             ShowMessageBox.Show(Calleno.OpenCNC.ResMap.Lookup("Autho::ChangePasswordSuccess"), Calleno.OpenCNC.ResMap.Lookup("Autho::Success"));
             CustomApi.Fbr_FunctionKey.LinkTo("..");
+            DoExitChangePassword(sender, e);
 		}
 		
 		private void DoExitChangePassword(object sender, EventArgs e)

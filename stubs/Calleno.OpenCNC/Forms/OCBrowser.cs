@@ -363,7 +363,7 @@ namespace Calleno.OpenCNC.Forms
             string val = Convert.ToString(c.Val, CultureInfo.InvariantCulture);
             switch (c.Type)
             {
-                case "input": c.Ctl.Text = val.Length == 0 ? Res(c.Get("EmptyVal")) : val; break;
+                case "input": c.Ctl.Text = val; break;
                 case "inputline": break;
                 case "list":
                     var cb = (ComboBox)c.Ctl; bool l = m_Loading; m_Loading = true;
