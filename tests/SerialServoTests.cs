@@ -73,11 +73,17 @@ public class SerialServoTests : IClassFixture<SerialServoTests.Mon>
     }
     OCFenuBar Bar { get { return (OCFenuBar)typeof(FrmBackgnd).GetField("Fbr_FunctionKey", Any).GetValue(mon.F); } }
     string Fenu { get { return Bar.ActiveFenu; } }
+    // Presses soft key n (F1..F8) of the bar.
+    void Key(int n) { Bar.SendKeyDown(Keys.F1 + n - 1); Pump(() => false, 4); }
+    // Param. > Next > Next > Servo > Auto tune, the axis picked (the first one is shown first), Next.
     void Wizard(int axis)
     {
-        Do("DoShowSerialTuningSetting;DoShowAutoTuning");
-        Page.ComponentValue["Param1"] = axis;
-        Do("DoNextStep");
+        Key(7); Key(8); Key(8);
+        Pump(() => Bar.Button["ParameterNext2.SerialTunning"].Enabled);
+        Key(1); Key(3);
+        Assert.Equal("ST_AutoTuning_Home", Fenu);
+        if (axis > 0) Page.ComponentValue["Param1"] = axis;
+        Key(1);
     }
     static dynamic Field(object o, string name) { return o.GetType().GetField(name, Any).GetValue(o); }
     static int Drive(int port, int index, int sub = 0)
@@ -240,7 +246,7 @@ public class SerialServoTests : IClassFixture<SerialServoTests.Mon>
         Wizard(0);
         Assert.Equal("ST_AutoTuning_Calleno_Mode", Fenu);
         Page.ComponentValue["Param2"] = 1;
-        Do("DoNextStep");
+        Key(2);
         Assert.Equal(1, Drive(1, 0x2217));
         Assert.NotEqual(0, Drive(1, 0x4000));
         Machine.SerialServo.WriteData(1, 0x2201, 0, 150);
@@ -249,6 +255,9 @@ public class SerialServoTests : IClassFixture<SerialServoTests.Mon>
         Assert.StartsWith("150 ", Page.ComponentProperty["P2-01.Value"]);
         Assert.Equal(1, Drive(1, 0x4000, 48));
         Assert.Equal(150, Cnc.Param[181]);
+        Key(3);
+        Assert.Equal("SerialTunning", Fenu);
+        Assert.IsType<Scr_SerialTunning>(Shown);
     }
 
     [Fact]
