@@ -182,12 +182,14 @@ public class PositionToolTests : IClassFixture<PositionToolTests.Mon>
         Assert.Equal(-5000, Cnc.RegistryVar[4028]);
     }
 
+    // Offset > Next > Next > Tools > Tools; the lathe's Length key stays off on the mill.
     [Fact]
     public void J8_MillToolGeometryTakesAnyLengthWearOnlyWithinItsLimit()
     {
-        Do("ShowMenuToolSetMill");
+        foreach (Keys k in new[] { Keys.F4, Keys.F8, Keys.F7, Keys.F2, Keys.F1 }) { Bar.SendKeyDown(k); Pump(() => false, 4); }
         Assert.Equal("Scr_ToolMill", Shown);
         Assert.Equal("MenuToolSet_" + Cnc.OptionProtect.Machine, Bar.ActiveFenu);
+        Assert.False(Bar.Button["SetToolLength"].Enabled);
         Enter("TableMill.Inp_LengthGeometry[3]", "25.5");
         Enter("TableMill.Inp_LengthWear[3]", "0.25");
         Enter("TableMill.Inp_LengthWear[3]", "5");
@@ -227,7 +229,13 @@ public class PositionToolTests : IClassFixture<PositionToolTests.Mon>
     // The same shell on a lathe (control type Pr3 = 2): lathe screens instead of the mill ones.
     public class Lathe : IClassFixture<Lathe.LatheMon>
     {
-        public class LatheMon : Mon { public LatheMon() : base(2) { } }
+        // With Pr3229 (set tool length) on, as the lathe's Length key needs.
+        public class LatheMon : Mon
+        {
+            public LatheMon() : base(2) { }
+            protected override void BeforeStart() { base.BeforeStart(); Cnc.Param[3229] = 1; }
+            public override void Dispose() { base.Dispose(); Cnc.Param[3229] = 0; }
+        }
         readonly PositionToolTests t;
         public Lathe(LatheMon m) { t = new PositionToolTests(m); }
 
@@ -244,19 +252,24 @@ public class PositionToolTests : IClassFixture<PositionToolTests.Mon>
             Assert.Equal(0.0, Convert.ToDouble(Cnc.SystemVar[1, 1903]));
         }
 
+        // Offset, then the tool menu's Length, Wear and Offset > Nose keys.
         [Fact]
         public void J9_LatheWearLengthAndNoseTablesAndTheOffsetKey()
         {
             Assert.False(t.Bar.Button["AutoTool"].Visible);
-            t.Do("ShowMenuOffset");
+            t.Bar.SendKeyDown(Keys.F4);
+            Pump(() => false, 4);
             Assert.Equal("Scr_ToolLathe", Shown);
             Assert.Equal("MenuToolSet_" + Cnc.OptionProtect.Machine, t.Bar.ActiveFenu);
             t.Enter("TableLathe.Inp_Field1[2]", "0.3");
             t.Enter("TableLathe.Inp_Field1[2]", "5");
             Assert.Equal(0.3, Cnc.ToolTable.Lathe[2].LengthWear[0]);
-            t.Do("DoSetToolLength");
+            t.Bar.SendKeyDown(Keys.F4);
             t.Enter("TableLathe.Inp_Field1[2]", "40.");
             Assert.Equal(40.0, Cnc.ToolTable.Lathe[2].LengthGeometry[0]);
+            t.Bar.SendKeyDown(Keys.F1);
+            Pump(() => false, 4);
+            Assert.Equal(ResMap.Lookup("MMI::Tool4T::ToolWear"), Page.ComponentProperty["Lab_ToolComp.Caption"]);
             t.Bar.SendKeyDown(Keys.F7);
             t.Bar.SendKeyDown(Keys.F3);
             t.Enter("TableLathe.Inp_Field3[2]", "3");
