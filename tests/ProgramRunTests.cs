@@ -48,7 +48,8 @@ public class ProgramRunTests : IClassFixture<ProgramRunTests.Fresh>, IDisposable
         Do("ShowMenuMachine");
     }
 
-    public void Dispose() { typer.Dispose(); mon.Answer = DialogResult.OK; }
+    // MDI mode (R13 3, set by the MDI tests) is left, so that a later class's cycle start runs its program.
+    public void Dispose() { typer.Dispose(); mon.Answer = DialogResult.OK; Cnc.PLC.RRegister[13] = 0; }
 
     static void Pump(Func<bool> done, int max = 200)
     {
