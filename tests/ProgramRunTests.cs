@@ -48,7 +48,8 @@ public class ProgramRunTests : IClassFixture<ProgramRunTests.Fresh>, IDisposable
         Do("ShowMenuMachine");
     }
 
-    public void Dispose() { typer.Dispose(); mon.Answer = DialogResult.OK; }
+    // MDI mode (R13 3, set by the MDI tests) is left, so that a later class's cycle start runs its program.
+    public void Dispose() { typer.Dispose(); mon.Answer = DialogResult.OK; Cnc.PLC.RRegister[13] = 0; }
 
     static void Pump(Func<bool> done, int max = 200)
     {
@@ -233,17 +234,24 @@ public class ProgramRunTests : IClassFixture<ProgramRunTests.Fresh>, IDisposable
         Assert.Equal("G0 Z1", File.ReadAllText(NC + "O1601"));
     }
 
+    // Run > Main prog: a pick, like the list's Exit, brings back the run page with the Run keys.
     [Fact]
-    public void J17_PickedFileBecomesTheMainProgram()
+    public void J17_PickedFileBecomesTheMainProgramAndTheRunPageComesBack()
     {
         Nc("O1701", "G0 X1\r\nM30");
-        Do("ShowMenuRun");
-        Do("DoSelectMainProg");
+        CustomApi.Fbr_FunctionKey.LinkTo("main");
+        Key(3); Key(1);
+        Assert.IsType<Scr_FileSel>(ScreenManager.ActiveScreen);
         OBFileList l = F<OBFileList>(Screen<Scr_FileSel>(), "OB_FileList");
         l.SetFocus("O1701");
         l.m_FileListView_ItemActivate(null, null);
         Assert.Equal("O1701", Cnc.State.CurrentMainProgram);
-        Do("ExitSelectMainProg");
+        Assert.IsType<Scr_Monitor>(ScreenManager.ActiveScreen);
+        Assert.Equal("Run_Mill", CustomApi.Fbr_FunctionKey.ActiveFenu);
+        Key(1); Key(2);
+        Assert.IsType<Scr_Monitor>(ScreenManager.ActiveScreen);
+        Assert.False(Screen<Scr_FileSel>().Visible);
+        Assert.Equal("Run_Mill", CustomApi.Fbr_FunctionKey.ActiveFenu);
     }
 
     [Fact]
@@ -321,17 +329,22 @@ public class ProgramRunTests : IClassFixture<ProgramRunTests.Fresh>, IDisposable
         Assert.Equal(7, v.LineNo);
     }
 
+    // Program > Next > Simul. > Setting, then OK: stored, and back on the simulation with its keys.
     [Fact]
-    public void J25_SimulationSettingsGoToTheRegistry()
+    public void J25_SimulationSettingsGoToTheRegistryAndOkReturnsToTheSimulation()
     {
-        Do("ShowMenuSimulation");
-        Do("DoSimuSetting");
+        Edit("O2501", "G0 X1\r\nM30");
+        Key(8); Key(4); Key(6);
         OCBrowser b = F<OCBrowser>(Screen<Scr_SimuParam>(), "OCB_SimuParam");
+        Assert.Same(Screen<Scr_SimuParam>(), ScreenManager.ActiveScreen);
         b.ComponentProperty["Inp_XMax.Value"] = "150";
         b.ComponentProperty["Inp_Start.Value"] = "N10";
-        Do("DoOK");
+        Key(1);
         Assert.Equal(150, Cnc.RegistryVar[4036]);
         Assert.Equal("N10", Cnc.RegistryVar.GetString(4004));
+        Assert.IsType<Scr_Simu>(ScreenManager.ActiveScreen);
+        Assert.False(Screen<Scr_SimuParam>().Visible);
+        Assert.Equal("Simulation", CustomApi.Fbr_FunctionKey.ActiveFenu);
     }
 
     [Fact]
