@@ -507,16 +507,19 @@ public class CncMonTests : IClassFixture<CncMonTests.Mon>
             bg.ComponentProperty["Inl_Inputbox.Value"] = "";
             bg.SetFocusTo("Inl_Inputbox");
             Do("CustomSIPOnOff");
+            Pump(() => false, 10);
             try
             {
                 // Touched as on the panel: the pointer goes to the key and presses it.
+                string typed = "";
                 foreach (string k in new[] { "5", "6" })
                 {
                     Control key = Sip.Controls.Cast<Control>().Single(c => c.Text == k);
                     System.Drawing.Point p = key.PointToScreen(new System.Drawing.Point(key.Width / 2, key.Height / 2));
                     WinApi.SetCursorPos(p.X, p.Y);
                     WinApi.mouse_event(WinApi.MEF_LEFTDOWN | WinApi.MEF_LEFTUP, 0, 0, 0, IntPtr.Zero);
-                    Pump(() => false, 10);
+                    typed += k;
+                    Pump(() => typed.Equals(bg.ComponentProperty["Inl_Inputbox.Value"]), 100);
                 }
                 Assert.Equal("56", bg.ComponentProperty["Inl_Inputbox.Value"]);
             }
