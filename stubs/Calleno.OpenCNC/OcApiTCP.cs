@@ -51,12 +51,14 @@ namespace Calleno.OpenCNC
                 var mode = x.SelectSingleNode("//TransferMode");
                 if (mode == null || mode.InnerText.Trim() == "0") break;
                 var ip = x.SelectSingleNode("//ServerIP");
+                string server = ip == null ? "127.0.0.1" : ip.InnerText.Trim();
+                int timeout = Node(x, "TimeOut", 3000), retryMax = Node(x, "RetryMax", 3), delay = Node(x, "DelayTime", 5000);
                 // A failed connect is tried again after DelayTime, until the tries, with the RetriedTime ones of the
                 // starts before (CncMon's restart argument), are over RetryMax.
-                while (!Connect(ip == null ? "127.0.0.1" : ip.InnerText.Trim(), Node(x, "TimeOut", 3000)))
+                while (!Connect(server, timeout))
                 {
-                    if (++RetriedTime > Node(x, "RetryMax", 3)) return TInitialErrorCode.OVERTIMES;
-                    Thread.Sleep(Node(x, "DelayTime", 5000));
+                    if (++RetriedTime > retryMax) return TInitialErrorCode.OVERTIMES;
+                    Thread.Sleep(delay);
                 }
                 return TInitialErrorCode.Success;
             }

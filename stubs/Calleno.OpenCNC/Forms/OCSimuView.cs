@@ -104,6 +104,13 @@ namespace Calleno.OpenCNC.Forms
             return lines != null;
         }
 
+        // A run or a step: the program starts again once it has ended.
+        bool BeginRun()
+        {
+            if (ip != null && Done) ip = null;
+            return Begin();
+        }
+
         void Fail(string text)
         {
             Alarm.Items.Add(new TAlarmInfo { ClassID = EAlarmClassID.COM, AlarmID = 1, Time = DateTime.Now, HintText = text });
@@ -155,19 +162,14 @@ namespace Calleno.OpenCNC.Forms
         public void Play()
         {
             if (Follows) Follow();
-            else
-            {
-                if (ip != null && Done) ip = null;
-                running = Begin();
-            }
+            else running = BeginRun();
             Invalidate();
         }
 
         public void Step()
         {
             running = false;
-            if (ip != null && Done) ip = null;
-            if (Begin()) Advance();
+            if (BeginRun()) Advance();
             Invalidate();
         }
 
