@@ -253,12 +253,6 @@ public class FavouriteTests : IClassFixture<FavouriteTests.Mon>
 
     public FavouriteTests(Mon m) { CustomApi.Fbr_FunctionKey.LinkTo("main"); }
 
-    static void Key(Keys k)
-    {
-        CustomApi.Fbr_FunctionKey.SendKeyDown(k);
-        for (int i = 0; i < 4; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(50); }
-    }
-
     [Fact]
     public void J62_AFavouriteKeyIsPickedSavedAndUsed()
     {
@@ -266,21 +260,21 @@ public class FavouriteTests : IClassFixture<FavouriteTests.Mon>
         string saved = File.Exists(customer) ? File.ReadAllText(customer) : null;
         try
         {
-            Key(Keys.F7);
-            Key(Keys.F8);
-            Key(Keys.F8);
-            Key(Keys.F8);
+            ProgramRunTests.Key(7);
+            ProgramRunTests.Key(8);
+            ProgramRunTests.Key(8);
+            ProgramRunTests.Key(8);
             Assert.Equal("Scr_MyFavorite", ScreenManager.ActiveScreen.GetType().Name);
             var page = ScreenManager.ActiveScreen.Controls.OfType<OCBrowser>().First();
             page.ComponentProperty["Lst_Slot.Value"] = "MyFavorite-2";
             page.ComponentProperty["Lst_Favor.Value"] = "main.Alarm";
             var list = page.Controls.OfType<ComboBox>().First();
             list.Focus();
-            Key(Keys.F1);
+            ProgramRunTests.Key(1);
             Assert.Contains("<MyFavorite-2>main.Alarm</MyFavorite-2>", File.ReadAllText(customer));
             // The list keeps the focus, so the soft keys still reach the bar.
             Assert.True(list.Focused);
-            Key(Keys.F2);
+            ProgramRunTests.Key(2);
             Assert.Equal("ScrAlarm", ScreenManager.ActiveScreen.GetType().Name);
         }
         finally

@@ -250,8 +250,7 @@ public class ParamSettingsTests : IClassFixture<CncMonTests.Mon>
     }
 
     static OCFenuBar Bar { get { return CustomApi.Fbr_FunctionKey; } }
-    // Presses soft key n (F1..F8) of the bar.
-    static void Key(int n) { Bar.SendKeyDown(Keys.F1 + n - 1); Pump(() => false, 4); }
+    static void Key(int n) { ProgramRunTests.Key(n); }
 
     // Diagnos. > Log in, the name and a password typed (pwd, unless typed is given), OK.
     string LogInAs(string user, string pwd, string typed = null)

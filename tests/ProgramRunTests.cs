@@ -65,8 +65,8 @@ public class ProgramRunTests : IClassFixture<ProgramRunTests.Fresh>, IDisposable
         typeof(FrmBackgnd).GetMethod("Fbr_FunctionKey_DoAction", Any).Invoke(f, new object[] { f, new ActionEventArgs(action) });
         Pump(() => false, 4);
     }
-    // Presses soft key n (F1..F8) of the bar.
-    static void Key(int n) { CustomApi.Fbr_FunctionKey.SendKeyDown(Keys.F1 + n - 1); Pump(() => false, 4); }
+    // Presses soft key n (F1..F8) of the bar (the other CncMon test classes press theirs through it).
+    internal static void Key(int n) { CustomApi.Fbr_FunctionKey.SendKeyDown(Keys.F1 + n - 1); Pump(() => false, 4); }
     static T F<T>(object o, string field) { return (T)o.GetType().GetField(field, Any).GetValue(o); }
     T Screen<T>() { return mon.F.Controls.OfType<T>().First(); }
     static string Nc(string name, string text) { File.WriteAllText(NC + name, text); return name; }

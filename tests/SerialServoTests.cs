@@ -73,16 +73,13 @@ public class SerialServoTests : IClassFixture<SerialServoTests.Mon>
     }
     OCFenuBar Bar { get { return (OCFenuBar)typeof(FrmBackgnd).GetField("Fbr_FunctionKey", Any).GetValue(mon.F); } }
     string Fenu { get { return Bar.ActiveFenu; } }
-    // A soft key pressed as the shell passes it on (the button's link is followed).
-    void Press(Keys key) { Bar.SendKeyDown(key); Pump(() => false, 4); }
     // The text of a cell of the page as the operator reads it: none when it has its background's colour.
     static string Seen(string cell)
     {
         Control c = Field(Page.Component[cell], "Ctl");
         return c.ForeColor.ToArgb() == c.BackColor.ToArgb() ? "" : c.Text;
     }
-    // Presses soft key n (F1..F8) of the bar.
-    void Key(int n) { Press(Keys.F1 + n - 1); }
+    static void Key(int n) { ProgramRunTests.Key(n); }
     // Param. > Next > Next > Servo > Auto tune, the axis picked (the first one is shown first), Next.
     void Wizard(int axis)
     {
@@ -125,7 +122,7 @@ public class SerialServoTests : IClassFixture<SerialServoTests.Mon>
         {
             Enter("ParamGrid.Inp_AxisParam_1[1]", "");
             Enter("Inp_Value", v, input);
-            Press(Keys.F1);
+            Key(1);
             Assert.Equal(v == "150", Drive(1, 0x2201) == 150);
         }
         Assert.Equal("SerialTunning", Fenu);
@@ -171,12 +168,12 @@ public class SerialServoTests : IClassFixture<SerialServoTests.Mon>
         Assert.Equal("Pn0-00", Page.ComponentProperty["Grid.Lab_No[1].Caption"]);
     }
 
-    void With(Action<Frm_FileDialog> set, Keys key)
+    void With(Action<Frm_FileDialog> set, int key)
     {
         var t = new System.Windows.Forms.Timer { Interval = 150 };
         t.Tick += delegate { foreach (Frm_FileDialog d in Application.OpenForms.OfType<Frm_FileDialog>().Where(f => f.Visible).ToArray()) { t.Stop(); set(d); } };
         t.Start();
-        Press(key);
+        Key(key);
         t.Dispose();
     }
     static void Ok(Frm_FileDialog d)
@@ -192,11 +189,11 @@ public class SerialServoTests : IClassFixture<SerialServoTests.Mon>
         File.Delete("/USBDisk/TunningParam.zip");
         Do("DoShowSerialTuningSetting;DoSwitchCALLENO");
         Machine.SerialServo.WriteData(1, 0x2202, 0, 77);
-        With(Ok, Keys.F6);
+        With(Ok, 6);
         Assert.True(File.Exists("/USBDisk/TunningParam.zip"));
         Machine.SerialServo.WriteData(1, 0x2202, 0, 5);
         Cnc.PLC.CBit[36] = 0xff;
-        With(Ok, Keys.F7);
+        With(Ok, 7);
         Assert.Equal(77, Drive(1, 0x2202));
         Assert.Equal("77", Seen("ParamGrid.Inp_AxisParam_1[2]"));
     }
