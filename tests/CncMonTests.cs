@@ -219,6 +219,42 @@ public class CncMonTests : IClassFixture<CncMonTests.Mon>
         }
     }
 
+    // M2: a server lost while CncMon runs and back within RetryMax x DelayTime is connected to again, as at start: the
+    // TCP error box closes once the link is back, and the network settings do not come.
+    [Fact]
+    public void M2_AServerLostAndBackWithinTheTriesIsConnectedToAgain()
+    {
+        Directory.CreateDirectory("/DiskC/OCRes/Common");
+        File.WriteAllText("/DiskC/OCRes/Common/DipoleSettings.xml",
+            File.ReadAllText(Path.Combine(Repo, "res", "Common", "DipoleSettings.xml")).Replace("<TransferMode>0<", "<TransferMode>1<"));
+        var q = DrainedSB();
+        List<string> before = Procs("CncMon.exe"), servers = Procs("OCAPIServer_WinCE.exe");
+        Process server = Mono("OCAPIServer_WinCE.exe");
+        Func<string> log = () => File.ReadAllText("/DiskC/ServLOG.txt").Split(new[] { "server started" }, StringSplitOptions.None).Last();
+        try
+        {
+            Mono("CncMon.exe");
+            Assert.Equal("*", ReadSB(q, 60).LastOrDefault());
+            server.Kill();
+            Pump(() => WinApi.FindWindow(null, "TCP::InternetError") != IntPtr.Zero, 100);
+            Assert.NotEqual(IntPtr.Zero, WinApi.FindWindow(null, "TCP::InternetError"));
+            Thread.Sleep(3000);
+            Mono("OCAPIServer_WinCE.exe");
+            Pump(() => log().Contains("connected") && WinApi.FindWindow(null, "TCP::InternetError") == IntPtr.Zero, 600);
+            Pump(() => false, 40);
+            Assert.Contains("connected", log());
+            Assert.Equal(IntPtr.Zero, WinApi.FindWindow(null, "TCP::InternetError"));
+            Assert.Equal(IntPtr.Zero, WinApi.FindWindow(null, "Connection Setting"));
+        }
+        finally
+        {
+            Kill("CncMon.exe", before);
+            Kill("OCAPIServer_WinCE.exe", servers);
+            File.Delete("/DiskC/OCRes/Common/DipoleSettings.xml");
+            q.Close();
+        }
+    }
+
     [Fact]
     public void M3_SoftKeysSwitchScreenAndMenuAndSetTheTitle()
     {

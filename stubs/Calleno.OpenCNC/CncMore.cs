@@ -274,7 +274,9 @@ namespace Calleno.OpenCNC
 
         public static readonly PrecisionTable PrecisionRecord = new PrecisionTable();
 
-        // Kernel events: a poller compares the kernel's counters every 100 ms while anyone listens.
+        // Kernel events: a poller compares the kernel's counters 100 ms after its last look while anyone listens
+        // (one look at a time: while a lost link is retried, no pool thread after pool thread waits on it, and the
+        // retry's connect still gets a pool thread).
         static EventHandler alarmChanged, paramChanged, shutdown, resetHappen, modeChanged, statusChanged;
         static CheckedRegisterEventHandler checkedChanged;
         static Timer poller;
@@ -284,12 +286,13 @@ namespace Calleno.OpenCNC
         static void Listen()
         {
             lock (checkedRegs)
-                if (poller == null) poller = new Timer(Poll, null, 100, 100);
+                if (poller == null) poller = new Timer(Poll, null, 100, Timeout.Infinite);
         }
 
         static void Poll(object o)
         {
             try { PollOnce(); } catch (Exception) { }
+            poller.Change(100, Timeout.Infinite);
         }
 
         static void PollOnce()
