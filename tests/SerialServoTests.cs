@@ -260,12 +260,11 @@ public class SerialServoTests : IClassFixture<SerialServoTests.Mon>
         Key(2);
         Assert.Equal(1, Drive(1, 0x2217));
         Assert.NotEqual(0, Drive(1, 0x4000));
-        Machine.SerialServo.WriteData(1, 0x2201, 0, 150);
-        Machine.SerialServo.WriteData(1, 0x4000, 0, 0);
-        Pump(() => Fenu == "ST_AutoTuning_Calleno_Result", 40);
-        Assert.StartsWith("150 ", Page.ComponentProperty["P2-01.Value"]);
+        Pump(() => Fenu == "ST_AutoTuning_Calleno_Result", 100);
+        Assert.Equal("ST_AutoTuning_Calleno_Result", Fenu);
+        Assert.StartsWith("75 ", Page.ComponentProperty["P2-01.Value"]);
         Assert.Equal(1, Drive(1, 0x4000, 48));
-        Assert.Equal(150, Cnc.Param[181]);
+        Assert.Equal(75, Cnc.Param[181]);
         Key(3);
         Assert.Equal("SerialTunning", Fenu);
         Assert.IsType<Scr_SerialTunning>(Shown);

@@ -11,6 +11,9 @@
 // SerialServos=<vendor>,... in OpenCNC.ini (1000 Yaskawa, 2000 Calleno); the drive serves the axis whose Pr21+i
 // is p (a spindle drive when Pr121+i, the spindle number, is set); Pr261+i marks an absolute encoder.
 // A drive keeps the objects written to it; its position loop gain (Kp) is object 0x2201 sub 0 ("P2-01").
+// A Calleno drive told to tune (Fn-00, 0x4000 sub 0, set to 2) ends the tune by itself 2 s later unless it was stopped:
+// for the tuning type P2-23 (0x2217) it reaches a bandwidth of 7.5 Hz a level, sets Kp to 10 x that (the wizard's own
+// rule) and clears Fn-00; with type 0 (none) the gains stay.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -228,7 +231,7 @@ namespace Calleno.OpenCNC
 
             public static readonly List<int> AxesIdList = new List<int>(), AxesPortNoList = new List<int>(), SpindleIdList = new List<int>(), SpindlePortNoList = new List<int>(), m_AbsUsageAxesID = new List<int>();
             public static readonly Dictionary<int, Vendor> VendorIdByPortList = new Dictionary<int, Vendor>();
-            const int KpIndex = 0x2201, KpSub = 0;
+            const int KpIndex = 0x2201, KpSub = 0, FnIndex = 0x4000, TuneTypeIndex = 0x2217;
             static readonly Dictionary<long, int> objects = new Dictionary<long, int>();
             static SerialServo() { UpdateAllAxesList(); }
             public static int NumOfConnectServo { get { return AxesPortNoList.Count + SpindlePortNoList.Count; } }
@@ -290,7 +293,22 @@ namespace Calleno.OpenCNC
                 if (!isReady(port)) return false;
                 objects[Key(port, index, sub)] = data;
                 if (SerialParamChange != null) SerialParamChange(port, index, sub, data);
+                if (index == FnIndex && sub == 0 && data == 2 && VendorIdByPortList[port] == Vendor.CALLENO_M2) Tune(port);
                 return true;
+            }
+            static void Tune(int port)
+            {
+                var t = new System.Windows.Forms.Timer { Interval = 2000 };
+                t.Tick += delegate
+                {
+                    t.Dispose();
+                    int fn = 0, type = 0;
+                    if (!ReadData(port, FnIndex, 0, ref fn) || fn != 2) return;
+                    ReadData(port, TuneTypeIndex, 0, ref type);
+                    if (type > 0) WriteData(port, KpIndex, KpSub, 75 * type);
+                    WriteData(port, FnIndex, 0, 0);
+                };
+                t.Start();
             }
             public static bool WriteData(int port, int cache, int data) { return WriteData(port, cache >> 8, cache & 0xff, data); }
             public static bool isKpChange(int port, int index, int sub) { return isReady(port) && index == KpIndex && sub == KpSub; }
