@@ -29,6 +29,18 @@ public class CncMonTests : IClassFixture<CncMonTests.Mon>
         readonly int type = Cnc.Param[3];
         readonly string cwd = Environment.CurrentDirectory;
 
+        // The tests pump with DoEvents, which leaves out the key pre-processing of Application.Run's loop (where Mono's
+        // ListView opens the picked item on Return); this filter does it.
+        static Mon() { Application.AddMessageFilter(new KeyLoop()); }
+        class KeyLoop : IMessageFilter
+        {
+            public bool PreFilterMessage(ref System.Windows.Forms.Message m)
+            {
+                Control c = m.Msg >= 0x100 && m.Msg <= 0x108 ? Control.FromHandle(m.HWnd) : null;
+                return c != null && c.PreProcessControlMessage(ref m) == PreProcessControlState.MessageProcessed;
+            }
+        }
+
         public Mon() : this(0, 20) { }
         protected Mon(int controlType, int settle)
         {

@@ -165,9 +165,11 @@ public class ExtensionTests : IClassFixture<ExtensionTests.Mon>
     public void J63_F9OpensTheHelpOfTheActiveScreen()
     {
         mon.Helps.Clear();
+        string menu = CustomApi.Fbr_FunctionKey.ActiveFenu;
         Call("Fbr_FunctionKey_KeyDown", mon.F, new KeyEventArgs(Keys.F9));
         Pump(() => mon.Helps.Count > 0);
         Assert.Contains("HelpPosition.htm", Assert.Single(mon.Helps));
+        Assert.Equal(menu, CustomApi.Fbr_FunctionKey.ActiveFenu);
     }
 
     [Fact]

@@ -182,14 +182,15 @@ public class PositionToolTests : IClassFixture<PositionToolTests.Mon>
         Assert.Equal(-5000, Cnc.RegistryVar[4028]);
     }
 
-    // Offset > Next > Next > Tools > Tools; the lathe's Length key stays off on the mill.
+    // Offset > Next > Next > Tools > Tools; the lathe's Length, Nose, Wear and Shift keys stay off on the mill.
     [Fact]
     public void J8_MillToolGeometryTakesAnyLengthWearOnlyWithinItsLimit()
     {
         foreach (Keys k in new[] { Keys.F4, Keys.F8, Keys.F7, Keys.F2, Keys.F1 }) { Bar.SendKeyDown(k); Pump(() => false, 4); }
         Assert.Equal("Scr_ToolMill", Shown);
         Assert.Equal("MenuToolSet_" + Cnc.OptionProtect.Machine, Bar.ActiveFenu);
-        Assert.False(Bar.Button["SetToolLength"].Enabled);
+        Assert.False(Bar.Button["SetToolLength"].Enabled || Bar.Button["SetToolNose"].Enabled);
+        Assert.False(Bar.Button["SetToolWear"].Enabled || Bar.Button["WorkShift"].Enabled);
         Enter("TableMill.Inp_LengthGeometry[3]", "25.5");
         Enter("TableMill.Inp_LengthWear[3]", "0.25");
         Enter("TableMill.Inp_LengthWear[3]", "5");

@@ -234,7 +234,7 @@ public class ProgramRunTests : IClassFixture<ProgramRunTests.Fresh>, IDisposable
         Assert.Equal("G0 Z1", File.ReadAllText(NC + "O1601"));
     }
 
-    // Run > Main prog: a pick, like the list's Exit, brings back the run page with the Run keys.
+    // Run > Main prog: a pick by the list's OK, like its Exit, brings back the run page with the Run keys.
     [Fact]
     public void J17_PickedFileBecomesTheMainProgramAndTheRunPageComesBack()
     {
@@ -244,7 +244,8 @@ public class ProgramRunTests : IClassFixture<ProgramRunTests.Fresh>, IDisposable
         Assert.IsType<Scr_FileSel>(ScreenManager.ActiveScreen);
         OBFileList l = F<OBFileList>(Screen<Scr_FileSel>(), "OB_FileList");
         l.SetFocus("O1701");
-        l.m_FileListView_ItemActivate(null, null);
+        Key(1);
+        Pump(() => Cnc.State.CurrentMainProgram == "O1701");
         Assert.Equal("O1701", Cnc.State.CurrentMainProgram);
         Assert.IsType<Scr_Monitor>(ScreenManager.ActiveScreen);
         Assert.Equal("Run_Mill", CustomApi.Fbr_FunctionKey.ActiveFenu);
@@ -462,12 +463,15 @@ public class ProgramRunTests : IClassFixture<ProgramRunTests.Fresh>, IDisposable
             }
         }
 
+        readonly ArmFresh arm;
         readonly FrmBackgnd f;
-        public ArmSerialServo(ArmFresh m) { f = m.Mon.F; }
+        public ArmSerialServo(ArmFresh m) { arm = m; f = m.Mon.F; }
 
         [Fact]
         public void J21_LoadingRateRowsShowTheCoordinateAxes()
         {
+            // CncMon starts on ARM as on x86: the image's watchdog value is there (no error box 9901).
+            Assert.DoesNotContain(arm.Mon.Boxes, b => b.Contains("9901"));
             Send(f, "ShowMenuRun");
             Scr_Monitor run = f.Controls.OfType<Scr_Monitor>().First();
             run.ScreenKeyDown(f, new KeyEventArgs(Keys.Next));

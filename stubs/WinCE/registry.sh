@@ -4,8 +4,8 @@
 # HKLM\Hardware Platform (Platform's type initializer; this machine is X86), the FontLink\SystemLink key,
 # the CNC identity that the kernel keeps there (SA reads it; the model is the SDK stand-in's, OpenCNC.ini),
 # the NC folder of each disk id (Tools.CE.FTP.ConfigServer), the network adapter of an x86 and of an ARM image
-# (NetworkSetting), the boot launch list HKLM\init (SB.exe; SB adds its own Depend53/Depend57 at the first boot)
-# and the touch drivers under HKLM\Drivers (Tools.Touch).
+# (NetworkSetting), the boot launch list HKLM\init (SB.exe; SB adds its own Depend53/Depend57 at the first boot),
+# the touch drivers under HKLM\Drivers (Tools.Touch) and the ARM image's ImageWatchDog value.
 # Usage: stubs/WinCE/registry.sh   (honours MONO_REGISTRY_PATH like Mono does)
 set -euo pipefail
 store="${MONO_REGISTRY_PATH:-/etc/mono/registry}/LocalMachine"
@@ -28,3 +28,5 @@ str() { printf '<value name="%s"\\ntype="string">%s</value>\\n' "$1" "$2"; }
 key drivers/builtin/pmser "$(int Index 2; str Dll pmser.dll; str Prefix PMT; int Order 3; int Port 1; int pmode 1; int Baudrate 19200; int MinADX 51; int MinADY 103; int MaxADX 888; int MaxADY 937)"
 key drivers/builtin/touchkit1 "$(str Dll TouchKit.dll; int Order 1; str Prefix TKT; int Index 1; int Context 1)"
 key drivers/touchkit "$(int RBSIZE 2048; int RBTIME 10000000; int FLAGS 1; int ZFilterThreshold 2048; int ZFilterBound 1048577; int SoundType 0)"
+# An ARM image's watchdog value (Tools.ImageSetting: CncMon checks that it exists on ARM only).
+key software/calleno "$(int ImageWatchDog 1)"

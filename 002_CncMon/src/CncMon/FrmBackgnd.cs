@@ -660,6 +660,9 @@ namespace CncMon
             if (Machine.isLathe)
             {
                 Fbr_FunctionKey.Button["SetToolLength"].Enabled = enabled;
+                Fbr_FunctionKey.Button["SetToolWear"].Enabled = true;
+                Fbr_FunctionKey.Button["SetToolNose"].Enabled = true;
+                Fbr_FunctionKey.Button["WorkShift"].Enabled = true;
             }
         }
 
@@ -1221,9 +1224,10 @@ namespace CncMon
         void ShowHelp(object sender, ScreenBase.CncHelpEventArgs e)
         {
             // The menu switches to the Empty menu while help is open, so function keys do not run
-            // actions behind the help box.
+            // actions behind the help box, and back when it closes.
             Fbr_FunctionKey.LinkTo("Empty");
             Calleno.MMICommon.HelpBox.Show(e);
+            Fbr_FunctionKey.LinkTo("..");
             this.Focus();
         }
 

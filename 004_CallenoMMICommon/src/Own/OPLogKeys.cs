@@ -6,7 +6,7 @@ namespace Calleno.MMICommon
     /// </summary>
     public enum OPLogKeys : ushort
     {
-        None = 0, ShiftKey = 0x10, ControlKey = 0x11, Menu = 0x12, CapsLock = 0x14, Escape = 0x1B,
+        None = 0, Return = 0x0D, ShiftKey = 0x10, ControlKey = 0x11, Menu = 0x12, CapsLock = 0x14, Escape = 0x1B,
         PageUp = 0x21, PageDown = 0x22, Delete = 0x2E,
         D0 = 0x30, D1, D2, D3, D4, D5, D6, D7, D8, D9,
         NumPad0 = 0x60, NumPad1, NumPad2, NumPad3, NumPad4, NumPad5, NumPad6, NumPad7, NumPad8, NumPad9,
