@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -70,6 +71,16 @@ public class ProgramRunTests : IClassFixture<ProgramRunTests.Fresh>, IDisposable
     static T F<T>(object o, string field) { return (T)o.GetType().GetField(field, Any).GetValue(o); }
     T Screen<T>() { return mon.F.Controls.OfType<T>().First(); }
     static string Nc(string name, string text) { File.WriteAllText(NC + name, text); return name; }
+    // The colours that the screen shows in an area of a control, with the windows over it.
+    static int[] Shown(Control c, Rectangle r)
+    {
+        Pump(() => false, 4);
+        using (var b = new Bitmap(r.Width, r.Height))
+        {
+            using (Graphics g = Graphics.FromImage(b)) g.CopyFromScreen(c.PointToScreen(r.Location), Point.Empty, r.Size);
+            return (from x in Enumerable.Range(0, r.Width) from y in Enumerable.Range(0, r.Height) select b.GetPixel(x, y).ToArgb()).ToArray();
+        }
+    }
 
     OCText Pane { get { return F<OCText>(Screen<ScrTxtEditor>(), "OCT_ProgEditor"); } }
     OBFileList Files { get { return F<OBFileList>(Screen<Scr_FileMgr>(), "OB_FileList"); } }
@@ -299,7 +310,7 @@ public class ProgramRunTests : IClassFixture<ProgramRunTests.Fresh>, IDisposable
     }
 
     // Job 24 with the factory simulation settings (margins 0): the run draws the square block by block and fits
-    // the view to it, and Step runs one block.
+    // the view to it, and Step runs one block, whose end the position boxes show.
     [Fact]
     public void J24_SimulationDrawsTheEditProgramInARunAndStepByStep()
     {
@@ -324,6 +335,8 @@ public class ProgramRunTests : IClassFixture<ProgramRunTests.Fresh>, IDisposable
         Assert.Equal(3, v.LineNo);
         Assert.Equal(20000, (int)v.Position[0]);
         Assert.Equal(2, F<OCText>(simu, "OCT_SimuProg").LineNo);
+        Control px = F<OB_Extension>(simu, "OCB_SimuCoord").Controls.Cast<Control>().First(c => c.Text == "20.000");
+        Assert.True(Shown(px, px.ClientRectangle).Any(c => c != px.BackColor.ToArgb()), "the simulated X is drawn");
         Do("DoContinue");
         Pump(() => v.LineNo == 7, 100);
         Assert.Equal(7, v.LineNo);

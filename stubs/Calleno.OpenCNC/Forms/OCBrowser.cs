@@ -18,8 +18,8 @@
 // builds loads as is. A grid child "Inp" is named "G.Inp[i]" for i = First..First+Repeat-1, with Count="n" it is
 // "G.Inp[i][1]".."G.Inp[i][n]" side by side (Left + (k-1)*Width); Count="n" on a plain component makes
 // "Name[0]".."Name[n-1]" stacked by Height. FontSize n gives an em size of 3n/4 pixels: the pages lay out a row
-// of n + n/8 pixels for it, and Mono draws nothing in a label whose line does not fit (a border keeps 2 pixels a
-// side). Colours are "r,g,b"; captions "STR::key" go through ResMap. Storage "P<n>" = Cnc.Param, "R<n>" = PLC R
+// of n + n/8 pixels for it, and a label draws a line that does not fit whole clipped, as the device does.
+// Colours are "r,g,b"; captions "STR::key" go through ResMap. Storage "P<n>" = Cnc.Param, "R<n>" = PLC R
 // register, "L<n>" = Cnc.RegistryVar, "K<n>" = Cnc.State (read only); an input's value, committed or set through
 // ComponentProperty, is written to its InputStorage. A value typed, or put into the input by its OnRequestEdit handler,
 // outside the input's InputRange is refused with OnErrorMessage. ComponentValue of a component without a value (label,
@@ -29,6 +29,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Xml;
@@ -293,7 +294,12 @@ namespace Calleno.OpenCNC.Forms
                 case "panel": c.Ctl = new Panel(); break;
                 case "meter": c.Ctl = new ProgressBar { Maximum = Int(c.Get("Max"), 100) }; break;
                 case "picture": c.Ctl = new PictureBox { SizeMode = PictureBoxSizeMode.StretchImage }; break;
-                default: c.Ctl = new Label(); break;
+                default:
+                    // Mono's Label draws no line that does not fit whole (its StringFormat's LineLimit); the device's
+                    // draws it clipped, as the coordinate rows of FontSize 12 (13 pixels, with a border) need.
+                    c.Ctl = new Label();
+                    ((StringFormat)typeof(Label).GetField("string_format", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(c.Ctl)).FormatFlags &= ~StringFormatFlags.LineLimit;
+                    break;
             }
             c.Ctl.Enter += delegate { Focus(c, false); };
             c.Ctl.KeyDown += (s, e) => { if (!e.Handled) OnKeyDown(e); };
