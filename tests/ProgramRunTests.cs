@@ -165,15 +165,26 @@ public class ProgramRunTests : IClassFixture<ProgramRunTests.Fresh>, IDisposable
         finally { bar.DoAction -= rec; Cnc.Param[250] = 0; }
     }
 
+    // Taught at two positions: the pane shows the program, its last line too, and the page the position.
     [Fact]
     public void J13_TeachLineInsertsTheCurrentPosition()
     {
-        Cnc.ExecuteBlocks("G90 G0 X12 Y5");
-        Pump(() => Machine.Status.isNotBusy && Cnc.State[181] == 12000);
         OCText t = Edit("O1301", "M30");
+        foreach (int x in new[] { 12, 30 })
+        {
+            Cnc.ExecuteBlocks("G90 G0 X" + x + " Y5 Z0");
+            Pump(() => Machine.Status.isNotBusy && Cnc.State[181] == x * 1000);
+            Do("ShowMenuTeach");
+            Do("DoLineCutTeach");
+            Do("ExitProgramTeach");
+        }
         Do("ShowMenuTeach");
-        Do("DoLineCutTeach");
-        Assert.Contains("G01 X12.000 Y5.000", t.Text);
+        Assert.Equal("G01 X12.000 Y5.000 Z0.000 \nG01 X30.000 \nM30", t.Text);
+        Control pos = F<OB_Extension>(Screen<ScrTxtEditor>(), "OCB_TeachCoord").Controls.Cast<Control>().First(c => c.Text == "30.000");
+        Point m30 = t.GetPositionFromCharIndex(t.Text.Length - 3);
+        int[] line = Shown(t, new Rectangle(m30, new Size(30, 10))), box = Shown(pos, pos.ClientRectangle);
+        Assert.True(line.Contains(t.BackColor.ToArgb()) && line.Any(c => c != t.BackColor.ToArgb()), "the last line is drawn in the pane");
+        Assert.True(box.Any(c => c != pos.BackColor.ToArgb()), "the position is drawn");
         Do("ExitProgramTeach");
     }
 

@@ -108,6 +108,8 @@ namespace Calleno.OpenCNC.Forms
         readonly Dictionary<string, BrowserComponent> m_Comps = new Dictionary<string, BrowserComponent>(StringComparer.OrdinalIgnoreCase);
         readonly List<BrowserComponent> m_Order = new List<BrowserComponent>();
         readonly Dictionary<string, Dictionary<string, string>> m_Grids = new Dictionary<string, Dictionary<string, string>>(StringComparer.OrdinalIgnoreCase);
+        // The page text loaded by LoadXML under a file name: LoadPage of that file shows that page again.
+        readonly Dictionary<string, string> m_Built = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         BrowserComponent m_Focus, m_Fake, m_Requested;
         readonly Timer m_Timer = new Timer { Interval = 250 };
         string m_PageName = "", m_Dir = "";
@@ -134,22 +136,28 @@ namespace Calleno.OpenCNC.Forms
         /// <summary>Mono leaves the window of a control made before its parent had one under its hidden foster
         /// window, where it never shows (on the controller the parent takes it in), e.g. the editor's cycle menu,
         /// whose window the editor's OnResize makes before the menu is added. The page's window is made in its
-        /// screen's: the page puts the screen's hidden children that already have a window back into the screen.</summary>
+        /// screen's: the page puts the screen's hidden children that already have a window back into the screen,
+        /// once its own window is shown: a Remove or Add restacks the screen's shown windows in their order, and
+        /// before that it would stack the window after the page's right under the page's new one, on top (the
+        /// editor's black program page over its program when the teach page came).</summary>
         protected override void OnHandleCreated(EventArgs e)
         {
             base.OnHandleCreated(e);
             Control p = Parent;
             if (p == null || !p.IsHandleCreated) return;
-            var all = new Control[p.Controls.Count];
-            p.Controls.CopyTo(all, 0);
-            foreach (Control c in all)
-                if (c != this && !c.Visible && c.IsHandleCreated)
-                {
-                    int i = p.Controls.GetChildIndex(c);
-                    p.Controls.Remove(c);
-                    p.Controls.Add(c);
-                    p.Controls.SetChildIndex(c, i);
-                }
+            BeginInvoke((MethodInvoker)delegate
+            {
+                var all = new Control[p.Controls.Count];
+                p.Controls.CopyTo(all, 0);
+                foreach (Control c in all)
+                    if (c != this && !c.Visible && c.IsHandleCreated)
+                    {
+                        int i = p.Controls.GetChildIndex(c);
+                        p.Controls.Remove(c);
+                        p.Controls.Add(c);
+                        p.Controls.SetChildIndex(c, i);
+                    }
+            });
         }
 
         public string PageName { get { return m_PageName; } }
@@ -183,11 +191,12 @@ namespace Calleno.OpenCNC.Forms
         {
             if (!File.Exists(fileName)) { Error("", ResMap.Lookup("OCBrowser::PageNotFound") + " " + fileName); return; }
             m_Dir = Path.GetDirectoryName(fileName);
-            Load(File.ReadAllText(fileName), Path.GetFileNameWithoutExtension(fileName));
+            string xml;
+            Load(m_Built.TryGetValue(fileName, out xml) ? xml : File.ReadAllText(fileName), Path.GetFileNameWithoutExtension(fileName));
             Visible = show || Visible;
         }
         public void LoadXML(string xml) { Load(xml, ""); }
-        public void LoadXML(string fileName, string xml) { m_Dir = Path.GetDirectoryName(fileName); Load(xml, Path.GetFileNameWithoutExtension(fileName)); }
+        public void LoadXML(string fileName, string xml) { m_Built[fileName] = xml; m_Dir = Path.GetDirectoryName(fileName); Load(xml, Path.GetFileNameWithoutExtension(fileName)); }
 
         void Load(string xml, string defName)
         {

@@ -77,8 +77,9 @@ namespace Calleno.OpenCNC.Forms
             get { string t = Text; int s = base.SelectionStart; return Packed(t, s + SelectedText.Length) - Packed(t, s); }
             set { int s = base.SelectionStart; Select(s, Math.Max(s, Index(SelectionStart + Math.Max(0, value))) - s); }
         }
-        /// <summary>A carriage return in the text put in is a line break, as the panel's Enter key gives it.</summary>
-        public string SelectionText { get { return SelectedText; } set { SelectedText = value.Replace("\r\n", "\n").Replace('\r', '\n'); } }
+        /// <summary>A carriage return in the text put in is a line break, as the panel's Enter key gives it. Mono
+        /// repaints none of the lines that a line break put in moves down, so the whole text is repainted.</summary>
+        public string SelectionText { get { return SelectedText; } set { SelectedText = value.Replace("\r\n", "\n").Replace('\r', '\n'); Invalidate(); } }
 
         void Go(int line, int col, int len)
         {
