@@ -487,15 +487,15 @@ public class ProgramRunTests : IClassFixture<ProgramRunTests.Fresh>, IDisposable
             }
         }
 
-        readonly ArmFresh arm;
-        readonly FrmBackgnd f;
-        public ArmSerialServo(ArmFresh m) { arm = m; f = m.Mon.F; }
+        readonly SerialServoTests.Mon mon;
+        public ArmSerialServo(ArmFresh m) { mon = m.Mon; }
 
         [Fact]
         public void J21_LoadingRateRowsShowTheCoordinateAxes()
         {
             // CncMon starts on ARM as on x86: the image's watchdog value is there (no error box 9901).
-            Assert.DoesNotContain(arm.Mon.Boxes, b => b.Contains("9901"));
+            Assert.DoesNotContain(mon.Boxes, b => b.Contains("9901"));
+            FrmBackgnd f = mon.F;
             Send(f, "ShowMenuRun");
             Scr_Monitor run = f.Controls.OfType<Scr_Monitor>().First();
             run.ScreenKeyDown(f, new KeyEventArgs(Keys.Next));

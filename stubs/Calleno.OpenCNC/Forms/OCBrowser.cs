@@ -78,6 +78,9 @@ namespace Calleno.OpenCNC.Forms
         /// <summary>Window notification ids passed to OnWindowEvent (the name of the component as a UTF-16 string).</summary>
         protected const uint OCBRNM_VALUECHANGED = 0xfffff7c7, OCBRNM_DOACTION = 0xfffff7c2;
 
+        // Mono's Label draws no line that does not fit whole (its StringFormat's LineLimit); the device's draws it
+        // clipped, as the coordinate rows of FontSize 12 (13 pixels, with a border) need: the flag is taken off.
+        static readonly FieldInfo LabelFormat = typeof(Label).GetField("string_format", BindingFlags.NonPublic | BindingFlags.Instance);
         static readonly string[] Types = { "label", "display", "input", "button", "list", "panel", "picture", "marquee", "inputline", "grid", "meter" };
         /// <summary>The input line of the page that has one (the MMI's background page).</summary>
         static BrowserComponent s_InputLine;
@@ -304,10 +307,8 @@ namespace Calleno.OpenCNC.Forms
                 case "meter": c.Ctl = new ProgressBar { Maximum = Int(c.Get("Max"), 100) }; break;
                 case "picture": c.Ctl = new PictureBox { SizeMode = PictureBoxSizeMode.StretchImage }; break;
                 default:
-                    // Mono's Label draws no line that does not fit whole (its StringFormat's LineLimit); the device's
-                    // draws it clipped, as the coordinate rows of FontSize 12 (13 pixels, with a border) need.
                     c.Ctl = new Label();
-                    ((StringFormat)typeof(Label).GetField("string_format", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(c.Ctl)).FormatFlags &= ~StringFormatFlags.LineLimit;
+                    ((StringFormat)LabelFormat.GetValue(c.Ctl)).FormatFlags &= ~StringFormatFlags.LineLimit;
                     break;
             }
             c.Ctl.Enter += delegate { Focus(c, false); };
