@@ -97,6 +97,8 @@ public class CncMonTests : IClassFixture<CncMonTests.Mon>
     OCBrowser Bg { get { return Get<OCBrowser>("OCB_Backgnd"); } }
     OCFenuBar Bar { get { return Get<OCFenuBar>("Fbr_FunctionKey"); } }
     static string Shown { get { return ScreenManager.ActiveScreen.GetType().Name; } }
+    // The text that the control with the keyboard focus shows.
+    internal static string FocusedText(Control c) { return c.Focused ? c.Text : c.Controls.Cast<Control>().Select(FocusedText).FirstOrDefault(t => t != null); }
 
     static Process Mono(string exe, string args = "")
     {

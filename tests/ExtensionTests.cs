@@ -92,8 +92,10 @@ public class ExtensionTests : IClassFixture<ExtensionTests.Mon>
         Assert.Same(ScreenManager.Screen_CustomXML, ScreenManager.ActiveScreen);
         Press("On");
         Assert.Equal(1, Cnc.PLC.RRegister[100]);
+        Cnc.PLC.RRegister[101] = 120;
         Press("Feed...");
         Assert.Same(ScreenManager.Screen_PopupCustomXML, ScreenManager.ActiveScreen);
+        Assert.Equal("120", CncMonTests.FocusedText(mon.F));
         Press("Close");
         Assert.Same(ScreenManager.Screen_CustomXML, ScreenManager.ActiveScreen);
         var pan = ScreenManager.Screen_CustomXML.Controls.OfType<ScrPopupCustomPanel>().Single();

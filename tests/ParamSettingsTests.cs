@@ -89,6 +89,8 @@ public class ParamSettingsTests : IClassFixture<CncMonTests.Mon>
         Enter("ParamGrid.Inp_Param[" + row + "]", v.ToString());
         Assert.Equal(v, Cnc.Param[181]);
         Assert.Equal(v, ParamDat(181));
+        Answer("DoGotoParameter", "21");
+        Assert.Equal("1", CncMonTests.FocusedText(mon.F));
         Do("DoShowErrorCompensation");
         Assert.Equal("Y", Page.ComponentProperty["Lab_AxisHead_2.Caption"]);
         Enter("ParamGrid.Inp_AxisParam_2[1]", v.ToString());

@@ -204,8 +204,10 @@ public class PositionToolTests : IClassFixture<PositionToolTests.Mon>
     [Fact]
     public void J10_PocketToolNumberGoesToItsRRegister()
     {
+        Cnc.PLC.RRegister[103] = 6;
         Do("DoShowToolNo");
         Assert.Equal("Scr_ToolNo", Shown);
+        Assert.Equal("6", CncMonTests.FocusedText(mon.F));
         Enter("ToolNoTable.Inp_Col1[2]", "7");
         Assert.Equal(7, Cnc.PLC.RRegister[104]);
     }

@@ -406,7 +406,7 @@ namespace Calleno.OpenCNC.Forms
             string val = Convert.ToString(c.Val, CultureInfo.InvariantCulture);
             switch (c.Type)
             {
-                case "input": c.Ctl.Text = val; break;
+                case "input": c.Ctl.Text = val; ((TextBox)c.Ctl).Modified = false; break;
                 case "inputline": break;
                 case "list":
                     var cb = (ComboBox)c.Ctl; bool l = m_Loading; m_Loading = true;
@@ -447,7 +447,7 @@ namespace Calleno.OpenCNC.Forms
         void RefreshComp(BrowserComponent c)
         {
             string src = c.Get(c.Type == "input" ? "InputStorage" : "DisplaySource");
-            if (src.Length == 0 || (c == m_Focus && c.Ctl.Focused && c.Type == "input")) return;
+            if (src.Length == 0 || (c.Type == "input" && c.Ctl.Focused && ((TextBox)c.Ctl).Modified)) return;
             string v;
             try { v = ReadStorage(src); } catch (Exception) { return; }
             if (v == null) return;
