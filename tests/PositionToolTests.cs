@@ -255,7 +255,7 @@ public class PositionToolTests : IClassFixture<PositionToolTests.Mon>
             Assert.Equal(0.0, Convert.ToDouble(Cnc.SystemVar[1, 1903]));
         }
 
-        // Offset, then the tool menu's Length, Wear and Offset > Nose keys.
+        // Offset, then the tool menu's Length, Wear and Offset > Nose keys; the mill's Shift and Pockets keys are off.
         [Fact]
         public void J9_LatheWearLengthAndNoseTablesAndTheOffsetKey()
         {
@@ -264,6 +264,7 @@ public class PositionToolTests : IClassFixture<PositionToolTests.Mon>
             Pump(() => false, 4);
             Assert.Equal("Scr_ToolLathe", Shown);
             Assert.Equal("MenuToolSet_" + Cnc.OptionProtect.Machine, t.Bar.ActiveFenu);
+            Assert.False(t.Bar.Button["ShiftToolWear"].Enabled || t.Bar.Button["ToolNo"].Enabled);
             t.Enter("TableLathe.Inp_Field1[2]", "0.3");
             t.Enter("TableLathe.Inp_Field1[2]", "5");
             Assert.Equal(0.3, Cnc.ToolTable.Lathe[2].LengthWear[0]);

@@ -663,6 +663,8 @@ namespace CncMon
                 Fbr_FunctionKey.Button["SetToolWear"].Enabled = true;
                 Fbr_FunctionKey.Button["SetToolNose"].Enabled = true;
                 Fbr_FunctionKey.Button["WorkShift"].Enabled = true;
+                Fbr_FunctionKey.Button["ShiftToolWear"].Enabled = false;
+                Fbr_FunctionKey.Button["ToolNo"].Enabled = false;
             }
         }
 
