@@ -466,7 +466,7 @@ public class ProgramRunTests : IClassFixture<ProgramRunTests.Fresh>, IDisposable
     }
 
     // Job 21 on an ARM panel with serial drives (HKLM\Hardware Platform "ARM", read again as at power-on): the
-    // run page's axis loading-rate rows follow the axes of its coordinate box.
+    // run page's axis loading-rate rows follow the axes of its coordinate box and show their loads, the bar the spindle's.
     public class ArmSerialServo : IClassFixture<ArmSerialServo.ArmFresh>
     {
         public class ArmFresh : IDisposable
@@ -502,8 +502,14 @@ public class ProgramRunTests : IClassFixture<ProgramRunTests.Fresh>, IDisposable
             run.ScreenKeyDown(f, new KeyEventArgs(Keys.Prior));
             OCBrowser rows = F<OCBrowser>(F<Scr_AxisLoadingRate>(run, "Scr_AxisLoadingRate"), "OCB_AxisLoad");
             Assert.Equal("X Y Z A", string.Join(" ", Enumerable.Range(1, 4).Select(i => rows.ComponentProperty["Lab_Axis_" + i + ".Caption"])));
-            Assert.Equal("K343", rows.ComponentProperty["Met_Load_2.DisplaySource"]);
             Assert.Equal("False", rows.ComponentProperty["Met_Load_5.Visible"]);
+            // Only Y moves, with the spindle at speed (S1500: 15 %, its load from turning).
+            OCBrowser coord = F<OCBrowser>(run, "OCB_MonCoord");
+            Assert.True(Cnc.ExecuteBlocks("S1500 M3\nG53 G01 Y50. F3000"));
+            Pump(() => Cnc.State[342] > 0 && coord.ComponentProperty["Dis_LoadingRate.Caption"] == "15");
+            Assert.Equal(new[] { "0", "50" }, new[] { rows.ComponentProperty["Met_Load_1.Value"], rows.ComponentProperty["Met_Load_2.Value"] });
+            Assert.Equal("15", coord.ComponentProperty["Dis_LoadingRate.Caption"]);
+            Cnc.ResetCNC();
         }
     }
 }

@@ -16,8 +16,9 @@
 // Spindle 1 (on the axis i whose Pr121+i is 1: State 101+i its position in 0.001 deg, counted on; SystemVar 1823
 // its speed): M3/M4 S turn it, ramped at Pr1621 ms per 1000 rpm (100); M5 stops it (the program waits for the
 // speed); M19 S<angle> stops it on that angle (C61 on while commanded, S61 when in position; the program waits);
-// G84 turns it with the tapping axis, DebugVar 611 the sync error in um: feed x (1/Pr1601 - 1/Pr1611), the
-// spindle's and the axis' tapping gains (30 1/s). G4 waits. A program end or reset stops the spindle.
+// R760 its load %: 80 at the full ramp, plus 1 per 100 rpm. G84 turns it with the tapping axis, DebugVar 611
+// the sync error in um: feed x (1/Pr1601 - 1/Pr1611), the spindle's and the axis' tapping gains (30 1/s).
+// G4 waits. A program end or reset stops the spindle.
 // Blocks end at a line break or ';'. MAIN NETDNC runs the blocks queued by DNC PUT.
 // Answers: "OK [value]" or "ERR text". Param and RegistryVar live in Data\Param.dat: a 28-byte header
 // (signature 0x28000040, CRC, NumOfRecord, WriteCount, ModifiedTime, 6 reserved bytes) then one int per
@@ -357,7 +358,7 @@ namespace Calleno.OpenCNC
             if (str.TryGetValue("T0", out main)) str["T1"] = main;
             for (int k = 0; k < NumAxes; k++) { Put('R', 701 + k, 0); Put('R', 711 + k, 0); Put('T', 341 + k, 0); }
             spDir = 0; spRpm = 0; spOrient = false; dwellEnd = DateTime.MinValue;
-            Put('C', 61, 0); Put('S', 61, 0); Put('Y', 101823, 0); Put('D', 611, 0);
+            Put('C', 61, 0); Put('S', 61, 0); Put('Y', 101823, 0); Put('D', 611, 0); Put('R', 760, 0);
             Status(s);
         }
 
@@ -471,6 +472,7 @@ namespace Calleno.OpenCNC
                 w = Math.Abs(t - w) <= acc * dt ? t : w + Math.Sign(t - w) * acc * dt;
                 spPos += w * dt;
             }
+            Put('R', 760, Math.Min(100, Math.Round(80 * Math.Abs(w - spRpm * 6) / (acc * dt) + Math.Abs(w) / 600)));
             spRpm = w / 6;
             Put('D', 611, Math.Round(err));
             Put('Y', 101823, Math.Round(Math.Abs(spRpm)));

@@ -54,7 +54,7 @@ namespace Calleno.MMICommon
                 if (!bShow)
                     continue;
                 OCB_AxisLoad.ComponentProperty["Lab_Axis_" + row + ".Caption"] = Machine.Axis.GetName(nAxisID[i] - 1, true);
-                OCB_AxisLoad.ComponentProperty["Met_Load_" + row + ".DisplaySource"] = string.Format("K{0}", LoadRateStateBase + nAxisID[i]);
+                OCB_AxisLoad.ComponentProperty["Met_Load_" + row + ".DisplaySource"] = string.Format("K{0}", LoadRateStateBase + nAxisID[i] - 1);
             }
         }
 
