@@ -265,26 +265,32 @@ public class PcToolTests : IClassFixture<PcToolServers>
     {
         Ui(() =>
         {
-            string dir = Get<FileDialog>(form, "openFileDialog").InitialDirectory;
-            Directory.CreateDirectory(dir);
-            File.WriteAllText(dir + "/O0001", "O0001\nG90 G0 X10 Y20 Z0\nG1 X30 F1000\nM30\n");
-            reply = dir + "/O0001";
-            Click("LoadFileBtn_Click");
-            Assert.Equal("O0001", Text("NCFileNameLbl"));
-            Assert.StartsWith("O0001\nG90", Text("File_box"));
-            // Load plays the program, one block a tick; Step then starts it again and runs one block at a time.
-            var view = Get<Calleno.OpenCNC.Forms.OCSimuView>(form, "ocSimView");
-            WaitFor(() => view.LineNo == 4);
-            Click("Step_btn_Click");
-            Click("Step_btn_Click");
-            Assert.Equal("10", Text("sim_x_label"));
-            Assert.Equal("20", Text("sim_Y_label"));
-            Assert.Equal("3", Text("sim_lineNo"));
-            Assert.Equal("G1 X30 F1000", Get<RichTextBox>(form, "File_box").SelectedText);
-            Click("Play_btn_Click");
-            Assert.Equal("2", Text("sim_lineNo"));
-            WaitFor(() => view.LineNo == 4);
-            Assert.Equal(30000, (int)view.Position[0]);
+            int[] keep = Enumerable.Range(5, 25).Select(n => Cnc.Param[n]).ToArray();
+            try
+            {
+                string dir = Get<FileDialog>(form, "openFileDialog").InitialDirectory;
+                Directory.CreateDirectory(dir);
+                File.WriteAllText(dir + "/O0001", "O0001\nG90 G0 X10 Y20 Z0\nG1 X30 F1000\nM30\n");
+                reply = dir + "/O0001";
+                Click("LoadFileBtn_Click");
+                Assert.Equal("O0001", Text("NCFileNameLbl"));
+                Assert.StartsWith("O0001\nG90", Text("File_box"));
+                // Load plays the program, one block a tick; Step then starts it again and runs one block at a time.
+                var view = Get<Calleno.OpenCNC.Forms.OCSimuView>(form, "ocSimView");
+                WaitFor(() => view.LineNo == 4);
+                Click("Step_btn_Click");
+                Click("Step_btn_Click");
+                Assert.Equal("10", Text("sim_x_label"));
+                Assert.Equal("20", Text("sim_Y_label"));
+                Assert.Equal("3", Text("sim_lineNo"));
+                Assert.Equal("G1 X30 F1000", Get<RichTextBox>(form, "File_box").SelectedText);
+                Click("Play_btn_Click");
+                Assert.Equal("2", Text("sim_lineNo"));
+                WaitFor(() => view.LineNo == 4);
+                Assert.Equal(30000, (int)view.Position[0]);
+            }
+            // Load sets the axes of its simulation (Pr5..Pr29) in the kernel, and with them its Param.dat: they go back.
+            finally { for (int n = 5; n < 30; n++) Cnc.Param[n] = keep[n - 5]; }
         });
     }
 
