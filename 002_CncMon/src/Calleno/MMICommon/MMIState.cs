@@ -274,7 +274,7 @@ namespace Calleno.MMICommon
             // below 75. This gives hysteresis between the 80 set level and the 75 clear level.
             if (PreTemperature >= 75 && Temperature < 75 && (rVar & 0x100) == 0x100)
             {
-                rVar &= 0x11111011;
+                rVar &= ~0x100;
                 Cnc.PLC.RRegister[43] = rVar;
             }
             PreTemperature = Temperature;
