@@ -64,6 +64,7 @@ namespace CncMon
 
             if (Cnc.Alarm.PendingCount > 0)
             {
+                OCB_Backgnd.Component["Marq_Alarm"].ClearItems();
                 for (int i = 0; i < alarms.Length; i++)
                 {
                     OCB_Backgnd.Component["Marq_Alarm"].AddItem(i, "Caption", MMIApi.AlarmInfo(false, alarms[i]));
@@ -724,6 +725,10 @@ namespace CncMon
                 if (RetryNO > RetryMax)
                 {
                     bCancel = true;
+                    while (ErrorBox == null)
+                    {
+                        Thread.Sleep(100);
+                    }
                     ErrorBox.Cancel();
                     ErrorMsgThread.Join();
                     return;
@@ -825,7 +830,7 @@ namespace CncMon
                 DNC_Thread = null;
             }
             Install_Backup.SB.DeinitMsgQueue();
-            Cnc.PLC.RRegister[606] = Cnc.PLC.RRegister[606] & 0x11111110;
+            Cnc.PLC.RRegister[606] = Cnc.PLC.RRegister[606] - (Cnc.PLC.RRegister[606] & 0x01);
             base.Dispose(disposing);
         }
 
