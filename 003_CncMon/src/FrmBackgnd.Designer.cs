@@ -183,6 +183,8 @@ namespace CncMon
             if (RetryNO > RetryMax)
             {
                 bCancel = true;
+                while (ErrorBox == null)
+                    Thread.Sleep(100);
                 ErrorBox.Cancel();
                 ErrorMsgThread.Join();
                 return;
@@ -1018,7 +1020,8 @@ namespace CncMon
             Thread.Sleep(3000);
             resultMsgThread.Abort();
 
-            MMICommon.Tools.Disk.Dir.CheckAndRemove(tmpDir);
+            if (errMsg.Length == 0)
+                MMICommon.Tools.Disk.Dir.CheckAndRemove(tmpDir);
         }
 
         static string CopyBackDir(string srcDir, string dstDir, string failMsg)
