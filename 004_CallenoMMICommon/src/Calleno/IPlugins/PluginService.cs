@@ -63,9 +63,11 @@ namespace Calleno.IPlugins
                             {
                                 for (int i = 0; i < plugChilds.Count; i++)
                                 {
-                                    // The cast throws for any child that is not an element, such
-                                    // as a comment inside Plugins, and that ends the whole read.
-                                    XmlElement ele = (XmlElement)plugChilds[i];
+                                    // Any child that is not an element, such as a comment inside
+                                    // Plugins, is skipped.
+                                    XmlElement ele = plugChilds[i] as XmlElement;
+                                    if (ele == null)
+                                        continue;
                                     PluginCollection plugin = new PluginCollection();
                                     plugin.Name = ele.GetAttribute("Name");
                                     plugin.Type = ele.GetAttribute("Type");
