@@ -118,7 +118,7 @@ namespace Calleno.MMICommon
             string MacroAddr = "";
             string PageUrl;
 
-            string BasePath = "";
+            string BasePath = FileName.Substring(0, FileName.LastIndexOf(@"\") + 1);
 
             XmlTextReader Reader = new XmlTextReader(FileName);
             Reader.XmlResolver = null;
@@ -155,8 +155,7 @@ namespace Calleno.MMICommon
                             {
                                 PageUrl = Reader.ReadString().Trim();
                                 // A relative page URL is resolved against the folder of the
-                                // current file; BasePath stays empty until the first input has
-                                // closed, so links before that are used as written.
+                                // current file.
                                 if (PageUrl.IndexOf(BasePath) < 0)
                                     PageUrl = BasePath + PageUrl;
 
