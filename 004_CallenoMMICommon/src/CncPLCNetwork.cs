@@ -299,15 +299,16 @@ namespace Calleno.MMICommon
             }
             catch
             {
+                ReceiveBroadcastMessages();
             }
         }
 
         public void PutRValue(string XmlString)
         {
-            if (!File.Exists(XmlString))
+            if (string.IsNullOrEmpty(XmlString))
                 return;
 
-            XmlTextReader reader = new XmlTextReader(Utility.StreamReader(XmlString, "STREAM_KEY_PLACEHOLDER"));
+            XmlTextReader reader = new XmlTextReader(new StringReader(XmlString));
             reader.XmlResolver = null;
             int _ID, _N, _V;
             _ID = 0;
