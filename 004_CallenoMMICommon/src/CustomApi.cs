@@ -915,12 +915,11 @@ namespace Calleno.MMICommon
                 Device = Device.Trim();
                 szValue = lowPart.Substring(AssignIndex + 1, lowPart.Length - AssignIndex - 1);
                 szValue = szValue.Trim();
-                // For "Rxx=v", the register kind passed on is the first character after the R, not
-                // "R".
+                // For "Rxx=v", the value is written to R register xx.
                 if (Device.Substring(0, 1) == "R")
                 {
                     Device = Device.Substring(1, Device.Length - 1);
-                    ChangeDevValue(Device.Substring(0, 1), Device, szValue);
+                    ChangeDevValue("R", Device, szValue);
                 }
             }
             // Uses the untrimmed, original-case Action. An empty Action throws here, because there
@@ -1106,8 +1105,8 @@ namespace Calleno.MMICommon
                 string strCandidate = strCandidator[nIndex];
 
                 // The search is limited to the first 4+strOption.Length characters, so the prefix
-                // is only found at the start. A shorter candidate makes IndexOf throw.
-                if ((nCommandIndex = strCandidate.IndexOf(strOption + "ACN:", 0, 4 + strOption.Length)) != -1)
+                // is only found at the start. A shorter candidate does not match.
+                if ((nCommandIndex = strCandidate.IndexOf(strOption + "ACN:", 0, Math.Min(4 + strOption.Length, strCandidate.Length))) != -1)
                 {
                     string[] strCandidate2 = strCandidate.Substring(nCommandIndex + 4 + strOption.Length, strCandidate.Length - 4 - strOption.Length).Split(",".ToCharArray());
                     // A byte counter, so more than 255 commands in one candidate wraps around and
@@ -1126,7 +1125,7 @@ namespace Calleno.MMICommon
                         if (strCandidate2.Length != bNumValidCommand) strCommands += ";";
                     }
                 }
-                else if ((nCommandIndex = strCandidate.IndexOf(strOption + "LNK:", 0, 4 + strOption.Length)) != -1)
+                else if ((nCommandIndex = strCandidate.IndexOf(strOption + "LNK:", 0, Math.Min(4 + strOption.Length, strCandidate.Length))) != -1)
                 {
                     string strLinkCommand = strCandidate.Substring(nCommandIndex + 4 + strOption.Length, strCandidate.Length - 4 - strOption.Length);
 
