@@ -19,9 +19,10 @@ namespace Calleno.MMICommon.Dialog
       // if we were passed a default filename, use it
       if (SaveDefualtName.Length != 0)
       {
-        // Keeps the part before the last underscore. A non-empty name with no underscore makes
-        // LastIndexOf return -1 and Substring throw.
-        TxtFileName.Text = SaveDefualtName.Substring(0, SaveDefualtName.LastIndexOf("_"));
+        // Keeps the part before the last underscore. A non-empty name with no underscore is
+        // used whole.
+        int underscoreIndex = SaveDefualtName.LastIndexOf("_");
+        TxtFileName.Text = underscoreIndex >= 0 ? SaveDefualtName.Substring(0, underscoreIndex) : SaveDefualtName;
       }
 
       // The picker returns a folder, not a file, so the name box is hidden and left out of tab
