@@ -217,6 +217,10 @@ public class ParamSettingsTests : IClassFixture<CncMonTests.Mon>
             var x = System.Xml.Linq.XElement.Load(file);
             Assert.Equal("127.0.0.2", (string)x.Element("ServerIP"));
             Assert.Equal("1", (string)x.Element("TransferMode"));
+            // Undo takes the edit back: a connect after it writes the address as it was.
+            Do("DoUndo");
+            Do("DoRemoteConnect");
+            Assert.Equal((string)System.Xml.Linq.XElement.Parse(text).Element("ServerIP"), (string)System.Xml.Linq.XElement.Load(file).Element("ServerIP"));
             Do("DoUndo");
         }
         finally { File.WriteAllText(file, text); }

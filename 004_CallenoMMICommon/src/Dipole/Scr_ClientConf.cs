@@ -286,8 +286,8 @@ namespace Calleno.MMICommon.Dipole
 
         /// <summary>
         /// Restores the values captured at the last load or show, both in the file and in the input
-        /// fields. The str* edit fields are not reset, so a later connect action writes the edited
-        /// values again.
+        /// fields. The str* edit fields are reset too, so a later connect action writes the restored
+        /// values.
         /// </summary>
         private void DoUndo(object sender, EventArgs e)
         {
@@ -307,6 +307,10 @@ namespace Calleno.MMICommon.Dipole
             OCB_NetworkConnect.ComponentValue["Inp_ErrRetry"] = OrgErrRetry;
             OCB_NetworkConnect.ComponentValue["Inp_RetryWait"] = OrgErrWait;
             OCB_NetworkConnect.ComponentValue["Inp_TimeOut"] = OrgTimeOut;
+            strServerIP = OrgServerIP;
+            strErrRetry = OrgErrRetry;
+            strErrWait = OrgErrWait;
+            strTimeOut = OrgTimeOut;
         }
 
         public override void InitComponent()
