@@ -80,9 +80,9 @@ namespace Calleno.MMICommon
                         // External entities and DTDs are not resolved while the file loads.
                         xdoc.XmlResolver = null;
                         xdoc.Load(filePath);
-                        // The first child node is taken as the root. An XML declaration or comment
-                        // placed first would become the root, and VendorName would then fail.
-                        XmlNode root = xdoc.ChildNodes[0];
+                        // The document element is taken as the root, so an XML declaration or
+                        // comment placed first is passed over.
+                        XmlNode root = xdoc.DocumentElement;
                         XmlAttributeCollection attributes = root.Attributes;
                         XmlAttribute att = (XmlAttribute)attributes.GetNamedItem("VendorName");
                         tunningCommandList.VendorName = att.Value.ToUpper();
