@@ -220,8 +220,10 @@ namespace Calleno.MMICommon
 
                             try
                             {
-                                // File.Move fails when the target exists, so the overwrite
-                                // confirmation above can end in the RenameFail message.
+                                // File.Move fails when the target exists, so a confirmed
+                                // overwrite removes the existing target first.
+                                if (File.Exists(szNewFileName) && !Str.Equ(szNewFileName, szOldFileName, true))
+                                    File.Delete(szNewFileName);
                                 File.Move(szOldFileName, szNewFileName);
                                 ShowMessageBox.Show(ResMap.Lookup("MMI::Common::RenameOK"));
                                 strSelFile = InputBox.InputValue;
