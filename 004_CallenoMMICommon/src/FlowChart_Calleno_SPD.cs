@@ -244,7 +244,7 @@ namespace Calleno.MMICommon
                 {
                     StopAutoTuning();
                     ShowMessageBox.Show("Error: Break Auto-Tuning\r\nVendor:" + tAxisInfo.VendorID + ", State : StartTun");
-                    nRetVal = ErrCode.WriteServo;
+                    return ErrCode.WriteServo;
                 }
 
                 //Start open loop
@@ -433,7 +433,13 @@ namespace Calleno.MMICommon
             //Write Vendor Command
             //Disable Function
             TunningCommand tSetEnableCmd = ServoCmdInfo.FindFuncCmd(tAxisInfo.VendorID, "Fn-00");
+            TunningCommand tJOGMotorCmd = ServoCmdInfo.FindFuncCmd(tAxisInfo.VendorID, "Fn-01");
+            TunningCommand tWriteSpeedCmd = ServoCmdInfo.FindFuncCmd(tAxisInfo.VendorID, "Fn-02");
+            TunningCommand tEnableCmd = ServoCmdInfo.FindFuncCmd(tAxisInfo.VendorID, "Fn-10");
 
+            Machine.SerialServo.WriteData(tAxisInfo.PortID, tJOGMotorCmd.Index, tJOGMotorCmd.SubIndex, (int)JogDirection.Stop);
+            Machine.SerialServo.WriteData(tAxisInfo.PortID, tWriteSpeedCmd.Index, tWriteSpeedCmd.SubIndex, (int)JogDirection.Stop);
+            Machine.SerialServo.WriteData(tAxisInfo.PortID, tEnableCmd.Index, tEnableCmd.SubIndex, (int)AuxFunction.NoAction);
             Machine.SerialServo.WriteData(tAxisInfo.PortID, tSetEnableCmd.Index, tSetEnableCmd.SubIndex, (int)AuxFunction.NoAction);
 
             //Close Window
