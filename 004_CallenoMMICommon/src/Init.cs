@@ -272,7 +272,8 @@ namespace Calleno.MMICommon
         private static void WriteRegistryKey(String SubKey, String KeyName, String KeyValue)
         {
             RegistryKey sysFontKey = Registry.LocalMachine.OpenSubKey(SubKey, true);
-            // A missing subkey makes OpenSubKey return null, and this call then throws.
+            // A missing subkey makes OpenSubKey return null, and then nothing is written.
+            if (sysFontKey == null) return;
             sysFontKey.SetValue(KeyName, KeyValue);
             sysFontKey.Flush();
             sysFontKey.Close();
