@@ -279,6 +279,15 @@ public class CncMonTests : IClassFixture<CncMonTests.Mon>
         Do("FENULINKTO_..;PutMainTitle_Alarms");
         Assert.Equal("main", Bar.ActiveFenu);
         Assert.Equal("Alarms", Bg.ComponentProperty["Lab_ScreenTitle.Caption"]);
+        // A held key is its S bit for the PLC: F1 is 459 (458 is Caps Lock), F10 is 468.
+        foreach (var k in new[] { new { Key = Keys.F1, Bit = 459 }, new { Key = Keys.F10, Bit = 468 } })
+        {
+            Call("OnKeyDown", new KeyEventArgs(k.Key));
+            Assert.Equal(255, Cnc.PLC.SBit[k.Bit]);
+            Assert.Equal(0, Cnc.PLC.SBit[458]);
+            Call("OnKeyUp", new KeyEventArgs(k.Key));
+            Assert.Equal(0, Cnc.PLC.SBit[k.Bit]);
+        }
     }
 
     [Fact]

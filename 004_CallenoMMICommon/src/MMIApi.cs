@@ -545,7 +545,7 @@ namespace Calleno.MMICommon
   474, //SUBTRACT
   483, //DECIMAL
   -1,  //DIVIDE
-  458, //F1
+  459, //F1
   460, //F2
   461, //F3
   462, //F4
@@ -554,7 +554,7 @@ namespace Calleno.MMICommon
   465, //F7
   466, //F8
   467, //F9
-  486, //F10
+  468, //F10
   469, //F11
   470, //F12
   -1, -1, -1, -1, -1, -1, -1, -1, -1, -1, // 0x7C - 0x85
