@@ -372,10 +372,9 @@ namespace Calleno.MMICommon
             {
                 bPathChanged = true;
             }
-            // The modify check reads the time of the file currently shown (NC directory plus
-            // MainProgram), not the newly requested one, so a path change and an edit of the old
-            // file both trigger a replay; the stored time is then taken from the new file.
-            if (NcFile.LastWriteTime(Paths.CncDir.NC + "\\" + obj.MainProgram) != info.currentFileModifyTime)
+            // The modify check reads the time of the requested file, so a path change or an edit
+            // of that file triggers a replay; the stored time is then taken from the new file.
+            if (NcFile.LastWriteTime(nc_file) != info.currentFileModifyTime)
             {
                 bModified = true;
             }
