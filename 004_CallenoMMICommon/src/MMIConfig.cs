@@ -905,8 +905,8 @@ namespace Calleno.MMICommon
 
         /// <summary>
         /// Reads a single key straight from the files, bypassing m_NodeInfo, and returns the first
-        /// hit in the order customer, maker, product, standard. Because of the else-if chain, the
-        /// standard file is consulted only when there are no product files at all. Each probe
+        /// hit in the order customer, maker, product, standard. The standard file is consulted
+        /// only when none of the other files has the key. Each probe
         /// reloads its file from disk.
         /// </summary>
         public static AttriInfo GetSingleNodeInfoFromFiles(string xPath)
@@ -935,7 +935,7 @@ namespace Calleno.MMICommon
                     }
                 }
             }
-            else if (GetKeyValue(m_StdCfgFile, xPath).bExist == true)
+            if (info.bExist == false && GetKeyValue(m_StdCfgFile, xPath).bExist == true)
             {
                 info = GetKeyValue(m_StdCfgFile, xPath);
             }
