@@ -487,9 +487,9 @@ namespace Calleno.MMICommon
                     m_nReciprocalTime = m_nReciprocalTime + 1000;
                     string sPrompt = lab_Prompt.Text;
                     // Everything after the last space in the prompt is replaced by the remaining
-                    // seconds, so the prompt must contain a space, or Substring gets -1 and
-                    // throws.
-                    lab_Prompt.Text = sPrompt.Substring(0, sPrompt.LastIndexOf(" ")) + " \n" + ((m_nWaitTime - m_nReciprocalTime) / 1000).ToString();
+                    // seconds; a prompt without a space keeps its whole text before the seconds.
+                    int nSpace = sPrompt.LastIndexOf(" ");
+                    lab_Prompt.Text = (nSpace < 0 ? sPrompt : sPrompt.Substring(0, nSpace)) + " \n" + ((m_nWaitTime - m_nReciprocalTime) / 1000).ToString();
                 }
                 else
                 {
