@@ -113,7 +113,7 @@ namespace Calleno.MMICommon
             // current user so that the CNC subkey below always has a parent.
             if (KEY_ReDirConnect == null)
             {
-                KEY_Comm = Registry.CurrentUser.OpenSubKey(@"Comm");
+                KEY_Comm = Registry.CurrentUser.OpenSubKey(@"Comm", true);
                 if (KEY_Comm == null)
                 {
                     KEY_Comm = Registry.CurrentUser.CreateSubKey("Comm");
