@@ -511,7 +511,7 @@ namespace Calleno.MMICommon.OBControl
 			Pre_Page = Current_Page;
 			Current_Page --;
 			if (Current_Page < 1)
-				Current_Page = Total_Page;
+				Current_Page = (Total_Page > 0) ? Total_Page : 1;
 			
 			Start_Show_Index = (Current_Page - 1) * CoordBoxInfo_10;
 			End_Show_Index = System.Math.Min(Current_Page * CoordBoxInfo_10, TotalShowAxis);
@@ -526,7 +526,7 @@ namespace Calleno.MMICommon.OBControl
 			{
 				// Moving past the last page wraps to page 1; the modulo also handles any
 				// overshoot.
-				Current_Page = Current_Page % Total_Page;
+				Current_Page = (Total_Page > 0) ? Current_Page % Total_Page : 1;
 				if (Current_Page == 0)  Current_Page = Total_Page ;
 			}
 			Start_Show_Index = (Current_Page - 1) * CoordBoxInfo_10;
