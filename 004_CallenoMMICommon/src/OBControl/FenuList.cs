@@ -168,6 +168,8 @@ namespace Calleno.MMICommon.OBControl
             // root menu are loaded here.
             for (int i = 0; i < m_ActiveData.Count; i++)
             {
+                if (m_ActiveData[i].szMenuFile == null)
+                    continue;
                 Init.m_CanCycle.BuildCanCycleList(
                     Paths.Res.RePath(@"Common\CanCycle\" + m_ActiveData[i].szMenuFile));
 
@@ -276,9 +278,8 @@ namespace Calleno.MMICommon.OBControl
                 if (m_ActiveData != null && m_ActiveData.Count > 0)
                 {
                     SelectFenuArgs eventArgs = new SelectFenuArgs(e.m_SelectItem);
-                    // Assumes the view's index matches m_ActiveData. RenderFenuData adds only
-                    // items with titles, so the two can differ.
-                    OBFenuListData.ButtonType tempData = m_ActiveData[e.m_SelectItem];
+                    // RenderFenuData adds only items with titles, so the view index is mapped.
+                    OBFenuListData.ButtonType tempData = m_ActiveData[ViewToDataIndex(e.m_SelectItem)];
 
                     eventArgs.szFenuTitle = tempData.szTitle;
                     eventArgs.szFenuAction = tempData.szAction;
@@ -295,7 +296,7 @@ namespace Calleno.MMICommon.OBControl
             if (e.m_SelectItem >= 0)
             {
                 OBFenuListData.ButtonType tempData;
-                tempData = m_ActiveData[e.m_SelectItem];
+                tempData = m_ActiveData[ViewToDataIndex(e.m_SelectItem)];
                 NextFenu = tempData.szLink;
             }
             else
@@ -318,7 +319,11 @@ namespace Calleno.MMICommon.OBControl
             if (NextFenu != null)
             {
                 if (e.m_SelectItem >= 0)
+                {
+                    if (m_FenuStep.Count == 0)
+                        m_FenuStep.Add(m_RootName);
                     m_FenuStep.Add(NextFenu);
+                }
                 RenderFenuData(NextFenu);
             }
             else
@@ -329,7 +334,7 @@ namespace Calleno.MMICommon.OBControl
                 {
                     SelectFenuArgs eventArgs = new SelectFenuArgs(e.m_SelectItem);
                     OBFenuListData.ButtonType tempData;
-                    tempData = m_ActiveData[e.m_SelectItem];
+                    tempData = m_ActiveData[ViewToDataIndex(e.m_SelectItem)];
 
                     eventArgs.szFenuTitle = tempData.szTitle;
                     eventArgs.szFenuAction = tempData.szAction;
@@ -337,6 +342,16 @@ namespace Calleno.MMICommon.OBControl
                     DoItemSelectedEvent(this, eventArgs);
                 }
             }
+        }
+
+        private int ViewToDataIndex(int nViewIndex)
+        {
+            for (int i = 0; i < m_ActiveData.Count; i++)
+            {
+                if (m_ActiveData[i].szTitle != null && nViewIndex-- == 0)
+                    return i;
+            }
+            return -1;
         }
 
         /// <summary>
