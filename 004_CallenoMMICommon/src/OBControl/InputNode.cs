@@ -71,8 +71,8 @@ namespace Calleno.MMICommon.OBControl
 						}
 						break;
                     case XmlNodeType.EndElement:
-                        // Field values are not reset after an INPUT element, so a later INPUT
-                        // missing a tag reuses the earlier value.
+                        // Field values are reset after each INPUT element, so a later INPUT
+                        // missing a tag does not reuse the earlier value.
                         if (Tools.Str.Equ(nodeReader.Name, "INPUT"))         
                         {
                             try
@@ -100,6 +100,10 @@ namespace Calleno.MMICommon.OBControl
                             catch (Exception ee)
                             {
                             }
+                            name = "";
+                            Registry = "";
+                            RRegistry = "";
+                            MappingToRegistry = "";
                         }    
 					break;
 				}
