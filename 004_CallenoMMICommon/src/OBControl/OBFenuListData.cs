@@ -79,15 +79,14 @@ namespace Calleno.MMICommon.OBControl
 
         }
         /// <summary>
-        /// Appends the buttons of fenuAppend to the menu with the same name. The binary search
-        /// needs m_FenuArray sorted, but sorting happens only at &lt;/root&gt;; before that a
-        /// search can miss and return false, so the duplicate is added as a separate entry.
+        /// Appends the buttons of fenuAppend to the menu with the same name. The whole list is
+        /// searched, so the lookup does not depend on the sort done at &lt;/root&gt;.
         /// </summary>
         private bool MergeFenu(string szFenuname, FenuType fenuAppend)
         {
             int fenuAddrAppend;
             myNameCompare myNC = new myNameCompare();
-            fenuAddrAppend = m_FenuArray.BinarySearch(0, m_FenuArray.Count, fenuAppend, myNC);
+            fenuAddrAppend = m_FenuArray.FindIndex(delegate(FenuType f) { return myNC.Compare(f, fenuAppend) == 0; });
 
             if (fenuAddrAppend < 0)
                 return false;
@@ -229,14 +228,13 @@ namespace Calleno.MMICommon.OBControl
                     btdata.szHint = x.InnerText;
                 SetMenuFile(btdata, xmlNodeList[j]);
 
-                // A button replaces an earlier button with the same name. The binary search needs
-                // m_ActiveFenu sorted by name, but buttons are appended in file order, so the
-                // match can be missed.
+                // A button replaces an earlier button with the same name. Buttons are appended in
+                // file order, so the whole list is searched for the match.
                 if (btdata.szBtnName != null)
                 {
                     int addr;
                     myNameCompare.btnCompare myBC = new myNameCompare.btnCompare();
-                    addr = m_ActiveFenu.BinarySearch(0, m_ActiveFenu.Count, btdata, myBC);
+                    addr = m_ActiveFenu.FindIndex(delegate(ButtonType b) { return myBC.Compare(b, btdata) == 0; });
                     if (addr >= 0)
                     {
                         m_ActiveFenu.RemoveAt(addr);
@@ -293,21 +291,23 @@ namespace Calleno.MMICommon.OBControl
                 return;
             FenuType ftData;
             string xmlFenu;
+            bool nextNodeRead = false;
             XmlReader xmlFenuPage = new XmlTextReader(Utility.StreamReader(XmlPath, FenuFileKey));
             try
             {
-                while (xmlFenuPage.Read())
+                while (nextNodeRead || xmlFenuPage.Read())
                 {
+                    nextNodeRead = false;
                     switch (xmlFenuPage.NodeType)
                     {
                         case XmlNodeType.Element:
                             if (xmlFenuPage.Name == "fenu")
                             {
                                 ftData = new FenuType();
-                                // ReadOuterXml leaves the reader on the next node, so the Read()
-                                // in the loop can step over a fenu element that directly follows
-                                // this one.
+                                // ReadOuterXml leaves the reader on the next node, so the loop
+                                // handles that node before calling Read() again.
                                 xmlFenu = xmlFenuPage.ReadOuterXml();
+                                nextNodeRead = true;
                                 ftData.szFenuName = ReadFenuName(xmlFenu);
                                 ftData.szXmlData = xmlFenu;
                                 // Only "CanCycleMain" is merged; any other repeated name is added
