@@ -229,6 +229,13 @@ public class ProgramRunTests : IClassFixture<ProgramRunTests.Fresh>, IDisposable
         Do("ExitDelFenu");
         Assert.False(File.Exists(NC + "O1502") || File.Exists(NC + "O1504"));
         Assert.True(File.Exists(NC + "O1501"));
+        // The file of the last row, deleted, leaves the list too.
+        Nc("Z1505", "M30");
+        Do("ShowMenuMachine");
+        Do("ShowProgramFileMang");
+        Files.SetFocus("Z1505"); Do("DoDelFile");
+        Assert.False(File.Exists(NC + "Z1505"));
+        Assert.DoesNotContain(F<ListView>(Files, "m_FileListView").Items.Cast<ListViewItem>(), i => i.Text == "Z1505");
     }
 
     [Fact]

@@ -281,7 +281,7 @@ namespace Calleno.MMICommon.OBControl
         }
         /// <summary>
         /// The setter clamps to 0 through count-1 and then selects that row. With an empty list it
-        /// still indexes row 0.
+        /// selects no row.
         /// </summary>
         public int FileIndex
         {
@@ -302,7 +302,8 @@ namespace Calleno.MMICommon.OBControl
                         m_FileIndex = 0;
 
                     m_FileListView.Focus();
-                    m_FileListView.Items[m_FileIndex].Selected = true;
+                    if (m_FileIndex < m_FileListView.Items.Count)
+                        m_FileListView.Items[m_FileIndex].Selected = true;
                 }
             }
         }
@@ -513,9 +514,9 @@ namespace Calleno.MMICommon.OBControl
         {
             if (m_MultiSelected == true)
             {
-                // This toggles the focused row. It assumes some row holds focus; otherwise
-                // FocusedItem is null.
-                if (m_FileListView.Items.Count > 0)
+                // This toggles the focused row. It does nothing when no row holds
+                // focus.
+                if (m_FileListView.Items.Count > 0 && m_FileListView.FocusedItem != null)
                 {
                     ListViewItem item = m_FileListView.FocusedItem;
                     item.Checked = !item.Checked;
@@ -678,7 +679,7 @@ namespace Calleno.MMICommon.OBControl
                     {
                         //修改delete的方法,解決因删除操作造成的记忆体暂用 Add here 本地操作
                         DoDeleteCheckedFiles();
-                        if (m_FileListView.Items.Count > iCurIndex)
+                        if (iCurIndex >= 0 && m_FileListView.Items.Count > iCurIndex)
                         {
                             m_FileListView.Items[iCurIndex].Focused = true;
                             m_FileListView.Items[iCurIndex].Selected = true;
@@ -741,6 +742,7 @@ namespace Calleno.MMICommon.OBControl
                                     else
                                         item.Checked = false;
                                 }
+                                if (item.Checked)
                                 try
                                 {
                                     NcFile.DeleteHMF(InnerDirPath + "\\" + item.Text);
@@ -846,6 +848,8 @@ namespace Calleno.MMICommon.OBControl
                     if (ShowMessageBox.Show(sMessage, Calleno.OpenCNC.ResMap.Lookup("MMI::FileMgr::Title"), enumBtn)
                       != DialogResult.Yes)
                         return;
+                    if (String.Compare(f_src.FullName, f_des.FullName, true) != 0)
+                        f_des.Delete();
                 }
                 f_src.MoveTo(DesName);
 
@@ -1131,7 +1135,7 @@ namespace Calleno.MMICommon.OBControl
         /// <summary>
         /// This is a binary search on the visible rows, comparing names without regard to case. It
         /// assumes the rows are sorted by name in ascending order. It returns the row index on a
-        /// match and -1 otherwise, including when the list has zero or one row.
+        /// match and -1 otherwise, including when the list is empty.
         /// </summary>
         private int FindItemIndex(ListView lvw_List, string Name)
         {
@@ -1139,7 +1143,7 @@ namespace Calleno.MMICommon.OBControl
             int high = lvw_List.Items.Count - 1;
             int index = (high - low) / 2 + low;
             ListViewItem item = new ListViewItem("");
-            if(index == low)
+            if(high < 0)
             {
                 index =-1;
             }
@@ -1164,7 +1168,7 @@ namespace Calleno.MMICommon.OBControl
                         low = index;
                 }
                 index = (high - low) / 2 + low;
-                // When the range can no longer shrink, only the row at low is checked for a match.
+                // When the range can no longer shrink, the rows at low and high are checked for a match.
                 if (index == low)
                 {
                     if (index >= 0)
@@ -1172,6 +1176,8 @@ namespace Calleno.MMICommon.OBControl
                         item = lvw_List.Items[index];
                         if (Str.Equ(item.Text, Name))
                             return index;
+                        else if (Str.Equ(lvw_List.Items[high].Text, Name))
+                            return high;
                         else
                             return -1;
                     }
@@ -1188,9 +1194,7 @@ namespace Calleno.MMICommon.OBControl
 
         /// <summary>
         /// This uses the same search as FindItemIndex. It returns the matching row index, or the
-        /// row at which to insert Name. With fewer than two rows it returns 0, since low + 1 is 0
-        /// when index was set to -1 from low 0... because -1 is replaced by low + 1 where low is
-        /// still 0.
+        /// row at which to insert Name. With no rows it returns 0.
         /// </summary>
         private int FindInsertIndex(ListView lvw_List, string Name)
         {
@@ -1200,7 +1204,7 @@ namespace Calleno.MMICommon.OBControl
 
             ListViewItem item = new ListViewItem("");
 
-            if(index == low)
+            if(high < 0)
             {
                 index =-1;
             }
@@ -1233,8 +1237,8 @@ namespace Calleno.MMICommon.OBControl
                             return index;
                         else
                         {
-                            if (index == -1)  //len=index=0
-                                index = low + 1;
+                            if (String.Compare(item.Text, Name, true) < 0)
+                                index = (String.Compare(lvw_List.Items[high].Text, Name, true) < 0) ? high + 1 : high;
                             return index;
                         }
                     }
@@ -1252,9 +1256,9 @@ namespace Calleno.MMICommon.OBControl
             }
 
 
-            // This is reached when the search never ran, which happens with 0 or 1 rows.
+            // This is reached when the search never ran, which happens with 0 rows.
             if (index == -1)  //len=index=0
-                index = low + 1;
+                index = low;
             return index;
         }
 
@@ -1323,8 +1327,8 @@ namespace Calleno.MMICommon.OBControl
         }
 
         /// <summary>
-        /// The view index is also used as an index into FileList. The two line up only when no
-        /// directory rows are shown ahead of the files.
+        /// The view index, less the directory rows shown ahead of the files, is used as an index
+        /// into FileList.
         /// </summary>
         private void RemoveFileListItem(ListView lvw_List, string Name)
         {
@@ -1333,14 +1337,14 @@ namespace Calleno.MMICommon.OBControl
             if (index != -1)
             {
                 lvw_List.Items.RemoveAt(index);
-                m_FileListArray.FileList.RemoveAt(index);
+                m_FileListArray.FileList.RemoveAt(index - m_FileListArray.SubDirList.Count);
             }
 
         }
 
         /// <summary>
         /// This adds one file row in sorted position and keeps FileList in step by inserting at the
-        /// same index. As in RemoveFileListItem, this assumes no directory rows come first.
+        /// same index. This assumes no directory rows come first.
         /// </summary>
         private void InsertFileListItem(ListView lvw_List, string Name)
         {
@@ -1366,12 +1370,11 @@ namespace Calleno.MMICommon.OBControl
                 SubItem2.Text = FilInfo.LastAccessTime.ToString();
 
                 string content = "";
-                // The file is opened under DirPath, while FilInfo uses InnerDirPath. The two
-                // differ once the user has browsed into a subfolder.
-                sr = new System.IO.StreamReader(DirPath + @"\" + FilInfo.Name);
+                // The file is opened at the path FilInfo points to.
+                sr = new System.IO.StreamReader(FilInfo.FullName);
                 if (sr != null)
                 {
-                    content = sr.ReadLine();
+                    content = sr.ReadLine() ?? "";
                     // A "$1" in the first line marks the file as multi-path. The reader is closed
                     // early because no more lines are needed.
                     if (content.IndexOf("$1") >= 0) //$1 comment
@@ -1423,6 +1426,7 @@ namespace Calleno.MMICommon.OBControl
 
                 }
 
+                sr.Close();
                 ListItem.ImageIndex = 0;
                 lvw_List.Items.Insert(insertIndex, ListItem);
                 m_FileListArray.FileList.Insert(insertIndex, FilInfo);
@@ -1504,7 +1508,12 @@ namespace Calleno.MMICommon.OBControl
                     Name = m_FileListArray.GetFileName(FromIndex + i);
                     //防止在使用共享路徑下，某個勾選的文件被刪除重命名或修改時間，定時刷新時會把修改的文件置為未勾選狀態
                     if (Name == m_HideFileName)
+                    {
+                        m_FileListArray.FileList.RemoveAt(FromIndex + i - m_FileListArray.SubDirList.Count);
+                        i--;
+                        ToIndex--;
                         continue;
+                    }
                     if (!m_ShowExtName)	// if it is not full name
                     {
                         j = Name.IndexOf(".");
@@ -1579,6 +1588,7 @@ namespace Calleno.MMICommon.OBControl
             catch (Exception ex)
             {
                 tmr_FileListView.Enabled = false;
+                m_FileListView.EndUpdate();
                 // A failure stops the paging timer, so a broken listing is not retried every
                 // second.
                 ShowMessageBox.Show(ex.StackTrace);
