@@ -48,6 +48,7 @@ namespace Calleno.MMICommon.OBControl
 
             if (bmpOff != null)
             {
+                if (gxOff != null) gxOff.Dispose();
                 bmpOff.Dispose();
                 bmpOff = null;
             }
