@@ -140,6 +140,15 @@ namespace Calleno.MMICommon.OBControl
                 m_Cols = (int)Math.Floor((double)Width / (double)m_ColWidth);
             }
             m_Rows = Height / m_RowHeight;
+            if (m_Cols > 0)
+            {
+                m_TotalRows = (int)Math.Ceiling((double)m_RenderData.Count / (double)m_Cols);
+                m_VSBar.Maximum = m_TotalRows;
+                if (m_Rows < m_TotalRows)
+                {
+                    m_VSBar.Visible = true;
+                }
+            }
         }
 
         protected override void OnResize(EventArgs e)
@@ -153,13 +162,13 @@ namespace Calleno.MMICommon.OBControl
         {
         }
         /// <summary>
-        /// Refresh always puts m_Index back to 0 and reports that through CursorChange. It does not
+        /// Refresh sets m_Index to the highlighted tile and reports that through CursorChange. It does not
         /// move m_Row, m_Col or m_TopRow.
         /// </summary>
         public override void Refresh()
         {
             DrawScreen();
-            m_Index = 0;
+            m_Index = (m_TopRow + m_Row) * m_Cols + m_Col;
             if (CursorChange != null)
             {
                 CursorChange(this, new SelectEventArgs(m_Index));
@@ -176,7 +185,7 @@ namespace Calleno.MMICommon.OBControl
             int CursorRow = e.Y / m_RowHeight;
             m_Index = (m_TopRow + CursorRow) * m_Cols + CursorCol;
             // Holding Control with multi-selection on adds the clicked item to the selection.
-            if (m_ControlPress && m_MultiSelected)
+            if (m_ControlPress && m_MultiSelected && m_Index < m_RenderData.Count)
             {
                 OBListViewItem SelectData = m_RenderData[m_Index];
                 SelectData.Selected = true;
