@@ -64,7 +64,8 @@ namespace Calleno.MMICommon.OBControl
         object m_Parent;
         /// <summary>
         /// Caches, per upper-cased file name, whether the file's SCREEN element marks it as a
-        /// DotNetExtension screen, so later loads skip the scan and go straight to base.LoadPage.
+        /// DotNetExtension screen, so later loads skip the line scan; non-extension files go
+        /// straight to base.LoadPage.
         /// </summary>
         Hashtable m_isFileExtension = new Hashtable();
 
@@ -80,8 +81,8 @@ namespace Calleno.MMICommon.OBControl
         }
 
         /// <summary>
-        /// Returns true only when the file is an extension screen. Non-extension files and cached
-        /// files go to base.LoadPage; new extension files are parsed into normal nodes and CoordBox
+        /// Returns true only when the file is an extension screen. Non-extension files go to
+        /// base.LoadPage; extension files, cached or not, are parsed into normal nodes and CoordBox
         /// nodes and then shown through ShowScreen.
         /// </summary>
         public bool LoadPage_OB_Extension(string Filename, bool bShow)
@@ -107,20 +108,23 @@ namespace Calleno.MMICommon.OBControl
             }
             TempFileName = Filename.Substring(0, lastSlash + 1);
 
-            // A cached file reuses the stored flag, but the CoordBox lists keep whatever the last
-            // parse left in them.
+            // A cached file reuses the stored flag; a cached non-extension file goes straight to
+            // base.LoadPage, and a cached extension file is parsed below.
             if (m_isFileExtension.ContainsKey(Filename.ToUpper()))
             {
                 IsDotNetExtension = (Boolean)m_isFileExtension[Filename.ToUpper()];
-                base.LoadPage(Filename, bShow);
-                return IsDotNetExtension;
+                if (!IsDotNetExtension)
+                {
+                    base.LoadPage(Filename, bShow);
+                    return false;
+                }
             }
             StreamReader sr = Utility.StreamReader(Filename, SCREEN_FILE_KEY);
             string Data;
-            // Quick line scan for the first line containing "SCREEN". The result is added to the
-            // cache, so a file reaching this point twice would throw on Hashtable.Add. If no such
-            // line exists, the flag stays unset and parsing continues below.
-            while (!sr.EndOfStream)
+            // Quick line scan for the first line containing "SCREEN", skipped for a cached file,
+            // so Hashtable.Add sees each file once. If no such line exists, the flag stays unset
+            // and parsing continues below.
+            while (!m_isFileExtension.ContainsKey(Filename.ToUpper()) && !sr.EndOfStream)
             {
                 Data = sr.ReadLine();
                 if (Data.ToUpper().IndexOf("SCREEN") >= 0)
@@ -184,6 +188,7 @@ namespace Calleno.MMICommon.OBControl
                         Depth++;
                         if (Depth > 0)
                         {
+                            bool isEmptyElement = TempReader.IsEmptyElement;
                             SubFileName = TempReader.Name;
                             // Text inside Picture and HintPicture is a file path: it is not
                             // escaped, and a relative path gets the screen file's folder
@@ -205,6 +210,11 @@ namespace Calleno.MMICommon.OBControl
                             }
                             SubFileName = "<" + SubFileName + ">";
                             SingleNodeData += SubFileName;
+                            if (isEmptyElement)
+                            {
+                                TempReader.MoveToElement();
+                                goto case XmlNodeType.EndElement;
+                            }
                         }
                         break;
                     case XmlNodeType.Text:
