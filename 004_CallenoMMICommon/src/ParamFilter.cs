@@ -138,8 +138,14 @@ namespace Calleno.MMICommon
                                 }
                                 if (BScanSubject == false)
                                 {
-                                    // Skip moves past the entire non-matching subject.
-                                    reader.Skip();//ignore this Element
+                                    // Read up to the end tag of the non-matching subject, so the
+                                    // node after it is still examined by the outer loop.
+                                    reader.MoveToElement();//ignore this Element
+                                    if (!reader.IsEmptyElement)
+                                    {
+                                        int nSubjectDepth = reader.Depth;
+                                        while (reader.Read() && reader.Depth > nSubjectDepth) { }
+                                    }
                                 }
                             }
 
