@@ -438,7 +438,7 @@ namespace Calleno.MMICommon
                         m_OCB.ComponentProperty[sInpGrid + ".InputStorage"] =
                             "P" + ParamSpec[Negative_indices[topColumn + i - 1]].No;
                         m_OCB.ComponentProperty[sInpGrid + ".InputRange"] =
-                            ParamGroup.GetParamRange(ParamSpec[Positive_indices[topColumn + i - 1]]);
+                            ParamGroup.GetParamRange(ParamSpec[Negative_indices[topColumn + i - 1]]);
                         m_OCB.ComponentProperty[sInpGrid + ".Enabled"] = "True";
                         m_OCB.ComponentProperty[sInpGrid + ".Visible"] = "True";
                     }
