@@ -419,9 +419,10 @@ namespace Calleno.MMICommon
                 if (isSupportIOScan == false)
                     return;
 
-                // The thread is not a background thread and Task never returns, so this thread
-                // keeps the process alive until it is killed.
+                // Task never returns, so the thread is a background thread and does not keep
+                // the process alive once the application closes.
                 m_Thread = new Thread(new ThreadStart(Task));
+                m_Thread.IsBackground = true;
                 m_Thread.Priority = System.Threading.ThreadPriority.AboveNormal;
                 m_Thread.Start();
             }
