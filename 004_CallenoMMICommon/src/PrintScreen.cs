@@ -70,7 +70,7 @@ namespace Calleno.MMICommon
         private static extern void DeleteObject(IntPtr hObj);
 
         [DllImport("coredll.dll", EntryPoint = "ReleaseDC")]
-        private static extern void ReleaseDC(IntPtr hDC);
+        private static extern int ReleaseDC(IntPtr hWnd, IntPtr hDC);
 
         [DllImport("coredll.dll", EntryPoint = "DeleteDC")]
         private static extern void DeleteDC(IntPtr hDC);
@@ -223,7 +223,7 @@ namespace Calleno.MMICommon
             // memory DC is deleted and the screen DC is released.
             DeleteObject(SelectObject(hdcMem, sysObj));
             DeleteDC(hdcMem);
-            ReleaseDC(hdcScreen);
+            ReleaseDC(IntPtr.Zero, hdcScreen);
 
             return buffer;
         }

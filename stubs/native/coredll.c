@@ -571,7 +571,7 @@ void *GetDC(void *hwnd)
 	return g;
 }
 void *CreateCompatibleDC(void *hdc) { return gdinew(2); }
-void ReleaseDC(void *hdc) { gdifree(hdc, 1); }
+int ReleaseDC(void *hwnd, void *hdc) { gdifree(hdc, 1); return 1; }
 void DeleteDC(void *hdc) { gdifree(hdc, 2); }
 void DeleteObject(void *obj) { gdifree(obj, 3); }
 
