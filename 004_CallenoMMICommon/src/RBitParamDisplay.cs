@@ -190,6 +190,15 @@ namespace Calleno.MMICommon
             int paramVal = 0;
             int paramNo;
 
+            // The page number input has no row index; a closed edit there jumps to that page.
+            if (m_FocusComponent == "Inp_ParamPageNo")
+            {
+                int page = Utility.IntParse(m_OCB.ComponentProperty["Inp_ParamPageNo.Value"]);
+                m_nTopRow = (page - 1) * m_nRowsPerPage;
+                FillData();
+                return;
+            }
+
             index1 = m_FocusComponent.IndexOf("[");
             index2 = m_FocusComponent.IndexOf("]");
             // Extracts the row number from the first bracket pair of a name like
@@ -229,7 +238,7 @@ namespace Calleno.MMICommon
 
         private void UpdateBitCmt()
         {
-            if (m_FocusComponent.Length > 0)
+            if (m_FocusComponent.Length > 0 && m_FocusComponent.IndexOf("[") >= 0)
             {
                 int index1 = m_FocusComponent.IndexOf("[");
                 int index2 = m_FocusComponent.IndexOf("]");
