@@ -36,7 +36,7 @@ namespace Calleno.MMICommon
             m_ChannelIdMap.Add(newRecordType, nChannelID);
             
             List<EventTriggerStruct.DataNode> nodeList = new List<EventTriggerStruct.DataNode>();
-            m_NodeListMap.Add(nChannelID, nodeList);
+            m_NodeListMap[nChannelID] = nodeList;
 
         }
         public void SetData(List<EventTriggerStruct.DataRecord> tRecordList )
@@ -44,7 +44,7 @@ namespace Calleno.MMICommon
             for( int i=0;i<tRecordList.Count;i++ )
             {
                 if( !m_ChannelIdMap.ContainsKey( tRecordList[i].tType ) )
-                    return;
+                    continue;
 
                 uint nChannelId = m_ChannelIdMap[ tRecordList[i].tType ];
 
