@@ -134,6 +134,7 @@ namespace Calleno.MMICommon.Remote
 
         private void SetupBoardcastTimer()
         {
+            if (m_BoardcastTimer != null) m_BoardcastTimer.Dispose();
             m_BoardcastTimerDelegate = new System.Threading.TimerCallback(BoardcastTimer_Tick);
             m_BoardcastTimer = new System.Threading.Timer(m_BoardcastTimerDelegate, null, 0, m_nTimeOutInterval);
         }
@@ -259,17 +260,17 @@ namespace Calleno.MMICommon.Remote
                         m_bBootTime = false;
                         for (ushort i = 0; i < m_nLength; ++i)
                         {
-                            m_nData[i] = m_PLC_R[i];
-                            PDU.PutRegister((ushort)(i + m_nAddress), m_PLC_R[i]);
+                            m_nData[i] = m_PLC_R[i + m_nAddress];
+                            PDU.PutRegister((ushort)(i + m_nAddress), m_PLC_R[i + m_nAddress]);
                         }
                     }
                     else
                     {
                         for (ushort i = 0; i < m_nLength; ++i)
-                            if (m_nData[i] != m_PLC_R[i])
+                            if (m_nData[i] != m_PLC_R[i + m_nAddress])
                             {
-                                m_nData[i] = m_PLC_R[i];
-                                PDU.PutRegister((ushort)(i + m_nAddress), m_PLC_R[i]);
+                                m_nData[i] = m_PLC_R[i + m_nAddress];
+                                PDU.PutRegister((ushort)(i + m_nAddress), m_PLC_R[i + m_nAddress]);
                             }
                     }
                     Data = PDU.GetBytes();
