@@ -27,6 +27,7 @@ namespace Calleno.MMICommon.Remote
         long m_RequestTimeTick;
 
         private int m_nClientNum;
+        private readonly object m_ListLock = new object();
 
         internal OCServer(byte nID, ushort nAddress, ushort nLength)
             : base(nID, nAddress, nLength)
@@ -63,14 +64,14 @@ namespace Calleno.MMICommon.Remote
             EndPoint remote = recvIP;
             byte[] Buffer = new byte[128];
 
-            while (m_nClientNum < m_nMax_Client)
+            while (m_bServerOn)
             {
                 int ReceiveSize = m_ReceiveSocket.ReceiveFrom(Buffer, ref remote);
                 OCPDU PDU = OCPDU.Parse(Buffer, ReceiveSize);
 
                 if (PDU.FunctionCode == OCPDU.EFunctionCode.Infomation && (uint)PDU.ID < (uint)m_nMax_ID)
                 {
-                    if (!CheckConnect(PDU.ID))
+                    if (!CheckConnect(PDU.ID) && m_nClientNum < m_nMax_Client)
                     {
                         string Ip = ((IPEndPoint)(remote)).Address.ToString();
                         Socket connected = Connect(Ip);
@@ -79,8 +80,11 @@ namespace Calleno.MMICommon.Remote
                             WaitRecieve(connected);
                             OCClientService client = new OCClientService(connected);
                             client.SetClient(PDU.ID, PDU.Address, PDU.Length);
-                            m_AddClientList.Add(client);
-                            ++m_nClientNum;
+                            lock (m_ListLock)
+                            {
+                                m_AddClientList.Add(client);
+                                Interlocked.Increment(ref m_nClientNum);
+                            }
                             m_bBootTime = true;
 
                             if (m_ServerStatus == EServerStatus.None)
@@ -95,6 +99,8 @@ namespace Calleno.MMICommon.Remote
 
         private bool CheckConnect(int nID)
         {
+            lock (m_ListLock)
+            {
             foreach (OCClientService Client in m_AddClientList)
                 if (Client.ID == nID)
                 {
@@ -113,22 +119,26 @@ namespace Calleno.MMICommon.Remote
                         return true;
                     else
                     {
-                        m_ClientList.Remove(Client);
+                        m_DelClientList.Add(Client);
                         return false;
                     }
                 }
             return false;
+            }
         }
 
         private void WaitRecieve(Socket sock)
         {
             AsyncCallback recieveData = new AsyncCallback(OnReceivedData);
-            sock.BeginReceive(m_Buffer, 0, m_Buffer.Length, SocketFlags.None, recieveData, sock);
+            byte[] buffer = new byte[m_Buffer.Length];
+            sock.BeginReceive(buffer, 0, buffer.Length, SocketFlags.None, recieveData, new object[] { sock, buffer });
         }
 
         private void OnReceivedData(IAsyncResult ar)
         {
-            Socket sock = (Socket)ar.AsyncState;
+            object[] state = (object[])ar.AsyncState;
+            Socket sock = (Socket)state[0];
+            byte[] buffer = (byte[])state[1];
             int ReceiveLength = 0;
             try
             {
@@ -138,15 +148,19 @@ namespace Calleno.MMICommon.Remote
 
             if (ReceiveLength > 0)
             {
-                ProcessData(m_Buffer, ReceiveLength);
+                ProcessData(buffer, ReceiveLength);
                 WaitRecieve(sock);
             }
             else//Client Close
             {
-                foreach (OCClientService client in m_ClientList)
-                    if (client.Sock == sock)
-                        client.Connected = false;
+                lock (m_ListLock)
+                {
+                    foreach (OCClientService client in m_ClientList)
+                        if (client.Sock == sock)
+                            client.Connected = false;
+                }
                 sock.Close();
+                Interlocked.Decrement(ref m_nClientNum);
 
                 m_bBootTime = true;
             }
@@ -219,6 +233,8 @@ namespace Calleno.MMICommon.Remote
             while (m_bServerOn)
             {
 
+                lock (m_ListLock)
+                {
                 if (m_AddClientList.Count > 0)
                 {
                     foreach (OCClientService client in m_AddClientList)
@@ -230,6 +246,7 @@ namespace Calleno.MMICommon.Remote
                     foreach (OCClientService client in m_DelClientList)
                         m_ClientList.Remove(client);
                     m_DelClientList.Clear();
+                }
                 }
 
                 if (m_ClientList.Count > 0)
