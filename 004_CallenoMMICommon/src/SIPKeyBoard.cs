@@ -130,7 +130,8 @@ namespace Calleno.MMICommon
       {
         OpenNETCF.Win32.RegistryKey reg;
         reg = OpenNETCF.Win32.Registry.CurrentUser.OpenSubKey(@"ControlPanel\SIP", true);
-        reg.SetValue("Disabled", (bEnabled ? 0 : 1));
+        if (reg != null)
+          reg.SetValue("Disabled", (bEnabled ? 0 : 1));
       }
     }
 
