@@ -95,9 +95,10 @@ namespace Calleno.MMICommon
                                 for ( int childIndex = 0; childIndex < ele_Id.ChildNodes.Count; childIndex++ )
                                 {
                                     XmlNode node_Child = ele_Id.ChildNodes[childIndex];
-                                    // The direct cast assumes every child is an element; a comment
-                                    // or text node here throws InvalidCastException and stops the
-                                    // load.
+                                    // Comment and text children are skipped so that only elements
+                                    // reach the cast.
+                                    if ( node_Child.NodeType != XmlNodeType.Element )
+                                        continue;
                                     XmlElement ele_Child = ( XmlElement ) node_Child;
 
                                     if ( Str.Equ( ele_Child.Name, "DATA" ) )
@@ -128,6 +129,8 @@ namespace Calleno.MMICommon
                                 for ( int childIndex = 0; childIndex < ele_Id.ChildNodes.Count; childIndex++ )
                                 {
                                     XmlNode node_Child = ele_Id.ChildNodes[childIndex];
+                                    if ( node_Child.NodeType != XmlNodeType.Element )
+                                        continue;
                                     XmlElement ele_Child = ( XmlElement ) node_Child;
 
                                     if ( Str.Equ( ele_Child.Name, "DATA" ) )
@@ -255,9 +258,8 @@ namespace Calleno.MMICommon
         {
             if ( value is Keys || value is UInt32 )
             {
-                // Unboxing to int works for a boxed Keys; a boxed UInt32 raises
-                // InvalidCastException here.
-                UInt32 keyCode = ( UInt32 ) ( int ) value;
+                // A boxed Keys is unboxed through int; a boxed UInt32 is unboxed directly.
+                UInt32 keyCode = value is Keys ? ( UInt32 ) ( int ) value : ( UInt32 ) value;
                 // Keys keeps modifiers at bits 16-18, and this moves them to bits 8-10. For
                 // example Shift (0x10000) | A (0x41) gives 0x0141.
                 UInt32 shift = ( keyCode >> ( 8 - 0 ) ) & 0xff00;
