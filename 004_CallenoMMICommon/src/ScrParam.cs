@@ -487,8 +487,11 @@ namespace Calleno.MMICommon
 
         public override void On_Hide(object sender, Calleno.OpenCNC.Forms.ActionEventArgs e)
         {
-            // This assumes a display was already chosen by the time the screen is hidden.
-            m_ActiveParamDisplay.Hide();
+            // Nothing is hidden when no display has been chosen yet.
+            if (m_ActiveParamDisplay != null)
+            {
+                m_ActiveParamDisplay.Hide();
+            }
         }
 
         public override void InitComponent()
