@@ -401,9 +401,13 @@ public class AlarmDiagTests : IClassFixture<CncMonTests.Mon>
         public void J28_AlarmRaisedInTheKernelPopsUp()
         {
             Assert.True(MMIConfig.isAlarmPopup);
+            // The popup clears the MPG shift, bit 0 of R606, and leaves the register's other bits.
+            Cnc.PLC.RRegister[606] = 2;
             Cnc.AssignMainProgram("O2899", 0, 0);
             for (int i = 0; i < 40 && !(ScreenManager.ActiveScreen is ScrPopupAlarm); i++) Pump();
             ScreenBase pop = Assert.IsType<ScrPopupAlarm>(ScreenManager.ActiveScreen);
+            Assert.Equal(2, Cnc.PLC.RRegister[606]);
+            Cnc.PLC.RRegister[606] = 0;
             Assert.Contains("O2899", F<ListBox>(pop, "LstAlarm").Items[0].ToString());
             Assert.Equal("MessageBox", CustomApi.Fbr_FunctionKey.ActiveFenu);
             CustomApi.Fbr_FunctionKey.SendKeyDown(Keys.F1);

@@ -144,9 +144,8 @@ namespace Calleno.MMICommon
 		{
 			if (Cnc.Alarm.PendingCount != 0)
 			{
-				// Only pending alarms clear bits of R606, through a mask applied before the menu
-				// changes.
-				Cnc.PLC.RRegister[606] = (Cnc.PLC.RRegister[606] & 0x11111110);
+				// Only pending alarms clear bit 0 (MPG shift) of R606, before the menu changes.
+				Cnc.PLC.RRegister[606] = (Cnc.PLC.RRegister[606] - (Cnc.PLC.RRegister[606] & 1));
 
 				// The MPG message menu is closed before the message-box menu is raised.
 				if (CustomApi.Fbr_FunctionKey.ActiveFenu == "MPGMessage")
