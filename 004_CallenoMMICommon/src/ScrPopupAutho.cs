@@ -145,9 +145,9 @@ namespace Calleno.MMICommon
 			    m_FocusComponent == "Inp_NewPassword"  ||
 			    m_FocusComponent == "Inp_ConfirmPassword")
 			{
-				if ((e.KeyData >= Keys.A && e.KeyData <= Keys.Z)
-				    || (e.KeyData >= Keys.D0 && e.KeyData <= Keys.D9)
-				    || (e.KeyData >= Keys.NumPad0 && e.KeyData <= Keys.NumPad9))
+				if ((e.KeyCode >= Keys.A && e.KeyCode <= Keys.Z)
+				    || (e.KeyCode >= Keys.D0 && e.KeyCode <= Keys.D9)
+				    || (e.KeyCode >= Keys.NumPad0 && e.KeyCode <= Keys.NumPad9))
 				{
 					MMIApi.bProtectOPLogPostKeydown = true;
 				}
