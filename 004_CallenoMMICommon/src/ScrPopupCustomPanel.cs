@@ -56,10 +56,10 @@ namespace Calleno.MMICommon
         void getScreenParameter(string actionContent, ref string fileName,
             ref int width, ref int height, ref int left, ref int top, ref int isShowTitle)
         {
-            width = (int)(400 * ReLayout.HStretch);
-            height = (int)(400 * ReLayout.VStretch);
-            left = (int)(192 * ReLayout.HStretch);
-            top = (int)(100 * ReLayout.VStretch);
+            width = 400;
+            height = 400;
+            left = 192;
+            top = 100;
             isShowTitle = 1;
             fileName = "";
 
@@ -113,7 +113,7 @@ namespace Calleno.MMICommon
                                 break;
                             case 'W':
                                 // Values given as W=, H=, X= and Y= are not scaled by the stretch
-                                // here, unlike the defaults and the name_width_height form.
+                                // here; the caller scales all forms.
                                 width = Utility.FastIntParse(content[i].Substring(2));
                                 break;
                             case 'H':
@@ -136,8 +136,8 @@ namespace Calleno.MMICommon
                 }
                 else
                 {
-                    width = (int)(Utility.IntParse(content[contentLength - 2]) * ReLayout.HStretch);
-                    height = (int)(Utility.IntParse(content[contentLength - 1]) * ReLayout.VStretch);
+                    width = Utility.IntParse(content[contentLength - 2]);
+                    height = Utility.IntParse(content[contentLength - 1]);
                     fileName = content[0];
                     for (int i = 1; i < contentLength - 2; i++)
                     {
@@ -148,10 +148,10 @@ namespace Calleno.MMICommon
             }
             catch
             {
-                width = (int)(400 * ReLayout.HStretch);
-                height = (int)(400 * ReLayout.VStretch);
-                left = (int)(192 * ReLayout.HStretch);
-                top = (int)(100 * ReLayout.VStretch);
+                width = 400;
+                height = 400;
+                left = 192;
+                top = 100;
                 isShowTitle = 1;
             }
         }
@@ -166,8 +166,7 @@ namespace Calleno.MMICommon
             int window_isShowTitle = 0;
             getScreenParameter(XmlName, ref windowFileName, ref window_width, ref window_height,
                 ref window_left, ref window_top, ref window_isShowTitle);
-            // All three forms pass through ReLayout again here, so the stretch applies once more
-            // to values that were already scaled.
+            // All three forms pass through ReLayout here, so the stretch applies once.
             this.Size = ReLayout.Size(window_width, window_height);
             this.Location = ReLayout.Point(window_left, window_top);
             // Only T=0 hides the title bar; when shown, the title is the file name. OnResize is
