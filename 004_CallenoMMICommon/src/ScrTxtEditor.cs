@@ -130,14 +130,16 @@ namespace Calleno.MMICommon
             string Cnommand = e.Action.Trim().ToUpper();
 
             // Actions starting with "DLL_" are passed on with the prefix removed; "DLL_ABC"
-            // becomes "ABC". Other actions are ignored here.
+            // becomes "ABC". Other actions run the handler registered for them, if any.
             if(Cnommand.StartsWith("DLL_"))
             {
                 string actionRoute = Cnommand.Substring(4, Cnommand.Length - 4);
                 DllAction.DoAction(actionRoute, this);
                 return;
             }
-
+            DoActionHandler handler;
+            if (ActionsDictionary.TryGetValue(e.Action, out handler))
+                handler(sender, e);
         }
 
         public override void ScreenKeyDown(Object sender, KeyEventArgs e)
@@ -160,6 +162,7 @@ namespace Calleno.MMICommon
             if (Cnc.PLC.CBit[89] == 255)
             {
                 OCT_ProgEditor.isEditable = false;
+                OCT_ProgEditor2.isEditable = false;
                 // The editing key ranges treated as edits: 46 to 111, 124 to 255, plus Space,
                 // Backspace, Enter and Shift.
                 if ((e.KeyValue >= 46 && e.KeyValue <= 111) ||
