@@ -173,7 +173,10 @@ namespace Calleno.MMICommon
                     // Maps the focused status button to a row in the axis list: the number after
                     // the last "_" in the component name is the row on the page (1 to 8). For
                     // example, "Btn_Status_3" on page 2 gives (2-1)*8 + 3 - 1 = 10.
-                    nSelectIdx = ( m_nKeepCurrentPage - 1 ) * MAX_Row + Convert.ToInt32( m_strCurrentFocusName.Substring( m_strCurrentFocusName.LastIndexOf( "_" ) + 1 ) ) - 1 ;
+                    int nFocusRow ;
+                    if( !int.TryParse( m_strCurrentFocusName.Substring( m_strCurrentFocusName.LastIndexOf( "_" ) + 1 ) , out nFocusRow ) )
+                        break ;
+                    nSelectIdx = ( m_nKeepCurrentPage - 1 ) * MAX_Row + nFocusRow - 1 ;
                     dlgRet = DialogResult.Yes ;
 
                     // Setting an axis that already has a home, or is waiting for one, asks Yes/No
