@@ -305,9 +305,9 @@ namespace Calleno.MMICommon
 
            if (result == DialogResult.OK)
            {
-               // SetSpindlePosition returning false leads to the success message and true leads to
+               // SetSpindlePosition returning true leads to the success message and false leads to
                // the fail message.
-               if (!m_SpindlePositioningAdjustDisplay.SetSpindlePosition())
+               if (m_SpindlePositioningAdjustDisplay.SetSpindlePosition())
                {
                    ShowMessageBox.Show(ResMap.Lookup("MMI::AdjustApplication::SetSpindleAngleSuccess"));
                }
