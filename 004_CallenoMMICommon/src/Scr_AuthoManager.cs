@@ -404,6 +404,7 @@ namespace Calleno.MMICommon
             if (itemValueList == null)
             {
                 ShowMessageBox.Show(ResMap.Lookup("Autho::Error"), ResMap.Lookup("Autho::Error"));
+                return;
             }
 
             #endregion
