@@ -833,11 +833,11 @@ namespace Calleno.MMICommon
         public void CUSTOMATTR(object sender, ActionEventArgs e)
         {
             string sFullAction = e.Action;
-            int epos = sFullAction.Trim().LastIndexOf(".") + 1;
             int tpos = sFullAction.Trim().IndexOf("=") + 1;
+            int epos = sFullAction.Trim().LastIndexOf(".", tpos - 1) + 1;
             // Expected form "CUSTOMATTR_<component>.<attribute>=<value>": the 11-character prefix
-            // is skipped, the last dot splits component from attribute, and the value keeps its
-            // original case. A dot inside the value shifts the split.
+            // is skipped, the last dot before "=" splits component from attribute, and the value
+            // keeps its original case.
             string cname = sFullAction.Trim().Substring(11, epos - 1 - 11);
             string aname = sFullAction.Trim().Substring(epos, tpos - 1 - epos);
             string aval = sFullAction.Substring(tpos);
