@@ -233,6 +233,10 @@ namespace Calleno.MMICommon
             else
             {
                 a = arg.IndexOf(macroAddr);
+                while (a > 0 && char.IsLetter(arg[a - 1]))
+                {
+                    a = arg.IndexOf(macroAddr, a + 1);
+                }
             }
             if (a < 0)
             {
@@ -252,7 +256,7 @@ namespace Calleno.MMICommon
             // Digits, '-' and '.' are collected until any other character. For "X-1.5Z2" the
             // address X yields "-1.5".
             c = stmp.Trim().ToCharArray();
-            for (int b = 0; b < stmp.Length; b++)
+            for (int b = 0; b < c.Length; b++)
             {
                 if ((c[b]>= '0' && c[b]<= '9') || (c[b]== '-' || c[b]== '.'))
                 {
@@ -313,8 +317,8 @@ namespace Calleno.MMICommon
                 DataInput = ArgAddr[i];
 
                 // Addresses of two or more characters not starting with ',' are emitted with '='.
-                // The change is applied to the list item itself, so each call to InputOk adds
-                // another '='.
+                // DataInput is a copy of the list item (InputInfo is a struct), so the list keeps
+                // the bare address.
                 if (IsExtMacroAddr(DataInput.MacroAddr))
                 {
                     DataInput.MacroAddr = DataInput.MacroAddr + "=";
