@@ -120,6 +120,11 @@ namespace Calleno.MMICommon
             // SeekOrigin.End with a negative offset positions the stream at the start of the
             // chosen record. The StreamReader then reads only that one line.
             FileStream fileStream = new FileStream(ReadPath, FileMode.Open);
+            if (fileStream.Length + SeekPoint < 0)
+            {
+                fileStream.Close();
+                return;
+            }
             fileStream.Seek(SeekPoint, SeekOrigin.End);
             using (StreamReader sr = new StreamReader(fileStream))
             {
