@@ -211,6 +211,7 @@ namespace Calleno.MMICommon
                 if (PLC.CBit[89] == 255)
                 {
                     this.OCT_MDI.isEditable = false;
+                    this.OCT_MDI2.isEditable = false;
                     ShowMessageBox.Show(OpenCNC.ResMap.Lookup("MMI::Program::C89EditProhibit"));
                     return;
                 }
@@ -218,11 +219,15 @@ namespace Calleno.MMICommon
                 if (Machine.Status.isBusy)
                 {
                     this.OCT_MDI.isEditable = false;
+                    this.OCT_MDI2.isEditable = false;
                     ShowMessageBox.Show(OpenCNC.ResMap.Lookup("MMI::Program::EditProhibit"));
                     return;
                 }
                 else
+                {
                     this.OCT_MDI.isEditable = true;
+                    this.OCT_MDI2.isEditable = true;
+                }
             }
         }
 
@@ -459,10 +464,10 @@ namespace Calleno.MMICommon
             {
                 if (PreR21 == 1)
                 {                    
-                    // The marker text is set first and the section is then reloaded from the file,
-                    // so what ends up in the editor depends on what LoadFile reads rather than on
-                    // this literal alone.
+                    // The marker text is saved over this editor's section of the file, which is
+                    // then reloaded, so the section is cleared on disk as well.
                     OCT_MDI.Text = "$1\n";
+                    OCT_MDI.SaveFile(Paths.CncDir.NC + @"\MDIBlock");
                     OCT_MDI.LoadFile(Paths.CncDir.NC + @"\MDIBlock", "BOF", "$2");
                     OCT_MDI.OpMode = OCText.EOpMode.opmSelect;
                     OCT_MDI.LineNo = 1;
@@ -471,6 +476,7 @@ namespace Calleno.MMICommon
                 else if (PreR21 == 2)
                 {
                     OCT_MDI2.Text = "$2\n";
+                    OCT_MDI2.SaveFile(Paths.CncDir.NC + @"\MDIBlock");
                     OCT_MDI2.LoadFile(Paths.CncDir.NC + @"\MDIBlock", "$2", "EOF");
                     OCT_MDI2.OpMode = OCText.EOpMode.opmSelect;
                     OCT_MDI2.LineNo = 1;
@@ -480,6 +486,8 @@ namespace Calleno.MMICommon
                 {                    
                     OCT_MDI.Text = "$1\n";
                     OCT_MDI2.Text = "$2\n";
+                    OCT_MDI.SaveFile(Paths.CncDir.NC + @"\MDIBlock");
+                    OCT_MDI2.SaveFile(Paths.CncDir.NC + @"\MDIBlock");
                     OCT_MDI.LoadFile(Paths.CncDir.NC + @"\MDIBlock", "BOF", "$2");
                     OCT_MDI2.LoadFile(Paths.CncDir.NC + @"\MDIBlock", "$2", "EOF");
 
