@@ -89,6 +89,10 @@ namespace Calleno.MMICommon
             // Maps page and 1-based focus row to a 0-based list index: page 2, row 3 gives
             // (2-1)*10+3-1 = 12.
             int Index = (m_CurrentPage - 1) * ROWS_InThisScreen + m_FocusRow - 1;
+            if (Index >= MMIConfig.m_NodeInfo.Count)
+            {
+                return;
+            }
             if (InputBox.Show(ResMap.Lookup("MMI::Parameter::InputNewValue"), 
                 ResMap.Lookup("MMI::Parameter::MMITitle"), 
                 MMIConfig.m_NodeInfo[Index].value.ToUpper()) == DialogResult.OK)
@@ -100,6 +104,10 @@ namespace Calleno.MMICommon
         private void DoSetMakerDefault(object sender, EventArgs e)
         {
             int Index = (m_CurrentPage - 1) * ROWS_InThisScreen + m_FocusRow - 1;
+            if (Index >= MMIConfig.m_NodeInfo.Count)
+            {
+                return;
+            }
             string Path = "";
             if (ShowMessageBox.Show(ResMap.Lookup("MMI::Parameter::SureToSetDefault"), 
                 ResMap.Lookup("MMI::Parameter::MMITitle"), 
@@ -172,6 +180,10 @@ namespace Calleno.MMICommon
             // Surrounding spaces are trimmed so a blank entry counts as empty and leaves the
             // stored value unchanged.
             string NewValue = OCB_MMIConfig.ComponentValue["MMIGrid.Inp_Value[" + m_FocusRow + "]"].ToString().Trim();
+            if (NewValue == ResMap.Lookup("Browser::SetMMIConfig::Caption::SystemDefault").Trim())
+            {
+                NewValue = "";
+            }
             ModifyNodeValue(NewValue);
         }
 
