@@ -125,6 +125,16 @@ namespace Calleno.MMICommon
 			{
 				IsEnableDHCP[0] = m_NetValue.EnableDHCP1.ToString();
 				IsEnableDHCP[1] = m_NetValue.EnableDHCP2.ToString();
+				IPAddress[0] = m_NetValue.IPAddress1[0];
+				SubnetMask[0] = m_NetValue.SubnetMask1[0];
+				DefGateway[0] = m_NetValue.DefaultGateway1[0];
+				PriDNS[0] = m_NetValue.DNS1[0];
+				PriWINS[0] = m_NetValue.WINS1[0];
+				IPAddress[1] = m_NetValue.IPAddress2[0];
+				SubnetMask[1] = m_NetValue.SubnetMask2[0];
+				DefGateway[1] = m_NetValue.DefaultGateway2[0];
+				PriDNS[1] = m_NetValue.DNS2[0];
+				PriWINS[1] = m_NetValue.WINS2[0];
 				OCB_NetSet.ComponentProperty["Inp_IsEnableDHCP.Value"] = 
 					m_NetValue.EnableDHCP1.ToString();
 				// Only "0" enables the address fields; any other value is treated as DHCP.
