@@ -59,8 +59,8 @@ namespace Calleno.MMICommon
             PutTitleString(ResMap.Lookup("MMI::SerialServo::ItemSelect") + " -- " + ResMap.Lookup("MMI::SerialServo::ItemSelectHint"));
          
             OCB_ItemSelect.LoadPage(Paths.Res.RePath("\\Common\\AppData\\SerialTunning_NewRow.xml"), true);
-            // Only a null vendor stops here. An ID not found in the driver list leaves
-            // m_CurrentDriver unchanged, and when it is null the next step throws.
+            // A null vendor, or an ID not found in the driver list, stops here.
+            m_CurrentDriver = null;
             if (m_vendorID == null)
                 return;
             List <TunningCommandList> driverList= DriverInfo.GetDriverInfo();
@@ -75,6 +75,8 @@ namespace Calleno.MMICommon
             }
 
 
+            if (m_CurrentDriver == null)
+                return;
             // The first category's items are loaded and both selections are reset to index 0 each
             // time the dialog is shown.
             OCB_ItemSelect.ComponentProperty["Lst_Item.ListItems"] = FillListItems(m_CurrentDriver.FetchCategories()[0]);
