@@ -191,28 +191,28 @@ namespace Calleno.MMICommon
 
             // The lists are filled by ConstructSerialParamList from On_Load, so On_Load must have
             // run first. A vendor that has no command list leaves its list null.
-            ConstructParamDescriptor(1000, YASKAWAParamCom.ToArray());
+            ConstructParamDescriptor(1000, (YASKAWAParamCom ?? new List<string>()).ToArray());
 
             if (progressbar != null)
             {
                 progressbar.Update(string.Format("{0}: {1}", ResMap.Lookup("MMI::SerialServo::UpdateSerialTable"), "YASKAWAParamCom"), 25);
             }
 
-            ConstructParamDescriptor(1000, YASKAWAParamAll.ToArray());
+            ConstructParamDescriptor(1000, (YASKAWAParamAll ?? new List<string>()).ToArray());
 
             if (progressbar != null)
             {
                 progressbar.Update(string.Format("{0}: {1}", ResMap.Lookup("MMI::SerialServo::UpdateSerialTable"), "YASKAWAParamAll"), 50);
             }
 
-            ConstructParamDescriptor(2000, CALLENOParamCom.ToArray());
+            ConstructParamDescriptor(2000, (CALLENOParamCom ?? new List<string>()).ToArray());
 
             if (progressbar != null)
             {
                 progressbar.Update(string.Format("{0}: {1}", ResMap.Lookup("MMI::SerialServo::UpdateSerialTable"), "CallenoCom"), 75);
             }
 
-            ConstructParamDescriptor(2000, CALLENOParamAll.ToArray());
+            ConstructParamDescriptor(2000, (CALLENOParamAll ?? new List<string>()).ToArray());
 
             if (progressbar != null)
             {
@@ -820,13 +820,21 @@ namespace Calleno.MMICommon
                         {
                             bool isThis = false;
                             // The subject name is taken from the first attribute. A Subject that
-                            // does not match is skipped along with its whole subtree.
+                            // does not match is read up to its end tag, so the node after it is
+                            // still examined by the outer loop.
                             reader.MoveToNextAttribute();
                             if (reader.Value == SubjectName)
                                 isThis = true;
 
                             if (isThis == false)
-                                reader.Skip();
+                            {
+                                reader.MoveToElement();
+                                if (!reader.IsEmptyElement)
+                                {
+                                    int nSubjectDepth = reader.Depth;
+                                    while (reader.Read() && reader.Depth > nSubjectDepth) { }
+                                }
+                            }
                         }
 
                         if (reader.Name == "Parameter")
@@ -845,7 +853,7 @@ namespace Calleno.MMICommon
                             // there is no match, both indexes are -1 and the loop adds nothing.
                             int StartIndex = ParamAllList.FindIndex(s => s.IndexOf(szCategory) >= 0);
                             int EndIndex = ParamAllList.FindLastIndex(s => s.IndexOf(szCategory) >= 0);
-                            for (int i = StartIndex; i <= EndIndex; i++)
+                            for (int i = StartIndex; i >= 0 && i <= EndIndex; i++)
                                 Params.Add(ParamAllList[i]);
                         }
                         break;
