@@ -89,7 +89,8 @@ namespace Calleno.MMICommon
         {
             TimerMutex.WaitOne();
             // Dispose and null under the mutex so a pending tick sees null and skips the refresh.
-            ProgressUpdateTimer.Dispose();
+            if (ProgressUpdateTimer != null)
+                ProgressUpdateTimer.Dispose();
             ProgressUpdateTimer = null;
             TimerMutex.ReleaseMutex();
 
