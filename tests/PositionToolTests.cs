@@ -225,8 +225,14 @@ public class PositionToolTests : IClassFixture<PositionToolTests.Mon>
             Pump(() => Cnc.RegistryVar[2110] == 5);
             Assert.Equal(5, Cnc.RegistryVar[2110]);
             Assert.NotEqual(97, Cnc.PLC.RRegister[2111]);
+            // Tool 96, the last of the table, at its maximum life is over and raises the alarm.
+            Cnc.PLC.RRegister[3063] = Cnc.PLC.RRegister[3064] = 100;
+            Cnc.PLC.RRegister[3066] = 2;
+            Pump(() => Cnc.PLC.RRegister[3066] == 4);
+            Assert.Equal(4, Cnc.PLC.RRegister[3066]);
+            Assert.Equal(1, Cnc.PLC.RRegister[3100]);
         }
-        finally { Cnc.Param[3228] = 0; }
+        finally { Cnc.Param[3228] = 0; Cnc.PLC.RRegister[3063] = Cnc.PLC.RRegister[3064] = Cnc.PLC.RRegister[3066] = 0; }
     }
 
     // The same shell on a lathe (control type Pr3 = 2): lathe screens instead of the mill ones.

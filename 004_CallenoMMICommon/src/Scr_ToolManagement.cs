@@ -352,7 +352,7 @@ namespace Calleno.MMICommon
 
             // Status is only recomputed for tools with status 2, 3, 4 or other values, not for 0,
             // 1 or 5. Buffer offsets here are relative to 2100.
-            for (int k = 0; k < 96; k++)
+            for (int k = 0; k <= 96; k++)
             {
                 if (ToolMgrBuf[6 + k * 10] != 0 && ToolMgrBuf[6 + k * 10] != 1 && ToolMgrBuf[6 + k * 10] != 5)
                 {
