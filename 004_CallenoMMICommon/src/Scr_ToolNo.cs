@@ -47,6 +47,7 @@ namespace Calleno.MMICommon
                         m_InputLineValue = Value;
                         break;
                     default:
+                        m_InputLineValue = "";
                         ShowMessageBox.Show(ResMap.Lookup("MMI::Tool4M::SetToolLengthInthibit"), ResMap.Lookup("MMI::Tool4M::Title"));
                         break;
                 }
