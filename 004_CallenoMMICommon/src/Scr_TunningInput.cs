@@ -156,10 +156,11 @@ namespace Calleno.MMICommon
                 for (int i = 0; i < m_nTotalInput; i++)
                 {
                     string AttrRoot = string.Format("{0}.Inp_Value[{1}]", strGridTableName2,i+1);
-                    // Every field in multi mode is read as hexadecimal, whatever its InputFormat
-                    // says; the trailing "h" is stripped first.
-                    int nValue = System.Convert.ToInt32(OCB_Input.ComponentProperty[AttrRoot + ".Value"].Replace("h", ""), 16);
-                    string strInUpper = OCB_Input.ComponentProperty[AttrRoot + ".InputFormat"];
+                    // Each field is read as hexadecimal when its InputFormat is a LONG with H,
+                    // otherwise as decimal; the trailing "h" is stripped first.
+                    string strInUpper = OCB_Input.ComponentProperty[AttrRoot + ".InputFormat"].ToUpper();
+                    string strField = OCB_Input.ComponentProperty[AttrRoot + ".Value"].Replace("h", "");
+                    int nValue = (strInUpper.IndexOf("LONG:") > -1 && strInUpper.IndexOf("H") > -1) ? System.Convert.ToInt32(strField, 16) : System.Convert.ToInt32(strField);
                     int nWidth = m_InfoList[i].iBits;
                     // Each field is masked to its own bit width, then shifted past the widths of
                     // the earlier fields, so field 1 fills the lowest bits. Example: widths 4 and
