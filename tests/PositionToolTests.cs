@@ -99,6 +99,31 @@ public class PositionToolTests : IClassFixture<PositionToolTests.Mon>
         Assert.Equal(7.0, Cnc.WorkpieceFrame[1].Origin[0]);
     }
 
+    // Clearing the work-offset table is an edit of it: a user without that right leaves it as it is.
+    [Fact]
+    public void Rules_ClearingTheWorkOffsetTableNeedsTheEditRight()
+    {
+        Do("ShowMenuOffset");
+        Enter("TableTop.Inp_Axis_1[1]", "12.5");
+        System.IO.File.WriteAllText("/DiskC/OpenCNC/Data/Users.txt", "U\t\t\nOP1\tpw\tEditWorkPiece=0\n");
+        AuthoManager.Init();
+        string msg = "";
+        AuthoManager.LogIn("OP1", "pw", ref msg);
+        try
+        {
+            Do("ClearCurrentWorkPieceTable");
+            Assert.Equal(12.5, Cnc.WorkpieceFrame[1].Origin[0]);
+        }
+        finally
+        {
+            AuthoManager.LogOut();
+            System.IO.File.Delete("/DiskC/OpenCNC/Data/Users.txt");
+            AuthoManager.Init();
+        }
+        Do("ClearCurrentWorkPieceTable");
+        Assert.Equal(0.0, Cnc.WorkpieceFrame[1].Origin[0]);
+    }
+
     // The menus these screens link to by name are in both fenus; the Modify keys of the mill's work-offset menu open
     // the popup, which adds an incremental value, and its Close key shuts it.
     [Fact]

@@ -1107,6 +1107,7 @@ namespace Calleno.MMICommon
             int index = 0;
             int offset = 0;
             GetCurWorkPieceIndexAndOffset(ref index, ref offset);
+            if (!Checkauthority(index)) { return; }
             TWorkpieceFrame curWorkpieceFrame = new TWorkpieceFrame();
             //如果正好是MPG偏置则直接赋值给系统变量
             if (index == MPGShiftWorkPieceNo && Machine.MPGShiftUsable)
