@@ -341,7 +341,7 @@ namespace Calleno.MMICommon
             // (2,20,725,393). Without a title it gives (2,3,725,413).
             if (IsPopup)
             {
-                if (m_bShowTitle) {
+                if (m_bShowTitle && Lab_Title != null) {
                     rect = new Rectangle(2, Lab_Title.Height, Width - 5, Height - Lab_Title.Height - 7);
                 }
                 else {
@@ -899,6 +899,7 @@ namespace Calleno.MMICommon
                     AddControlsMouseMoveEvent(ctrl.Controls);
                 }
             }
+            this.MouseMove -= ChildControl_MouseMove;
             this.MouseMove += ChildControl_MouseMove;
         }
 
@@ -915,7 +916,9 @@ namespace Calleno.MMICommon
                     AddControlsMouseClickEvent(ctrl.Controls);
                 }
             }
+            this.MouseDown -= ChildControl_MouseDown;
             this.MouseDown += ChildControl_MouseDown;
+            this.MouseUp -= ChildControl_MouseUp;
             this.MouseUp += ChildControl_MouseUp;
         }
     }
