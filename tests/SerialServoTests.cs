@@ -382,6 +382,9 @@ public class SerialServoTests : IClassFixture<SerialServoTests.Mon>
         axis.SelectedIndex = 2;
         string[] r = Adjust("DoShowTappingAdjust");
         Assert.Equal("417", r[0]);
+        Page.ComponentProperty["Inp_Section3_1.Value"] = "18";
+        Do("DoGenerateAdjustCode");
+        Assert.Contains(Page.Controls.OfType<ListBox>().First(l => l.Visible).Items.Cast<string>(), l => l.Contains("G18 G90 G00 Z0. X0."));
     }
 
     [Fact]

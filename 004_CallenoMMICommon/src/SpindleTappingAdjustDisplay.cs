@@ -205,7 +205,7 @@ namespace Calleno.MMICommon
                     m_szCurPlane = "X0. Y0.";
                     break;
                 case "18":
-                    m_szCurPlane = "Z0. Y0.";
+                    m_szCurPlane = "Z0. X0.";
                     break;
                 case "19":
                     m_szCurPlane = "Y0. Z0.";
