@@ -188,6 +188,22 @@ public class ProgramRunTests : IClassFixture<ProgramRunTests.Fresh>, IDisposable
         Do("ExitProgramTeach");
     }
 
+    // A half circle has its centre on the chord: the middle point gives the direction.
+    [Fact]
+    public void Rules_TaughtHalfCircleBelowItsChordIsCounterClockwise()
+    {
+        OCText t = Edit("O1302", "M30");
+        Do("ShowMenuTeach");
+        foreach (int[] p in new[] { new[] { 0, 0 }, new[] { 10, -10 }, new[] { 20, 0 } })
+        {
+            Cnc.ExecuteBlocks("G90 G0 X" + p[0] + " Y" + p[1] + " Z0");
+            Pump(() => Machine.Status.isNotBusy && Cnc.State[181] == p[0] * 1000 && Cnc.State[182] == p[1] * 1000);
+            Do(p[0] == 0 ? "DoLineCutTeach" : "DoArcCutTeach");
+        }
+        Assert.Contains("G03 ", t.Text);
+        Do("ExitProgramTeach");
+    }
+
     [Fact]
     public void J14_CannedCycleFromItsPageIsInserted()
     {

@@ -738,17 +738,19 @@ namespace Calleno.MMICommon
             return 1;
         }
         /// <summary>
-        /// Sign of the cross product (p1 - o) x (p3 - o). A zero result counts as positive.
-        /// Example: p1 (0,0), p3 (2,0), o (1,0) gives 0, so 1.
+        /// Sign of the cross product (p1 - o) x (p3 - o). A zero result returns 0.
+        /// Example: p1 (0,0), p3 (2,0), o (1,0) gives 0.
         /// </summary>
         private int VectorCross(double px1, double py1, double px3, double py3, double ox1, double oy1)
         {
             double result;
             result = (px1 - ox1) * (py3 - oy1) - (px3 - ox1) * (py1 - oy1);
-            if (result >= 0)
+            if (result > 0)
                 return 1;
-            else
+            else if (result < 0)
                 return -1;
+            else
+                return 0;
         }
         /// <summary>
         /// Returns 1 when the two test points lie on the same side of the line l1-l3, or on it, and
@@ -805,6 +807,9 @@ namespace Calleno.MMICommon
             // side the middle point lies on. Example: (0,0), (1,1), (2,0) with center (1,0) gives
             // i = 1 and j = 1, so G02.
             int i = VectorCross(x1, y1, x3, y3, ArcCenterX, ArcCenterY);
+            // With the center on the chord, the middle point gives the direction instead.
+            if (i == 0)
+                i = VectorCross(x1, y1, x3, y3, x2, y2);
             int j = IsArcLarge_180(x1, y1, x3, y3, x2, y2, ArcCenterX, ArcCenterY);
             // I/J are the center relative to the start point. Example: center (1,0) from start
             // (0,0) gives I1 J0.
