@@ -128,9 +128,9 @@ namespace Calleno.MMICommon.Tools
                 }
 
                 ftpKey.SetValue("IsEnabled", 1);
-                ftpKey.SetValue("UseAuthentication", 0);
-                ftpKey.SetValue("AllowAnonymous", 1);
-                ftpKey.SetValue("AllowAnonymousUpload", 1);
+                ftpKey.SetValue("UseAuthentication", 1);
+                ftpKey.SetValue("AllowAnonymous", 0);
+                ftpKey.SetValue("AllowAnonymousUpload", 0);
 
                 if (!RD.isRdMode)
                 {
