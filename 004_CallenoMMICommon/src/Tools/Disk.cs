@@ -423,13 +423,20 @@ namespace Calleno.MMICommon.Tools
                 bool bl_ret = true;
                 try
                 {
-                    // Only this copy can throw. The moves and the remove below swallow their own
-                    // errors, so a failure in them still returns true.
+                    // Only this copy can throw; a new copy that cannot be moved into place returns
+                    // false below.
                     System.IO.File.Copy(strSrcFile, strDesFile + ".bak", true);
+                    Disk.File.CheckAndRemove(strDesFile + ".bak2");
                     // The old file is set aside before the new one takes its name, because
                     // File.Move will not overwrite an existing file.
                     Disk.File.CheckAndMove(strDesFile, strDesFile + ".bak2");
                     Disk.File.CheckAndMove(strDesFile + ".bak", strDesFile);
+                    if (System.IO.File.Exists(strDesFile + ".bak"))
+                    {
+                        Disk.File.CheckAndMove(strDesFile + ".bak2", strDesFile);
+                        Disk.File.CheckAndRemove(strDesFile + ".bak");
+                        return false;
+                    }
                     Disk.File.CheckAndRemove(strDesFile + ".bak2");
                 }
                 catch
