@@ -55,6 +55,8 @@ namespace Calleno.MMICommon.Tools
 					ZipEntry theEntry;
 					while ((theEntry = s.GetNextEntry()) != null)
 					{
+						if (GetBasename(theEntry.Name).Length == 0)
+							continue;
 						int size = 2048;
 						byte[] data = new byte[2048];
 						using (FileStream fs = new FileStream(folder.FullName + "\\" + GetBasename(theEntry.Name), FileMode.Create))
@@ -121,7 +123,8 @@ namespace Calleno.MMICommon.Tools
 			ZipEntry theEntry;
 			int indexOfEntry=0;
 			ZipFile zip = new ZipFile(File.OpenRead(szZipFile));
-			
+			try
+			{
 			theEntry=FindEntry(zip, szSrcFile, out indexOfEntry);
 			if(theEntry==null)
 				return EStatus.EOF;
@@ -136,6 +139,11 @@ namespace Calleno.MMICommon.Tools
 				return EStatus.WriteFail;
 
 			return EStatus.Success;
+			}
+			finally
+			{
+				zip.Close();
+			}
 		}
 
 		
