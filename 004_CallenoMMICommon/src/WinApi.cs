@@ -75,7 +75,6 @@ namespace Calleno.MMICommon
             public uint nFileSizeHigh;
             public uint nFileSizeLow;
             public uint dwReserved0;
-            public uint dwReserved1;
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
             public string cFileName;
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 14)]

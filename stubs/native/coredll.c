@@ -178,7 +178,7 @@ end:
 	return errno = 0, 1;
 }
 
-typedef struct { uint32_t attr; FT c, a, w; uint32_t hi, lo, r0, r1; char name[260], alt[14]; } FINDDATA;
+typedef struct { uint32_t attr; FT c, a, w; uint32_t hi, lo, oid; char name[260], alt[14]; } FINDDATA;
 
 void *FindFirstFileW(const char *pattern, FINDDATA *fd)
 {
