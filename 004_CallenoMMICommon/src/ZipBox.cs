@@ -224,7 +224,7 @@ namespace Calleno.MMICommon
                         else
                         {
                             //有找到             
-                            if (Disk.GetFreeSpace(zipFileName.Substring(0, zipFileName.LastIndexOf("\\"))) < (ulong)theEntry.Size)
+                            if (Disk.GetFreeSpace(strTargetDir) < (ulong)theEntry.Size)
                             {
                                 s.Close();
                                 this.Hide();
@@ -264,7 +264,7 @@ namespace Calleno.MMICommon
                                     }
                                 }
                                 catch
-                                { }
+                                { throw; }
                                 count++;
                             }
 
