@@ -359,7 +359,7 @@ namespace Oscillograph {
 
 		//----OLS圖形量測
 		private void OLS_Time_Tick(object sender, System.EventArgs e) {
-			if (Cnc.State.CncStatus == Cnc.ECncStatus.Machining) {
+			if (Cnc.State.CncStatus == Cnc.ECncStatus.Machining || (DataOLSTrigger && Cnc.State.CncStatus == Cnc.ECncStatus.Idle)) {
 				// Sampling starts only while machining, once R900 reads 1, and only once per run
 				// because of DataOLSTrigger.
 				if (Cnc.PLC.RRegister[900] == 1 && !m_DataAcquisition.Busy && !DataOLSTrigger) {
@@ -464,7 +464,7 @@ namespace Oscillograph {
 
 		//----電子球桿圖形量測
 		private void Circletime_Tick(object sender, System.EventArgs e) {
-			if (Cnc.State.CncStatus == Cnc.ECncStatus.Machining) {
+			if (Cnc.State.CncStatus == Cnc.ECncStatus.Machining || (DataAqcTrigger && Cnc.State.CncStatus == Cnc.ECncStatus.Idle)) {
 				// Starts once per run, only while machining and after R900 reads 1.
 				if (Cnc.PLC.RRegister[900] == 1 && !m_DataAcquisition.Busy && !DataAqcTrigger) {
 					DataAqcTrigger = true;
@@ -733,7 +733,7 @@ namespace Oscillograph {
 					for (int i = 0; i < channel6.Count; i++) {
 						double con1 = (double)channel6[i] - counterX;
 						double con2 = (double)channel8[i] - counterY;
-						double Rerr_con = (double)OLS_Rerr[i];
+						double Rerr_con = (double)OLS_Rerr[i + channel5.Count];
 						double Zong = JudgeAngle(con1, con2);
 						int con = (int)(rate * Rerr_con / m_ResolutionOLS);
 						int c = radius + con;
@@ -791,7 +791,7 @@ namespace Oscillograph {
 					for (int i = 0; i < channel6.Count; i++) {
 						double con1 = (double)channel6[i] - counterX;
 						double con2 = (double)channel8[i] - counterY;
-						double Rerr_con = (double)Rerr[i];
+						double Rerr_con = (double)Rerr[i + channel5.Count];
 						double Zong = JudgeAngle(con1, con2);
 						int con = (int)(rate * Rerr_con / m_ResolutionBallBar);
 						int c = radius + con;
@@ -1808,10 +1808,11 @@ namespace Oscillograph {
 
 				#region [DataAcq_Start]
 				// Raises R900 at once, so timeacq_Tick starts on its first tick. The Wait variant
-				// clears R900 and sets m_InGetDataSerice, so SaveData keeps running until the
-				// capture ends.
+				// clears R900 instead. Both set m_InGetDataSerice, so SaveData keeps running until
+				// the capture ends.
 				case "DoDataAcqStart":
 					Cnc.PLC.RRegister[900] = 1;
+					m_InGetDataSerice = true;
 					DataAcquistionInitial();
 					m_DataAcqProgress.UpdateProgressTitle(DataAcquistion.SampleTime);
 					m_DataAcqProgress.Visible = true;
@@ -1837,6 +1838,9 @@ namespace Oscillograph {
 				#region [DataAcq_Abort]
 				case "DoDataAcqAbort":
 					DataAcquistion.Abort();
+					timeacq.Enabled = false;
+					TriggerDataAcq = false;
+					m_InGetDataSerice = false;
 					m_DataAcqProgress.Visible = false;
 					m_DataAcqProgress.SendToBack();
 					Cnc.PLC.RRegister[900] = 0;
@@ -2082,7 +2086,7 @@ namespace Oscillograph {
 
 				}
 			}
-			// Finished when the queue is empty and no wait-mode capture is active. OpenFile is
+			// Finished when the queue is empty and no capture is active. OpenFile is
 			// reset, so the next run picks a new file number.
 			if (m_GetDataQueue.Count == 0 && m_InGetDataSerice == false) {
 				SaveData.Enabled = false;
@@ -2642,7 +2646,7 @@ namespace Oscillograph {
 			// full circles whose centre offset is one radius along the first axis. The tick
 			// handler waits for R register 900 to read 1, so the positioning moves before that
 			// block are not sampled.
-			program = "%@MARCO\nG90 G53 " + firstAxis + centerX.ToString() + "." + secondAxis + centerY.ToString() + ".;G91 G01 "
+			program = "%@MARCO\nG90 G53 " + firstAxis + CoordText(centerX) + secondAxis + CoordText(centerY) + ";G91 G01 "
 				+ firstAxis + "-" + radiusText + "." + secondAxis + "0.;G10 L1000 P900 R1;" + planeCode
 				+ "G02 " + arcAxis + radiusText + ".F" + feedText + ".;" + arcAxis + radiusText + ".F" + feedText
 				+ ".;G03 " + arcAxis + radiusText + ".F" + feedText + ".;" + arcAxis + radiusText + ".F" + feedText + ".;M30;";
@@ -2711,7 +2715,7 @@ namespace Oscillograph {
 			string secondAxis = m_Work_Plane.Substring(1, 1);
 			// Same macro as in OLScapture: centre, start point one radius in minus, the P900
 			// block, then two clockwise and two counter-clockwise full circles.
-			program = "%@MARCO\nG90 G53 " + firstAxis + centerX.ToString().Trim() + "." + secondAxis + centerY.ToString().Trim() + ".;G91 G01 "
+			program = "%@MARCO\nG90 G53 " + firstAxis + CoordText(centerX) + secondAxis + CoordText(centerY) + ";G91 G01 "
 				+ firstAxis + "-" + radiusText + "." + secondAxis + "0.;G10 L1000 P900 R1;" + planeCode
 				+ "G02 " + arcAxis + radiusText + ".F" + feedText + ".;" + arcAxis + radiusText + ".F" + feedText
 				+ ".;G03 " + arcAxis + radiusText + ".F" + feedText + ".;" + arcAxis + radiusText + ".F" + feedText + ".;M30;";
@@ -2914,6 +2918,12 @@ namespace Oscillograph {
 					return;
 				}
 			}
+		}
+
+		//座標值文字，必定含小數點
+		private static string CoordText(double value) {
+			string text = value.ToString().Trim();
+			return text.IndexOf('.') >= 0 ? text : text + ".";
 		}
 
 		//計算點相對於中心的角度(弧度)
