@@ -407,8 +407,8 @@ namespace Calleno.MMICommon.Tools
 
 			/// <summary>
 			/// Copies to ".bak" first so the old file is replaced only after the new copy is
-			/// complete; the old one is parked as ".bak2" and then deleted. Only the copy can make
-			/// this return false, since the move helpers swallow their errors.
+			/// complete; the old one is parked as ".bak2" and then deleted. Returns false when the
+			/// copy fails or the new copy cannot be moved into place.
 			/// </summary>
 			public static bool SafeCopy(string strSrcFile, string strDesFile)
 			{
@@ -416,8 +416,15 @@ namespace Calleno.MMICommon.Tools
 				try
 				{
 					System.IO.File.Copy(strSrcFile, strDesFile + ".bak", true);
+					CheckAndRemove(strDesFile + ".bak2");
 					CheckAndMove(strDesFile, strDesFile + ".bak2");
 					CheckAndMove(strDesFile + ".bak", strDesFile);
+					if (System.IO.File.Exists(strDesFile + ".bak"))
+					{
+						CheckAndMove(strDesFile + ".bak2", strDesFile);
+						CheckAndRemove(strDesFile + ".bak");
+						return false;
+					}
 					CheckAndRemove(strDesFile + ".bak2");
 				}
 				catch
