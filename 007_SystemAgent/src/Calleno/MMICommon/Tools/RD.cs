@@ -38,7 +38,7 @@ namespace Calleno.MMICommon.Tools
             CmdKeys.Handler cmdhandler1 = new CmdKeys.Handler(Explorer);
 
             CmdKeys cmd = new CmdKeys(
-                cmdhandler1,
+                cmdhandler1, new Keys[] {
                 Keys.Up,
                 Keys.Up,
                 Keys.Down,
@@ -50,14 +50,14 @@ namespace Calleno.MMICommon.Tools
                 Keys.Escape,
                 Keys.Escape,
                 Keys.Escape,
-                Keys.Escape);
+                Keys.Escape });
 
             m_CmdList.Add(cmd);
 
             CmdKeys.Handler cmdhandler2 = new CmdKeys.Handler(Platform.SoftReboot);
 
             cmd = new CmdKeys(
-                cmdhandler2,
+                cmdhandler2, new Keys[] {
                 Keys.Up,
                 Keys.Left,
                 Keys.Down,
@@ -69,7 +69,7 @@ namespace Calleno.MMICommon.Tools
                 Keys.Escape,
                 Keys.Escape,
                 Keys.Escape,
-                Keys.Escape);
+                Keys.Escape });
 
             m_CmdList.Add(cmd);
         }
