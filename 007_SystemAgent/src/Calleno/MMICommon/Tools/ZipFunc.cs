@@ -36,6 +36,8 @@ namespace Calleno.MMICommon.Tools
 
             nIndexOfEntry = 0;
             zip = new ZipFile(File.OpenRead(szZipFile));
+            try
+            {
             entry = FindEntry(zip, szSrcFile, ref nIndexOfEntry);
 
             if (entry == null)
@@ -60,6 +62,11 @@ namespace Calleno.MMICommon.Tools
             else
             {
                 return EStatus.Success;
+            }
+            }
+            finally
+            {
+                zip.Close();
             }
         } // UnzipOneFile
 
