@@ -195,7 +195,7 @@ namespace Calleno.MMICommon
                             continue;
                         }
                         //判斷容量是否足夠解壓縮
-                        if (Tools.Disk.GetFreeSpace(zipFileName.Substring(0, zipFileName.LastIndexOf("\\"))) < (ulong)theEntry.Size)
+                        if (Tools.Disk.GetFreeSpace(strTargetDir) < (ulong)theEntry.Size)
                         {
                             s.Close();
                             this.Hide();
@@ -236,7 +236,7 @@ namespace Calleno.MMICommon
                                 }
                             }
                             catch
-                            { }
+                            { throw; }
                             iCount++;
                         }
                         // Directory entries do not raise iCount, so the bar can end below 100%.
