@@ -155,6 +155,9 @@ public class SystemAgentTests : IDisposable
             }
             Wait(() => File.Exists("/DiskC/OpenCNC/NcFiles/SA4.nc") && !Directory.GetDirectories("/proc").Any(d => Installer(d)));
             Assert.Equal("kept", File.ReadAllText("/DiskC/OpenCNC/NcFiles/SA4.nc"));
+            // The boot list's binary values come through the restore as they were (read from the registry's file:
+            // this process keeps its own copy of a key that it has read).
+            Assert.Contains("type=\"bytearray\">FAA=<", File.ReadAllText("/etc/mono/registry/LocalMachine/init/values.xml"));
         }
         finally
         {

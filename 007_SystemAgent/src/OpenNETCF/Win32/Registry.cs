@@ -39,13 +39,14 @@ namespace OpenNETCF.Win32
             {
                 XmlElement RegValue_Node = TargetXML.CreateElement("RegValue");
                 Object RegValue_value = Key.GetValue(RegValueNames[i]);
+                // Binary and multi-string values have no text form that the installer reads back, so
+                // they are left out, and a restore leaves them as they are.
+                if (RegValue_value is byte[] || RegValue_value is string[]) continue;
                 string RegValue_type = Key.GetType(RegValueNames[i]);
                 RegValue_Node.SetAttribute("name", RegValueNames[i]);
                 RegValue_Node.SetAttribute("key", "HKEY_LOCAL_MACHINE");
                 RegValue_Node.SetAttribute("subkey", RegValue_subkey);
                 RegValue_Node.SetAttribute("type", RegValue_type);
-                // Values are written with ToString, so array-typed values appear by type name
-                // rather than by content.
                 RegValue_Node.SetAttribute("value", RegValue_value.ToString());
                 RegValue_Node.SetAttribute("action", "SetValue");
                 WindowsRegistry_Node.AppendChild(RegValue_Node);
