@@ -25,6 +25,7 @@ namespace SystemAgent
         private string m_strFilter;
         private Stack m_stackPath;
         private int m_nLastSelectedItemIndex;
+        private Stack<int> m_stackSelectedIndex = new Stack<int>();
 
         private List<FileInfo> m_FileList = new List<FileInfo>();
         private List<string> m_SubDirList = new List<string>();
@@ -69,6 +70,7 @@ namespace SystemAgent
             m_FileList.Clear();
             m_SubDirList.Clear();
             m_stackPath = new Stack();
+            m_stackSelectedIndex.Clear();
             m_strCurrentDir = strCurrentDir;
             m_stackPath.Push(strCurrentDir);
             BuildAndRefreshFileList(strCurrentDir);
@@ -170,6 +172,7 @@ namespace SystemAgent
             if (Items[nSelected].Text == "..")
             {
                 m_strCurrentDir = (string)m_stackPath.Pop();
+                m_nLastSelectedItemIndex = m_stackSelectedIndex.Count > 0 ? m_stackSelectedIndex.Pop() : 0;
                 if (m_stackPath.Count == 0)
                 {
                     DriverBack(this, m_strCurrentDir);
@@ -189,6 +192,7 @@ namespace SystemAgent
                     m_strCurrentDir = m_strCurrentDir + "\\" + Items[nSelected].Text;
                 }
                 m_nLastSelectedItemIndex = nSelected;
+                m_stackSelectedIndex.Push(nSelected);
                 nFocusIndex = 0;
             }
 
