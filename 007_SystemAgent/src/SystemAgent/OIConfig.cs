@@ -120,7 +120,7 @@ namespace SystemAgent
                                            XmlDocument TargetXML)
         {
             //Package File
-            List<string> PackageSrcDir = PackageDisplayDir;
+            List<string> PackageSrcDir = new List<string>(PackageDisplayDir);
             for (int i = 0; i < PackageDisplayDir.Count; i++)
             {
                 if (PackageSrcDir[i].IndexOf("\\") == 0)
