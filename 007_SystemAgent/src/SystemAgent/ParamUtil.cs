@@ -62,9 +62,9 @@ namespace SystemAgent
                 int total = ParamBuffer.Length;
                 while (total > 0)
                 {
-                    // Every read writes to offset 0, so a file that arrives in several reads
-                    // overwrites earlier data; a short file leaves the tail zeroed.
-                    int lastRead = fileStream.Read(ParamBuffer, 0, ParamBuffer.Length);
+                    // Each read continues where the previous one ended; a short file leaves the
+                    // tail zeroed.
+                    int lastRead = fileStream.Read(ParamBuffer, ParamBuffer.Length - total, total);
                     if (lastRead == 0)
                         break;
                     total -= lastRead;
