@@ -177,10 +177,12 @@ namespace SystemAgent
 			string strFileName = m_strFileName;
 			string strTargetDir = m_strTargetDir + "\\";
 
-			// The name is cut at the first '.', so it must contain one: "Line1.zip" gives "Line1",
-			// and a name with no '.' makes Substring throw. The "_SB" suffix is added once so the
+			// The name is cut at the first '.', if it has one: "Line1.zip" gives "Line1",
+			// and a name with no '.' is kept whole. The "_SB" suffix is added once so the
 			// result matches ExFilePattern.
-			strFileName = strFileName.Substring(0, strFileName.IndexOf("."));
+			int iDot = strFileName.IndexOf(".");
+			if (iDot >= 0)
+				strFileName = strFileName.Substring(0, iDot);
 			if (strFileName.LastIndexOf("_SB") < 0)
 			{
 				strFileName += "_SB";
