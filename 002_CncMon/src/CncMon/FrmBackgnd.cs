@@ -194,7 +194,7 @@ namespace CncMon
         /// Copies staged Macro and NcFiles content from the user temp folder into the live folders,
         /// showing a progress message on its own thread. If both copies fail, only the NcFiles
         /// error is shown, because it is written last. The temp folder, including the marker file,
-        /// is always removed at the end, so a failed restore is not tried again on the next start.
+        /// is removed only when the restore succeeded, so a failed restore keeps its files.
         /// </summary>
         private static void RecoverSysDataInstall()
         {
@@ -277,8 +277,10 @@ namespace CncMon
                 }
             }
 
-            // This runs whether or not the restore succeeded.
-            Tools.Disk.Dir.CheckAndRemove(tmpDir);
+            if (errorMsg.Length == 0)
+            {
+                Tools.Disk.Dir.CheckAndRemove(tmpDir);
+            }
         }
         #endregion
 
