@@ -187,8 +187,8 @@ namespace Calleno.IPlugins
                                 // the second one in place.
                                 for (int i = 0; i < plugChilds.Count; i++)
                                 {
-                                    XmlElement ele = (XmlElement)plugChilds[i];
-                                    if (ele.GetAttribute("Name") == pluginname)
+                                    XmlElement ele = plugChilds[i] as XmlElement;
+                                    if (ele != null && ele.GetAttribute("Name") == pluginname)
                                         child.RemoveChild(ele as XmlNode);
                                 }
                             }
