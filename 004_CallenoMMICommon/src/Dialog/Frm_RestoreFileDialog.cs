@@ -17,8 +17,9 @@ namespace Calleno.MMICommon.Dialog
         protected override void MyLayout(string SaveDefualtName)
         {
             FileListBox.Size = new Size(ClientSize.Width - 103, ClientSize.Height - 110);
+            int underscoreIndex = SaveDefualtName.LastIndexOf("_");
             if (SaveDefualtName.Length != 0)
-                TxtFileName.Text = SaveDefualtName.Substring(0, SaveDefualtName.LastIndexOf("_"));
+                TxtFileName.Text = underscoreIndex >= 0 ? SaveDefualtName.Substring(0, underscoreIndex) : SaveDefualtName;
             TxtFileName.Visible = true;
             TxtFileName.ReadOnly = true;
             TxtFileName.TabStop = false;
