@@ -346,17 +346,17 @@ namespace Calleno.MMICommon.Remote
                 m_bBootTime = false;
                 for (ushort i = 0; i < m_nLength; ++i)
                 {
-                    m_nData[i] = m_PLC_R[i];
-                    PDU.PutRegister((ushort)(i + m_nAddress), m_PLC_R[i]);
+                    m_nData[i] = m_PLC_R[i + m_nAddress];
+                    PDU.PutRegister((ushort)(i + m_nAddress), m_PLC_R[i + m_nAddress]);
                 }
             }
             else
             {
                 for (ushort i = 0; i < m_nLength; ++i)
-                    if (m_nData[i] != m_PLC_R[i])
+                    if (m_nData[i] != m_PLC_R[i + m_nAddress])
                     {
-                        m_nData[i] = m_PLC_R[i];
-                        PDU.PutRegister((ushort)(i + m_nAddress), m_PLC_R[i]);
+                        m_nData[i] = m_PLC_R[i + m_nAddress];
+                        PDU.PutRegister((ushort)(i + m_nAddress), m_PLC_R[i + m_nAddress]);
                     }
 
             }
