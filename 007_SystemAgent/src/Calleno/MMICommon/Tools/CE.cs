@@ -215,7 +215,8 @@ namespace Calleno.MMICommon.Tools
                 {
                     OpenNETCF.Win32.RegistryKey SIP_Key =
                         OpenNETCF.Win32.Registry.CurrentUser.OpenSubKey("ControlPanel\\SIP", true);
-                    SIP_Key.SetValue("Disabled", bEnabled ? 0 : 1);
+                    if (SIP_Key != null)
+                        SIP_Key.SetValue("Disabled", bEnabled ? 0 : 1);
                 }
             }
 
