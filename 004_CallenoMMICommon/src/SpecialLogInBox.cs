@@ -254,9 +254,7 @@ namespace Calleno.MMICommon
         }
         void SpecialLogInBox_KeyDown(object sender, KeyEventArgs e)
         {
-            // KeyData holds the modifiers too, so letters or digits pressed with Shift, Ctrl or
-            // Alt fall outside these ranges and do not set the flag.
-            if ((e.KeyData >= Keys.A && e.KeyData <= Keys.Z) || (e.KeyData >= Keys.D0 && e.KeyData <= Keys.D9) || (e.KeyData >= Keys.NumPad0 && e.KeyData <= Keys.NumPad9))
+            if ((e.KeyCode >= Keys.A && e.KeyCode <= Keys.Z) || (e.KeyCode >= Keys.D0 && e.KeyCode <= Keys.D9) || (e.KeyCode >= Keys.NumPad0 && e.KeyCode <= Keys.NumPad9))
             {
                 MMIApi.bProtectOPLogPostKeydown = true;
             }
