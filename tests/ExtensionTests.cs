@@ -178,7 +178,7 @@ public class ExtensionTests : IClassFixture<ExtensionTests.Mon>
     public void Popup_SizeComesFromTheActionOrItsOptions()
     {
         Do("POPUPXML_DemoPopup.xml_300_150");
-        Assert.Equal(ReLayout.Size((int)(300 * ReLayout.HStretch), (int)(150 * ReLayout.VStretch)), ScreenManager.Screen_PopupCustomXML.Size);
+        Assert.Equal(ReLayout.Size(300, 150), ScreenManager.Screen_PopupCustomXML.Size);
         Do("DoExitPopup");
         Do("POPUPXML_DemoPopup.xml_W=320_H=160_T=0");
         Assert.Equal(ReLayout.Size(320, 160), ScreenManager.Screen_PopupCustomXML.Size);

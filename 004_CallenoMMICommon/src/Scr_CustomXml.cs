@@ -220,10 +220,10 @@ namespace Calleno.MMICommon
         }
         private void getScreenParameter(string actionContent,out string fileName, out int width, out int height, out int left, out int top, out int isShowTitle)
         {
-            width = (int)(400 * ReLayout.HStretch);
-            height = (int)(400 * ReLayout.VStretch);
-            left = (int)(192 * ReLayout.HStretch);
-            top = (int)(100 * ReLayout.VStretch);
+            width = 400;
+            height = 400;
+            left = 192;
+            top = 100;
             isShowTitle = 1;
             fileName = "";
             string[] strlist = actionContent.Split('_');
@@ -269,9 +269,8 @@ namespace Calleno.MMICommon
                             {
                                 case 'U': break;
                                 case 'V': break;
-                                // Values given as W=, H=, X=, Y= are taken as is and not scaled by
-                                // ReLayout, unlike the defaults and the trailing width/height form
-                                // below.
+                                // Values given as W=, H=, X=, Y= are taken as is; the caller scales
+                                // all forms.
                                 case 'W': width = Utility.FastIntParse(strlist[i].Substring(2)); break;
                                 case 'H': height = Utility.FastIntParse(strlist[i].Substring(2)); break;
                                 case 'X': left = Utility.FastIntParse(strlist[i].Substring(2)); break;
@@ -284,11 +283,11 @@ namespace Calleno.MMICommon
                 else
                 {
                     // Legacy form "Name_Width_Height": the last two segments are sizes in base
-                    // units scaled by the stretch factors, e.g. "Page_500_300" with HStretch 1.5
-                    // gives width 750. A name without them fails to parse and falls back to the
-                    // defaults.
-                    width = (int)(Utility.FastIntParse(strlist[iLen - 2]) * ReLayout.HStretch);
-                    height = (int)(Utility.FastIntParse(strlist[iLen - 1]) * ReLayout.VStretch);
+                    // units, which the caller scales by the stretch factors, e.g. "Page_500_300"
+                    // with HStretch 1.5 gives width 750. A name without them fails to parse and
+                    // falls back to the defaults.
+                    width = Utility.FastIntParse(strlist[iLen - 2]);
+                    height = Utility.FastIntParse(strlist[iLen - 1]);
                     fileName = strlist[0];
                     for (int i = 1; i < iLen - 2; i++)
                     {
@@ -299,10 +298,10 @@ namespace Calleno.MMICommon
             }
             catch
             {
-                width = (int)(400 * ReLayout.HStretch);
-                height = (int)(400 * ReLayout.VStretch);
-                left = (int)(192 * ReLayout.HStretch);
-                top = (int)(100 * ReLayout.VStretch);
+                width = 400;
+                height = 400;
+                left = 192;
+                top = 100;
                 isShowTitle = 1;
             }
         }
