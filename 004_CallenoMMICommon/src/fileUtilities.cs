@@ -94,6 +94,7 @@ namespace Calleno.MMICommon
 
                 // Order matters: the old file moves aside before the copy takes its name, so at
                 // every step one complete version of the program exists on disk.
+                Tools.Disk.File.CheckAndRemove(destination.FullName + ".bak2");
                 Tools.Disk.File.CheckAndMove(destination.FullName, destination.FullName + ".bak2");
                 Tools.Disk.File.CheckAndMove(destination.FullName + ".bak", destination.FullName);
                 Tools.Disk.File.CheckAndRemove(destination.FullName + ".bak2");
