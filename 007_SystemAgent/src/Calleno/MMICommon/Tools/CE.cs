@@ -148,9 +148,9 @@ namespace Calleno.MMICommon.Tools
                     keyFTPD = OpenNETCF.Win32.Registry.LocalMachine.CreateSubKey(szRegTemp);
                 }
                 keyFTPD.SetValue("IsEnabled", 1);
-                keyFTPD.SetValue("UseAuthentication", 0);
-                keyFTPD.SetValue("AllowAnonymous", 1);
-                keyFTPD.SetValue("AllowAnonymousUpload", 1);
+                keyFTPD.SetValue("UseAuthentication", 1);
+                keyFTPD.SetValue("AllowAnonymous", 0);
+                keyFTPD.SetValue("AllowAnonymousUpload", 0);
                 // in RD mode the default directory is left as it is
                 if (RD.isRdMode == false)
                 {
