@@ -173,7 +173,7 @@ namespace Calleno.MMICommon.Install_Backup
         }
 
         /// <summary>
-        /// The selected file name must contain ".zip", otherwise Substring throws. "_SB" is
+        /// ".zip" and what follows are cut off the selected file name if present. "_SB" is
         /// appended only if it is absent.
         /// </summary>
         private static void BackupToExternalDisk(List<String> Disk_Files, ref String strMsg)
@@ -181,7 +181,9 @@ namespace Calleno.MMICommon.Install_Backup
             String strFileName = FileDialogBox.SelectedFileName;
             String strTargetDir = FileDialogBox.SelectedDirPath + "\\";
             //去除文件名後的副檔名
-            strFileName = strFileName.Substring(0, strFileName.IndexOf(".zip"));
+            int iZip = strFileName.IndexOf(".zip");
+            if (iZip >= 0)
+                strFileName = strFileName.Substring(0, iZip);
             if (strFileName.LastIndexOf("_SB") < 0)
                 strFileName += "_SB";
 
