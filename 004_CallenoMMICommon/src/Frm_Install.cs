@@ -919,10 +919,11 @@ namespace Calleno.MMICommon
                 strMsg = ResMap.Lookup("MMI::Common::CalCRCFail");
                 return;
             }
-            // The base name is cut at the '.' position found in ZipFile, which is the same string
-            // as SelectedFileName here. Then "CRC" in the name is replaced by the checksum, so
-            // "Backup_CRC.zip" becomes "Backup_<crc>.zip".
-            string tmpFileName = FileDialogBox.SelectedFileName.Substring(0, ZipFile.IndexOf("."));
+            // The base name is cut at the '.' position found in ZipFile, if it has one, which is the
+            // same string as SelectedFileName here. Then "CRC" in the name is replaced by the
+            // checksum, so "Backup_CRC.zip" becomes "Backup_<crc>.zip".
+            int iDot = ZipFile.IndexOf(".");
+            string tmpFileName = iDot >= 0 ? FileDialogBox.SelectedFileName.Substring(0, iDot) : FileDialogBox.SelectedFileName;
             tmpFileName = tmpFileName.Replace("CRC", KeyString);
             Tools.Disk.File.CheckAndMove(DesFolderPath, FileDialogBox.SelectedDirPath + "\\" + tmpFileName + ".zip");
         }
