@@ -83,7 +83,6 @@ namespace Calleno.MMICommon
             public UInt32 nFileSizeHigh;
             public UInt32 nFileSizeLow;
             public UInt32 dwReserved0;
-            public UInt32 dwReserved1;
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
             public string cFileName;
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 14)]
