@@ -112,14 +112,14 @@ namespace Calleno.MMICommon
          /// <summary>
          /// Parses "name.xml", "name.xml_W=..._H=..." or "name_width_height". Underscores split the
          /// text, so names containing '_' are joined back together. Any failure resets size,
-         /// position and title to the scaled defaults (400x400 at 192,100).
+         /// position and title to the defaults (400x400 at 192,100).
          /// </summary>
          private void getScreenParameter(string actionContent,ref string fileName,ref int width,ref int height,ref int left,ref int top,ref int isShowTitle)
         {
-            width = (int)(400 * (((int)(MMIConfig.ScreenStretchType) == 0) ? MMIConfig.ScreenHStretch : MMIConfig.LayoutHStretch));
-            height = (int)(400 * (((int)(MMIConfig.ScreenStretchType) == 0) ? MMIConfig.ScreenVStretch : MMIConfig.LayoutVStretch));
-            left = (int)(192 * (((int)(MMIConfig.ScreenStretchType) == 0) ? MMIConfig.ScreenHStretch : MMIConfig.LayoutHStretch));
-            top = (int)(100 * (((int)(MMIConfig.ScreenStretchType) == 0) ? MMIConfig.ScreenVStretch : MMIConfig.LayoutVStretch));
+            width = 400;
+            height = 400;
+            left = 192;
+            top = 100;
             isShowTitle = 1;
             fileName = "";
             //判斷檔名是否含有 '_', 要移掉
@@ -163,8 +163,7 @@ namespace Calleno.MMICommon
                                 case 'V':
                                     break;
                                 case 'W':
-                                    // Values given with W, H, X, Y are used as-is, without the
-                                    // stretch factors applied to the defaults; the caller still
+                                    // Values given with W, H, X, Y are used as-is; the caller
                                     // passes them through MMIRelay.
                                     width = Utility.IntParse(param[i].Substring(2));
                                     break;
@@ -189,8 +188,8 @@ namespace Calleno.MMICommon
                 }
                 else
                 {// 有指定檔案且指定客戶區大小  
-                    width = (int)(Utility.IntParse(param[paramLength - 2]) * (((int)(MMIConfig.ScreenStretchType) == 0) ? MMIConfig.ScreenHStretch : MMIConfig.LayoutHStretch));
-                    height = (int)(Utility.IntParse(param[paramLength - 1]) * (((int)(MMIConfig.ScreenStretchType) == 0) ? MMIConfig.ScreenVStretch : MMIConfig.LayoutVStretch));
+                    width = Utility.IntParse(param[paramLength - 2]);
+                    height = Utility.IntParse(param[paramLength - 1]);
 
                     fileName = param[0];
                     for (int i = 1; i < paramLength - 2; i++)
@@ -201,19 +200,18 @@ namespace Calleno.MMICommon
             }
             catch
             {
-                width = (int)(400 * (((int)(MMIConfig.ScreenStretchType) == 0) ? MMIConfig.ScreenHStretch : MMIConfig.LayoutHStretch));
-                height = (int)(400 * (((int)(MMIConfig.ScreenStretchType) == 0) ? MMIConfig.ScreenVStretch : MMIConfig.LayoutVStretch));
-                left = (int)(192 * (((int)(MMIConfig.ScreenStretchType) == 0) ? MMIConfig.ScreenHStretch : MMIConfig.LayoutHStretch));
-                top = (int)(100 * (((int)(MMIConfig.ScreenStretchType) == 0) ? MMIConfig.ScreenVStretch : MMIConfig.LayoutVStretch));
+                width = 400;
+                height = 400;
+                left = 192;
+                top = 100;
                 isShowTitle = 1;
             }
         
         
         }
          /// <summary>
-         /// Size and location go through MMIRelay, which scales them again. Values from
-         /// getScreenParameter's defaults and its third form are already stretched, so they are
-         /// scaled twice.
+         /// Size and location go through MMIRelay, which scales all of getScreenParameter's forms
+         /// once.
          /// </summary>
          public void OCB_CustomXml_Load_Page_With_Property(string XmlName)
          {
