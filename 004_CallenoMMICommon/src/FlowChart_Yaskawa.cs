@@ -402,7 +402,7 @@ namespace Calleno.MMICommon
         {
             int nCurAxis = (int)GetParameterData(1);        //-*- get current axis
             int nCurResult = (int)GetResultData(2);         //-*- get current decimal point number
-            double dCurPosition = Convert.ToDouble(GetParameterData(3));    //-*- get current position
+            double dStartPosition = Convert.ToDouble(GetParameterData(3));  //-*- get start position (limit 2)
             double dLimitLength = (double)GetResultData(6);                 //-*- get scan time 
 
             Machine.SerialServo.AxisInfo CurAxis = Machine.SerialServo.GetAxisInfo(nCurAxis);
@@ -422,7 +422,7 @@ namespace Calleno.MMICommon
                 }
             }
 
-            if (Math.Abs(dCurPos - dCurPosition) > dScanError)
+            if (Math.Abs(dCurPos - dStartPosition) > dScanError)
             {
                 ShowMessageBox.Show(ResMap.Lookup("MMI::AutoTuning::MSG::CheckAxisPos"));
                 return Calleno.MMICommon.FlowChart.ErrCode.LimitLength;
