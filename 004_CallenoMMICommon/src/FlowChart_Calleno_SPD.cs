@@ -393,18 +393,7 @@ namespace Calleno.MMICommon
 
             //Write Vendor Command
             //Disable Function
-            TunningCommand tJOGMotorCmd = ServoCmdInfo.FindFuncCmd(tAxisInfo.VendorID, "Fn-01");
-            TunningCommand tWriteSpeedCmd = ServoCmdInfo.FindFuncCmd(tAxisInfo.VendorID, "Fn-02");
-            TunningCommand tEnableCmd = ServoCmdInfo.FindFuncCmd(tAxisInfo.VendorID, "Fn-10");
-
-
-
-            Machine.SerialServo.WriteData(tAxisInfo.PortID, tJOGMotorCmd.Index, tJOGMotorCmd.SubIndex, (int)JogDirection.Stop);
-            // Fn-02 is the speed register written by SetSpeed; Stop (0) is reused here as a zero
-            // speed.
-            Machine.SerialServo.WriteData(tAxisInfo.PortID, tWriteSpeedCmd.Index, tWriteSpeedCmd.SubIndex, (int)JogDirection.Stop);
-            Machine.SerialServo.WriteData(tAxisInfo.PortID, tEnableCmd.Index, tEnableCmd.SubIndex, (int)AuxFunction.NoAction);
-
+            DisableTuningFunctions(tAxisInfo);
 
             //Close Window step 1
 
@@ -422,6 +411,22 @@ namespace Calleno.MMICommon
         }
 
         /// <summary>
+        /// Clears jog, speed and the Fn-10 tuning switch of the axis's drive.
+        /// </summary>
+        private void DisableTuningFunctions(Machine.SerialServo.AxisInfo tAxisInfo)
+        {
+            TunningCommand tJOGMotorCmd = ServoCmdInfo.FindFuncCmd(tAxisInfo.VendorID, "Fn-01");
+            TunningCommand tWriteSpeedCmd = ServoCmdInfo.FindFuncCmd(tAxisInfo.VendorID, "Fn-02");
+            TunningCommand tEnableCmd = ServoCmdInfo.FindFuncCmd(tAxisInfo.VendorID, "Fn-10");
+
+            Machine.SerialServo.WriteData(tAxisInfo.PortID, tJOGMotorCmd.Index, tJOGMotorCmd.SubIndex, (int)JogDirection.Stop);
+            // Fn-02 is the speed register written by SetSpeed; Stop (0) is reused here as a zero
+            // speed.
+            Machine.SerialServo.WriteData(tAxisInfo.PortID, tWriteSpeedCmd.Index, tWriteSpeedCmd.SubIndex, (int)JogDirection.Stop);
+            Machine.SerialServo.WriteData(tAxisInfo.PortID, tEnableCmd.Index, tEnableCmd.SubIndex, (int)AuxFunction.NoAction);
+        }
+
+        /// <summary>
         /// When Operater abort tuning and close tuning screen
         /// </summary>
         public override void AbortAutoTuning()
@@ -433,13 +438,8 @@ namespace Calleno.MMICommon
             //Write Vendor Command
             //Disable Function
             TunningCommand tSetEnableCmd = ServoCmdInfo.FindFuncCmd(tAxisInfo.VendorID, "Fn-00");
-            TunningCommand tJOGMotorCmd = ServoCmdInfo.FindFuncCmd(tAxisInfo.VendorID, "Fn-01");
-            TunningCommand tWriteSpeedCmd = ServoCmdInfo.FindFuncCmd(tAxisInfo.VendorID, "Fn-02");
-            TunningCommand tEnableCmd = ServoCmdInfo.FindFuncCmd(tAxisInfo.VendorID, "Fn-10");
 
-            Machine.SerialServo.WriteData(tAxisInfo.PortID, tJOGMotorCmd.Index, tJOGMotorCmd.SubIndex, (int)JogDirection.Stop);
-            Machine.SerialServo.WriteData(tAxisInfo.PortID, tWriteSpeedCmd.Index, tWriteSpeedCmd.SubIndex, (int)JogDirection.Stop);
-            Machine.SerialServo.WriteData(tAxisInfo.PortID, tEnableCmd.Index, tEnableCmd.SubIndex, (int)AuxFunction.NoAction);
+            DisableTuningFunctions(tAxisInfo);
             Machine.SerialServo.WriteData(tAxisInfo.PortID, tSetEnableCmd.Index, tSetEnableCmd.SubIndex, (int)AuxFunction.NoAction);
 
             //Close Window
