@@ -362,6 +362,17 @@ public class PcToolTests : IClassFixture<PcToolServers>
                 Click("deleteToolStripMenuItem_Click");
                 Assert.DoesNotContain("O0778", FtpNames());
                 Assert.False(File.Exists(Nc + "O0778"));
+                // A rename to a taken name, a file gone from the controller and a file dropped from the shell each
+                // end in a message.
+                int shown = dialogs.Count;
+                Select("O0779");
+                reply = "O0779";
+                Click("renameToolStripMenuItem_Click");
+                Assert.True(File.Exists(Nc + "O0779"));
+                File.Delete(Nc + "O0779");
+                Drop("Local_treeView_DragDrop", "Local_treeView", "fromftpO0779");
+                Call(form, "Local_treeView_DragDrop", Get<Control>(form, "Local_treeView"), new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { local + "/O0779" }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
+                Assert.True(dialogs.Count >= shown + 4);
             });
         }
         finally { Environment.CurrentDirectory = cwd; }

@@ -1777,6 +1777,10 @@ namespace WindowsFormsApplication1
             {
                 MessageBox.Show(ex.Message);
             }
+            catch (WebException ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
         }
 
         //Try to connect to 30gm FTP server
@@ -1821,7 +1825,7 @@ namespace WindowsFormsApplication1
         {
             ((TreeView)(sender)).ExpandAll();
             String filename = (String)e.Data.GetData(DataFormats.StringFormat);
-            if (filename.Substring(0, 7) != "fromftp")
+            if (filename == null || filename.Substring(0, 7) != "fromftp")
                 {
                     MessageBox.Show("filename.Substring(0, 7) != ");
                     return;
@@ -1878,6 +1882,10 @@ namespace WindowsFormsApplication1
                 
             }
             catch (IOException e)
+            {
+                MessageBox.Show(e.Message);
+            }
+            catch (WebException e)
             {
                 MessageBox.Show(e.Message);
             }
