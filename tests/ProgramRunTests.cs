@@ -526,13 +526,21 @@ public class ProgramRunTests : IClassFixture<ProgramRunTests.Fresh>, IDisposable
             OCBrowser rows = F<OCBrowser>(F<Scr_AxisLoadingRate>(run, "Scr_AxisLoadingRate"), "OCB_AxisLoad");
             Assert.Equal("X Y Z A", string.Join(" ", Enumerable.Range(1, 4).Select(i => rows.ComponentProperty["Lab_Axis_" + i + ".Caption"])));
             Assert.Equal("False", rows.ComponentProperty["Met_Load_5.Visible"]);
-            // Only Y moves, with the spindle at speed (S1500: 15 %, its load from turning).
+            // The bar stays hidden while the PLC's R791 is 0, and shows spindle 1 (on axis 9) once it is 1.
             OCBrowser coord = F<OCBrowser>(run, "OCB_MonCoord");
-            Assert.True(Cnc.ExecuteBlocks("S1500 M3\nG53 G01 Y50. F3000"));
-            Pump(() => Cnc.State[342] > 0 && coord.ComponentProperty["Dis_LoadingRate.Caption"] == "15");
-            Assert.Equal(new[] { "0", "50" }, new[] { rows.ComponentProperty["Met_Load_1.Value"], rows.ComponentProperty["Met_Load_2.Value"] });
-            Assert.Equal("15", coord.ComponentProperty["Dis_LoadingRate.Caption"]);
-            Cnc.ResetCNC();
+            Pump(() => coord.ComponentProperty["Met_LoadingRate.Visible"] == "False", 20);
+            Assert.Equal("False", coord.ComponentProperty["Met_LoadingRate.Visible"]);
+            Cnc.Param[129] = 1;
+            Cnc.PLC.RRegister[791] = 1;
+            try
+            {
+                // Only Y moves, with the spindle at speed (S1500: 15 %, its load from turning).
+                Assert.True(Cnc.ExecuteBlocks("S1500 M3\nG53 G01 Y50. F3000"));
+                Pump(() => Cnc.State[342] > 0 && coord.ComponentProperty["Dis_LoadingRate.Caption"] == "15");
+                Assert.Equal(new[] { "0", "50" }, new[] { rows.ComponentProperty["Met_Load_1.Value"], rows.ComponentProperty["Met_Load_2.Value"] });
+                Assert.Equal("15", coord.ComponentProperty["Dis_LoadingRate.Caption"]);
+            }
+            finally { Cnc.ResetCNC(); Cnc.Param[129] = 0; Cnc.PLC.RRegister[791] = 0; }
         }
     }
 }

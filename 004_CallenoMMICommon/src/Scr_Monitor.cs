@@ -781,7 +781,10 @@ namespace Calleno.MMICommon
                     // Find takes and returns positions encoded as line index times 256, so the
                     // search starts at the line after the cursor. A hit at 1283 becomes line 5 in
                     // the division below.
-                    int lineno_x256 = OCT_MonProg.Find(szI, (OCT_MonProg.LineNo + 1) * 256, int.MaxValue);
+                    // The second group's view is searched when R21 selects it, as the hit is sent
+                    // to that group.
+                    OCText octSearch = (CoordGroup < 2) ? OCT_MonProg : OCT_MonProg2;
+                    int lineno_x256 = octSearch.Find(szI, (octSearch.LineNo + 1) * 256, int.MaxValue);
                     if (lineno_x256 < 0)
                     {
                         ShowMessageBox.Show(
@@ -1185,10 +1188,9 @@ namespace Calleno.MMICommon
             if(bARMSerialServo)
             {
                 iAxisNo = PLC.RRegister[791];
-		        // R791 is used as a 1-based axis number, so it must be at least 1 and within
-		        // AxisSpindle. Spindle numbers 0..16 count as valid and show the loading-rate
-		        // display.
-		        iSpindleNo = Machine.Param.AxisSpindle[iAxisNo - 1];
+		        // R791 is used as a 1-based number; below 1 (not set yet) it counts as invalid.
+		        // Spindle numbers 0..16 count as valid and show the loading-rate display.
+		        iSpindleNo = (iAxisNo >= 1) ? Machine.Param.AxisSpindle[iAxisNo - 1] : -1;
                 bValid = (iSpindleNo >= 0 && iSpindleNo <= 16);
                 DisplayLoadingRate(bValid);
                 if(bValid)
@@ -1708,7 +1710,7 @@ namespace Calleno.MMICommon
                     iAxisNo = PLC.RRegister[791];
 		            // The same 1-based axis lookup as in the 300 ms tick. Here an invalid spindle
 		            // leaves the display as loaded rather than hiding it.
-		            iSpindleNo = Machine.Param.AxisSpindle[iAxisNo - 1];
+		            iSpindleNo = (iAxisNo >= 1) ? Machine.Param.AxisSpindle[iAxisNo - 1] : -1;
                     bValid = (iSpindleNo >= 0 && iSpindleNo <= 16);
                     if(bValid)
                     {   
