@@ -196,6 +196,10 @@ public class SerialServoTests : IClassFixture<SerialServoTests.Mon>
         With(Ok, 7);
         Assert.Equal(77, Drive(1, 0x2202));
         Assert.Equal("77", Seen("ParamGrid.Inp_AxisParam_1[2]"));
+        // A backup that can't be unpacked says so.
+        File.WriteAllText("/USBDisk/TunningParam.zip", "not a zip");
+        With(Ok, 7);
+        Assert.Contains(mon.Boxes, b => b.Contains("UnZipFileFail"));
     }
 
     [Fact]

@@ -75,8 +75,9 @@ namespace Calleno.MMICommon.Tools
 									
 				}
 			}
-			catch (System.Exception)
+			catch (System.Exception e)
 			{
+				ShowMessageBox.Show(ResMap.Lookup("MMI::UnZipFileFail") + "\n" + e.Message);
 			}
 		}
 		static string GetBasename(string fullName)
