@@ -352,8 +352,10 @@ namespace Calleno.MMICommon
                     {
                         bool foundItem = false;
                         // The top-level folder name ends at the first backslash, or else at the
-                        // first slash; an entry with neither gives -1 and Substring throws, so
-                        // null is returned.
+                        // first slash. An entry with neither lies at the root, in no folder, and is
+                        // left out.
+                        if (theEntry.Name.IndexOfAny(new char[] { '\\', '/' }) < 0)
+                            continue;
                         index = theEntry.Name.IndexOf("\\") > -1 ? theEntry.Name.IndexOf("\\") : theEntry.Name.IndexOf("/");
 
                         for (int i = fsInfoList.Count - 1; i >= 0; --i)

@@ -319,8 +319,9 @@ namespace Calleno.MMICommon
                     {
                         bool chkEntry = false;
                         // Top-level folder name up to the first "\" or "/". An entry at the
-                        // archive root has no separator, so Substring gets -1 and throws, which
-                        // makes the whole result null.
+                        // archive root has no separator, lies in no folder, and is left out.
+                        if (theEntry.Name.IndexOfAny(new char[] { '\\', '/' }) < 0)
+                            continue;
                         backslashIndex = theEntry.Name.IndexOf("\\") > -1 ? theEntry.Name.IndexOf("\\") : theEntry.Name.IndexOf("/");
 
 
