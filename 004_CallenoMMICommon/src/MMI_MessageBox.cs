@@ -495,9 +495,10 @@ namespace Calleno.MMICommon
                 {
                     this.tmr_1000ms.Enabled = false;
                     // The countdown closes with Cancel through CloseSafe and then calls
-                    // BackToReciprocalResultProc, which must be assigned before auto mode runs.
+                    // BackToReciprocalResultProc, if the caller assigned one.
                     this.CloseSafe();
-                    this.BackToReciprocalResultProc();
+                    if (this.BackToReciprocalResultProc != null)
+                        this.BackToReciprocalResultProc();
                 }
             }
         }
