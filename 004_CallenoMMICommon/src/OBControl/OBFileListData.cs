@@ -368,8 +368,9 @@ namespace Calleno.MMICommon.OBControl
         }
 
         /// <summary>
-        /// Renames a folder whose name is not plain ASCII and is detected as ANSI or UTF-8. An
-        /// empty result from CheckAndMove keeps the old entry.
+        /// Renames a folder whose name is not plain ASCII and is detected as ANSI or UTF-8. As in
+        /// the file version, only the name is converted. An empty result from CheckAndMove keeps
+        /// the old entry.
         /// </summary>
         private DirectoryInfo CheckAndReNameToUnicodeDir(DirectoryInfo DirData)
         {
@@ -379,15 +380,13 @@ namespace Calleno.MMICommon.OBControl
             switch (Utility.GetStrEncodeType(DirData.Name))
             {
                 case Utility.EStrEncodeType.TYPE_ANSI:
-                    // Here the whole full path is converted, where the file version converts only
-                    // the name.
-                    NewFileFullPath = Utility.StrANSIToUnicode(DirData.FullName);
+                    NewFileFullPath = DirData.Parent.FullName + "\\" + Utility.StrANSIToUnicode(DirData.Name);
                     NewFileFullPath = Calleno.MMICommon.Tools.Disk.Dir.CheckAndMove(DirData.FullName, NewFileFullPath, EDirectoryOP.NonOverWrite);
                     if (NewFileFullPath.Length != 0)
                         DirData = new DirectoryInfo(NewFileFullPath);
                     break;
                 case Utility.EStrEncodeType.TYPE_UTF8:
-                    NewFileFullPath = Utility.StrUTF8ToUnicode(DirData.FullName);
+                    NewFileFullPath = DirData.Parent.FullName + "\\" + Utility.StrUTF8ToUnicode(DirData.Name);
                     NewFileFullPath = Calleno.MMICommon.Tools.Disk.Dir.CheckAndMove(DirData.FullName, NewFileFullPath, EDirectoryOP.NonOverWrite);
                     if (NewFileFullPath.Length != 0)
                         DirData = new DirectoryInfo(NewFileFullPath);
@@ -439,9 +438,9 @@ namespace Calleno.MMICommon.OBControl
             {
                 if (Index >= SubDirList.Count + FileList.Count)
                     return "";
-                // A non-top folder shows ".." at row 0 even when sub-folders are hidden; in that
-                // case the first file's name is not returned.
-                if (Index == 0 && m_TopFolder == false)
+                // A non-top folder shows ".." at row 0, which is there only when sub-folders are
+                // shown.
+                if (Index == 0 && m_TopFolder == false && m_ShowSubDir)
                     return "..";
                 if (Index < SubDirList.Count)
                     return SubDirList[Index];
