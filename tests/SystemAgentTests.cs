@@ -269,6 +269,7 @@ public class SystemAgentTests : IDisposable
     {
         Package("/USBDisk/Line1_SB_12345678.zip", "Calleno Cnc");
         Write("/USBDisk/other.zip", "");
+        Write("/USBDisk/Line2_SB_00000000.zip", "");
         try
         {
             using (Wizard w = new Wizard())
@@ -277,6 +278,8 @@ public class SystemAgentTests : IDisposable
                 w.Press(Keys.F11);
                 w.Pick(EPageId.SELECT_SB, (int)SB.SelectItem.RESTORE_FILE);
                 w.Press(Keys.F11);
+                // A backup whose info can't be read shows none.
+                Choose(w, @"\USBDisk", "Line2_SB_00000000.zip");
                 Assert.DoesNotContain("other.zip", Choose(w, @"\USBDisk", "Line1_SB_12345678.zip"));
                 w.Press(Keys.F11);
                 w.Press(Keys.F11);
@@ -287,6 +290,7 @@ public class SystemAgentTests : IDisposable
         finally
         {
             File.Delete("/USBDisk/Line1_SB_12345678.zip");
+            File.Delete("/USBDisk/Line2_SB_00000000.zip");
             File.Delete("/USBDisk/other.zip");
         }
     }

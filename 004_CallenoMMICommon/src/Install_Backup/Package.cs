@@ -36,7 +36,7 @@ namespace Calleno.MMICommon.Install_Backup
          {
              get
              {
-                 return m_pkgInfo.Name;
+                 return m_pkgInfo == null ? "" : m_pkgInfo.Name;
              }
          }
 
@@ -44,7 +44,7 @@ namespace Calleno.MMICommon.Install_Backup
          {
              get
              {
-                 return m_pkgInfo.Version;
+                 return m_pkgInfo == null ? "" : m_pkgInfo.Version;
              }
          }
 
@@ -83,8 +83,13 @@ namespace Calleno.MMICommon.Install_Backup
              }           
          }   
 
+        /// <summary>
+        /// A package whose info could not be read counts as another product's.
+        /// </summary>
         public Err ReadAndCheckInfo()
         {
+            if (m_pkgInfo == null)
+                return Err.IncorrectProduct;
             if (m_pkgInfo.Name.ToUpper().IndexOf("CALLENO CNC") >= 0)
             {
                 if(!CheckCPU())
@@ -126,16 +131,19 @@ namespace Calleno.MMICommon.Install_Backup
                 return false;
             }
 
+            // The rename uses the same root as the unzip that worked: none, or "\\" after a retry.
+            string szRoot = "";
             ZipFunc.EStatus nRetVal = ZipFunc.UnzipOneFile(m_szPkgFile, m_szOInew);
             if (nRetVal != ZipFunc.EStatus.Success)
             {
-                nRetVal = ZipFunc.UnzipOneFile(m_szPkgFile, "\\DiskC\\Shared\\Dotnet\\OpenInstaller.new");
+                szRoot = "\\";
+                nRetVal = ZipFunc.UnzipOneFile(m_szPkgFile, szRoot + m_szOInew);
                 if (nRetVal != ZipFunc.EStatus.Success)
                 {
                     return false;
                 }               
             }
-            Disk.File.SafeRename(m_szOInew, m_szOIexe);
+            Disk.File.SafeRename(szRoot + m_szOInew, szRoot + m_szOIexe);
             return true;
         }
 

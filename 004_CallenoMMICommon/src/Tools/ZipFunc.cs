@@ -202,7 +202,8 @@ namespace Calleno.MMICommon.Tools
 			string comment = "";
 			FileStream objfs = new FileStream(fullName, FileMode.Open);
 			byte[] objbt = new byte[MAXCOMMENT];
-			objfs.Seek(objfs.Length - MAXCOMMENT, SeekOrigin.Begin);
+			// A file shorter than MAXCOMMENT is read from its start, and has no comment.
+			objfs.Seek(Math.Max(0, objfs.Length - MAXCOMMENT), SeekOrigin.Begin);
 
 			int readHowManyByte = objfs.Read(objbt, 0, MAXCOMMENT);
 			objfs.Close();
