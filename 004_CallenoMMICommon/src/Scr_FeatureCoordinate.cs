@@ -296,10 +296,10 @@ namespace Calleno.MMICommon
                     v2.Z = Convert.ToDouble(Cnc.RegistryVar[(int)RegistryDef.Idx.CoordP2Z] -
                                         Cnc.RegistryVar[(int)RegistryDef.Idx.CoordOrgZ]) / 1000.0;
                     v2 = v2.Normalize();
-                    // This is an exact floating-point compare after normalizing, so only exactly
-                    // parallel same-direction vectors are rejected. Nearly collinear or
-                    // opposite-direction points pass and give a cross product that is nearly zero.
-                    if (FeatureAxisX.X == v2.X && FeatureAxisX.Y == v2.Y && FeatureAxisX.Z == v2.Z)
+                    // The cross product of the two unit vectors is as long as the sine of their
+                    // angle, so points collinear with the origin, on one side of it or on both,
+                    // are rejected.
+                    if ((FeatureAxisX * v2).Length < 0.001)
                     {
                         ShowMessageBox.Show(ResMap.Lookup("MMI::FeatureCoordinate::PointsCoLinear"));
                         GetFeatureAxisFail = true;
@@ -322,7 +322,8 @@ namespace Calleno.MMICommon
                     // Each test normalizes a copy and compares exactly with 1. An axis-aligned
                     // normal then gets a fixed X/Y frame, because ActualZAxis × Z in the else
                     // branch would be zero when Z is parallel to ActualZAxis. A normal of -1 along
-                    // an axis falls through to the else branch.
+                    // an axis falls through to the else branch, which refuses one opposite to
+                    // ActualZAxis.
                     if (FeatureAxisZ.Normalize().X == 1)
                     {
                         FeatureAxisX.X = 0; FeatureAxisX.Y = 1; FeatureAxisX.Z = 0;
@@ -344,6 +345,12 @@ namespace Calleno.MMICommon
                     else
                     {
                         FeatureAxisX = ActualZAxis * FeatureAxisZ;
+                        if (FeatureAxisX.Length == 0)
+                        {
+                            ShowMessageBox.Show(ResMap.Lookup("MMI::FeatureCoordinate::VectorsCantBeZero"));
+                            GetFeatureAxisFail = true;
+                            break;
+                        }
                         FeatureAxisY = FeatureAxisZ * FeatureAxisX;
                     }                                                           
                     // CoordTheta is in thousandths of a degree. Example: 30000 gives 30 degrees,
