@@ -406,12 +406,12 @@ namespace Calleno.MMICommon.Dipole
             {
                 if (Platform.isATOM)
                 {
-                    cbUseDHCP.Checked = (m_NetValue.EnableDHCP2 == 1);
-                    // This must be set before the text boxes below are filled. Assigning Text
-                    // raises TextChanged, and those handlers copy the loaded value into the arrays
-                    // under this index, so NetworkSetOK writes back unchanged values for the
-                    // fields the operator did not touch.
+                    // This must be set before the check box and the text boxes below are filled.
+                    // Assigning them raises CheckStateChanged and TextChanged, and those handlers
+                    // copy the loaded value into the arrays under this index, so NetworkSetOK writes
+                    // back unchanged values for the fields the operator did not touch.
                     LocalPortIndexForRemote = 1;
+                    cbUseDHCP.Checked = (m_NetValue.EnableDHCP2 == 1);
                     tbLocalIP.Text = m_NetValue.IPAddress2[0];
                     tbLocalNetmask.Text = m_NetValue.SubnetMask2[0];
                     tbLocalGateway.Text = m_NetValue.DefaultGateway2[0];
@@ -493,7 +493,7 @@ namespace Calleno.MMICommon.Dipole
         private void NetworkSetOK()
         {
             // Controls how many NICs are written back. It is 1 (first NIC only) everywhere except
-            // ATOM, where both index 0 and index 1 are written.
+            // ATOM, where index 0 or index 1 may be written, whichever the dialog loaded.
             int maxIndex = 1;
             // If the platform is ATOM, then connect only uses NIC 2.
             // However, NIC 1 can still be changed, as it might be useful for NIC 2.
@@ -518,9 +518,12 @@ namespace Calleno.MMICommon.Dipole
                 newPriWINS[i] = new string[2];
             }
 
-            // Assign new network settings.
+            // Assign new network settings. Only the NIC loaded into the dialog is written back;
+            // the other keeps its stored values.
             for (int i = 0; i < maxIndex; ++i)
             {
+                if (i != LocalPortIndexForRemote)
+                    continue;
                 // With DHCP on, only the flag is updated. The stored addresses for that NIC are
                 // left as they were.
                 if (IsEnableDHCP[i] == "1")
@@ -536,8 +539,8 @@ namespace Calleno.MMICommon.Dipole
                 }
                 else
                 {
-                    // These copy whatever the arrays hold, so an entry the operator never edited
-                    // and that was never loaded is written as null.
+                    // These copy whatever the arrays hold: the loaded values, or the operator's
+                    // edits.
                     newIPAddress[i][0] = IPAddress[i];
                     newSubnetMask[i][0] = SubnetMask[i];
                     newDefGateway[i][0] = DefGateway[i];
