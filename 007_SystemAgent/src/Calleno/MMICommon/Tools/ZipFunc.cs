@@ -135,7 +135,8 @@ namespace Calleno.MMICommon.Tools
 
             FileStream fs = new FileStream(fullName, FileMode.Open);
             byte[] buf = new byte[MAXCOMMENT];
-            fs.Seek(fs.Length - MAXCOMMENT, SeekOrigin.Begin);
+            // A file shorter than MAXCOMMENT is read from its start, and has no comment.
+            fs.Seek(Math.Max(0, fs.Length - MAXCOMMENT), SeekOrigin.Begin);
             int n = fs.Read(buf, 0, MAXCOMMENT);
             fs.Close();
 
