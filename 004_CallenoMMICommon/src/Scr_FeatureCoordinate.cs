@@ -296,10 +296,9 @@ namespace Calleno.MMICommon
                     v2.Z = Convert.ToDouble(Cnc.RegistryVar[(int)RegistryDef.Idx.CoordP2Z] -
                                         Cnc.RegistryVar[(int)RegistryDef.Idx.CoordOrgZ]) / 1000.0;
                     v2 = v2.Normalize();
-                    // The cross product of the two unit vectors is as long as the sine of their
-                    // angle, so points collinear with the origin, on one side of it or on both,
-                    // are rejected.
-                    if ((FeatureAxisX * v2).Length < 0.001)
+                    // A zero cross product, which would give NaN axes, rejects points collinear
+                    // with the origin, on one side of it or on both.
+                    if ((FeatureAxisX * v2).Length == 0)
                     {
                         ShowMessageBox.Show(ResMap.Lookup("MMI::FeatureCoordinate::PointsCoLinear"));
                         GetFeatureAxisFail = true;
